@@ -1,0 +1,5 @@
+using ZennoLix.Sign.Model;
+
+namespace ZennoLix.Sign.Manager.Backup
+{
+}

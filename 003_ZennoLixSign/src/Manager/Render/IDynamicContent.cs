@@ -1,0 +1,8 @@
+using ZennoLix.Sign.Manager.Model;
+using ZennoLix.Sign.Manager.Utility;
+using ZennoLix.Sign.Model.PresentationParser;
+using ZennoLix.Sign.Render;
+
+namespace ZennoLix.Sign.Manager.Render
+{
+}

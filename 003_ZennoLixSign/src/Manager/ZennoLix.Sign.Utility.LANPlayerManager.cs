@@ -1,0 +1,2557 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Xml;
+using System.Xml.Serialization;
+using ZennoLix.Adapi;
+using ZennoLix.Adapi.Smil;
+using ZennoLix.Adapi20.Console;
+using ZennoLix.Device;
+using ZennoLix.Localization;
+using ZennoLix.Net;
+using ZennoLix.Panda;
+using ZennoLix.Sign.Manager;
+using ZennoLix.Sign.Utility;
+using ZennoLix.Utility;
+using ZennoLix.Weblib;
+using ICSharpCode.SharpZipLib.Zip;
+namespace ZennoLix.Sign.Manager
+{
+	public sealed class LANPlayerManager
+	{
+		public delegate void LANPlayerStatusChangeEventHandler(object sender, LANPlayerStatusChangeEventArgs args);
+		public delegate void PlayerJobStatusChangeHandler(object sender, LANPlayerJobStatusEventArgs args);
+		public delegate void PlayerCountExceedWarningHandler(string warning);
+		private enum TaskType
+		{
+			GetSettings,
+			SyncTimeUtc,
+			ChangePassword,
+			Locate,
+			Upload,
+			Delete,
+			Play,
+			PlayCustom,
+			Stop,
+			Reboot,
+			Upgrade,
+			Config,
+			Wait,
+			SetWAN,
+			GetSystemInfo,
+			PreAction,
+			StopOfStopThen,
+			RollCall_StopThen,
+			RollCall_PlayAnd,
+			PostAction
+		}
+		private sealed class Task
+		{
+			private LANPlayerManager.TaskType m_Type;
+			private object m_Argument;
+			public LANPlayerManager.TaskType Type
+			{
+				get
+				{
+					return this.m_Type;
+				}
+			}
+			public object Argument
+			{
+				get
+				{
+					return this.m_Argument;
+				}
+			}
+			private Task(LANPlayerManager.TaskType type, object argument)
+			{
+				this.m_Type = type;
+				this.m_Argument = argument;
+			}
+			public override string ToString()
+			{
+				return this.m_Type.ToString();
+			}
+			public static LANPlayerManager.Task CreateUpload(string source, DeviceFile target, int retry, bool resume)
+			{
+				return new LANPlayerManager.Task(LANPlayerManager.TaskType.Upload, new object[]
+				{
+					source,
+					target,
+					retry,
+					resume
+				});
+			}
+			public static LANPlayerManager.Task CreateDelete(DeviceFile[] files)
+			{
+				return new LANPlayerManager.Task(LANPlayerManager.TaskType.Delete, files);
+			}
+			public static LANPlayerManager.Task CreateStop()
+			{
+				return new LANPlayerManager.Task(LANPlayerManager.TaskType.Stop, null);
+			}
+			public static LANPlayerManager.Task CreateGetSystemInfo()
+			{
+				return new LANPlayerManager.Task(LANPlayerManager.TaskType.GetSystemInfo, null);
+			}
+			public static LANPlayerManager.Task CreateSetWAN()
+			{
+				return new LANPlayerManager.Task(LANPlayerManager.TaskType.SetWAN, null);
+			}
+			public static LANPlayerManager.Task CreatePlay()
+			{
+				return new LANPlayerManager.Task(LANPlayerManager.TaskType.Play, null);
+			}
+			public static LANPlayerManager.Task CreatePlayCunstom(DeviceFile file, bool background)
+			{
+				return new LANPlayerManager.Task(LANPlayerManager.TaskType.PlayCustom, new object[]
+				{
+					file,
+					background
+				});
+			}
+			public static LANPlayerManager.Task CreateLocate()
+			{
+				return new LANPlayerManager.Task(LANPlayerManager.TaskType.Locate, null);
+			}
+			public static LANPlayerManager.Task CreateGetSettings()
+			{
+				return new LANPlayerManager.Task(LANPlayerManager.TaskType.GetSettings, null);
+			}
+			public static LANPlayerManager.Task CreateReboot(int seconds, bool force, string newip)
+			{
+				return new LANPlayerManager.Task(LANPlayerManager.TaskType.Reboot, new object[]
+				{
+					seconds,
+					force,
+					newip
+				});
+			}
+			public static LANPlayerManager.Task CreateConfig(Dictionary<string, string> nameValue)
+			{
+				return new LANPlayerManager.Task(LANPlayerManager.TaskType.Config, nameValue);
+			}
+			public static LANPlayerManager.Task CreateUpgrade(string firmware)
+			{
+				return new LANPlayerManager.Task(LANPlayerManager.TaskType.Upgrade, firmware);
+			}
+			public static LANPlayerManager.Task CreateWait(int milliseconds)
+			{
+				return new LANPlayerManager.Task(LANPlayerManager.TaskType.Wait, milliseconds);
+			}
+			public static LANPlayerManager.Task CreatePreAction()
+			{
+				return new LANPlayerManager.Task(LANPlayerManager.TaskType.PreAction, null);
+			}
+			public static LANPlayerManager.Task CreateStopOfStopThen()
+			{
+				return LANPlayerManager.Task.CreateStopOfStopThen(new Dictionary<string, DeviceFile>());
+			}
+			public static LANPlayerManager.Task CreateStopOfStopThen(Dictionary<string, DeviceFile> contents_of_syncing)
+			{
+				return new LANPlayerManager.Task(LANPlayerManager.TaskType.StopOfStopThen, contents_of_syncing);
+			}
+			public static LANPlayerManager.Task CreateRollCallStopThen(Dictionary<string, DeviceFile> contents_to_sync)
+			{
+				return new LANPlayerManager.Task(LANPlayerManager.TaskType.RollCall_StopThen, contents_to_sync);
+			}
+			public static LANPlayerManager.Task CreateRollCallPlayAnd(Dictionary<string, DeviceFile> contents_to_sync)
+			{
+				return new LANPlayerManager.Task(LANPlayerManager.TaskType.RollCall_PlayAnd, contents_to_sync);
+			}
+			public static LANPlayerManager.Task CreatePostAction()
+			{
+				return new LANPlayerManager.Task(LANPlayerManager.TaskType.PostAction, null);
+			}
+		}
+		private sealed class PlayerJob
+		{
+			public delegate void UpdatePlayerOnlineStateEventHandler(Guid player, OnlineState state);
+			public delegate void UpdatePlayerJobStateEventHandler(LANPlayerManager.PlayerJob job, string message);
+			public delegate void UpdatePlayerSystemInfoEventHandler(Guid playerID, PlayerSystemInfo info);
+			public delegate void UpdatePlayerJobProgressEventHandler(LANPlayerManager.PlayerJob job, int percentage);
+			public delegate void UpdatePlayerJobLogEventHandler(LANPlayerManager.PlayerJob job, string message);
+			public delegate void UpdatePlayerSettingsEventHandler(LANPlayerManager.PlayerJob sender, PlayerSettingEventArgs args);
+			public delegate void UpdatePlayerPasswordEventHandler(Guid player, string password);
+			public delegate void UpdatePlayerAddressEventHandler(Guid player, string host, int port);
+			private JobType m_Type;
+			private object m_Argument;
+			private List<LANPlayerManager.Task> m_TaskList = new List<LANPlayerManager.Task>();
+			private List<LANPlayerManager.Task> m_originTaskList = new List<LANPlayerManager.Task>();
+			private JobState m_ExecuteState = JobState.Pending;
+			private bool m_Abort;
+			private Thread m_ExecutingThread;
+			public event LANPlayerManager.PlayerJob.UpdatePlayerOnlineStateEventHandler UpdatePlayerOnlineStateEvent;
+			public event LANPlayerManager.PlayerJob.UpdatePlayerJobStateEventHandler UpdatePlayerJobStateEvent;
+			public event LANPlayerManager.PlayerJob.UpdatePlayerSystemInfoEventHandler PlayerSystemInfoUpdated;
+			public event LANPlayerManager.PlayerJob.UpdatePlayerJobProgressEventHandler UpdatePlayerJobProgressEvent;
+			public event LANPlayerManager.PlayerJob.UpdatePlayerJobLogEventHandler UpdatePlayerJobLogEvent;
+			public event LANPlayerManager.PlayerJob.UpdatePlayerSettingsEventHandler PlayerSettingUpdated;
+			public event LANPlayerManager.PlayerJob.UpdatePlayerPasswordEventHandler UpdatePlayerPasswordEvent;
+			public event LANPlayerManager.PlayerJob.UpdatePlayerAddressEventHandler UpdatePlayerAddressEvent;
+			public JobType Type
+			{
+				get
+				{
+					return this.m_Type;
+				}
+			}
+			public Guid PlayerUuid
+			{
+				get
+				{
+					return this._playerID;
+				}
+			}
+			public object Argument
+			{
+				get
+				{
+					return this.m_Argument;
+				}
+			}
+			public JobState State
+			{
+				get
+				{
+					return this.m_ExecuteState;
+				}
+			}
+			public bool ThreadAlive
+			{
+				get
+				{
+					return this.m_ExecutingThread != null && this.m_ExecutingThread.IsAlive;
+				}
+			}
+			private Guid _playerID = Guid.Empty;
+			private string _firmwareVersion = string.Empty;
+			private string _password = string.Empty;
+			private string _host = string.Empty;
+			private int _port = 80;
+			private DeviceType _deviceType = DeviceType.DSign;
+			private DeviceApi _api = DeviceApi.Unknown;
+			private DeviceHardwareFamily _family = DeviceHardwareFamily.Noah_Normal;
+			public PlayerJob(JobType type, Guid playerID, DeviceType devType, DeviceApi api, DeviceHardwareFamily family, string firmwareVersion, string host, int port, string password, object argument)
+			{
+				this.m_Type = type;
+				this._playerID = playerID;
+				this._deviceType = devType;
+				this._api = api;
+				this._family = family;
+				this._firmwareVersion = firmwareVersion;
+				this._host = host;
+				this._port = port;
+				this._password = password;
+				this.m_Argument = argument;
+			}
+			public void AddTask(LANPlayerManager.Task task)
+			{
+				this.m_originTaskList.Add(task);
+			}
+			private void InsertTask(LANPlayerManager.Task newTask, int position)
+			{
+				if (position < 0 || position >= this.m_TaskList.Count)
+				{
+					this.m_TaskList.Add(newTask);
+				}
+				else
+				{
+					this.m_TaskList.Insert(position, newTask);
+				}
+			}
+			public void ExecuteAsync()
+			{
+				if (this.m_ExecuteState != JobState.Pending)
+				{
+					return;
+				}
+				this._update_player_job_progress(0);
+				this.m_ExecuteState = JobState.Executing;
+				this.m_ExecutingThread = new Thread(new ThreadStart(this._execute));
+				this.m_ExecutingThread.Name = this._host + " " + this.m_Type;
+				this.m_ExecutingThread.Priority = ThreadPriority.BelowNormal;
+				this.m_ExecutingThread.Start();
+			}
+			public void Abort()
+			{
+				this.m_Abort = true;
+				DateTime now = DateTime.Now;
+				while (this.m_ExecutingThread != null && this.m_ExecutingThread.IsAlive)
+				{
+					if (DateTime.Now - now > new TimeSpan(0, 0, 5))
+					{
+						this.m_ExecutingThread.Abort();
+						this.m_ExecuteState = JobState.Canceled;
+						this._update_player_job_state(this.m_Type + " Process stopped", 0);
+						return;
+					}
+					Thread.Sleep(50);
+				}
+			}
+			public void Cancel()
+			{
+				this.m_Abort = true;
+				this.m_ExecuteState = JobState.Canceled;
+				this._update_player_job_state(this.m_Type + " process canceled", 0);
+			}
+			private void _update_player_online_state(OnlineState state)
+			{
+				if (this.UpdatePlayerOnlineStateEvent != null)
+				{
+					this.UpdatePlayerOnlineStateEvent(this._playerID, state);
+				}
+			}
+			private void _update_player_system_info(PlayerSystemInfo systemInfo)
+			{
+				if (this.PlayerSystemInfoUpdated != null)
+				{
+					this.PlayerSystemInfoUpdated(this.PlayerUuid, systemInfo);
+				}
+			}
+			private void _update_player_job_state(string message, int retryCount = 0)
+			{
+				if (this.UpdatePlayerJobStateEvent != null)
+				{
+					this.UpdatePlayerJobStateEvent(this, message + ((retryCount > 0) ? (" (Retry " + retryCount + ")") : ""));
+				}
+			}
+			private void _update_player_job_progress(int percentage)
+			{
+				if (this.UpdatePlayerJobProgressEvent != null)
+				{
+					this.UpdatePlayerJobProgressEvent(this, percentage);
+				}
+			}
+			private void _update_player_job_log(string message)
+			{
+				if (this.UpdatePlayerJobLogEvent != null)
+				{
+					this.UpdatePlayerJobLogEvent(this, message);
+				}
+			}
+			private void _update_player_password(string password)
+			{
+				if (this.UpdatePlayerPasswordEvent != null)
+				{
+					this.UpdatePlayerPasswordEvent(this._playerID, password);
+				}
+			}
+			private void _update_player_address(string ip, int port)
+			{
+				if (this.UpdatePlayerAddressEvent != null)
+				{
+					this.UpdatePlayerAddressEvent(this._playerID, ip, port);
+				}
+			}
+			private IDeviceDriver _login()
+			{
+				if (this.m_Abort)
+				{
+					return null;
+				}
+				var deviceDriver = this._locate();
+				if (deviceDriver == null)
+				{
+					return null;
+				}
+				var code = ReturnCode.NonTcpConnect;
+				code = deviceDriver.Login(this._password);
+				if (code == ReturnCode.Success)
+				{
+					_update_player_online_state(OnlineState.Online);
+					return deviceDriver;
+				}
+				if (code == ReturnCode.Unauthorized)
+				{
+					this._update_player_online_state(OnlineState.InvalidPassword);
+					return null;
+				}
+				this._update_player_online_state(OnlineState.Missing);
+				return null;
+			}
+			private IDeviceDriver _locate()
+			{
+				if (this.m_Abort)
+				{
+					return null;
+				}
+				IDeviceDriver result = null;
+				switch (this._api)
+				{
+				case DeviceApi.Xmp2:
+					result = XmpApi.Create(this._host, this._port);
+					break;
+				case DeviceApi.Adapi20Console:
+					result = Adapter.Create(this._host, this._port);
+					break;
+				}
+				if (result == null)
+				{
+					return null;
+				}
+				SAUpnpDeviceDescription sAUpnpDeviceDescription = null;
+				for (int i = 0; i <= 2; i++)
+				{
+					if (this.m_Abort)
+					{
+						return null;
+					}
+					sAUpnpDeviceDescription = UpnpDeviceParser.Parse(result.UpnpDescriptionUri());
+					if (sAUpnpDeviceDescription != null)
+					{
+						break;
+					}
+					Thread.Sleep(200);
+				}
+				if (sAUpnpDeviceDescription == null || !sAUpnpDeviceDescription.Device.UDN.StartsWith("UUID:", StringComparison.OrdinalIgnoreCase) || !(this._playerID == new Guid(sAUpnpDeviceDescription.Device.UDN.Substring(5))))
+				{
+					this._update_player_online_state(OnlineState.Missing);
+					return null;
+				}
+				return result;
+			}
+			private void _execute()
+			{
+				int num = 0;
+				int num2 = 0;
+				for (int i = 0; i < 3; i++)
+				{
+					if (this.m_Abort)
+					{
+						break;
+					}
+					num = 0;
+					num2 = 0;
+					this.m_TaskList.Clear();
+					foreach (LANPlayerManager.Task current in this.m_originTaskList)
+					{
+						this.m_TaskList.Add(current);
+					}
+					this._update_player_job_progress(num2);
+					this._update_player_job_state(this.m_Type + " " + (num + 1) + "/" + this.m_TaskList.Count, i);
+					while (num < this.m_TaskList.Count)
+					{
+						if (this.m_Abort)
+						{
+							break;
+						}
+						if (this.m_TaskList[num].Type == LANPlayerManager.TaskType.Locate)
+						{
+							IDeviceDriver deviceDriver = this._login();
+							if (deviceDriver == null)
+							{
+								break;
+							}
+							deviceDriver.Logout();
+						}
+						else if (this.m_TaskList[num].Type == LANPlayerManager.TaskType.Upload)
+						{
+							this._update_player_job_state(this.m_Type + " " + (num + 1) + "/" + this.m_TaskList.Count, i);
+							object[] array = (object[])this.m_TaskList[num].Argument;
+							var fileInfo = new FileInfo((string)array[0]);
+							var deviceFile = ((DeviceFile)array[1]).Clone();
+							int num3 = (int)array[2];
+							bool flag = (bool)array[3];
+							IDeviceDriver deviceDriver = null;
+							this._update_player_job_log("Upload: " + deviceFile + " " + fileInfo);
+							deviceDriver = this._login();
+							if (deviceDriver == null || (this._api != DeviceApi.Xmp2 && this._api != DeviceApi.Adapi20Console))
+							{
+								break;
+							}
+							bool flag2 = false;
+							if (this._family == DeviceHardwareFamily.EchoP1)
+							{
+								var xmpApi = (XmpApi)deviceDriver;
+								if (xmpApi.Upload(fileInfo.FullName, deviceFile, 716800, this._is_abort))
+								{
+									flag2 = true;
+								}
+							}
+							else
+							{
+								if (deviceDriver.Upload(fileInfo.FullName, deviceFile, this._is_abort))
+								{
+									flag2 = true;
+								}
+							}
+							if (!flag2)
+							{
+								if (num3 > 0)
+								{
+									this.InsertTask(LANPlayerManager.Task.CreateUpload(fileInfo.FullName, deviceFile, num3 - 1, true), num + 1);
+								}
+								else
+								{
+									this._update_player_job_state(this.m_Type + " Failed", i);
+									break;
+								}
+							}
+							deviceDriver.Logout();
+						}
+						else if (this.m_TaskList[num].Type == LANPlayerManager.TaskType.Delete)
+						{
+							this._update_player_job_state(this.m_Type + " " + (num + 1) + "/" + this.m_TaskList.Count, i);
+							DeviceFile[] array2 = (DeviceFile[])this.m_TaskList[num].Argument;
+							DeviceFile[] array3 = array2;
+							for (int j = 0; j < array3.Length; j++)
+							{
+								DeviceFile deviceFile2 = array3[j];
+								this._update_player_job_log("Delete: " + deviceFile2.FullName);
+							}
+							IDeviceDriver deviceDriver = null;
+							deviceDriver = this._login();
+							if (deviceDriver == null || this.m_Abort)
+							{
+								break;
+							}
+							if (array2.Length > 0 && !deviceDriver.DeleteFiles(array2))
+							{
+								break;
+							}
+							deviceDriver.Logout();
+						}
+						else if (this.m_TaskList[num].Type == LANPlayerManager.TaskType.GetSystemInfo)
+						{
+							this._update_player_job_log("Get Player System Info.");
+							IDeviceDriver deviceDriver = null;
+							deviceDriver = this._login();
+							if (deviceDriver == null || this.m_Abort)
+							{
+								break;
+							}
+							var adapter = deviceDriver as Adapter;
+							PlayerSystemInfo systemInfo;
+							if (adapter == null || !adapter.GetSystemInfo(out systemInfo))
+							{
+								break;
+							}
+							deviceDriver.Logout();
+							this._update_player_system_info(systemInfo);
+						}
+						else if (this.m_TaskList[num].Type == LANPlayerManager.TaskType.SetWAN)
+						{
+							this._update_player_job_log("Set WAN.");
+							IDeviceDriver deviceDriver = null;
+							deviceDriver = this._login();
+							if (deviceDriver == null || this.m_Abort)
+							{
+								break;
+							}
+							var adapter = deviceDriver as Adapter;
+							if (adapter == null || !adapter.SetWanMode())
+							{
+								break;
+							}
+							deviceDriver.Logout();
+						}
+						else if (this.m_TaskList[num].Type == LANPlayerManager.TaskType.Play)
+						{
+							this._update_player_job_log("Resume playback.");
+							IDeviceDriver deviceDriver = null;
+							deviceDriver = this._login();
+							if (deviceDriver == null || this.m_Abort)
+							{
+								break;
+							}
+							if (this._api == DeviceApi.Xmp2)
+							{
+								var xmpApi2 = deviceDriver as XmpApi;
+								if (xmpApi2 == null)
+								{
+									break;
+								}
+								xmpApi2.Play(new DeviceFile("/", "index.smil", FileType.Media));
+							}
+							else
+							{
+								if (this._api != DeviceApi.Adapi20Console)
+								{
+									break;
+								}
+								var adapter = deviceDriver as Adapter;
+								if (adapter == null || !adapter.Play(new DeviceFile("/", "index.smil", FileType.Media)))
+								{
+									break;
+								}
+							}
+							deviceDriver.Logout();
+						}
+						else if (this.m_TaskList[num].Type == LANPlayerManager.TaskType.PlayCustom)
+						{
+							var array = (object[])this.m_TaskList[num].Argument;
+							var deviceFile = (DeviceFile)array[0];
+							var flag3 = (bool)array[1];
+							this._update_player_job_log("Play " + deviceFile.Name);
+							IDeviceDriver deviceDriver = null;
+							deviceDriver = this._login();
+							if (deviceDriver == null || this.m_Abort)
+							{
+								break;
+							}
+							if (this._api == DeviceApi.Xmp2)
+							{
+								var xmpApi2 = deviceDriver as XmpApi;
+								if (xmpApi2 == null)
+								{
+									break;
+								}
+								xmpApi2.Play(deviceFile, flag3);
+								if (this._family == DeviceHardwareFamily.EchoP1)
+								{
+									Thread.Sleep(3000);
+								}
+							}
+							else
+							{
+								if (this._api != DeviceApi.Adapi20Console)
+								{
+									break;
+								}
+								var adapter = deviceDriver as Adapter;
+								if (adapter == null || !adapter.PlayCustom(deviceFile))
+								{
+									break;
+								}
+							}
+							deviceDriver.Logout();
+						}
+						else if (this.m_TaskList[num].Type == LANPlayerManager.TaskType.Stop)
+						{
+							this._update_player_job_state(this.m_Type + " " + (num + 1) + "/" + this.m_TaskList.Count, i);
+							this._update_player_job_log("Stop playback.");
+							IDeviceDriver deviceDriver = null;
+							deviceDriver = this._login();
+							if (deviceDriver == null || this.m_Abort)
+							{
+								break;
+							}
+							if (this._api == DeviceApi.Xmp2)
+							{
+								var xmpApi2 = deviceDriver as XmpApi;
+								if (xmpApi2 == null || !xmpApi2.Stop())
+								{
+									break;
+								}
+							}
+							else
+							{
+								if (this._api != DeviceApi.Adapi20Console)
+								{
+									break;
+								}
+							}
+							deviceDriver.Logout();
+						}
+						else if (this.m_TaskList[num].Type == LANPlayerManager.TaskType.GetSettings)
+						{
+							this._update_player_job_state(this.m_Type + " " + (num + 1) + "/" + this.m_TaskList.Count, i);
+							this._update_player_job_log("Get settings");
+							IDeviceDriver deviceDriver = null;
+							deviceDriver = this._login();
+							if (deviceDriver == null || this.m_Abort || (this._api != DeviceApi.Xmp2 && this._api != DeviceApi.Adapi20Console))
+							{
+								break;
+							}
+							var dictionary = new Dictionary<string, string>();
+							string text = string.Empty;
+							string nickname = string.Empty;
+							string[] array4 = deviceDriver.GetSettings();
+							for (int k = 0; k + 1 < array4.Length; k += 2)
+							{
+								dictionary.Add(array4[k], array4[k + 1]);
+							}
+							SAUpnpDeviceDescription sAUpnpDeviceDescription = UpnpDeviceParser.Parse(deviceDriver.UpnpDescriptionUri());
+							if (sAUpnpDeviceDescription != null)
+							{
+								if (dictionary.ContainsKey("info.playerName"))
+								{
+									nickname = dictionary["info.playerName"];
+								}
+								else
+								{
+									if (sAUpnpDeviceDescription != null)
+									{
+										nickname = sAUpnpDeviceDescription.IANickname;
+									}
+								}
+								if (sAUpnpDeviceDescription != null)
+								{
+									text = sAUpnpDeviceDescription.Device.ModelNumber;
+								}
+								if (this.PlayerSettingUpdated != null)
+								{
+									this.PlayerSettingUpdated(this, new PlayerSettingEventArgs(this._playerID, nickname, text));
+								}
+							}
+							deviceDriver.Logout();
+						}
+						else if (this.m_TaskList[num].Type == LANPlayerManager.TaskType.Reboot)
+						{
+							this._update_player_job_state(this.m_Type + " " + (num + 1) + "/" + this.m_TaskList.Count, i);
+							var array = (object[])this.m_TaskList[num].Argument;
+							int num4 = (int)array[0];
+							bool flag4 = (bool)array[1];
+							var newip = (string)array[2];
+							var now = DateTime.Now;
+							if (num4 < 30)
+							{
+								num4 = 30;
+							}
+							else
+							{
+								if (num4 > 600)
+								{
+									num4 = 600;
+								}
+							}
+							TimeSpan timeSpan = new TimeSpan(0, 0, num4);
+							IDeviceDriver deviceDriver = null;
+							if (flag4)
+							{
+								this._update_player_job_log("Forcing reboot");
+								deviceDriver = this._login();
+								if (deviceDriver == null || !deviceDriver.Reboot())
+								{
+									break;
+								}
+								for (int l = 0; l < 20; l++)
+								{
+									if (this.m_Abort)
+									{
+										break;
+									}
+									Thread.Sleep(1000);
+								}
+								deviceDriver = null;
+							}
+							if (!this._host.Equals(newip))
+							{
+								this._update_player_address(newip, 80);
+							}
+							this._update_player_job_log("Waiting reboot");
+							while (DateTime.Now - now < timeSpan)
+							{
+								if (this.m_Abort)
+								{
+									break;
+								}
+								deviceDriver = this._locate();
+								if (deviceDriver != null)
+								{
+									break;
+								}
+								for (int m = 0; m < 20; m++)
+								{
+									if (this.m_Abort)
+									{
+										break;
+									}
+									Thread.Sleep(500);
+								}
+							}
+							if (this.m_Abort)
+							{
+								break;
+							}
+							if (deviceDriver == null)
+							{
+								this._update_player_job_state(this.m_Type + " Player not found", i);
+								break;
+							}
+							for (int n = 0; n < 20; n++)
+							{
+								if (this.m_Abort)
+								{
+									break;
+								}
+								deviceDriver = this._login();
+								if (deviceDriver != null)
+								{
+									deviceDriver.Logout();
+									break;
+								}
+								Thread.Sleep(500);
+							}
+						}
+						else if (this.m_TaskList[num].Type == LANPlayerManager.TaskType.Wait)
+						{
+							this._update_player_job_state(this.m_Type + " " + (num + 1) + "/" + this.m_TaskList.Count, i);
+							int num5 = (int)this.m_TaskList[num].Argument;
+							var now2 = DateTime.Now;
+							var timeSpan2 = new TimeSpan(0, 0, 0, 0, num5);
+							this._update_player_job_log("Waiting");
+							while (DateTime.Now - now2 < timeSpan2)
+							{
+								if (this.m_Abort)
+								{
+									break;
+								}
+								Thread.Sleep(500);
+							}
+						}
+						else if (this.m_TaskList[num].Type == LANPlayerManager.TaskType.Config)
+						{
+							this._update_player_job_state(this.m_Type + " " + (num + 1) + "/" + this.m_TaskList.Count, i);
+							var dictionary = (Dictionary<string, string>)this.m_TaskList[num].Argument;
+							IDeviceDriver deviceDriver = null;
+							deviceDriver = this._login();
+							if (deviceDriver == null || this.m_Abort || this._api != DeviceApi.Adapi20Console)
+							{
+								break;
+							}
+							var adapter = deviceDriver as Adapter;
+							if (adapter == null || !adapter.ChangeSettings(dictionary))
+							{
+								break;
+							}
+							deviceDriver.Logout();
+						}
+						else if (this.m_TaskList[num].Type == LANPlayerManager.TaskType.Upgrade)
+						{
+							this._update_player_job_state(this.m_Type + " " + (num + 1) + "/" + (this.m_TaskList.Count), i);
+							var fileName = (string)this.m_TaskList[num].Argument;
+							if (!File.Exists(fileName))
+							{
+								this._update_player_job_state(this.m_Type + " File not found: " + fileName, i);
+								break;
+							}
+							IDeviceDriver deviceDriver = null;
+							if (this._api != DeviceApi.Xmp2)
+							{
+								deviceDriver = this._login();
+								if (deviceDriver == null)
+								{
+									break;
+								}
+							}
+							if (this.m_Abort)
+							{
+								break;
+							}
+							this._update_player_job_log("Firmware upload: " + fileName);
+							if (this._api != DeviceApi.Xmp2 && this._api != DeviceApi.Adapi20Console)
+							{
+								break;
+							}
+							this._update_player_job_log("Firmware updating");
+							int num6 = 180;
+							if (this._family == DeviceHardwareFamily.EchoG1 || this._family == DeviceHardwareFamily.EchoG2)
+							{
+								num6 = 60;
+							}
+							for (int num7 = 0; num7 < num6; num7++)
+							{
+								if (this.m_Abort)
+								{
+									break;
+								}
+								Thread.Sleep(1000);
+							}
+						}
+						else if (this.m_TaskList[num].Type == LANPlayerManager.TaskType.PreAction)
+						{
+							var deviceVersion = DeviceVersion.Parse(this._firmwareVersion);
+							var deviceVersion2 = LANPlayerStatus.ExportRequiredVersion(this._deviceType);
+							if (deviceVersion != null && deviceVersion < deviceVersion2)
+							{
+								this._update_player_job_state(this.m_Type + " Firmware is out of date.", i);
+								this._update_player_job_log("Minimum required version: " + deviceVersion2.ToString());
+								break;
+							}
+							IDeviceDriver deviceDriver = null;
+							deviceDriver = this._login();
+							if (deviceDriver == null)
+							{
+								break;
+							}
+							deviceDriver.Logout();
+						}
+						else if (this.m_TaskList[num].Type == LANPlayerManager.TaskType.StopOfStopThen)
+						{
+							var dictionary2 = (Dictionary<string, DeviceFile>)this.m_TaskList[num].Argument;
+							var list = new List<LANPlayerManager.Task>();
+							IDeviceDriver deviceDriver = null;
+							deviceDriver = this._login();
+							if (deviceDriver == null)
+							{
+								break;
+							}
+							if (this._api == DeviceApi.Xmp2 || this._api == DeviceApi.Adapi20Console)
+							{
+								list.Add(LANPlayerManager.Task.CreateStop());
+								if (dictionary2.Count > 0)
+								{
+									var target = new DeviceFile("", "index.smil", FileType.Media);
+									using (Dictionary<string, DeviceFile>.Enumerator enumerator2 = dictionary2.GetEnumerator())
+									{
+										while (enumerator2.MoveNext())
+										{
+											var current2 = enumerator2.Current;
+											if (current2.Value.Name.EndsWith(".smil", StringComparison.OrdinalIgnoreCase))
+											{
+												target = current2.Value;
+											}
+											list.Add(LANPlayerManager.Task.CreateUpload(current2.Key, current2.Value, 0, false));
+										}
+									}
+									list.Add(LANPlayerManager.Task.CreatePlayCunstom(target, false));
+								}
+								if (this._api == DeviceApi.Adapi20Console)
+								{
+									list.Add(LANPlayerManager.Task.CreateWait(5000));
+								}
+							}
+							deviceDriver.Logout();
+							int num8 = num + 1;
+							foreach (LANPlayerManager.Task current3 in list)
+							{
+								this.InsertTask(current3, num8++);
+							}
+						}
+						else if (this.m_TaskList[num].Type == LANPlayerManager.TaskType.RollCall_StopThen || this.m_TaskList[num].Type == LANPlayerManager.TaskType.RollCall_PlayAnd)
+						{
+							var list2 = new List<LANPlayerManager.Task>();
+							var dictionary2 = (Dictionary<string, DeviceFile>)this.m_TaskList[num].Argument;
+							if (dictionary2 == null)
+							{
+								break;
+							}
+							DeviceFile[] array5 = null;
+							IDeviceDriver deviceDriver = null;
+							deviceDriver = this._login();
+							if (deviceDriver == null)
+							{
+								break;
+							}
+							array5 = deviceDriver.FindFile(new DeviceFile(string.Empty, string.Empty, FileType.Media), true);
+							deviceDriver.Logout();
+							if (this.m_Abort)
+							{
+								break;
+							}
+							if (array5 == null)
+							{
+								if (this._api != DeviceApi.Xmp2 && this._api != DeviceApi.Adapi20Console)
+								{
+									break;
+								}
+								this._update_player_job_log("File system error, reset player first.");
+								break;
+							}
+							var dictionary3 = new Dictionary<string, DeviceFile>();
+							var list3 = new List<DeviceFile>();
+							var list4 = new List<DeviceFile>();
+							foreach (var current4 in dictionary2)
+							{
+								var fileInfo2 = new FileInfo(current4.Key);
+								if (fileInfo2.Exists)
+								{
+									bool flag5 = false;
+									DeviceFile deviceFile4 = null;
+									var array6 = array5;
+									for (int num10 = 0; num10 < array6.Length; num10++)
+									{
+										var deviceFile5 = array6[num10];
+										if (deviceFile5.FileType == FileType.Media && !deviceFile5.Name.StartsWith("PLAYLIST", StringComparison.OrdinalIgnoreCase) && deviceFile5.Directory.Equals(current4.Value.Directory, StringComparison.Ordinal) && deviceFile5.Name.Equals(current4.Value.Name, StringComparison.Ordinal))
+										{
+											if (this._api == DeviceApi.Xmp1 || _compare_mtime(deviceFile5.ModifiedTime, fileInfo2.LastWriteTime))
+											{
+												if (deviceFile5.Size == fileInfo2.Length)
+												{
+													if (deviceFile5.TransferedSize == deviceFile5.Size)
+													{
+														flag5 = true;
+														list3.Add(deviceFile5);
+														break;
+													}
+													if (deviceFile5.TransferedSize >= deviceFile5.Size || (deviceFile4 != null && deviceFile5.TransferedSize <= deviceFile4.TransferedSize))
+													{
+														continue;
+													}
+													deviceFile4 = deviceFile5;
+													continue;
+												}
+											}
+											if (this._api == DeviceApi.Xmp2)
+											{
+												list3.Add(deviceFile5);
+												break;
+											}
+										}
+									}
+									if (!flag5)
+									{
+										if (deviceFile4 != null)
+										{
+											dictionary3.Add(current4.Key, deviceFile4);
+											list4.Add(deviceFile4);
+										}
+										else
+										{
+											dictionary3.Add(current4.Key, current4.Value);
+										}
+									}
+								}
+							}
+							var list5 = new List<DeviceFile>(array5);
+							foreach (var current5 in list3)
+							{
+								list5.Remove(current5);
+							}
+							foreach (var current6 in list4)
+							{
+								list5.Remove(current6);
+							}
+							if (this.m_Abort)
+							{
+								break;
+							}
+							switch (this.m_TaskList[num].Type)
+							{
+							case LANPlayerManager.TaskType.RollCall_StopThen:
+								if (list5.Count > 0)
+								{
+									list2.Add(LANPlayerManager.Task.CreateDelete(list5.ToArray()));
+								}
+								using (Dictionary<string, DeviceFile>.Enumerator enumerator4 = dictionary3.GetEnumerator())
+								{
+									while (enumerator4.MoveNext())
+									{
+										var current7 = enumerator4.Current;
+										list2.Add(LANPlayerManager.Task.CreateUpload(current7.Key, current7.Value, 3, false));
+									}
+								}
+								list2.Add(LANPlayerManager.Task.CreatePlay());
+								break;
+							case LANPlayerManager.TaskType.RollCall_PlayAnd:
+								using (Dictionary<string, DeviceFile>.Enumerator enumerator5 = dictionary3.GetEnumerator())
+								{
+									while (enumerator5.MoveNext())
+									{
+										var current8 = enumerator5.Current;
+										list2.Add(LANPlayerManager.Task.CreateUpload(current8.Key, current8.Value, 3, false));
+									}
+								}
+								list2.Add(LANPlayerManager.Task.CreatePlay());
+								if (list5.Count > 0)
+								{
+									list2.Add(LANPlayerManager.Task.CreateDelete(list5.ToArray()));
+								}
+								break;
+							}
+							int num11 = num + 1;
+							foreach (LANPlayerManager.Task current9 in list2)
+							{
+								this.InsertTask(current9, num11++);
+							}
+						}
+						else if (this.m_TaskList[num].Type == LANPlayerManager.TaskType.PostAction)
+						{
+							IDeviceDriver deviceDriver = null;
+							deviceDriver = this._login();
+							if (deviceDriver == null)
+							{
+								break;
+							}
+							deviceDriver.Logout();
+						}
+						num++;
+						int num12 = num * 100 / this.m_TaskList.Count;
+						if (num12 > num2)
+						{
+							num2 = num12;
+						}
+						this._update_player_job_progress(num2);
+					}
+					if (num == this.m_TaskList.Count)
+					{
+						break;
+					}
+					Thread.Sleep(200);
+				}
+				string message = this.m_Type + " ";
+				if (this.m_Abort)
+				{
+					this.m_ExecuteState = JobState.Canceled;
+				}
+				else
+				{
+					if (num == this.m_TaskList.Count)
+					{
+						this._update_player_online_state(OnlineState.Online);
+						this.m_ExecuteState = JobState.Completed;
+					}
+					else
+					{
+						this.m_ExecuteState = JobState.Failed;
+					}
+				}
+				this._update_player_job_log(this.Type + " " + this.State);
+				this._update_player_job_state(message, 0);
+			}
+			private bool _is_abort()
+			{
+				return this.m_Abort;
+			}
+			private static bool _compare_mtime(DateTime t1, DateTime t2)
+			{
+				var dateTime = t1.ToUniversalTime();
+				var dateTime2 = t2.ToUniversalTime();
+				return dateTime.Year == dateTime2.Year && dateTime.Month == dateTime2.Month && dateTime.Day == dateTime2.Day && dateTime.Hour == dateTime2.Hour && dateTime.Minute == dateTime2.Minute && dateTime.Second == dateTime2.Second;
+			}
+		}
+		public event LANPlayerManager.PlayerJobStatusChangeHandler PlayerJobStatusChanged;
+		public event LANPlayerManager.LANPlayerStatusChangeEventHandler LANPlayerStatusChanged;
+		public event EventHandler<EventArgs> StatusChanged;
+		private void OnPlayerStatusChanged(Guid playerID, PlayerChangeMode mode, LANPlayerStatus status)
+		{
+			if (this.LANPlayerStatusChanged != null)
+			{
+				this.LANPlayerStatusChanged(this, new LANPlayerStatusChangeEventArgs(playerID, mode, status));
+			}
+		}
+		private FileInfo m_playerInfoInPlaylist;
+		private FileInfo m_playerInfoManualAdd;
+		private ReaderWriterLock m_StatusMapReadWriteLock = new ReaderWriterLock();
+		private ReaderWriterLock m_PendingJobReadWriteLock = new ReaderWriterLock();
+		private ReaderWriterLock m_ExecutingJobReadWriteLock = new ReaderWriterLock();
+		private ConcurrentDictionary<Guid, LANPlayerStatus> m_PlayerStatusMap = new ConcurrentDictionary<Guid, LANPlayerStatus>();
+		private ConcurrentDictionary<string, PlayerHistoryItem> m_ManualAddPlayerStatusMap = new ConcurrentDictionary<string, PlayerHistoryItem>();
+		private List<LANPlayerManager.PlayerJob> m_PendingJobQueue = new List<LANPlayerManager.PlayerJob>();
+		private List<LANPlayerManager.PlayerJob> m_ExecutingJobQueue = new List<LANPlayerManager.PlayerJob>();
+		private static LANPlayerManager c_Instance = null;
+		private static RecycleBin c_RecycledBin = new RecycleBin();
+		private DeviceType m_PlayerModelFilter = DeviceType.DSign;
+		private Dictionary<DeviceHardwareFamily, Dictionary<string, DeviceFile>> m_PlayerSyncingContent = new Dictionary<DeviceHardwareFamily, Dictionary<string, DeviceFile>>();
+		private Thread m_OnlineMonitorThread;
+		private Thread m_JobMonitorThread;
+		private bool m_Startup;
+		private bool m_Finalizing;
+		private bool m_HasUpdated;
+		private LANPlayerManager()
+		{
+		}
+		public static LANPlayerManager GetInstance()
+		{
+			if (LANPlayerManager.c_Instance == null)
+			{
+				LANPlayerManager.c_Instance = new LANPlayerManager();
+			}
+			return LANPlayerManager.c_Instance;
+		}
+		public void SetPlaylistPlayerInfoToFile(string path)
+		{
+			if (this.m_Finalizing)
+			{
+				return;
+			}
+			this.m_playerInfoInPlaylist = new FileInfo(path);
+			this._loadPlayerInfoInPlaylist(ref this.m_playerInfoInPlaylist);
+		}
+		public void SetManualAddPlayerInfoToFile(string path)
+		{
+			if (this.m_Finalizing)
+			{
+				return;
+			}
+			this.m_playerInfoManualAdd = new FileInfo(path);
+			this._loadManualAddPlayerInfo(ref this.m_playerInfoManualAdd);
+		}
+		public void AddPlayerProfile(DeviceType type, Guid uuid, int prefixByteCount, List<string> models, DeviceVersion requiredExport, DeviceVersion requiredConfigure)
+		{
+			LANPlayerStatus.AddPlayerProfile(type, uuid, prefixByteCount, models, requiredExport, requiredConfigure);
+		}
+		public void AddPlayerSyncingContent(DeviceHardwareFamily family, Dictionary<string, DeviceFile> files)
+		{
+			if (this.m_PlayerSyncingContent.ContainsKey(family))
+			{
+				this.m_PlayerSyncingContent[family] = new Dictionary<string, DeviceFile>(files);
+			}
+			else
+			{
+				this.m_PlayerSyncingContent.Add(family, files);
+			}
+		}
+		public void Startup()
+		{
+			this.m_OnlineMonitorThread = new Thread(new ThreadStart(this._online_monitor));
+			this.m_OnlineMonitorThread.Name = "PlayerManager: OnlineMonitor";
+			this.m_OnlineMonitorThread.Priority = ThreadPriority.Lowest;
+			this.m_OnlineMonitorThread.Start();
+			while (!this.m_OnlineMonitorThread.IsAlive)
+			{
+			}
+			this.m_JobMonitorThread = new Thread(new ThreadStart(this._job_monitor));
+			this.m_JobMonitorThread.Name = "PlayerManager: JobMonitor";
+			this.m_JobMonitorThread.Priority = ThreadPriority.Lowest;
+			this.m_JobMonitorThread.Start();
+			while (!this.m_JobMonitorThread.IsAlive)
+			{
+			}
+			this.m_Startup = true;
+			this._upnpDiscoverManager = new UpnpDiscoverManager();
+			this._upnpDiscoverManager.IsAutoDetect = true;
+			this._upnpDiscoverManager.UpnpDiscoverDeviceFound += new UpnpDiscoverManager.UpnpDiscoverDeviceFoundEventHandler(this._upnpDiscoverManager_UpnpDiscoverDeviceFound);
+			this._upnpDiscoverManager.StartAutoDetect();
+		}
+		private UpnpDiscoverManager _upnpDiscoverManager;
+		private void _upnpDiscoverManager_UpnpDiscoverDeviceFound(object sender, SAUpnpDeviceDescription desc)
+		{
+			if (!this.m_Startup || this.m_Finalizing)
+			{
+				return;
+			}
+			if (desc != null)
+			{
+				var lANPlayerStatus = this._upnpdesc_to_status(desc);
+				if (lANPlayerStatus != null && this._add_playerstatus(lANPlayerStatus))
+				{
+					this._newjob(JobType.Locate, lANPlayerStatus.Uuid, null);
+				}
+			}
+		}
+		public ReadOnlyCollection<LANPlayerStatus> PlayerStatus
+		{
+			get
+			{
+				return (from x in this.m_PlayerStatusMap
+				select x.Value).ToList<LANPlayerStatus>().AsReadOnly();
+			}
+		}
+		public System.Threading.Tasks.Task RefreshPlayer()
+		{
+			try
+			{
+				this.m_StatusMapReadWriteLock.AcquireReaderLock(10000);
+				try
+				{
+					var groupManager = PlayerGroupManager.GetInstance();
+					var list = (from pair in this.m_PlayerStatusMap
+					where groupManager.GetGroupID(pair.Key) == System.Guid.Empty
+					select pair.Key).ToList<Guid>();
+					LockCookie lockCookie = this.m_StatusMapReadWriteLock.UpgradeToWriterLock(10000);
+					try
+					{
+						using (var enumerator2 = list.GetEnumerator())
+						{
+							while (enumerator2.MoveNext())
+							{
+								var current2 = enumerator2.Current;
+								LANPlayerStatus removed;
+								this.m_PlayerStatusMap.TryRemove(current2, out removed);
+							}
+						}
+					}
+					finally
+					{
+						this.m_StatusMapReadWriteLock.DowngradeFromWriterLock(ref lockCookie);
+					}
+				}
+				finally
+				{
+					this.m_StatusMapReadWriteLock.ReleaseReaderLock();
+				}
+			}
+			catch (Exception)
+			{
+			}
+			return this._upnpDiscoverManager.Detect();
+		}
+		public bool NewJobConfigureWanMode(Guid playerID)
+		{
+			return this._newjob(JobType.SetWAN, playerID, null);
+		}
+		public bool NewJobExport(Guid playerID, Dictionary<string, DeviceFile> files)
+		{
+			return this._newjob(JobType.Export, playerID, files);
+		}
+		public void JobReset(IEnumerable<Guid> playerIDs, JobState state = JobState.None, string jobMessage = null)
+		{
+			foreach (var current in playerIDs)
+			{
+				LANPlayerStatus lANPlayerStatus;
+				if (this.m_PlayerStatusMap.TryGetValue(current, out lANPlayerStatus))
+				{
+					lANPlayerStatus.JobState = state;
+					lANPlayerStatus.JobProgress = 0;
+					lANPlayerStatus.JobStateMessage = jobMessage;
+				}
+			}
+			this.m_HasUpdated = (playerIDs.Count<Guid>() > 0);
+		}
+		public bool NewJobConfigure(Guid playerID, Dictionary<string, string> settings)
+		{
+			return this._newjob(JobType.Configure, playerID, settings);
+		}
+		public bool NewJobUpgrade(Guid playerID, string firmware)
+		{
+			return this._newjob(JobType.Upgrade, playerID, firmware);
+		}
+		public void CancelJob(IEnumerable<Guid> canceledPlayerIDs)
+		{
+			List<LANPlayerManager.PlayerJob> list = this._get_pendingjob_thread_safe();
+			if (list != null)
+			{
+				foreach (LANPlayerManager.PlayerJob current in from x in list
+				where canceledPlayerIDs.Contains(x.PlayerUuid) && x.Type != JobType.Locate
+				select x)
+				{
+					current.Cancel();
+				}
+			}
+			List<LANPlayerManager.PlayerJob> list2 = this._get_executingjob_thread_safe();
+			if (list2 != null)
+			{
+				foreach (LANPlayerManager.PlayerJob current2 in from x in list2
+				where canceledPlayerIDs.Contains(x.PlayerUuid) && x.Type != JobType.Locate
+				select x)
+				{
+					current2.Abort();
+				}
+			}
+		}
+		public void CancelJob(Guid playerID)
+		{
+			List<LANPlayerManager.PlayerJob> list = this._get_pendingjob_thread_safe();
+			if (list != null)
+			{
+				foreach (LANPlayerManager.PlayerJob current in list)
+				{
+					if (current.PlayerUuid == playerID && current.Type != JobType.Locate)
+					{
+						current.Cancel();
+					}
+				}
+			}
+			List<LANPlayerManager.PlayerJob> list2 = this._get_executingjob_thread_safe();
+			if (list2 != null)
+			{
+				foreach (LANPlayerManager.PlayerJob current2 in from x in list2
+				where x.PlayerUuid == playerID && x.Type != JobType.Locate
+				select x)
+				{
+					current2.Abort();
+				}
+			}
+		}
+		public bool AddPlayer(Guid id)
+		{
+			return this.m_Startup && !this.m_Finalizing && this._add_playerstatus(new LANPlayerStatus(id)) && this._newjob(JobType.Locate, id, null);
+		}
+		public System.Threading.Tasks.Task<LANPlayerManualAddResult> AddPlayerAsync(string host, int port, PlayerCountExceedWarningHandler playerExceedHandler)
+		{
+			var ports = new List<int>
+			{
+				8080,
+				80
+			};
+			string[] paths = new string[]
+			{
+				"/upnphost/desc.xml",
+				"/xmpdesc.xml",
+				"/nmpdesc.xml"
+			};
+			if (!ports.Contains(port))
+			{
+				ports.Insert(0, port);
+			}
+			return System.Threading.Tasks.Task.Factory.StartNew<LANPlayerManualAddResult>(delegate
+			{
+				var tcs = new TaskCompletionSource<SAUpnpDeviceDescription>();
+				var task = System.Threading.Tasks.Task.Factory.StartNew(delegate
+				{
+					var list = new List<System.Threading.Tasks.Task>();
+					for (int j = 0; j < paths.Length; j++)
+					{
+						var path = paths[j];
+						var enumerator = ports.GetEnumerator();
+						try
+						{
+							while (enumerator.MoveNext())
+							{
+								var currentPort = enumerator.Current;
+								list.Add(System.Threading.Tasks.Task.Factory.StartNew<SAUpnpDeviceDescription>(() => UpnpDeviceParser.Parse(new Uri("http://" + host + ":" + currentPort.ToString(CultureInfo.InvariantCulture) + path))).ContinueWith(delegate(System.Threading.Tasks.Task<SAUpnpDeviceDescription> prevTask)
+								{
+									if (prevTask.IsCompleted && prevTask.Result != null)
+									{
+										tcs.TrySetResult(prevTask.Result);
+									}
+								}
+								));
+							}
+						}
+						finally
+						{
+							enumerator.Dispose();
+						}
+					}
+					System.Threading.Tasks.Task.WaitAll(list.ToArray());
+				});
+				System.Threading.Tasks.Task.WaitAny(new System.Threading.Tasks.Task[]
+				{
+					tcs.Task,
+					task
+				});
+				if (!tcs.Task.IsCompleted)
+				{
+					tcs.TrySetCanceled();
+					var message = string.Format(LangManager.GetInstance().Text("Text.Warning.PlayerAddFail"), host);
+					return LANPlayerManualAddResult.CreateErrorResult(message);
+				}
+				if (tcs.Task.Result == null)
+				{
+					var message2 = string.Format(LangManager.GetInstance().Text("Text.Warning.PlayerAddFail"), host);
+					return LANPlayerManualAddResult.CreateErrorResult(message2);
+				}
+				var lANPlayerStatus = this._upnpdesc_to_status(tcs.Task.Result);
+				if (lANPlayerStatus != null)
+				{
+					if (this._add_playerstatus(lANPlayerStatus))
+					{
+						this.m_ManualAddPlayerStatusMap[lANPlayerStatus.Uuid.ToString()] = new PlayerHistoryItem(lANPlayerStatus.Uuid, lANPlayerStatus.Host, lANPlayerStatus.Port, lANPlayerStatus.Name, lANPlayerStatus.Model, DateTime.Now);
+						this._newjob(JobType.Locate, lANPlayerStatus.Uuid, null);
+						return LANPlayerManualAddResult.CreateSuccessResult(lANPlayerStatus);
+					}
+					return LANPlayerManualAddResult.CreateErrorResult("The player model(" + lANPlayerStatus.Model + ") is not supported");
+				}
+				else
+				{
+					return LANPlayerManualAddResult.CreateErrorResult("The description file of player[ip=" + host + "] is wrong");
+				}
+			});
+		}
+		public bool RemovePlayer(Guid playerID)
+		{
+			if (!this.m_Startup || this.m_Finalizing)
+			{
+				return false;
+			}
+			bool result = false;
+			LANPlayerStatus playerStatus;
+			if (this.m_PlayerStatusMap.TryRemove(playerID, out playerStatus))
+			{
+				result = true;
+				this.CancelJob(playerID);
+				this.m_HasUpdated = true;
+				this.OnPlayerStatusChanged(playerID, PlayerChangeMode.Item, playerStatus);
+			}
+			return result;
+		}
+		public bool SetPlayerPassword(Guid playerID, string password, PlayerActionMode mode = PlayerActionMode.None, object parameter = null)
+		{
+			if (!this.m_Startup || this.m_Finalizing)
+			{
+				return false;
+			}
+			LANPlayerStatus lANPlayerStatus;
+			if (!this.m_PlayerStatusMap.TryGetValue(playerID, out lANPlayerStatus))
+			{
+				return false;
+			}
+			lANPlayerStatus.Password = password;
+			lANPlayerStatus.OnlineState = OnlineState.Validating;
+			if (mode == PlayerActionMode.None)
+			{
+				if (!this._newjob(JobType.Locate, playerID, null))
+				{
+					return false;
+				}
+			}
+			else
+			{
+				if (mode == PlayerActionMode.Upgrade)
+				{
+					if (!this._newjob(JobType.Upgrade, playerID, parameter))
+					{
+						return false;
+					}
+				}
+				else
+				{
+					if (mode == PlayerActionMode.Export)
+					{
+						if (parameter == null)
+						{
+							if (!this._newjob(JobType.Locate, playerID, null))
+							{
+								return false;
+							}
+						}
+						else
+						{
+							if (parameter is Dictionary<string, DeviceFile> && !this._newjob(JobType.Export, playerID, parameter))
+							{
+								return false;
+							}
+						}
+					}
+				}
+			}
+			this.OnPlayerStatusChanged(playerID, PlayerChangeMode.Setting, lANPlayerStatus);
+			return true;
+		}
+		public void SetModelFilter(DeviceType filter)
+		{
+			this.m_PlayerModelFilter = filter;
+		}
+		public void Close()
+		{
+			if (!this.m_Startup || this.m_Finalizing)
+			{
+				return;
+			}
+			this.m_Finalizing = true;
+			this.StatusChanged = null;
+			List<LANPlayerManager.PlayerJob> list = this._get_pendingjob_thread_safe();
+			if (list != null)
+			{
+				foreach (LANPlayerManager.PlayerJob current in list)
+				{
+					current.Abort();
+				}
+			}
+			List<LANPlayerManager.PlayerJob> list2 = this._get_executingjob_thread_safe();
+			if (list2 != null)
+			{
+				foreach (LANPlayerManager.PlayerJob current2 in list2)
+				{
+					current2.Abort();
+				}
+			}
+			this._upnpDiscoverManager.Stop();
+			this._upnpDiscoverManager.UpnpDiscoverDeviceFound -= new UpnpDiscoverManager.UpnpDiscoverDeviceFoundEventHandler(this._upnpDiscoverManager_UpnpDiscoverDeviceFound);
+			DateTime now = DateTime.Now;
+			while (this.m_OnlineMonitorThread.IsAlive || this.m_JobMonitorThread.IsAlive)
+			{
+				if (DateTime.Now - now > new TimeSpan(0, 0, 5))
+				{
+					if (this.m_OnlineMonitorThread.IsAlive)
+					{
+						this.m_OnlineMonitorThread.Abort();
+					}
+					if (this.m_JobMonitorThread.IsAlive)
+					{
+						this.m_JobMonitorThread.Abort();
+					}
+				}
+				Thread.Sleep(50);
+			}
+			LANPlayerManager.c_RecycledBin.Dispose();
+			this._save();
+		}
+		private List<LANPlayerManager.PlayerJob> _get_pendingjob_thread_safe()
+		{
+			List<LANPlayerManager.PlayerJob> result = null;
+			try
+			{
+				this.m_PendingJobReadWriteLock.AcquireReaderLock(10000);
+				try
+				{
+					result = new List<LANPlayerManager.PlayerJob>(this.m_PendingJobQueue);
+				}
+				finally
+				{
+					this.m_PendingJobReadWriteLock.ReleaseReaderLock();
+				}
+			}
+			catch (ApplicationException)
+			{
+			}
+			return result;
+		}
+		private List<LANPlayerManager.PlayerJob> _get_executingjob_thread_safe()
+		{
+			List<LANPlayerManager.PlayerJob> result = null;
+			try
+			{
+				this.m_ExecutingJobReadWriteLock.AcquireReaderLock(10000);
+				try
+				{
+					result = new List<LANPlayerManager.PlayerJob>(this.m_ExecutingJobQueue);
+				}
+				finally
+				{
+					this.m_ExecutingJobReadWriteLock.ReleaseReaderLock();
+				}
+			}
+			catch (ApplicationException)
+			{
+			}
+			return result;
+		}
+		private bool _newjob(JobType jobType, Guid playerID, object argument)
+		{
+			if (!this.m_Startup || this.m_Finalizing)
+			{
+				return false;
+			}
+			LANPlayerStatus lANPlayerStatus;
+			if (!this.m_PlayerStatusMap.TryGetValue(playerID, out lANPlayerStatus))
+			{
+				return false;
+			}
+			if (jobType != JobType.Locate && (lANPlayerStatus.OnlineState == OnlineState.Missing || lANPlayerStatus.OnlineState == OnlineState.InvalidPassword))
+			{
+				return false;
+			}
+			if (!this._permission_add_job(jobType, playerID))
+			{
+				return false;
+			}
+			var playerJob = new LANPlayerManager.PlayerJob(jobType, lANPlayerStatus.Uuid, lANPlayerStatus.Type, lANPlayerStatus.Api, lANPlayerStatus.Family, lANPlayerStatus.FirmwareVersion, lANPlayerStatus.Host, lANPlayerStatus.Port, lANPlayerStatus.Password, argument);
+			playerJob.UpdatePlayerOnlineStateEvent += new LANPlayerManager.PlayerJob.UpdatePlayerOnlineStateEventHandler(this._update_player_online_state);
+			playerJob.UpdatePlayerJobStateEvent += new LANPlayerManager.PlayerJob.UpdatePlayerJobStateEventHandler(this._update_player_job_state);
+			playerJob.UpdatePlayerJobProgressEvent += new LANPlayerManager.PlayerJob.UpdatePlayerJobProgressEventHandler(this._update_player_job_progress);
+			playerJob.UpdatePlayerJobLogEvent += new LANPlayerManager.PlayerJob.UpdatePlayerJobLogEventHandler(this._update_player_job_log);
+			playerJob.PlayerSettingUpdated += new LANPlayerManager.PlayerJob.UpdatePlayerSettingsEventHandler(this.newjob_PlayerSettingUpdated);
+			playerJob.UpdatePlayerPasswordEvent += new LANPlayerManager.PlayerJob.UpdatePlayerPasswordEventHandler(this._update_player_password);
+			playerJob.UpdatePlayerAddressEvent += new LANPlayerManager.PlayerJob.UpdatePlayerAddressEventHandler(this._update_player_address);
+			playerJob.PlayerSystemInfoUpdated += new LANPlayerManager.PlayerJob.UpdatePlayerSystemInfoEventHandler(this.newjob_PlayerSystemInfoUpdated);
+			try
+			{
+				this.m_PendingJobReadWriteLock.AcquireWriterLock(10000);
+				try
+				{
+					this.m_PendingJobQueue.Add(playerJob);
+				}
+				finally
+				{
+					this.m_PendingJobReadWriteLock.ReleaseWriterLock();
+				}
+			}
+			catch (ApplicationException)
+			{
+				return false;
+			}
+			this._update_player_job_state(playerJob, string.Empty);
+			return true;
+		}
+		private bool _add_playerstatus(LANPlayerStatus addStatus)
+		{
+			if (addStatus == null)
+			{
+				return false;
+			}
+			if ((addStatus.Type & this.m_PlayerModelFilter) != addStatus.Type)
+			{
+				return false;
+			}
+			try
+			{
+				var lANPlayerStatus = this.m_PlayerStatusMap.AddOrUpdate(addStatus.Uuid, addStatus, delegate(Guid key, LANPlayerStatus oldValue)
+				{
+					oldValue.Name = addStatus.Name;
+					oldValue.Host = addStatus.Host;
+					oldValue.Port = addStatus.Port;
+					oldValue.Model = addStatus.Model;
+					oldValue.ModelDescription = addStatus.ModelDescription;
+					return oldValue;
+				});
+				this.m_HasUpdated = true;
+				this.OnPlayerStatusChanged(addStatus.Uuid, PlayerChangeMode.Setting, lANPlayerStatus);
+				return true;
+			}
+			catch (Exception)
+			{
+			}
+			return false;
+		}
+		private LANPlayerStatus _upnpdesc_to_status(SAUpnpDeviceDescription desc)
+		{
+			LANPlayerStatus lANPlayerStatus = null;
+			if (desc.Device.UDN.StartsWith("UUID:", StringComparison.OrdinalIgnoreCase))
+			{
+				Guid uuid;
+				try
+				{
+					uuid = new Guid(desc.Device.UDN.Substring(5));
+					lANPlayerStatus = new LANPlayerStatus(uuid);
+				}
+				catch (FormatException)
+				{
+					return null;
+				}
+				lANPlayerStatus.Model = desc.Device.ModelName;
+				lANPlayerStatus.ModelDescription = desc.Device.ModelDescription;
+				lANPlayerStatus.Host = desc.Host;
+				lANPlayerStatus.Port = desc.Port;
+				lANPlayerStatus.Name = desc.IANickname;
+			}
+			return lANPlayerStatus;
+		}
+		private bool _permission_add_job(JobType jobType, Guid playerID)
+		{
+			if (!this.m_Startup || this.m_Finalizing)
+			{
+				return false;
+			}
+			try
+			{
+				this.m_PendingJobReadWriteLock.AcquireReaderLock(10000);
+				try
+				{
+					if (this.m_PendingJobQueue.Exists((LANPlayerManager.PlayerJob x) => x.PlayerUuid == playerID && x.Type == jobType))
+					{
+						return false;
+					}
+				}
+				finally
+				{
+					this.m_PendingJobReadWriteLock.ReleaseReaderLock();
+				}
+			}
+			catch (ApplicationException)
+			{
+			}
+			try
+			{
+				this.m_ExecutingJobReadWriteLock.AcquireReaderLock(10000);
+				try
+				{
+					if (this.m_ExecutingJobQueue.Exists((LANPlayerManager.PlayerJob x) => x.PlayerUuid == playerID && x.Type == jobType))
+					{
+						return false;
+					}
+				}
+				finally
+				{
+					this.m_ExecutingJobReadWriteLock.ReleaseReaderLock();
+				}
+			}
+			catch (ApplicationException)
+			{
+			}
+			LANPlayerStatus lANPlayerStatus;
+			return this.m_PlayerStatusMap.TryGetValue(playerID, out lANPlayerStatus);
+		}
+		private bool _permission_execute_job(LANPlayerManager.PlayerJob job)
+		{
+			if (!this.m_Startup || this.m_Finalizing)
+			{
+				return false;
+			}
+			int num = 0;
+			try
+			{
+				this.m_ExecutingJobReadWriteLock.AcquireReaderLock(10000);
+				try
+				{
+					if (this.m_ExecutingJobQueue.Count > LANPlayerConstant.MAX_EXECUTING_JOBS)
+					{
+						return false;
+					}
+					foreach (LANPlayerManager.PlayerJob current in this.m_ExecutingJobQueue)
+					{
+						if (current.PlayerUuid == job.PlayerUuid && current.Type != JobType.Locate)
+						{
+							return false;
+						}
+						if (current.Type == job.Type)
+						{
+							num++;
+						}
+					}
+				}
+				finally
+				{
+					this.m_ExecutingJobReadWriteLock.ReleaseReaderLock();
+				}
+			}
+			catch (ApplicationException)
+			{
+			}
+			switch (job.Type)
+			{
+			case JobType.Locate:
+				if (num < LANPlayerConstant.MAX_EXECUTING_LOCATE)
+				{
+					return true;
+				}
+				break;
+			case JobType.Export:
+				if (num < LANPlayerConstant.MAX_EXECUTING_EXPORT)
+				{
+					return true;
+				}
+				break;
+			case JobType.Configure:
+				if (num < LANPlayerConstant.MAX_EXECUTING_CONFIGURE)
+				{
+					return true;
+				}
+				break;
+			case JobType.Upgrade:
+				if (num < LANPlayerConstant.MAX_EXECUTING_UPGRADE)
+				{
+					return true;
+				}
+				break;
+			case JobType.SetWAN:
+				if (num < LANPlayerConstant.MAX_EXECUTING_SETWAN)
+				{
+					return true;
+				}
+				break;
+			}
+			return false;
+		}
+		private bool _need_to_relocate(LANPlayerStatus status)
+		{
+			var timeSpan = DateTime.Now - status.LastMoniterTime;
+			switch (status.OnlineState)
+			{
+			case OnlineState.Idle:
+				return timeSpan > new TimeSpan(0, 0, 15);
+			case OnlineState.Missing:
+				return timeSpan > new TimeSpan(0, 0, 30);
+			case OnlineState.Online:
+			case OnlineState.InvalidPassword:
+			case OnlineState.Validating:
+				return timeSpan > new TimeSpan(0, 1, 0);
+			default:
+				return timeSpan > new TimeSpan(0, 5, 0);
+			}
+		}
+		private void _update_player_online_state(Guid playerID, OnlineState state)
+		{
+			if (!this.m_Startup || this.m_Finalizing)
+			{
+				return;
+			}
+			LANPlayerStatus lANPlayerStatus;
+			if (!this.m_PlayerStatusMap.TryGetValue(playerID, out lANPlayerStatus))
+			{
+				return;
+			}
+			if (state == OnlineState.Online || state == OnlineState.InvalidPassword || state == OnlineState.Validating)
+			{
+				lANPlayerStatus.LastOnlineTime = DateTime.Now;
+				this.m_HasUpdated = true;
+			}
+			if (state == OnlineState.Missing && DateTime.Now - lANPlayerStatus.LastOnlineTime <= new TimeSpan(0, 2, 0))
+			{
+				state = OnlineState.Idle;
+				this.m_HasUpdated = true;
+			}
+			if (state == OnlineState.Idle && lANPlayerStatus.OnlineState == OnlineState.Validating)
+			{
+				this.m_HasUpdated = true;
+			}
+			if (lANPlayerStatus.OnlineState != state)
+			{
+				lANPlayerStatus.OnlineState = state;
+				this.m_HasUpdated = true;
+			}
+			if (this.m_HasUpdated)
+			{
+				this.OnPlayerStatusChanged(playerID, PlayerChangeMode.Setting, lANPlayerStatus);
+			}
+		}
+		private void newjob_PlayerSystemInfoUpdated(Guid playerID, PlayerSystemInfo info)
+		{
+			if (!this.m_Startup || this.m_Finalizing)
+			{
+				return;
+			}
+			LANPlayerStatus lANPlayerStatus;
+			if (!this.m_PlayerStatusMap.TryGetValue(playerID, out lANPlayerStatus))
+			{
+				return;
+			}
+			if (info.FactoryInfo != null)
+			{
+				lANPlayerStatus.SerialNumber = info.FactoryInfo.SerialNumber;
+				lANPlayerStatus.FactoryDefaults = info.FactoryInfo.FactoryDefaults;
+				this.m_HasUpdated = true;
+			}
+			if (info.FirmwareInfo != null)
+			{
+				lANPlayerStatus.FirmwareVersion = info.FirmwareInfo.FirmwareVersion;
+				this.m_HasUpdated = true;
+			}
+			if (info.ModelInfo != null)
+			{
+				lANPlayerStatus.PCB = info.ModelInfo.PCB;
+				lANPlayerStatus.PCBRevision = info.ModelInfo.PCBRevision;
+				this.m_HasUpdated = true;
+			}
+			if (this.m_HasUpdated)
+			{
+				this.OnPlayerStatusChanged(playerID, PlayerChangeMode.Setting, lANPlayerStatus);
+			}
+		}
+		private void _update_player_job_log(LANPlayerManager.PlayerJob job, string message)
+		{
+			if (!this.m_Startup || this.m_Finalizing)
+			{
+				return;
+			}
+			if (job.Type == JobType.Locate)
+			{
+				return;
+			}
+			if (string.IsNullOrEmpty(message))
+			{
+				return;
+			}
+			LANPlayerStatus lANPlayerStatus;
+			if (!this.m_PlayerStatusMap.TryGetValue(job.PlayerUuid, out lANPlayerStatus))
+			{
+				return;
+			}
+			lANPlayerStatus.MutableLog.AppendLine(DateTime.Now.ToString("HH:mm:ss") + " " + message);
+			this.m_HasUpdated = true;
+			this.OnPlayerStatusChanged(job.PlayerUuid, PlayerChangeMode.Setting, lANPlayerStatus);
+		}
+		private void _update_player_job_progress(LANPlayerManager.PlayerJob job, int percentage)
+		{
+			if (!this.m_Startup || this.m_Finalizing)
+			{
+				return;
+			}
+			if (job.Type == JobType.Locate)
+			{
+				return;
+			}
+			LANPlayerStatus lANPlayerStatus;
+			if (!this.m_PlayerStatusMap.TryGetValue(job.PlayerUuid, out lANPlayerStatus))
+			{
+				return;
+			}
+			if (lANPlayerStatus.JobProgress != percentage)
+			{
+				lANPlayerStatus.JobProgress = percentage;
+				this.m_HasUpdated = true;
+				this.OnPlayerStatusChanged(job.PlayerUuid, PlayerChangeMode.Setting, lANPlayerStatus);
+			}
+		}
+		private void _update_player_password(Guid playerID, string password)
+		{
+			if (!this.m_Startup || this.m_Finalizing)
+			{
+				return;
+			}
+			LANPlayerStatus lANPlayerStatus;
+			if (!this.m_PlayerStatusMap.TryGetValue(playerID, out lANPlayerStatus))
+			{
+				return;
+			}
+			if (!lANPlayerStatus.Password.Equals(password))
+			{
+				lANPlayerStatus.Password = password;
+				lANPlayerStatus.OnlineState = OnlineState.Validating;
+				this.m_HasUpdated = true;
+				this.OnPlayerStatusChanged(playerID, PlayerChangeMode.Setting, lANPlayerStatus);
+			}
+		}
+		private void _update_player_address(Guid playerID, string host, int port)
+		{
+			if (!this.m_Startup || this.m_Finalizing)
+			{
+				return;
+			}
+			LANPlayerStatus lANPlayerStatus;
+			if (!this.m_PlayerStatusMap.TryGetValue(playerID, out lANPlayerStatus))
+			{
+				return;
+			}
+			if (!lANPlayerStatus.Host.Equals(host))
+			{
+				lANPlayerStatus.Host = host;
+				this.m_HasUpdated = true;
+			}
+			if (lANPlayerStatus.Port != port)
+			{
+				lANPlayerStatus.Port = port;
+				this.m_HasUpdated = true;
+			}
+			if (this.m_HasUpdated)
+			{
+				this.OnPlayerStatusChanged(playerID, PlayerChangeMode.Setting, lANPlayerStatus);
+			}
+		}
+		private void newjob_PlayerSettingUpdated(LANPlayerManager.PlayerJob job, PlayerSettingEventArgs args)
+		{
+			if (!this.m_Startup || this.m_Finalizing)
+			{
+				return;
+			}
+			LANPlayerStatus lANPlayerStatus;
+			if (!this.m_PlayerStatusMap.TryGetValue(job.PlayerUuid, out lANPlayerStatus))
+			{
+				return;
+			}
+			if (!lANPlayerStatus.Name.Equals(args.NickName))
+			{
+				lANPlayerStatus.Name = args.NickName;
+				this.m_HasUpdated = true;
+			}
+			if (!lANPlayerStatus.FirmwareVersion.Equals(args.FirmwareVersion))
+			{
+				lANPlayerStatus.FirmwareVersion = args.FirmwareVersion;
+				this.m_HasUpdated = true;
+			}
+			lANPlayerStatus.LastGetSettingsTime = DateTime.Now;
+			if (this.m_HasUpdated)
+			{
+				this.OnPlayerStatusChanged(args.PlayerID, PlayerChangeMode.Setting, lANPlayerStatus);
+			}
+		}
+		private void _update_player_job_state(LANPlayerManager.PlayerJob job, string message)
+		{
+			if (!this.m_Startup || this.m_Finalizing)
+			{
+				return;
+			}
+			if (job.Type == JobType.Locate)
+			{
+				return;
+			}
+			LANPlayerStatus lANPlayerStatus;
+			if (!this.m_PlayerStatusMap.TryGetValue(job.PlayerUuid, out lANPlayerStatus))
+			{
+				return;
+			}
+			if (lANPlayerStatus.JobState != job.State)
+			{
+				lANPlayerStatus.JobState = job.State;
+				this.m_HasUpdated = true;
+				if (this.PlayerJobStatusChanged != null)
+				{
+					this.PlayerJobStatusChanged(this, new LANPlayerJobStatusEventArgs
+					{
+						PlayerID = job.PlayerUuid,
+						Status = job.State,
+						Type = job.Type
+					});
+				}
+			}
+			if (!string.IsNullOrEmpty(message) && lANPlayerStatus.JobStateMessage != message)
+			{
+				lANPlayerStatus.JobStateMessage = message;
+				this.m_HasUpdated = true;
+				this._update_player_job_log(job, message);
+			}
+			if (this.m_HasUpdated)
+			{
+				this.OnPlayerStatusChanged(job.PlayerUuid, PlayerChangeMode.Setting, lANPlayerStatus);
+			}
+		}
+		private void _save()
+		{
+			if (this.m_playerInfoInPlaylist == null)
+			{
+				return;
+			}
+			var playerHistory = new PlayerHistory();
+			var source = this.m_PlayerStatusMap.ToArray();
+			var enumerable = from x in source
+			select x.Value;
+			foreach (var current in enumerable)
+			{
+				playerHistory.Add(new PlayerHistoryItem(current.Uuid, current.Host, current.Port, current.Name, current.Model, Cipher.DESEncryptToBase64(current.Password)));
+			}
+			var xmlSerializer = new XmlSerializer(typeof(PlayerHistory));
+			try
+			{
+				var fileStream = File.Create(this.m_playerInfoInPlaylist.FullName);
+				xmlSerializer.Serialize(fileStream, playerHistory);
+				fileStream.Close();
+			}
+			catch (Exception)
+			{
+			}
+			if (this.m_playerInfoManualAdd == null)
+			{
+				return;
+			}
+			var playerHistory2 = new PlayerHistory();
+			try
+			{
+				foreach (var current2 in this.m_ManualAddPlayerStatusMap.Values)
+				{
+					playerHistory2.Add(current2);
+				}
+				var fileStream2 = File.Create(this.m_playerInfoManualAdd.FullName);
+				xmlSerializer.Serialize(fileStream2, playerHistory2);
+				fileStream2.Close();
+			}
+			catch (Exception)
+			{
+			}
+		}
+		private bool _loadManualAddPlayerInfo(ref FileInfo fInfo)
+		{
+			if (fInfo == null || !fInfo.Exists)
+			{
+				return false;
+			}
+			var xmlSerializer = new XmlSerializer(typeof(PlayerHistory));
+			var streamReader = new StreamReader(fInfo.FullName);
+			try
+			{
+				var playerHistory = (PlayerHistory)xmlSerializer.Deserialize(XmlReader.Create(streamReader, new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit }));
+				streamReader.Close();
+				foreach (var current in playerHistory.Items)
+				{
+					var guid = Guid.Parse(current.Uuid);
+					if (!(guid == Guid.Empty))
+					{
+						var item = new LANPlayerStatus(guid)
+						{
+							Name = current.Name,
+							Host = current.Host,
+							Model = current.ModelName,
+							Port = current.Port,
+							Password = Cipher.DESDecryptFromBase64(current.Password)
+						};
+						this._add_playerstatus(item);
+						this.m_ManualAddPlayerStatusMap.TryAdd(current.Uuid, current);
+					}
+				}
+				int count = this.m_ManualAddPlayerStatusMap.Count;
+				if (count > LANPlayerConstant.MAX_ALLOW_PLAYERS)
+				{
+					var localIPAddress = CommonAPIs.GetLocalIPAddress();
+					if (!string.IsNullOrEmpty(localIPAddress))
+					{
+						int num = count - LANPlayerConstant.MAX_ALLOW_PLAYERS;
+						foreach (var current2 in this.m_ManualAddPlayerStatusMap.Values)
+						{
+							if (num <= 0)
+							{
+								break;
+							}
+							var text = localIPAddress.Substring(0, localIPAddress.LastIndexOf('.'));
+							var text2 = current2.Host.Substring(0, current2.Host.LastIndexOf('.'));
+							if (text.Equals(text2, StringComparison.OrdinalIgnoreCase))
+							{
+								PlayerHistoryItem removed;
+								this.m_ManualAddPlayerStatusMap.TryRemove(current2.Uuid, out removed);
+								num--;
+							}
+						}
+					}
+					count = this.m_ManualAddPlayerStatusMap.Count;
+					if (count > LANPlayerConstant.MAX_ALLOW_PLAYERS)
+					{
+						int num2 = count - LANPlayerConstant.MAX_ALLOW_PLAYERS;
+						var list = this.m_ManualAddPlayerStatusMap.Values.ToList<PlayerHistoryItem>();
+						list.Sort(delegate(PlayerHistoryItem x, PlayerHistoryItem y)
+						{
+							return x.ManualAddTime.CompareTo(y.ManualAddTime);
+						});
+						foreach (var current4 in list)
+						{
+							if (num2 <= 0)
+							{
+								break;
+							}
+							PlayerHistoryItem removed2;
+							this.m_ManualAddPlayerStatusMap.TryRemove(current4.Uuid, out removed2);
+							num2--;
+						}
+					}
+				}
+			}
+			catch (Exception)
+			{
+				return false;
+			}
+			return true;
+		}
+		private bool _loadPlayerInfoInPlaylist(ref FileInfo fInfo)
+		{
+			if (fInfo == null || !fInfo.Exists)
+			{
+				return false;
+			}
+			var xmlSerializer = new XmlSerializer(typeof(PlayerHistory));
+			var streamReader = new StreamReader(fInfo.FullName);
+			try
+			{
+				var playerHistory = (PlayerHistory)xmlSerializer.Deserialize(XmlReader.Create(streamReader, new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit }));
+				streamReader.Close();
+				foreach (var current in playerHistory.Items)
+				{
+					var guid = Guid.Parse(current.Uuid);
+					if (!(guid == Guid.Empty))
+					{
+						var item = new LANPlayerStatus(guid)
+						{
+							Name = current.Name,
+							Host = current.Host,
+							Model = current.ModelName,
+							Port = current.Port,
+							Password = Cipher.DESDecryptFromBase64(current.Password)
+						};
+						this._add_playerstatus(item);
+					}
+				}
+			}
+			catch (Exception)
+			{
+				return false;
+			}
+			return true;
+		}
+		private void _online_monitor()
+		{
+			Thread.Sleep(5000);
+			while (!this.m_Finalizing)
+			{
+				var playerStatus = (from x in this.m_PlayerStatusMap
+				select x.Value).ToList<LANPlayerStatus>();
+				foreach (var current in playerStatus)
+				{
+					if ((current.Type & this.m_PlayerModelFilter) == current.Type && this._need_to_relocate(current))
+					{
+						current.LastMoniterTime = DateTime.Now;
+						this._newjob(JobType.Locate, current.Uuid, null);
+					}
+				}
+				for (int i = 0; i < 25; i++)
+				{
+					if (this.m_Finalizing)
+					{
+						return;
+					}
+					Thread.Sleep(200);
+				}
+			}
+		}
+		private void _update_monitor()
+		{
+			while (!this.m_Finalizing)
+			{
+				if (this.m_HasUpdated && this.StatusChanged != null)
+				{
+					this.m_HasUpdated = false;
+					this.StatusChanged(this, new EventArgs());
+					for (int i = 0; i < 7; i++)
+					{
+						if (this.m_Finalizing)
+						{
+							break;
+						}
+						Thread.Sleep(200);
+					}
+				}
+				Thread.Sleep(200);
+			}
+		}
+		private void _job_monitor()
+		{
+			while (true)
+			{
+				var excutingJobtoRemove = new List<LANPlayerManager.PlayerJob>();
+				try
+				{
+					this.m_ExecutingJobReadWriteLock.AcquireReaderLock(10000);
+					try
+					{
+						foreach (var current in this.m_ExecutingJobQueue)
+						{
+							if (this.m_Finalizing || current.State == JobState.Canceled || current.State == JobState.Completed || current.State == JobState.Failed)
+							{
+								current.Abort();
+								current.UpdatePlayerOnlineStateEvent -= new LANPlayerManager.PlayerJob.UpdatePlayerOnlineStateEventHandler(this._update_player_online_state);
+								current.UpdatePlayerJobStateEvent -= new LANPlayerManager.PlayerJob.UpdatePlayerJobStateEventHandler(this._update_player_job_state);
+								current.UpdatePlayerJobProgressEvent -= new LANPlayerManager.PlayerJob.UpdatePlayerJobProgressEventHandler(this._update_player_job_progress);
+								current.UpdatePlayerJobLogEvent -= new LANPlayerManager.PlayerJob.UpdatePlayerJobLogEventHandler(this._update_player_job_log);
+								current.PlayerSettingUpdated -= new LANPlayerManager.PlayerJob.UpdatePlayerSettingsEventHandler(this.newjob_PlayerSettingUpdated);
+								current.UpdatePlayerPasswordEvent -= new LANPlayerManager.PlayerJob.UpdatePlayerPasswordEventHandler(this._update_player_password);
+								current.UpdatePlayerAddressEvent -= new LANPlayerManager.PlayerJob.UpdatePlayerAddressEventHandler(this._update_player_address);
+								current.PlayerSystemInfoUpdated -= new LANPlayerManager.PlayerJob.UpdatePlayerSystemInfoEventHandler(this.newjob_PlayerSystemInfoUpdated);
+								excutingJobtoRemove.Add(current);
+							}
+						}
+						if (excutingJobtoRemove.Count > 0)
+						{
+							var lockCookie = this.m_ExecutingJobReadWriteLock.UpgradeToWriterLock(10000);
+							try
+							{
+								this.m_ExecutingJobQueue.RemoveAll((LANPlayerManager.PlayerJob x) => excutingJobtoRemove.Contains(x));
+							}
+							finally
+							{
+								this.m_ExecutingJobReadWriteLock.DowngradeFromWriterLock(ref lockCookie);
+							}
+						}
+					}
+					finally
+					{
+						this.m_ExecutingJobReadWriteLock.ReleaseReaderLock();
+					}
+				}
+				catch (ApplicationException)
+				{
+				}
+				var pendingJobtoRemove = new List<LANPlayerManager.PlayerJob>();
+				try
+				{
+					this.m_PendingJobReadWriteLock.AcquireReaderLock(10000);
+					try
+					{
+						foreach (var current2 in this.m_PendingJobQueue)
+						{
+							if (current2.State == JobState.Canceled)
+							{
+								pendingJobtoRemove.Add(current2);
+								current2.UpdatePlayerOnlineStateEvent -= new LANPlayerManager.PlayerJob.UpdatePlayerOnlineStateEventHandler(this._update_player_online_state);
+								current2.UpdatePlayerJobStateEvent -= new LANPlayerManager.PlayerJob.UpdatePlayerJobStateEventHandler(this._update_player_job_state);
+								current2.UpdatePlayerJobProgressEvent -= new LANPlayerManager.PlayerJob.UpdatePlayerJobProgressEventHandler(this._update_player_job_progress);
+								current2.UpdatePlayerJobLogEvent -= new LANPlayerManager.PlayerJob.UpdatePlayerJobLogEventHandler(this._update_player_job_log);
+								current2.PlayerSettingUpdated -= new LANPlayerManager.PlayerJob.UpdatePlayerSettingsEventHandler(this.newjob_PlayerSettingUpdated);
+								current2.UpdatePlayerPasswordEvent -= new LANPlayerManager.PlayerJob.UpdatePlayerPasswordEventHandler(this._update_player_password);
+								current2.UpdatePlayerAddressEvent -= new LANPlayerManager.PlayerJob.UpdatePlayerAddressEventHandler(this._update_player_address);
+								current2.PlayerSystemInfoUpdated -= new LANPlayerManager.PlayerJob.UpdatePlayerSystemInfoEventHandler(this.newjob_PlayerSystemInfoUpdated);
+							}
+							else
+							{
+								if (this._permission_execute_job(current2))
+								{
+									this.m_ExecutingJobReadWriteLock.AcquireWriterLock(10000);
+									try
+									{
+										this.m_ExecutingJobQueue.Add(current2);
+									}
+									finally
+									{
+										this.m_ExecutingJobReadWriteLock.ReleaseWriterLock();
+									}
+									pendingJobtoRemove.Add(current2);
+									this._execute_job(current2);
+									break;
+								}
+							}
+						}
+						if (pendingJobtoRemove.Count > 0)
+						{
+							var lockCookie2 = this.m_PendingJobReadWriteLock.UpgradeToWriterLock(10000);
+							try
+							{
+								this.m_PendingJobQueue.RemoveAll((LANPlayerManager.PlayerJob x) => pendingJobtoRemove.Contains(x));
+							}
+							finally
+							{
+								this.m_PendingJobReadWriteLock.DowngradeFromWriterLock(ref lockCookie2);
+							}
+						}
+					}
+					finally
+					{
+						this.m_PendingJobReadWriteLock.ReleaseReaderLock();
+					}
+				}
+				catch (ApplicationException)
+				{
+				}
+				if (this.m_Finalizing)
+				{
+					break;
+				}
+				Thread.Sleep(200);
+			}
+		}
+		private void _execute_job(LANPlayerManager.PlayerJob job)
+		{
+			LANPlayerStatus playerStatus;
+			if (!this.m_PlayerStatusMap.TryGetValue(job.PlayerUuid, out playerStatus))
+			{
+				return;
+			}
+			if (job.Type == JobType.SetWAN)
+			{
+				job.AddTask(LANPlayerManager.Task.CreateSetWAN());
+			}
+			else
+			{
+				if (job.Type == JobType.Locate)
+				{
+					job.AddTask(LANPlayerManager.Task.CreateLocate());
+					if (DateTime.Now - playerStatus.LastGetSettingsTime > new TimeSpan(0, 5, 0))
+					{
+						job.AddTask(LANPlayerManager.Task.CreateGetSettings());
+						job.AddTask(LANPlayerManager.Task.CreateGetSystemInfo());
+					}
+				}
+				else
+				{
+					if (job.Type == JobType.Export)
+					{
+						var files = new Dictionary<string, DeviceFile>((Dictionary<string, DeviceFile>)job.Argument);
+						job.AddTask(LANPlayerManager.Task.CreatePreAction());
+						switch (playerStatus.Family)
+						{
+						case DeviceHardwareFamily.EchoG1:
+							job.AddTask(LANPlayerManager.Task.CreateStopOfStopThen());
+							job.AddTask(LANPlayerManager.Task.CreateRollCallStopThen(files));
+							break;
+						case DeviceHardwareFamily.EchoP1:
+							foreach (var current1 in this.m_PlayerSyncingContent[DeviceHardwareFamily.EchoP1])
+							{
+								files.Add(current1.Key, current1.Value);
+							}
+							job.AddTask(LANPlayerManager.Task.CreateStopOfStopThen(this.m_PlayerSyncingContent[DeviceHardwareFamily.EchoP1]));
+							job.AddTask(LANPlayerManager.Task.CreateRollCallStopThen(files));
+							break;
+						case DeviceHardwareFamily.EchoP2:
+						{
+							bool rendererSwitched = false;
+							foreach (var current in files)
+							{
+								if (current.Value.Name == "index.smil")
+								{
+									var text = "adapi:renderer";
+									var text2 = string.Empty;
+									if (playerStatus.MutableJobProperty.ContainsKey(text))
+									{
+										text2 = playerStatus.MutableJobProperty[text];
+									}
+									var text3 = string.Empty;
+									string[] array = Xml.QuickGetNodesAttribute(current.Key, "/smil/head/meta[@name='" + text + "']", "content");
+									for (int i = 0; i < array.Length; i++)
+									{
+										var text4 = array[i];
+										if (text4.Equals(Meta.Switch2QT().Content) || text4.Equals(Meta.Switch2V2().Content))
+										{
+											text3 = text4;
+										}
+									}
+									if (text3.Equals(text2))
+									{
+										break;
+									}
+									foreach (var current2 in this.m_PlayerSyncingContent[DeviceHardwareFamily.EchoP1])
+									{
+										files.Add(current2.Key, current2.Value);
+									}
+									job.AddTask(LANPlayerManager.Task.CreateStopOfStopThen(this.m_PlayerSyncingContent[DeviceHardwareFamily.EchoP1]));
+									job.AddTask(LANPlayerManager.Task.CreateRollCallStopThen(files));
+									playerStatus.MutableJobProperty[text] = text3;
+									rendererSwitched = true;
+									break;
+								}
+							}
+							if (!rendererSwitched)
+							{
+								job.AddTask(LANPlayerManager.Task.CreateRollCallPlayAnd(files));
+							}
+							break;
+						}
+						default:
+							job.AddTask(LANPlayerManager.Task.CreateRollCallPlayAnd(files));
+							break;
+						}
+						job.AddTask(LANPlayerManager.Task.CreatePostAction());
+					}
+					else
+					{
+						if (job.Type == JobType.Configure)
+						{
+							var dictionary2 = (Dictionary<string, string>)job.Argument;
+							if (playerStatus.Api == DeviceApi.Adapi20Console)
+							{
+								job.AddTask(LANPlayerManager.Task.CreateConfig(dictionary2));
+							}
+							job.AddTask(LANPlayerManager.Task.CreateGetSettings());
+						}
+						else
+						{
+							if (job.Type == JobType.Upgrade)
+							{
+								var text5 = (string)job.Argument;
+								if (text5 == null)
+								{
+									return;
+								}
+								if (playerStatus.Api == DeviceApi.Xmp2 || playerStatus.Api == DeviceApi.Adapi20Console)
+								{
+									var target = new DeviceFile("", "__update.pkg", FileType.Media);
+									var adapi2Task = FirmwareUpdate.AutoCreateMd5(text5);
+									((ZennoLix.Adapi.Task)adapi2Task).RetryInterval = -1;
+									adapi2Task.Version.ApplyIf = FirmwareUpdateApplyIf.SignRemoteCheckOnly;
+									adapi2Task.Version.Version = "";
+									adapi2Task.Source = target.Name;
+									var deviceFile = new DeviceFile("", "__update_" + ((ZennoLix.Adapi.Task)adapi2Task).Id + ".tsk", FileType.Media);
+									var tempFile = LANPlayerManager.c_RecycledBin.AutoCreateTempFile(job.PlayerUuid + "-" + deviceFile.Name);
+									var taskSchedule = new TaskSchedule();
+									taskSchedule.TimedTaskList.AddTask(adapi2Task);
+									Xml.SerializeToXml(taskSchedule, tempFile.FullName, "http://schemas.adfotain.org/adapi-1.0");
+									string text6 = deviceFile.Name;
+									if (playerStatus.Api == DeviceApi.Xmp2)
+									{
+										adapi2Task.Source = target.ResolveBaseUri(new Uri(XmpApi.LocalContentBaseUri)).AbsoluteUri;
+										text6 = deviceFile.ResolveBaseUri(new Uri(XmpApi.LocalContentBaseUri)).AbsoluteUri;
+									}
+									var target2 = new DeviceFile("", "__update.smil", FileType.Media);
+									var tempFile2 = LANPlayerManager.c_RecycledBin.AutoCreateTempFile(job.PlayerUuid + "-" + target2.Name);
+									var adapiSmil = new AdapiSmil();
+									var server = new Server();
+									server.Name = "Manager Express";
+									server.Version = typeof(LANPlayerManager).Assembly.GetName().Version.ToString();
+									server.AddSubsciption(ServerSubscriptionType.TaskDownloadSite, text6, ServerSubscriptionMethod.AsyncPullDynamic);
+									adapiSmil.Header.Metadatas.Add(server);
+									adapiSmil.Header.Add(Meta.WithoutSwitchDisplayDriver());
+									Xml.SerializeToXml(adapiSmil, tempFile2.FullName);
+									if (playerStatus.Family == DeviceHardwareFamily.EchoP1)
+									{
+										job.AddTask(LANPlayerManager.Task.CreateStop());
+										if (this.m_PlayerSyncingContent.ContainsKey(DeviceHardwareFamily.EchoP1))
+										{
+											var target3 = new DeviceFile("", "__sync.smil", FileType.Media);
+											foreach (var current3 in this.m_PlayerSyncingContent[DeviceHardwareFamily.EchoP1])
+											{
+												job.AddTask(LANPlayerManager.Task.CreateUpload(current3.Key, current3.Value, 2, false));
+												if (current3.Value.Name.EndsWith(".smil", StringComparison.OrdinalIgnoreCase))
+												{
+													target3 = current3.Value;
+												}
+											}
+											job.AddTask(LANPlayerManager.Task.CreatePlayCunstom(target3, true));
+										}
+									}
+									job.AddTask(LANPlayerManager.Task.CreateUpload(text5, target, 2, false));
+									job.AddTask(LANPlayerManager.Task.CreateUpload(tempFile2.FullName, target2, 2, false));
+									job.AddTask(LANPlayerManager.Task.CreateUpload(tempFile.FullName, deviceFile, 2, false));
+									job.AddTask(LANPlayerManager.Task.CreateStop());
+									job.AddTask(LANPlayerManager.Task.CreatePlayCunstom(target2, true));
+									job.AddTask(LANPlayerManager.Task.CreateUpgrade((string)job.Argument));
+									job.AddTask(LANPlayerManager.Task.CreateReboot(150, false, playerStatus.Host));
+									job.AddTask(LANPlayerManager.Task.CreateGetSettings());
+									job.AddTask(LANPlayerManager.Task.CreateDelete(new DeviceFile[]
+									{
+										target2,
+										deviceFile,
+										target
+									}));
+								}
+								else
+								{
+									job.AddTask(LANPlayerManager.Task.CreateUpgrade((string)job.Argument));
+									job.AddTask(LANPlayerManager.Task.CreateReboot(150, false, playerStatus.Host));
+									job.AddTask(LANPlayerManager.Task.CreateGetSettings());
+								}
+							}
+							else
+							{
+								return;
+							}
+						}
+					}
+				}
+			}
+			job.ExecuteAsync();
+		}
+	}
+}

@@ -1,0 +1,8 @@
+using ZennoLix.Sign.Manager.Model.Utility.Color;
+using ZennoLix.Sign.Manager.Utility;
+using ZennoLix.Sign.Model.Playloops;
+using ZennoLix.Sign.Utility;
+
+namespace ZennoLix.Sign.Model
+{
+}

@@ -1,0 +1,11 @@
+namespace ZennoLix.Sign.Model.Playloops
+{
+    public enum TextWritingDirection
+    {
+        /// <summary>
+        /// LeftToRight is the default value.
+        /// </summary>
+        LeftToRight,
+        RightToLeft
+    }
+}

@@ -1,0 +1,10 @@
+#region Using Directives
+
+using ZennoLix.Sign.Manager.Playlist;
+using ZennoLix.Sign.Model;
+
+#endregion
+
+namespace ZennoLix.Sign.Model.PresentationParser
+{
+}

@@ -1,0 +1,16 @@
+using System.Xml.Serialization;
+using ZennoLix.Sign.Manager.ImageService;
+
+namespace ZennoLix.Sign.RS232
+{
+    public enum RS232BindType
+    {
+        /// <summary>
+        /// Playlist is the default value.
+        /// </summary>
+        [XmlEnum("playlist")]
+        Playlist,
+        [XmlEnum("player")]
+        Player
+    }
+}

@@ -1,0 +1,5 @@
+using ZennoLix.Sign.Model.PresentationParser;
+
+namespace ZennoLix.Sign.Render
+{
+}

@@ -1,0 +1,7 @@
+using System.Windows;
+using System.Windows.Controls;
+using SAUpdater.MUI;
+
+namespace SAUpdater
+{
+}

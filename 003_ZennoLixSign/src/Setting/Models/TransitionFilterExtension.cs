@@ -1,0 +1,5 @@
+using ZennoLix.Sign.Utility;
+
+namespace ZennoLix.Sign.Setting.Models
+{
+}

@@ -1,0 +1,13 @@
+using System;
+
+namespace ZennoLix.Sign.Translator.Smil.Attribute
+{
+    /// <summary>
+    /// Absolute is the default value.
+    /// </summary>
+    public enum Smil_PositionType
+    {
+        Absolute,
+        Relative
+    }
+}

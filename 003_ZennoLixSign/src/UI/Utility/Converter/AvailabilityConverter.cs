@@ -1,0 +1,10 @@
+using ZennoLix.Sign.Manager.Option;
+using ZennoLix.Sign.Manager.PresentationManager;
+using ZennoLix.Sign.Model;
+using System;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace ZennoLix.Sign.UI.Utility.Converter
+{
+}

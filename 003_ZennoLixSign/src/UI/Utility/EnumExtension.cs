@@ -1,0 +1,3 @@
+namespace ZennoLix.Sign.UI.Utility
+{
+}

@@ -1,0 +1,6 @@
+using ZennoLix.Sign.Manager.Utility;
+using ZennoLix.Sign.Manager.ImageService;
+
+namespace ZennoLix.Sign.Utility
+{
+}
