@@ -65,7 +65,7 @@ namespace ZennoLix.Weblib
 				// Make sure the names don't contain single quotes (single quotes in names will make device disconnected from OTW)
 				if (_playerName != null && _playerName.Contains("'"))
 				{
-					_playerName = "name_test";
+					_playerName = _playerName.Replace("'", string.Empty);
 				}
 
 				// An empty pairing code picks the LAN path, which needs _pathToSmil set; when it

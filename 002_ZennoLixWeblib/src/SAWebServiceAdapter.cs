@@ -340,6 +340,11 @@ namespace ZennoLix.Weblib
                             }
                             return SAWSResponse.CreateErrorResponse("SendAsync Task Request Timeout", HttpStatusCode.GatewayTimeout);
                         }
+                        catch (AggregateException e) when (e.InnerException is TaskCanceledException)
+                        {
+                            // HttpClient's own timeout (the same length) can end the send just before the wait does.
+                            return SAWSResponse.CreateErrorResponse("SendAsync Task Request Timeout", HttpStatusCode.GatewayTimeout);
+                        }
                         catch (Exception e)
                         {
                             // This also catches the AggregateException that Wait or Result throws
@@ -455,6 +460,11 @@ namespace ZennoLix.Weblib
                             }
                             return SAWSResponse.CreateErrorResponse("SendAsync Task Request Timeout", HttpStatusCode.GatewayTimeout);
                         }
+                        catch (AggregateException e) when (e.InnerException is TaskCanceledException && !cancelToken.IsCancellationRequested)
+                        {
+                            // HttpClient's own timeout (the same length) can end the send just before the wait does.
+                            return SAWSResponse.CreateErrorResponse("SendAsync Task Request Timeout", HttpStatusCode.GatewayTimeout);
+                        }
                         catch (Exception e)
                         {
                             // A cancelled token lands here and is reported with IsFault true, not
@@ -492,8 +502,8 @@ namespace ZennoLix.Weblib
             }
             Uri uri;
             {
-                // Uploads go over https, unlike the signage calls.
-                var ub = new UriBuilder("https", request.Host, (int)request.Port, request.RequestUri);
+                // Uploads use the upload host's scheme (https by default), unlike the signage calls.
+                var ub = new UriBuilder(SAWebConstants.UploadScheme, request.Host, (int)request.Port, request.RequestUri);
                 if (request.QueryString != null)
                 {
                     ub.Query = request.QueryString;

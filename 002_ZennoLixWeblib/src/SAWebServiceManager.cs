@@ -155,7 +155,7 @@ namespace ZennoLix.Weblib
             // This is set before any handler can be attached, so no NetworkStatusChanged event is
             // raised from the constructor.
             InternetStatus = SAWebHelper.IsNetworkAvailable() ?
-                NetworkStatus.Connect : NetworkStatus.Disconnect;
+                NetworkStatus.Connected : NetworkStatus.Disconnected;
 
             // NetworkChange is a static event, so the handler keeps this instance reachable until
             // Close removes it.
@@ -192,7 +192,7 @@ namespace ZennoLix.Weblib
             // When the network comes back, the service is reconnected (only if enabled) before
             // UpdateLoginStatus runs. When the network is lost, only the error status is set, and
             // IsEnabled stays as it was.
-            InternetStatus = e.IsAvailable ? NetworkStatus.Connect : NetworkStatus.Disconnect;
+            InternetStatus = e.IsAvailable ? NetworkStatus.Connected : NetworkStatus.Disconnected;
             
             // Check the service connection
             if (e.IsAvailable)
@@ -339,7 +339,7 @@ namespace ZennoLix.Weblib
                      {
                          var responseData = result.ResponseData;
 
-                         if (responseData.Result.Equals("API_OK", StringComparison.OrdinalIgnoreCase) && responseData.Data != null)
+                         if (responseData.Result.Equals("API_OK", StringComparison.OrdinalIgnoreCase) && responseData.Data != null && responseData.Data.HasAuthorized)
                          {
                              return responseData.Data.HasAuthorized;
                          }
@@ -371,7 +371,7 @@ namespace ZennoLix.Weblib
 
             var result = SAWebListDriveAdapter.CheckAccountAndDrive(url);
             if (result != null && result.ResponseData != null && result.ResponseData.Data != null &&
-                result.ResponseData.Data.Count() > 0 && result.ResponseData.Data[0].Authorized)
+                result.ResponseData.Data.Count() > 0 && result.ResponseData.Data[0].HasAuthorized)
             {
                 var account = result.ResponseData.Data[0].Account;
                 if (!string.IsNullOrEmpty(account) && string.Equals(account, accountToCompare, StringComparison.OrdinalIgnoreCase))
@@ -426,7 +426,7 @@ namespace ZennoLix.Weblib
                     // check create account response by message
                     if (createAcctResult.ResponseData.Message.Equals("drive need auth", StringComparison.InvariantCultureIgnoreCase))
                     {
-                        const string cockpitAuthUrl = "http://api.drive-service.example/v2dev/networks/{0}/drives/{1}/AUTH";
+                        string cockpitAuthUrl = "http://" + SAWebConstants.SignageAddress + ":" + SAWebConstants.SignagePort + SAWebConstants.SignageNetUri + "/{0}/drives/{1}/AUTH";
                         return RegisterAccountResult.CreateSuccessResult(true, string.Format(cockpitAuthUrl, NetworkID, DriveID));
                     }
                     else

@@ -8,17 +8,11 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 
-using ZenreVik.UI.Page.Component;
 using ZenreVik.UI.Utility.Adapter;
 using ZenreVik.UI.Utility;
 using ZenreVik.UI.Page;
 
 using ZennoLix.Sign.Model;
-using ZennoLix.Sign.Model.Video;
-using ZennoLix.Sign.Model.DataGadget;
-using ZennoLix.Sign.Model.DataGadget.Factory;
-using ZennoLix.Sign.Model.DataGadget.WebPage;
-using ZennoLix.Sign.Model.DataGadget.TextMessage;
 using ZennoLix.Sign.Manager;
 using ZennoLix.Sign.Manager.Utility;
 using ZennoLix.Sign.Utility;
@@ -675,18 +669,18 @@ namespace ZenreVik.UI.Page
                 if (player.Job_Detail != null)
                 {
                     // The first space-separated word of Job_Detail is parsed as a JobType name.
-                    // For example, "ExportToForeground ..." retries in foreground mode. Other job
+                    // For example, "Export ..." retries the export. Other job
                     // types, or text that does not parse, are ignored.
                     var jobType = player.Job_Detail.Split(new char[] { ' ' }).FirstOrDefault();
 
                     JobType jt;
                     if (Enum.TryParse<JobType>(jobType, out jt))
                     {
-                        if (JobType.ExportToBackground == jt || JobType.ExportToForeground == jt)
+                        if (JobType.Export == jt)
                         {
                             Commands.RetryExport.Execute(new RetryArgument()
                             {
-                                Mode = (JobType.ExportToForeground == jt) ? PlayerActionMode.Foreground : PlayerActionMode.Background,
+                                Mode = PlayerActionMode.Export,
                                 PlayerId = player.Uuid,
                             });
                         }

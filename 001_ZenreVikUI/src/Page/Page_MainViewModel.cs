@@ -24,6 +24,7 @@ using ZennoLix.Sign.Utility;
 
 using ZenreVik.UI.Utility;
 using ZenreVik.UI.Utility.Adapter;
+using PlayerChangeMode = ZennoLix.Weblib.PlayerChangeMode;
 
 namespace ZenreVik.UI.Page
 {
@@ -100,7 +101,7 @@ namespace ZenreVik.UI.Page
                         if (dev != null)
                         {
                             // Inside a playlist every category except InnerCamera is removable. In
-                            // the unassigned list only Normal players are.
+                            // the unassigned list only WAN players are (they can be unpaired).
                             dev.IsRemovable = dev.Category != PlayerCategory.InnerCamera;
                             dev.ShowWorkingStatus = true;
                             plst.AddDevice(dev);
@@ -121,7 +122,7 @@ namespace ZenreVik.UI.Page
                             if (plst.RemoveDevice(device.Uuid))
                             {
                                 device.ShowWorkingStatus = false;
-                                device.IsRemovable = (device.Category == PlayerCategory.Normal);
+                                device.IsRemovable = (device.Category == PlayerCategory.WAN);
                                 device.IsSelected = false;
                                 var item = NotAssociatedDevices.FirstOrDefault(i => i.Uuid == args.PlayerID);
                                 // The Uuid check keeps a player from appearing twice in the
@@ -154,7 +155,7 @@ namespace ZenreVik.UI.Page
                     // An unregistered virtual player is dropped from the list whatever the change
                     // mode.
                     if ((args.Status.OnlineStatus == OnlineState.HasBeenUnregistered) &&
-                        (args.Status.Category == PlayerCategory.Virtual))
+                        (args.Status.Category == PlayerCategory.WAN))
                     {
                         var item = NotAssociatedDevices.FirstOrDefault(i => i.Uuid.Equals(args.Status.ID));
                         if (item != null) NotAssociatedDevices.Remove(item);
@@ -166,7 +167,7 @@ namespace ZenreVik.UI.Page
                             var item = NotAssociatedDevices.FirstOrDefault(i => i.Uuid.Equals(args.Status.ID));
                             if (item == null)
                                 NotAssociatedDevices.AddSorted(
-                                    new Device(args.Status) { IsRemovable = (PlayerCategory.Normal == args.Status.Category) },
+                                    new Device(args.Status) { IsRemovable = (PlayerCategory.WAN == args.Status.Category) },
                                     FunctionalComparer<Device>.Create((x, y) => x.Name.CompareTo(y.Name))
                                 );
                         }
@@ -177,12 +178,12 @@ namespace ZenreVik.UI.Page
                             if (item != null)
                             {
                                 item.DeviceStatus = args.Status;
-                                item.IsRemovable = (PlayerCategory.Normal == args.Status.Category);
+                                item.IsRemovable = (PlayerCategory.WAN == args.Status.Category);
                             }
                             else
                             {
                                 NotAssociatedDevices.AddSorted(
-                                    new Device(args.Status) { IsRemovable = (PlayerCategory.Normal == args.Status.Category) },
+                                    new Device(args.Status) { IsRemovable = (PlayerCategory.WAN == args.Status.Category) },
                                     FunctionalComparer<Device>.Create((x, y) => x.Name.CompareTo(y.Name))
                                 );
                             }
@@ -436,7 +437,7 @@ namespace ZenreVik.UI.Page
                             var item = NotAssociatedDevices.FirstOrDefault(x => x.Uuid == status.ID);
                             if (item == null)
                                 NotAssociatedDevices.AddSorted(
-                                    new Device(status) { IsRemovable = (PlayerCategory.Normal == status.Category) },
+                                    new Device(status) { IsRemovable = (PlayerCategory.WAN == status.Category) },
                                     FunctionalComparer<Device>.Create((x, y) => x.Name.CompareTo(y.Name))
                                 );
                         }
@@ -611,16 +612,9 @@ namespace ZenreVik.UI.Page
 
             switch (updateTypeArgs.UpdateType)
             {
-                // Only a rename changes the view. Video and audio updates are accepted but change
-                // nothing here.
+                // Only a rename changes the view.
                 case PlaylistChangedUpdateTypeArgs.UpdateMode.Rename:
                     info.Name = updateTypeArgs.Content as string;
-
-                    break;
-                case PlaylistChangedUpdateTypeArgs.UpdateMode.VideoSection:
-
-                    break;
-                case PlaylistChangedUpdateTypeArgs.UpdateMode.AudioSection:
 
                     break;
                 default:

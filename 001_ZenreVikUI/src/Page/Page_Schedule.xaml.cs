@@ -24,6 +24,7 @@ using ZennoLix.Sign.UI;
 
 using ZenreVik.UI.Utility.Adapter;
 using ZenreVik.UI.Utility;
+using MessageBoxResult = System.Windows.MessageBoxResult;
 
 namespace ZenreVik.UI.Page
 {
@@ -633,7 +634,7 @@ namespace ZenreVik.UI.Page
 
         private void btnAddSlide_Click(object sender, RoutedEventArgs e)
         {
-            ManagerService.EditInfoManager.SetAddMode(EnumAddMode.NewSlide, new SlideInfo());
+            ManagerService.EditInfoManager.SetAddMode(EnumAddMode.Slide, new SlideInfo());
             _switch_to_template_select_page();
         }
 
@@ -657,7 +658,7 @@ namespace ZenreVik.UI.Page
             var lastInteractivity = curSlideInfo.Interactivity.LastOrDefault();
             // A new button event takes its effect settings from the slide's last event, if that
             // last event is a button event.
-            if (lastInteractivity != null && lastInteractivity.Mode == InteractivityMode.Button)
+            if (lastInteractivity != null && lastInteractivity.Mode == InteractivityMode.GPIO_BUTTON)
             {   // 增加按鈕新動作時，沿用上一個按鈕事件的效果設定
                 winfo.ButtonEffectApplyToAll = lastInteractivity.ButtonEffectApplyToAll;
                 winfo.ButtonEffect = lastInteractivity.ButtonEffect;
@@ -668,7 +669,7 @@ namespace ZenreVik.UI.Page
             {
                 // Only after the dialog is accepted does the new event enter add mode and the
                 // template selection page.
-                ManagerService.EditInfoManager.SetAddMode(EnumAddMode.NewInteractivity, winfo.Content);
+                ManagerService.EditInfoManager.SetAddMode(EnumAddMode.Interactivity, winfo.Content);
                 _switch_to_template_select_page();
             }
         }

@@ -518,7 +518,7 @@ namespace ZenreVik.UI.Page
                     this._ctrlDefaultPresentationSetting.Visibility = Visibility.Collapsed;
                     #endregion
                     break;
-                case ZennoLix.Sign.Manager.EditInfoManager.PresentationType.Null:
+                case ZennoLix.Sign.Manager.EditInfoManager.PresentationType.None:
                     this._ctrlDefaultPresentationSetting.Visibility = Visibility.Collapsed;
                     this._ctrlInteractivityPresentationSetting.Visibility = Visibility.Collapsed;
                     break;
@@ -933,7 +933,7 @@ namespace ZenreVik.UI.Page
                 ZenreVik.UI.Utility.ItemEditor.ImageEditor editor = this.m_MediaItemEditor as ZenreVik.UI.Utility.ItemEditor.ImageEditor;
                 switch (editor.Fill)
                 {
-                    case ZennoLix.Sign.Model.Playloops.FillOption.Custom:
+                    case ZennoLix.Sign.Model.Playloops.FillOption.Crop:
                         // The editor's canvas position plus the image's offset inside the editor
                         // gives the image corner in canvas coordinates. Subtracting the letterbox
                         // margin makes it relative to _imagePreview, which is the frame
@@ -954,7 +954,7 @@ namespace ZenreVik.UI.Page
                         System.Drawing.Rectangle rectComponent = ManagerService.TemplateManager.GetElementRect(CurrEditID);
                         System.Drawing.Point ptComponentLeftTop = new System.Drawing.Point(rectComponent.Left, rectComponent.Top);
 
-                        playitem.FillOption = ZennoLix.Sign.Model.Playloops.FillOption.Custom;
+                        playitem.FillOption = ZennoLix.Sign.Model.Playloops.FillOption.Crop;
                         // Width is the distance between the two converted X values, so it is in
                         // page units, not screen units.
                         playitem.Width = ptImageRightBottom.X - ptImageLeftTop.X;
@@ -963,8 +963,8 @@ namespace ZenreVik.UI.Page
                         // (100, 50), image corner at (80, 40), LeftTop becomes (20, 10).
                         playitem.LeftTop = new System.Drawing.Point(ptComponentLeftTop.X - ptImageLeftTop.X, ptComponentLeftTop.Y - ptImageLeftTop.Y);
                         break;
-                    case ZennoLix.Sign.Model.Playloops.FillOption.Actual:
-                    case ZennoLix.Sign.Model.Playloops.FillOption.Resize:
+                    case ZennoLix.Sign.Model.Playloops.FillOption.Fit:
+                    case ZennoLix.Sign.Model.Playloops.FillOption.Strech:
                         playitem.FillOption = editor.Fill;
                         break;
                 }
@@ -1815,7 +1815,7 @@ namespace ZenreVik.UI.Page
                     case ELEMENT_TYPE.Text:
                         mode = Page_TemplateEditor.EditMode.Text;
                         break;
-                    case ELEMENT_TYPE.None:
+                    case ELEMENT_TYPE.Unknown:
                         mode = Page_TemplateEditor.EditMode.None;
                         break;
                 }

@@ -144,7 +144,7 @@ namespace ZenreVik.UI.Page
                 return;
 
             // 呼叫離開此頁之前的輸入檢查
-            var command = ZenreVik.UI.Page.Commands.GoToNextPage;
+            var command = ZenreVik.Commands.GoToNextPage;
             // The command's own check is run first, so a double-click never moves on when the
             // command is disabled.
             if (!command.CanExecute(null)) return;

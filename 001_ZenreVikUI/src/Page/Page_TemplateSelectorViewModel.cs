@@ -160,7 +160,7 @@ namespace ZenreVik.UI.Page
             ShowProgress = false;
 
             // 要求套用解析度選項偏好
-            _set_layout_option_visibility(restrictedSpecialType: ZennoLix.Sign.Model.TemplateSpecialType.Normal);
+            _set_layout_option_visibility(restrictedSpecialType: ZennoLix.Sign.Model.TemplateSpecialType.None);
 
             // 強迫更新樣板清單於 UI 上面
             _update_template_list();
@@ -169,7 +169,7 @@ namespace ZenreVik.UI.Page
         /// <summary>
         /// 載入樣板清單時、套用完解析度選項後，判斷解析度選項是否需要顯示。
         /// </summary>
-        private void _set_layout_option_visibility(ZennoLix.Sign.Model.TemplateSpecialType restrictedSpecialType = ZennoLix.Sign.Model.TemplateSpecialType.Normal)
+        private void _set_layout_option_visibility(ZennoLix.Sign.Model.TemplateSpecialType restrictedSpecialType = ZennoLix.Sign.Model.TemplateSpecialType.None)
         {
             // The loop stops at the first template for which the option visibility is applied.
             // With no templates, or none accepted, nothing is set.
@@ -228,7 +228,7 @@ namespace ZenreVik.UI.Page
                 bool apply_resolution_option = false;
 
                 // 當為 Add Mode 時，條件設定為 App Engine 交付的內容
-                if (ManagerService.EditInfoManager.AddMode == ZennoLix.Sign.Manager.Utility.EnumAddMode.CreateNormal)
+                if (ManagerService.EditInfoManager.AddMode == ZennoLix.Sign.Manager.Utility.EnumAddMode.Playlist)
                 {
                     var param = ManagerService.EditInfoManager.AddParam as ZennoLix.Sign.Model.PlaylistCreationParameter;
 
@@ -243,7 +243,7 @@ namespace ZenreVik.UI.Page
                             var size = new System.Drawing.Size(func_filter.Support_Layout.Width,
                                                                func_filter.Support_Layout.Height);
 
-                            _condition.SetAcceptLayout(size, ZennoLix.Sign.Model.TemplateSpecialType.Normal, true, false);
+                            _condition.SetAcceptLayout(size, ZennoLix.Sign.Model.TemplateSpecialType.None, true, false);
                             apply_resolution_option = true;
                         }
                     }
@@ -252,7 +252,7 @@ namespace ZenreVik.UI.Page
                 // 完成後檢查解析度選項按鈕是否可以顯示
                 if (!apply_resolution_option)
                 {
-                    _set_layout_option_visibility(ZennoLix.Sign.Model.TemplateSpecialType.Normal);
+                    _set_layout_option_visibility(ZennoLix.Sign.Model.TemplateSpecialType.None);
                 }
             }
         }

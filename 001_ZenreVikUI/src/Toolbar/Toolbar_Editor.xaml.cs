@@ -7,7 +7,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using ZennoLix.Sign.Utility;
 using ZennoLix.Sign.Model;
-using ZennoLix.Sign.Template;
 using ZennoLix.Sign.Manager;
 using ZennoLix.Weblib;
 
@@ -114,16 +113,16 @@ namespace ZenreVik.UI.Toolbar
         {
             get
             {
-                // Modes other than Backup and Sync give an empty string. Otherwise the text is
+                // Modes other than USB and NETWORK give an empty string. Otherwise the text is
                 // prefixed and lowercased with the current culture, e.g. "Sync" becomes "& sync".
                 string save_name = string.Empty;
                 switch (ManagerService.Settings.LastExportMode)
                 {
-                    case ExportMode.Backup:
+                    case ExportMode.USB:
                         {
                             save_name = ManagerService.LangManager.Text("Button.ExportToUSB");
                         } break;
-                    case ExportMode.Sync:
+                    case ExportMode.NETWORK:
                         {
                             save_name = ManagerService.LangManager.Text("Button.Sync");
                         } break;
@@ -194,11 +193,11 @@ namespace ZenreVik.UI.Toolbar
         {
             get
             {
-                // The Drive icon shows only in Sync mode, and then only when the Google service is
+                // The Drive icon shows only in NETWORK mode, and then only when the Google service is
                 // both enabled and connected, or when any player assigned to the current playlist
-                // is a Screen. Every other case, including an exception while checking, falls back
+                // is a WAN player. Every other case, including an exception while checking, falls back
                 // to the plain save icon.
-                if (ExportMode.Sync == ManagerService.Settings.LastExportMode)
+                if (ExportMode.NETWORK == ManagerService.Settings.LastExportMode)
                 {
                     try
                     {
@@ -212,7 +211,7 @@ namespace ZenreVik.UI.Toolbar
                                                  select x).ToList();
                         foreach (var player in playerstatus_list)
                         {
-                            if (PlayerCategory.Screen == player.Category)
+                            if (PlayerCategory.WAN == player.Category)
                             {
                                 return "pack://application:,,,/AppData/images/icon_GoogleDrive-128.png";
                             }

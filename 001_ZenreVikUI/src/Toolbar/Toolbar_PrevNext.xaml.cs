@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using ZennoLix.Sign.Manager;
-using ZennoLix.Sign.Template;
 
 namespace ZenreVik.UI.Toolbar
 {

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using ZennoLix.Sign.Manager;
-using ZennoLix.Sign.Template;
 using ZennoLix.Weblib;
 
 namespace ZenreVik.UI.Toolbar

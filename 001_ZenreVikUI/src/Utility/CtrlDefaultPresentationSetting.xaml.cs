@@ -1,7 +1,6 @@
 namespace ZenreVik.UI.Utility
 {
     using System.Windows.Controls;
-    using ZennoLix.Sign.Interactivity.Model;
 
     /// <summary>
     /// CtrlDefaultPresentationSetting.xaml 的互動邏輯

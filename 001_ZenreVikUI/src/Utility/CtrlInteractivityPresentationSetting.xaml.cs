@@ -3,7 +3,6 @@ namespace ZenreVik.UI.Utility
     using System.Windows;
     using System.Windows.Controls;
 
-    using ZennoLix.Sign.Interactivity.Model;
 
     /// <summary>
     /// CtrlInteractivityPresentationSetting.xaml 的互動邏輯

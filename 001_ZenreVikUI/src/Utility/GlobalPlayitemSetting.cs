@@ -7,7 +7,7 @@ namespace ZenreVik.UI.Utility
   using ZennoLix.Sign.Model.Playloops;
   using ZennoLix.Sign.Manager.Utility;
   using ZennoLix.Sign.Utility;
-  using ZennoLix.Library.Utility;
+  using ZenreVik.UI.Utility.Adapter;
 
   /// <summary>
   /// Holds the duration and fill mode shared by the play items of one type. It is shown only when
@@ -19,7 +19,7 @@ namespace ZenreVik.UI.Utility
     /// Defaults are 7 for duration and Stretch for fill mode.
     /// </summary>
     private int _duration = 7;
-    private FillOption _fillOption = FillOption.Stretch;
+    private FillOption _fillOption = FillOption.Strech;
     private int _count = 0;
     private bool _isCheckDuration;
     private bool _isCheckFillMode;
@@ -76,7 +76,7 @@ namespace ZenreVik.UI.Utility
         switch (_fillOption) {
           case FillOption.Fit:
             return ManagerService.LangManager.Text("Header.Fit"); 
-          case FillOption.Stretch:
+          case FillOption.Strech:
             return ManagerService.LangManager.Text("Header.Stretch"); 
           case FillOption.Crop:
             return ManagerService.LangManager.Text("Header.Crop");
@@ -89,7 +89,7 @@ namespace ZenreVik.UI.Utility
           _fillOption = FillOption.Fit;
         }
         else if (value == ManagerService.LangManager.Text("Header.Stretch")) {
-          _fillOption = FillOption.Stretch;
+          _fillOption = FillOption.Strech;
         } 
         else if (value == ManagerService.LangManager.Text("Header.Crop")) {
           _fillOption = FillOption.Crop;

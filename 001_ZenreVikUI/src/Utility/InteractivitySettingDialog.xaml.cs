@@ -9,7 +9,6 @@ namespace ZenreVik.UI.Utility
   using ZennoLix.Sign.Model;
   using ZennoLix.Sign.Translator;
   using ZennoLix.Sign.Utility;
-  using ZennoLix.Library.Utility;
   using ZennoLix.Sign.Manager.Utility;
   using System.Collections.Generic;
   using System.Linq;
@@ -62,13 +61,13 @@ namespace ZenreVik.UI.Utility
         //
         // Reset triggering mode if there is "return to default settings".
         //
-        if (_infoModified.InteractivityMode == InteractivityMode.ReturnToDefaultTrigger) {
+        if (_infoModified.InteractivityMode == InteractivityMode.AUDIENCE) {
           // A slide keeps at most one return-to-default entry, so a second new one falls back to a
           // simple trigger.
           var existedReturnToDefault = _infoOriginal.SlideInfo.Interactivity.
-            FirstOrDefault(x=>x.Mode == InteractivityMode.ReturnToDefaultTrigger);
+            FirstOrDefault(x=>x.Mode == InteractivityMode.AUDIENCE);
           if (existedReturnToDefault  != null) {
-            _infoModified.InteractivityMode = InteractivityMode.SimpleTrigger;
+            _infoModified.InteractivityMode = InteractivityMode.GPIO_BUTTON;
           }
         }
       }
@@ -113,7 +112,7 @@ namespace ZenreVik.UI.Utility
             foreach (var info in slideInfo.Interactivity) {
               // The entry's own UUID is skipped, so editing the existing return-to-default entry
               // still offers its own type.
-              if (info.Mode == InteractivityMode.ReturnToDefaultTrigger && info.UUID != uuid) {
+              if (info.Mode == InteractivityMode.AUDIENCE && info.UUID != uuid) {
                 hasReturnToDefaultTriggering = true;
                 break;
               }
@@ -220,7 +219,7 @@ namespace ZenreVik.UI.Utility
       // Keeps _infoModified consistent after the constructor and after each change to mode, index
       // or Interruptable.
       switch (_infoModified.InteractivityMode) {
-        case InteractivityMode.SimpleTrigger: {
+        case InteractivityMode.GPIO_BUTTON: {
             //
             // Assure the validity of trigger number;
             //
@@ -248,7 +247,7 @@ namespace ZenreVik.UI.Utility
             }
             break;
           }
-        case InteractivityMode.ReturnToDefaultTrigger: {
+        case InteractivityMode.AUDIENCE: {
             //
             // You must return to default after it plays.
             //

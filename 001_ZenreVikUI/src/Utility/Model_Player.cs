@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 
 using ZennoLix.Sign.Model.FunctionFilter;
-using ZenreVik.UI.Manager;
 using System.Windows.Input;
 
 namespace ZenreVik.UI.Utility

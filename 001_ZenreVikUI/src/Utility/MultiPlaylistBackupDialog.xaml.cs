@@ -194,7 +194,7 @@ namespace ZenreVik.UI.Utility
                 List<Task> tasks = new List<Task>();
                 //Concurrent limitation
 
-                foreach (var info in playlistsToBackup.Where(i=> i.BackupStatus != BackupStatus.Success && i.BackupStatus != BackupStatus.Cancel))
+                foreach (var info in playlistsToBackup.Where(i=> i.BackupStatus != BackupStatus.Success && i.BackupStatus != BackupStatus.Skip))
                 {           
                     tasks.Add( info.BackupAsync(this.BackupFolder));
                     // Caps the run at two backups in flight. Whenever the list reaches two tasks,
@@ -269,8 +269,8 @@ namespace ZenreVik.UI.Utility
                 var aBackupJob = playlistsToBackup.ElementAt(i);
                 aBackupJob.IsValid = true;
                 // Every selected item starts a new run as Ready with no error, so an earlier Fail,
-                // FileExist or Success mark does not carry over.
-                aBackupJob.BackupStatus = BackupStatus.Ready;
+                // Duplicate or Success mark does not carry over.
+                aBackupJob.BackupStatus = BackupStatus.None;
                 aBackupJob.ErrorMessage = null;
             }
 
@@ -448,16 +448,16 @@ namespace ZenreVik.UI.Utility
                         return;
                     }
 
-                    // FileExist means the Overwrite button was shown and pressed, so the write
+                    // Duplicate means the Overwrite button was shown and pressed, so the write
                     // goes ahead. Otherwise the existing file is flagged first, which shows the
                     // Overwrite and Skip buttons.
-                    if (aPlaylist.BackupStatus != BackupStatus.FileExist)
+                    if (aPlaylist.BackupStatus != BackupStatus.Duplicate)
                     {
                         var filepath = Path.Combine(BackupFolder, aPlaylist.SaveFileName + ".pls");
 
                         if (File.Exists(filepath))
                         {
-                            aPlaylist.BackupStatus = BackupStatus.FileExist;
+                            aPlaylist.BackupStatus = BackupStatus.Duplicate;
                             aPlaylist.ErrorMessage = "File: " + filepath + " already exist";
                             return;
                         }
@@ -488,9 +488,9 @@ namespace ZenreVik.UI.Utility
                 var aPlaylist = itemDataContainer.DataContext as PlaylistBackupInfo;
                 if (aPlaylist != null)
                 {
-                    // Cancel hides the Overwrite and Skip buttons, which only show for FileExist.
+                    // Skip hides the Overwrite and Skip buttons, which only show for Duplicate.
                     // It is also one of the two statuses _backup passes over.
-                    aPlaylist.BackupStatus = BackupStatus.Cancel;
+                    aPlaylist.BackupStatus = BackupStatus.Skip;
                 }
             }
         }

@@ -61,8 +61,9 @@ namespace ZenreVik.UI.Utility
         // 被詢問的 Playitems
         public IEnumerable<WrapPlayitem> Items
         {
-            // Only the setter is public. Reads return the clones being edited, not the originals.
-            private get
+            // Reads return the clones being edited (the dialog's item list binds to them), not the
+            // originals.
+            get
             {
                 return _itemsToModify;
             }

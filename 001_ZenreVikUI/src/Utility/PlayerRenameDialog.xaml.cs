@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Xml.Serialization;
 
-using ZennoLix.Library.Utility;
 using ZenreVik.UI.Utility.Adapter;
 
 namespace ZenreVik.UI.Utility

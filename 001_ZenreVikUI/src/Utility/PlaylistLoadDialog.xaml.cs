@@ -91,7 +91,7 @@ namespace ZenreVik.UI.Utility
 
                 foreach(var info in _loadInfos)
                 {
-                    info.LoadStatus = BackupStatus.Loading;
+                    info.LoadStatus = BackupStatus.InProgress;
 
                     // For example, "D:\backup\Lobby.zip" unpacks into "<base>\Lobby". This same
                     // name is rebuilt later by Skip, Overwrite and Continue to find the folder
@@ -149,7 +149,7 @@ namespace ZenreVik.UI.Utility
                             var playlist = ManagerService.PlaylistManager.LoadPlaylist(targetFolder);
                             if (playlist)
                             {
-                                info.LoadStatus = BackupStatus.Succ;
+                                info.LoadStatus = BackupStatus.Success;
                                 info.TargetFolder = targetFolder;
                             }
                             else
@@ -266,7 +266,7 @@ namespace ZenreVik.UI.Utility
 
                     Task.Factory.StartNew(() =>
                     {
-                        pToLoad.LoadStatus = BackupStatus.Loading;
+                        pToLoad.LoadStatus = BackupStatus.InProgress;
                         var tempPlaylistFolder = Path.Combine(_targetUnzipBaseFolder, Path.GetFileNameWithoutExtension(pToLoad.SrcPath));
                         if (Directory.Exists(tempPlaylistFolder))
                         {
@@ -291,7 +291,7 @@ namespace ZenreVik.UI.Utility
                             var playlist = ManagerService.PlaylistManager.LoadPlaylist(pToLoad.TargetFolder);
                             if (playlist)
                             {
-                                pToLoad.LoadStatus = BackupStatus.Succ;
+                                pToLoad.LoadStatus = BackupStatus.Success;
                             }
                             else
                             {
@@ -363,7 +363,7 @@ namespace ZenreVik.UI.Utility
                     // is counted again when the batch ends.
                     foreach (var loadInfo in _duplicateInfos)
                     {
-                        loadInfo.LoadStatus = BackupStatus.Loading;
+                        loadInfo.LoadStatus = BackupStatus.InProgress;
                     }
 
                     string tempPlaylistFolder;
@@ -390,7 +390,7 @@ namespace ZenreVik.UI.Utility
                             var playlist = ManagerService.PlaylistManager.LoadPlaylist(loadInfo.TargetFolder);
                             if (playlist)
                             {
-                                loadInfo.LoadStatus = BackupStatus.Succ;
+                                loadInfo.LoadStatus = BackupStatus.Success;
                             }
                             else
                             {

@@ -11,7 +11,6 @@ using ZennoLix.Sign;
 using ZennoLix.Sign.Manager;
 using ZennoLix.Sign.Model;
 using ZennoLix.Sign.Utility.DataValidator;
-using ZennoLix.Library.DotNet;
 using ZennoLix.Sign.Utility;
 
 namespace ZenreVik.UI.Utility
@@ -211,7 +210,7 @@ namespace ZenreVik.UI.Utility
 			get
 			{
 				return ManagerService.EditInfoManager.CurrentPlaylist != null ?
-						ManagerService.EditInfoManager.CurrentPlaylist.LEDMode : LEDMode.Playlist;
+						ManagerService.EditInfoManager.CurrentPlaylist.LEDMode : LEDMode.ByPlaylist;
 			}
 			set
 			{
@@ -228,7 +227,7 @@ namespace ZenreVik.UI.Utility
 			get
 			{
 				return ManagerService.EditInfoManager.CurrentPlaylist != null ?
-						ManagerService.EditInfoManager.CurrentPlaylist.LEDPlaylistMode : LEDPlaylistMode.Fixed;
+						ManagerService.EditInfoManager.CurrentPlaylist.LEDPlaylistMode : LEDPlaylistMode.Static;
 			}
 			set
 			{

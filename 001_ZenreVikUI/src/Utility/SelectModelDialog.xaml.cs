@@ -3,7 +3,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Controls;
-using UTILS = ZennoLix.Sign.Utility.HelperMethod;
 // ----------------------------------------------------------------------------
 namespace ZenreVik.UI.Utility
 {

@@ -12,10 +12,9 @@ using ZennoLix.Sign.UI.Controls;
 using ZennoLix.Sign.UI.Utility;
 using ZennoLix.Sign.Manager;
 using ZennoLix.Sign.Model;
-using ZennoLix.Sign.Localization;
 using ZennoLix.Sign.Utility;
-using ZennoLix.Panda.Utility;
 using System.Threading.Tasks;
+using MessageBoxResult = System.Windows.MessageBoxResult;
 
 namespace ZenreVik.UI.Utility
 {
@@ -74,7 +73,9 @@ namespace ZenreVik.UI.Utility
         }
         private void Window_Unloaded(object sender, RoutedEventArgs e)
         {
-            _viewmodel = null;
+            // The view model stays set: the owner reads the dialog and calls Dispose after it
+            // closed. The status subscription ends here even when the owner does not.
+            _viewmodel.Dispose();
         }
         #endregion
 

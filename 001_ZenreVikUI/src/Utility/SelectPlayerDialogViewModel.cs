@@ -6,7 +6,6 @@ using System.Linq;
 using System.Windows;
 
 using ZennoLix.Localization;
-using ZennoLix.Panda.Utility;
 using ZennoLix.Sign.UI.Utility;
 using ZennoLix.Sign.Manager;
 using ZennoLix.Sign.Model;

@@ -5,7 +5,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 
 using ZennoLix.Sign.Model.FunctionFilter;
-using ZenreVik.UI.Manager;
+using ZenreVik.Utility;
 
 
 namespace ZenreVik.UI.Utility
@@ -35,13 +35,13 @@ namespace ZenreVik.UI.Utility
 			set;
 		}
 
-		public DelegateCommand PlayerModelsResponseCommand
+		public RelayCommand PlayerModelsResponseCommand
 		{
 			get;
 			set;
 		}
 
-		public DelegateCommand ShowModelDetailInfoCommand
+		public RelayCommand ShowModelDetailInfoCommand
 		{
 			get;
 			set;
@@ -110,9 +110,9 @@ namespace ZenreVik.UI.Utility
 			XDS_Items = new ObservableCollection<Model_Player>();
 			PlayerModels = new Dictionary<string, Model_Player>();
 
-			PlayerModelsResponseCommand = new DelegateCommand((p) => execute_PlayerModelsResponseCommand(p));
+			PlayerModelsResponseCommand = new RelayCommand((p) => execute_PlayerModelsResponseCommand(p), null);
 
-			ShowModelDetailInfoCommand = new DelegateCommand((p) => this.IsShowDetailInfo = !this.IsShowDetailInfo);
+			ShowModelDetailInfoCommand = new RelayCommand((p) => this.IsShowDetailInfo = !this.IsShowDetailInfo, null);
 			foreach (var item in FunFilterManager.FuncFilters)
 			{
 				Model_Player m = new Model_Player(item, PlayerModelsResponseCommand);

@@ -5,11 +5,7 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Controls;
 using ZennoLix.Sign.Model;
-using ZennoLix.Sign.Model.Func;
-using ZennoLix.Sign.RW;
 using ASM = System.Reflection.Assembly;
-using EXPLORER_ADAPTER = ZennoLix.Explorer.Adapter;
-using UTILS = ZennoLix.Sign.Utility.HelperMethod;
 using ZennoLix.Sign.Manager.Backup;
 using System.Threading.Tasks;
 // ----------------------------------------------------------------------------

@@ -1,4 +1,3 @@
-using ZennoLix.Panda.Utility;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using ADAPTER = ZenreVik.UI.Utility.Adapter;
 using ZennoLix.Sign.Model;
 using drawing = System.Drawing;
-using UTILS = ZennoLix.Sign.Utility.HelperMethod;
 // ---------------------------------------------------------------------------
 namespace ZenreVik.UI.Utility
 {

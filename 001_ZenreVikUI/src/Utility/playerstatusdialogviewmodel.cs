@@ -62,9 +62,9 @@ namespace ZenreVik.UI.Utility
             // same Device, so Devices can hold fewer entries than players.
             _init_devices();
 
-            // Remote jobs start with closing disabled. The status handler enables it once no
+            // Firmware upgrades (remote jobs) start with closing disabled. The status handler enables it once no
             // device is working.
-            AllowClose = mode == PlayerActionMode.Remote ? false : true;
+            AllowClose = mode == PlayerActionMode.Upgrade ? false : true;
             Mode = mode;
             _parameter = parameter;
 
@@ -83,7 +83,7 @@ namespace ZenreVik.UI.Utility
                     device.DeviceStatus = args.Status;
                     device.ShowWorkingStatus = true;
                     
-                    if (Mode == PlayerActionMode.Remote)
+                    if (Mode == PlayerActionMode.Upgrade)
                     {
                         // 只有遠端操作時，Done or Error完，如果都done，才把右上角轉圈解開，可以關閉
                         if (Devices.Where(x => x.IsWorking == true).Count() == 0)

@@ -23,12 +23,14 @@ using ZennoLix.Sign.Utility;
 using ZennoLix.Utility;
 
 using HelperAdapter = ZenreVik.UI.Utility.Adapter;
+using ZenreVik.UI;
 using ZenreVik.UI.Page;
 using ZenreVik.UI.Toolbar;
 
 using SAService =  ZennoLix.Weblib.SAWebServiceManager;
 using SAServiceStatusChangedEventArgs = ZennoLix.Weblib.SAServiceStatusChangedEventArgs;
 using MessageBoxResult = System.Windows.MessageBoxResult;
+using ExportMode = ZennoLix.Sign.Manager.ExportMode;
 
 namespace ZenreVik
 {
@@ -117,7 +119,7 @@ namespace ZenreVik
 
                     // The toolbar follows the page: System for main, Editor for editor and
                     // schedule, PrevNext otherwise. On PrevNext the caption comes from the add
-                    // mode; AppendInteractive leaves it unchanged.
+                    // mode; Interactivity leaves it unchanged.
                     if (_currentPageViewModel is Page_Main)
                     {
                         CurrentToolbar = Toolbars.OfType<Toolbar_System>().FirstOrDefault();
@@ -130,7 +132,7 @@ namespace ZenreVik
                     {
                         CurrentToolbar = Toolbars.OfType<Toolbar_PrevNext>().FirstOrDefault();
 
-                        if (EnumAddMode.New == ManagerService.EditInfoManager.AddMode)
+                        if (EnumAddMode.Playlist == ManagerService.EditInfoManager.AddMode)
                         {
                             PlaylistCreationParameter parameter = ManagerService.EditInfoManager.AddParam as PlaylistCreationParameter;
 
@@ -139,7 +141,7 @@ namespace ZenreVik
                                 CurrentToolbar.Information = parameter.FuncFilter.FuncFilterTitle;
                             }
                         }
-                        else if (EnumAddMode.Append == ManagerService.EditInfoManager.AddMode)
+                        else if (EnumAddMode.Slide == ManagerService.EditInfoManager.AddMode)
                         {
                             Playlist playlist = ManagerService.EditInfoManager.CurrentPlaylist;
 
@@ -380,8 +382,8 @@ namespace ZenreVik
         /// </summary>
         private bool _show_synchronizer_warning_message(WarningEventArgs e)
         {
-            // warning message only for completed processing
-            if (ProcessingStatus.Completed != e.Status)
+            // warning message only for export processing
+            if (ProcessingStatus.export_processing != e.Status)
                 return true;
 
             string warning_tltle = ManagerService.LangManager.Text("Button.Export");
@@ -389,8 +391,8 @@ namespace ZenreVik
             // archive fail, allow retry
             if (e.Retry)
             {
-                // e.Cancel becomes true when the user picks Retry and false otherwise.
-                e.Cancel = (ZennoLix.Panda.Controls.MessageBoxResult.Retry == ZennoLix.Panda.Controls.MessageBox.ShowRetry(e.Message, warning_tltle));
+                // e.Cancel becomes false when the user picks Retry and true otherwise.
+                e.Cancel = (ZennoLix.Panda.Controls.MessageBoxResult.Retry != ZennoLix.Panda.Controls.MessageBox.ShowRetry(e.Message, warning_tltle));
 
                 return true;
             }
@@ -466,7 +468,7 @@ namespace ZenreVik
                     ManagerService.PlaylistManager.SavePlaylist(e.PlaylistID);
 
                     break;
-                case PlaylistChangedEventArgs.PlaylistChangedMode.Delete:
+                case PlaylistChangedEventArgs.PlaylistChangedMode.Remove:
                     // Re-queries command availability, since several CanExecute results depend on
                     // which playlists exist.
                     CommandManager.InvalidateRequerySuggested();
@@ -733,7 +735,7 @@ namespace ZenreVik
             switch (ManagerService.Settings.LastExportMode)
             {
 
-                case ExportMode.WebPresentation:
+                case ExportMode.NETWORK:
 
 
                     List<Guid> selected_players;
@@ -783,7 +785,7 @@ namespace ZenreVik
                     }
                     break;
 
-                case ExportMode.TVPresentation:
+                case ExportMode.USB:
                     
                     Uri targetDrive;
                     string Password;
@@ -935,14 +937,14 @@ namespace ZenreVik
                         {
                             bool createnewPlaylist = false;
 
-                            // Each add mode is applied once and then reset to Invalid, so
+                            // Each add mode is applied once and then reset to None, so
                             // navigating again does not add the same slide or playlist twice. Any
                             // other mode throws.
-                            if (EnumAddMode.Invalid != ManagerService.EditInfoManager.AddMode)
+                            if (EnumAddMode.None != ManagerService.EditInfoManager.AddMode)
                             {
                                 switch (ManagerService.EditInfoManager.AddMode)
                                 {
-                                    case EnumAddMode.New:
+                                    case EnumAddMode.Playlist:
 
                                         PlaylistCreationParameter parameter = ManagerService.EditInfoManager.AddParam as PlaylistCreationParameter;
 
@@ -956,7 +958,7 @@ namespace ZenreVik
 
                                         break;
 
-                                    case EnumAddMode.Append:
+                                    case EnumAddMode.Slide:
 
                                         SlideInfo _slide_info = ManagerService.EditInfoManager.AddParam as SlideInfo;
 
@@ -966,7 +968,7 @@ namespace ZenreVik
 
                                         break;
 
-                                    case EnumAddMode.AppendInteractive:
+                                    case EnumAddMode.Interactivity:
 
                                         InteractivityInfo _interactivity_info = ManagerService.EditInfoManager.AddParam as InteractivityInfo;
 
@@ -979,7 +981,7 @@ namespace ZenreVik
                                         throw new NotImplementedException();
                                 }
 
-                                ManagerService.EditInfoManager.SetAddMode(EnumAddMode.Invalid, null);
+                                ManagerService.EditInfoManager.SetAddMode(EnumAddMode.None, null);
                             }
 
                             // The template is copied into a fresh temp folder named by a
@@ -1190,7 +1192,7 @@ namespace ZenreVik
 
                 case CommandType.SetConfig:
 
-                    throw new NotImplementedException();
+                    return false;
 
                 case CommandType.ShowHideProgressBar:
                     // The parameter must be a bool, or the cast throws. Hiding is allowed only
@@ -1211,10 +1213,9 @@ namespace ZenreVik
                     if (parameter == null)
                         return false;
 
-                    Guid playlistGUID = (Guid)parameter;
-
-                    // Requires a non-empty id with at least one assigned player.
-                    return (playlistGUID != Guid.Empty && PlayerGroupManager.GetInstance().GetAssignedPlayersByID(playlistGUID).Count > 0);
+                    // The parameter is the list of player ids whose status is shown (Page_Main).
+                    IEnumerable<Guid> statusPlayers = parameter as IEnumerable<Guid>;
+                    return (statusPlayers != null && statusPlayers.Any(id => id != Guid.Empty));
 
                 case CommandType.Syncronize:
 
@@ -1323,7 +1324,7 @@ namespace ZenreVik
                     // not applied later.
                     if (enumPage.PAGE_TEMPLATE_SELECT == ManagerService.ViewManager.CurrentPage)
                     {
-                        ManagerService.EditInfoManager.SetAddMode(EnumAddMode.Invalid, null);
+                        ManagerService.EditInfoManager.SetAddMode(EnumAddMode.None, null);
                     }
 
                     _excute_go_to_page(_prevPage);
@@ -1424,12 +1425,12 @@ namespace ZenreVik
                     if (parameter == null)
                         return;
 
-                    Guid playerid = (Guid)parameter;
+                    IEnumerable<Guid> playerids = parameter as IEnumerable<Guid>;
 
-                    if (playerid == Guid.Empty)
+                    if (playerids == null || !playerids.Any(id => id != Guid.Empty))
                         return;
 
-                    _show_player_status_dialog(PlayerGroupManager.GetInstance().GetAssignedPlayersByID(playerid), PlayerActionMode.Export);
+                    _show_player_status_dialog(playerids, PlayerActionMode.Export);
                     break;
 
                 case CommandType.Syncronize:
@@ -1512,7 +1513,7 @@ namespace ZenreVik
                     }
                     else
                     {
-                        info = new HelperAdapter.PlaylistInfo(EditInfoManager.GetInstance().AddParam as string);
+                        info = new HelperAdapter.PlaylistInfo((EditInfoManager.GetInstance().AddParam as PlaylistCreationParameter)?.Name);
                     }
 
                     this.Title = string.Format("{0} - {1}", ManagerService.Settings.ProductName, info.DisplayName);

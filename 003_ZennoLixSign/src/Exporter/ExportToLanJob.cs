@@ -7,6 +7,7 @@ using System.Threading;
 using ZennoLix.Sign.Manager;
 using ZennoLix.Sign.Model;
 using ZennoLix.Sign.Synchronizer;
+using ExportMode = ZennoLix.Sign.Synchronizer.ExportMode;
 using ZennoLix.Weblib;
 
 namespace ZennoLix.Sign.Exporter {
@@ -96,6 +97,12 @@ namespace ZennoLix.Sign.Exporter {
                                                     .Select(x=>x.Key);
 
             PlayerManager.GetInstance().LanJobCancel(list);
+
+            // The removed players leave the tracked states too, so Do ends the job as Cancel.
+            JobState state;
+            foreach (Guid playerID in playerIDs) {
+                _lanPlayerStatus.TryRemove(playerID, out state);
+            }
         }
 
         public override void Dispose() {

@@ -8,6 +8,7 @@ using ZennoLix.Utility;
 using ZennoLix.Adapi;
 using ZennoLix.Sign.Model;
 using ZennoLix.Sign.Synchronizer;
+using ExportMode = ZennoLix.Sign.Synchronizer.ExportMode;
 using ZennoLix.Localization;
 using ZennoLix.Sign.Manager;
 

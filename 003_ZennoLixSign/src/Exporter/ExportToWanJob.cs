@@ -5,6 +5,7 @@ using System.Threading;
 
 using ZennoLix.Sign.Model;
 using ZennoLix.Sign.Synchronizer;
+using ExportMode = ZennoLix.Sign.Synchronizer.ExportMode;
 using ZennoLix.Weblib;
 using ZennoLix.Sign.Manager;
 
@@ -31,12 +32,12 @@ namespace ZennoLix.Sign.Exporter {
             if (!args.IsFault) {
                 //Progress
                 if (JobStatus == ExportJobStatus.Exporting) {
-                    if (args.UpdateType == SAWebFileUploadStateChangeEventArgs.SAWebFileUploadStateType.Progress) {
+                    if (args.UpdateType == SAWebFileUploadStateChangeEventArgs.SAWebFileUploadStateType.UpdateUIStatus) {
                         OnJobStatusChange(ExportJobStatus.Exporting, ExportMode.SERVER, args.Description, args.FinishCount+"/"+args.TotalCount, null);
                         return;
                     }
-                    if (   args.UpdateType == SAWebFileUploadStateChangeEventArgs.SAWebFileUploadStateType.Complete
-                        || args.UpdateType == SAWebFileUploadStateChangeEventArgs.SAWebFileUploadStateType.Skip) {
+                    if (   args.UpdateType == SAWebFileUploadStateChangeEventArgs.SAWebFileUploadStateType.UpdateSmilInfo
+                        || args.UpdateType == SAWebFileUploadStateChangeEventArgs.SAWebFileUploadStateType.UpdateMediaInfo) {
 
                         // Records the remote file ID and ETag for a completed or skipped file so
                         // the data provider can keep track of them.

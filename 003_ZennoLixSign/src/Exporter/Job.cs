@@ -2,6 +2,7 @@ using ZennoLix.Sign.Manager;
 using ZennoLix.Sign.Model;
 using ZennoLix.Sign.Model.Playloops;
 using ZennoLix.Sign.Synchronizer;
+using ExportMode = ZennoLix.Sign.Synchronizer.ExportMode;
 using ZennoLix.Sign.Translator;
 using ZennoLix.Sign.Utility;
 using System;
@@ -235,11 +236,11 @@ namespace ZennoLix.Sign.Exporter
         public static readonly string DIR_CACHE_DATA_ROOT = "Sync";
 
         /// <summary>
-        /// This constructor and the Uri one leave _exportPlayers null, so AddPlayer, RemovePlayer,
-        /// RemoveAllPlayers, Merge and ExportPlayers throw on a job built that way.
+        /// A job built without players (the Uri one) starts with an empty player list.
         /// </summary>
         public ExportBaseJob(Playlist source, ExportMode exportMode, ExportDataProvider dataProvider)
         {
+            this._exportPlayers = new List<Guid>();
             this._source = source;
             this._exportMode = exportMode;
             this._dataProvider = dataProvider;
@@ -267,7 +268,7 @@ namespace ZennoLix.Sign.Exporter
         {
             if (exportMode == this._exportMode)
             {
-                if (this.JobStatus == ExportJobStatus.Wait || this.JobStatus == ExportJobStatus.Translating || this.JobStatus == ExportJobStatus.Exporting)
+                if (this.JobStatus == ExportJobStatus.Waiting || this.JobStatus == ExportJobStatus.Translating || this.JobStatus == ExportJobStatus.Exporting)
                 {
                     this.AddPlayer(exportPlayers);
                     return true;
@@ -399,8 +400,9 @@ namespace ZennoLix.Sign.Exporter
                 if (lockTaken) Monitor.Exit(sync);
             }
 
-            // The count is read outside the player lock.
-            if (this._exportPlayers.Count == 0)
+            // The count is read outside the player lock; a job that lost no player here (a USB
+            // job has none) keeps its status.
+            if (lstLogIDs.Count > 0 && this._exportPlayers.Count == 0)
             {
                 this.JobStatus = ExportJobStatus.Cancel;
             }

@@ -376,7 +376,7 @@ namespace ZennoLix.Sign.Manager
                     if (act is InteractivitySetting)
                     {
                         actsetting = act as InteractivitySetting;
-                        if (actsetting.Mode == ZennoLix.Sign.Model.InteractivityMode.Normal)
+                        if (actsetting.Mode == ZennoLix.Sign.Model.InteractivityMode.GPIO_BUTTON)
                         {
                             iIndexs.Add(actsetting.InteractivityIndex);
                         }
@@ -1927,7 +1927,7 @@ namespace ZennoLix.Sign.Manager
 
         private void _update_interactivity_button_effect_to_siblings(SlideSetting sldsetting, InteractivitySetting actsetting)
         {
-            if (actsetting.Mode != Model.InteractivityMode.Normal) { return; }
+            if (actsetting.Mode != Model.InteractivityMode.GPIO_BUTTON) { return; }
 
             InteractivitySetting tempsetting;
             foreach (Decorator act in this._get_all_activity_setting_object(sldsetting))
@@ -1935,7 +1935,7 @@ namespace ZennoLix.Sign.Manager
                 if ((actsetting != act) && (act is InteractivitySetting))
                 {
                     tempsetting = act as InteractivitySetting;
-                    if (tempsetting.Mode != Model.InteractivityMode.Normal) { continue; }
+                    if (tempsetting.Mode != Model.InteractivityMode.GPIO_BUTTON) { continue; }
                     if (actsetting.ButtonEffectApplyToAll)
                     {
                         tempsetting.ButtonEffectApplyToAll = true;

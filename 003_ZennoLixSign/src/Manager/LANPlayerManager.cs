@@ -1,12 +1,6 @@
 using System;
-using Upnp;
-using ZennoLix.Sign.Functions;
-using ZennoLix.Sign.Job;
-using Mgr;
 using System.Collections.Concurrent;
-using mgrLib;
 using ZennoLix.Sign.Model.FunctionFilter;
-using ZennoLix.Tools.Log;
 
 namespace ZennoLix.Sign.Manager
 {

@@ -6,7 +6,6 @@ using ZennoLix.Collections;
 
 
 using ZennoLix.Device;
-using ZennoLix.Media;
 using ZennoLix.Panda;
 
 namespace ZennoLix.Sign.Manager

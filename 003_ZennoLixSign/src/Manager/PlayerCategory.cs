@@ -5,6 +5,6 @@ namespace ZennoLix.Sign.Manager
     /// </summary>
     public enum PlayerCategory
     {
-        Unknown, Transition, LAN, WAN
+        Unknown, Transition, LAN, WAN, InnerCamera
     }
 }

@@ -131,7 +131,7 @@ namespace ZennoLix.Sign.Manager
                     PlayerStatus2 playerStatus;
                     if (_map.TryGetValue(args.PlayerID, out playerStatus))
                     {
-                        if (playerStatus.LanStatus != null && playerStatus.LanStatus.OnlineState == LANPlayerStatus.LANPlayerStatusState.Online)
+                        if (playerStatus.LanStatus != null && playerStatus.LanStatus.OnlineState == OnlineState.Online)
                         {
                             // For ConfigWAN the job's Request carries the player name that was
                             // sent to the cloud. A non-string Request is treated as no name.
@@ -173,7 +173,7 @@ namespace ZennoLix.Sign.Manager
                         playerStatus.TranStatus.Percentage = percentage;
 
                         //replace by lan firmware and lan configure.
-                        if (playerStatus.LanStatus.OnlineState == LANPlayerStatus.LANPlayerStatusState.Online)
+                        if (playerStatus.LanStatus.OnlineState == OnlineState.Online)
                         {
                             LanJobConfigureToWan(args.PlayerID);
                         }
@@ -211,7 +211,7 @@ namespace ZennoLix.Sign.Manager
                         {
                             //it's the same player device both in LAN and WAN.
                             //So we don't have to re-config to the LAN mode
-                            if (existLanPlayer.OnlineState == LANPlayerStatus.LANPlayerStatusState.Online)
+                            if (existLanPlayer.OnlineState == OnlineState.Online)
                             {
                                 if (!string.IsNullOrEmpty(existLanPlayer.Name) && !existLanPlayer.Name.Equals(wanPlayer.PlayerName))
                                 {
@@ -435,7 +435,7 @@ namespace ZennoLix.Sign.Manager
 
         void _webSvcManager_SAWebFileUploadStatusChanged(object sender, SAWebFileUploadStateChangeEventArgs args)
         {
-            if (args.UpdateType == SAWebFileUploadStateChangeEventArgs.SAWebFileUploadStateType.Sync)
+            if (args.UpdateType == SAWebFileUploadStateChangeEventArgs.SAWebFileUploadStateType.UpdatePlayerStatus)
             {
                 if (args.PlayerID != Guid.Empty)
                 {
@@ -518,7 +518,7 @@ namespace ZennoLix.Sign.Manager
             devFiles.Add(Path.Combine(Settings.GetInstance().InternalContentDir, "__sync.smil"),
                 new DeviceFile("", "__sync.smil", FileType.None));
 
-            _lanPlayerManager.AddPlayerSyncingContent(DeviceHardwareFamily.PP, devFiles);
+            _lanPlayerManager.AddPlayerSyncingContent(DeviceHardwareFamily.EchoP1, devFiles);
             _lanPlayerManager.SetPlaylistPlayerInfoToFile(Path.Combine(Settings.GetInstance().DataDir, "players"));
             _lanPlayerManager.SetManualAddPlayerInfoToFile(Path.Combine(Settings.GetInstance().DataDir, "ManualAddPlayers"));
         }

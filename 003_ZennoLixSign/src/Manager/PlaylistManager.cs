@@ -87,11 +87,9 @@ namespace ZennoLix.Sign.Manager
                 throw new DirectoryNotFoundException(playlistFolderPath);
             }
 
-            // The id is taken from the text after the last backslash, so a path with a trailing
-            // backslash or forward slashes gives a folder name that is not a Guid, and the method
-            // returns false.
-            int index = playlistFolderPath.LastIndexOf('\\');
-            string str = playlistFolderPath.Substring(index + 1);
+            // The id is the folder name, so a path with a trailing separator gives an empty name
+            // that is not a Guid, and the method returns false.
+            string str = Path.GetFileName(playlistFolderPath);
             Guid id = Guid.Empty;
             if (!Guid.TryParse(str, out id))
             {

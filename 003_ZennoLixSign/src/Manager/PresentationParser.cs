@@ -14,6 +14,9 @@ using ZennoLix.Sign.Model;
 using ZennoLix.Sign.Model.Playloops;
 namespace ZennoLix.Sign.Manager
 {
+    /// <summary>
+    /// Handlers receive only the id of the item whose thumbnail changed, never the image itself.
+    /// </summary>
     public delegate void ThumbnailUpdatedHandler(Guid id);
 
     /// <summary>
@@ -325,7 +328,7 @@ namespace ZennoLix.Sign.Manager
                             new Task_Set_ElementRectangle(item, elementbaseinfo.Rect));
                         RenderEngineWrapper.DoTask(info.Presentation.UUID,
                         new Task_Set_Display(item,
-                        elementbaseinfo.Display == ElementBaseInfo.DISPLAY_TYPE.Show ? Task_Set_Display.DisplayType.Show : Task_Set_Display.DisplayType.None));
+                        elementbaseinfo.Display == ElementBaseInfo.Visibility.Show ? Task_Set_Display.DisplayType.inline : Task_Set_Display.DisplayType.none));
                     }
                     switch (elementbaseinfo.ElementType)
                     {
@@ -356,7 +359,7 @@ namespace ZennoLix.Sign.Manager
                             }
                         case ELEMENT_TYPE.Logo:
                             {
-                                RenderEngineWrapper.DoTask(info.Presentation.UUID, new Task_Set_Display(item, info.Presentation.IsLogoEnabled ? Task_Set_Display.DisplayType.Show : Task_Set_Display.DisplayType.None));
+                                RenderEngineWrapper.DoTask(info.Presentation.UUID, new Task_Set_Display(item, info.Presentation.IsLogoEnabled ? Task_Set_Display.DisplayType.inline : Task_Set_Display.DisplayType.none));
                                 Uri file = null;
                                 var backgroundclolr = Color.Transparent;
                                 TemplateManager.GetPreviewImage(info.Presentation.GetLogo(item).Item, elementbaseinfo.Rect, out backgroundclolr, out file, TemplateSpecialType.None); 
@@ -517,7 +520,7 @@ namespace ZennoLix.Sign.Manager
                         GroupName = item.groupname,
                         ZIndex = item.ZIndex,
                         ContentFilter=CONTENT_FILTER.None,
-                        PositionType=(item.enableChangePos?ElementBaseInfo.POSITION_TYPE.Dynamic:ElementBaseInfo.POSITION_TYPE.Fixed)
+                        PositionType=(item.enableChangePos?ElementBaseInfo.POSITION_TYPE.Dynamic:ElementBaseInfo.POSITION_TYPE.Fix)
                     };
                     switch (item.elementtype)
                     {

@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using ZennoLix.Settings;
+using ZennoLix.Sign.Config;
 
 namespace ZennoLix.Sign.Manager
 {

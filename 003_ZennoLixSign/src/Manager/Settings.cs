@@ -21,7 +21,7 @@ namespace ZennoLix.Sign.Manager
     {
         #region Light weight constant settings
 
-        public static readonly string SERVER_URL = "http://updates.example/sites/default/files/sign";
+        public static readonly string SERVER_URL = "http://127.0.0.1:8087/sign";
 
         // 表示resource pool 和 device的檔案數量上限
         private const int MAX_DEVICE_FILES_IN_XML = 16 * 64;
@@ -300,8 +300,8 @@ namespace ZennoLix.Sign.Manager
 
                 STR_DIR_APPLICATION, Application.StartupPath,
                 STR_DIR_SYS_TEMPLATE, Path.Combine(Application.StartupPath, "Templates"),
-                STR_DIR_INTERNAL_CONTENT, Path.Combine(Application.StartupPath, @"AppData\content"),
-                STR_DIR_INTERNAL_IMAGES, Path.Combine(Application.StartupPath, @"AppData\images"),
+                STR_DIR_INTERNAL_CONTENT, Path.Combine(Application.StartupPath, "AppData", "content"),
+                STR_DIR_INTERNAL_IMAGES, Path.Combine(Application.StartupPath, "AppData", "images"),
                 STR_DIR_SIGNLIBDATA, Path.Combine(Application.StartupPath, "SignLibData"),
                 STR_DIR_APPDATA, dataDir,
                 STR_DIR_PLAYLIST, Path.Combine(dataDir, "playlist"),

@@ -562,7 +562,7 @@ namespace ZennoLix.Sign.Manager
                 {
                     if (ELEMENT_TYPE.Logo == _presentation.GetElementType(i))
                     {                        
-                        _parser.DoTask(new Render.Task_Set_Display(i, (value)?Render.Task_Set_Display.DisplayType.Block:Render.Task_Set_Display.DisplayType.None));
+                        _parser.DoTask(new Render.Task_Set_Display(i, (value)?Render.Task_Set_Display.DisplayType.inline:Render.Task_Set_Display.DisplayType.none));
                         break;
                     }
                 }
@@ -631,7 +631,7 @@ namespace ZennoLix.Sign.Manager
                 ElementBaseInfo info;
                 if (!_presentation.GetElementBaseInfo(strID, out info))
                     return false;
-                return ((ElementBaseInfo.Visibility.Visible == info.Display)
+                return ((ElementBaseInfo.Visibility.Show == info.Display)
                     && (info.Rect != System.Drawing.Rectangle.Empty));
                 
             }
@@ -640,8 +640,8 @@ namespace ZennoLix.Sign.Manager
                 if (value != IsTickerEnable)
                 {
                     String strID = _get_first_ticker_element_id();
-                    if (_parser.DoTask(new Render.Task_Set_Display(strID,(value)?Render.Task_Set_Display.DisplayType.Block:Render.Task_Set_Display.DisplayType.None)))
-                        _presentation.SetElementVisibility(strID, (value)? ElementBaseInfo.Visibility.Visible:ElementBaseInfo.Visibility.Collapsed);
+                    if (_parser.DoTask(new Render.Task_Set_Display(strID,(value)?Render.Task_Set_Display.DisplayType.inline:Render.Task_Set_Display.DisplayType.none)))
+                        _presentation.SetElementVisibility(strID, (value)? ElementBaseInfo.Visibility.Show:ElementBaseInfo.Visibility.Hide);
                     ElementBaseInfo info;
                     // A ticker enabled with no rectangle gets a full-width strip at the remembered
                     // or default position.
@@ -843,7 +843,7 @@ namespace ZennoLix.Sign.Manager
         public void SetElementVisibility(String id, bool visible)
         {
             if (!_check_presentation_valid()) return;
-            _parser.DoTask(new Render.Task_Set_Visibility(id, (visible)?Render.Task_Set_Visibility.VisibilityType.Block:Render.Task_Set_Visibility.VisibilityType.None));
+            _parser.DoTask(new Render.Task_Set_Visibility(id, (visible)?Render.Task_Set_Visibility.VisibilityType.Visible:Render.Task_Set_Visibility.VisibilityType.Hidden));
         }
 
         /// <summary>

@@ -3,10 +3,6 @@ using System;
 
 namespace ZennoLix.Sign.Manager
 {
-    /// <summary>
-    /// Handlers receive only the id of the item whose thumbnail changed, never the image itself.
-    /// </summary>
-    public delegate void ThumbnailUpdatedHandler(Guid id);
 }
 
 namespace ZennoLix.Sign.Model

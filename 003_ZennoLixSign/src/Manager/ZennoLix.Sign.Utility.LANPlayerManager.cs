@@ -1442,7 +1442,7 @@ namespace ZennoLix.Sign.Manager
 				result = true;
 				this.CancelJob(playerID);
 				this.m_HasUpdated = true;
-				this.OnPlayerStatusChanged(playerID, PlayerChangeMode.Item, playerStatus);
+				this.OnPlayerStatusChanged(playerID, PlayerChangeMode.Remove, playerStatus);
 			}
 			return result;
 		}
@@ -1496,7 +1496,7 @@ namespace ZennoLix.Sign.Manager
 					}
 				}
 			}
-			this.OnPlayerStatusChanged(playerID, PlayerChangeMode.Setting, lANPlayerStatus);
+			this.OnPlayerStatusChanged(playerID, PlayerChangeMode.Update, lANPlayerStatus);
 			return true;
 		}
 		public void SetModelFilter(DeviceType filter)
@@ -1657,7 +1657,7 @@ namespace ZennoLix.Sign.Manager
 					return oldValue;
 				});
 				this.m_HasUpdated = true;
-				this.OnPlayerStatusChanged(addStatus.Uuid, PlayerChangeMode.Setting, lANPlayerStatus);
+				this.OnPlayerStatusChanged(addStatus.Uuid, PlayerChangeMode.Update, lANPlayerStatus);
 				return true;
 			}
 			catch (Exception)
@@ -1853,7 +1853,7 @@ namespace ZennoLix.Sign.Manager
 			}
 			if (this.m_HasUpdated)
 			{
-				this.OnPlayerStatusChanged(playerID, PlayerChangeMode.Setting, lANPlayerStatus);
+				this.OnPlayerStatusChanged(playerID, PlayerChangeMode.Update, lANPlayerStatus);
 			}
 		}
 		private void newjob_PlayerSystemInfoUpdated(Guid playerID, PlayerSystemInfo info)
@@ -1886,7 +1886,7 @@ namespace ZennoLix.Sign.Manager
 			}
 			if (this.m_HasUpdated)
 			{
-				this.OnPlayerStatusChanged(playerID, PlayerChangeMode.Setting, lANPlayerStatus);
+				this.OnPlayerStatusChanged(playerID, PlayerChangeMode.Update, lANPlayerStatus);
 			}
 		}
 		private void _update_player_job_log(LANPlayerManager.PlayerJob job, string message)
@@ -1910,7 +1910,7 @@ namespace ZennoLix.Sign.Manager
 			}
 			lANPlayerStatus.MutableLog.AppendLine(DateTime.Now.ToString("HH:mm:ss") + " " + message);
 			this.m_HasUpdated = true;
-			this.OnPlayerStatusChanged(job.PlayerUuid, PlayerChangeMode.Setting, lANPlayerStatus);
+			this.OnPlayerStatusChanged(job.PlayerUuid, PlayerChangeMode.Update, lANPlayerStatus);
 		}
 		private void _update_player_job_progress(LANPlayerManager.PlayerJob job, int percentage)
 		{
@@ -1931,7 +1931,7 @@ namespace ZennoLix.Sign.Manager
 			{
 				lANPlayerStatus.JobProgress = percentage;
 				this.m_HasUpdated = true;
-				this.OnPlayerStatusChanged(job.PlayerUuid, PlayerChangeMode.Setting, lANPlayerStatus);
+				this.OnPlayerStatusChanged(job.PlayerUuid, PlayerChangeMode.Update, lANPlayerStatus);
 			}
 		}
 		private void _update_player_password(Guid playerID, string password)
@@ -1950,7 +1950,7 @@ namespace ZennoLix.Sign.Manager
 				lANPlayerStatus.Password = password;
 				lANPlayerStatus.OnlineState = OnlineState.Validating;
 				this.m_HasUpdated = true;
-				this.OnPlayerStatusChanged(playerID, PlayerChangeMode.Setting, lANPlayerStatus);
+				this.OnPlayerStatusChanged(playerID, PlayerChangeMode.Update, lANPlayerStatus);
 			}
 		}
 		private void _update_player_address(Guid playerID, string host, int port)
@@ -1976,7 +1976,7 @@ namespace ZennoLix.Sign.Manager
 			}
 			if (this.m_HasUpdated)
 			{
-				this.OnPlayerStatusChanged(playerID, PlayerChangeMode.Setting, lANPlayerStatus);
+				this.OnPlayerStatusChanged(playerID, PlayerChangeMode.Update, lANPlayerStatus);
 			}
 		}
 		private void newjob_PlayerSettingUpdated(LANPlayerManager.PlayerJob job, PlayerSettingEventArgs args)
@@ -2003,7 +2003,7 @@ namespace ZennoLix.Sign.Manager
 			lANPlayerStatus.LastGetSettingsTime = DateTime.Now;
 			if (this.m_HasUpdated)
 			{
-				this.OnPlayerStatusChanged(args.PlayerID, PlayerChangeMode.Setting, lANPlayerStatus);
+				this.OnPlayerStatusChanged(args.PlayerID, PlayerChangeMode.Update, lANPlayerStatus);
 			}
 		}
 		private void _update_player_job_state(LANPlayerManager.PlayerJob job, string message)
@@ -2043,7 +2043,11 @@ namespace ZennoLix.Sign.Manager
 			}
 			if (this.m_HasUpdated)
 			{
-				this.OnPlayerStatusChanged(job.PlayerUuid, PlayerChangeMode.Setting, lANPlayerStatus);
+				this.OnPlayerStatusChanged(job.PlayerUuid, PlayerChangeMode.JobStatus, lANPlayerStatus);
+				if (job.State == JobState.Completed || job.State == JobState.Failed || job.State == JobState.Canceled)
+				{
+					this.OnPlayerStatusChanged(job.PlayerUuid, PlayerChangeMode.Done, lANPlayerStatus);
+				}
 			}
 		}
 		private void _save()

@@ -1,4 +1,3 @@
-using ZennoLix.Sign.Manager.ImageService;
 
 namespace ZennoLix.Sign.Model
 {

@@ -1,4 +1,3 @@
-using ZennoLix.Sign.Manager.Model.Utility.Color;
 using ZennoLix.Sign.Manager.Utility;
 using ZennoLix.Sign.Model.Playloops;
 using ZennoLix.Sign.Utility;

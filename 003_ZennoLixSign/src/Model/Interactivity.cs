@@ -69,12 +69,12 @@ namespace ZennoLix.Sign.Model
 			Mode = mode;
 
 			// 2014-03-02
-			// Only the interactivity setting of mode enable_switch will have buttom effect.
+			// Only the interactivity setting of mode GPIO_BUTTON will have buttom effect.
 			ButtonEffect effect;
 			// Index, button effect, blink interval and apply-to-all are only read for
-			// enable_switch; in any other mode they keep their current values, which Save likewise
+			// GPIO_BUTTON; in any other mode they keep their current values, which Save likewise
 			// never writes for that mode.
-			if (Mode == InteractivityMode.enable_switch) {
+			if (Mode == InteractivityMode.GPIO_BUTTON) {
 				node2 = node1.SelectSingleNode("interactivityindex");
 				if (node2 != null)
 					InteractivityIndex = Convert.ToInt32(node2.InnerText);
@@ -85,7 +85,7 @@ namespace ZennoLix.Sign.Model
 
 				// The blink interval is only read when the effect is blink; for other effects the
 				// field keeps its current value, 0.5 on a fresh instance.
-				if (ButtonEffect == ButtonEffect.blink)
+				if (ButtonEffect == ButtonEffect.Blink)
 				{
 					node2 = node1.SelectSingleNode("blinkinterval");
 					if (node2 != null)
@@ -129,7 +129,7 @@ namespace ZennoLix.Sign.Model
 			node2.InnerText = Mode.ToString();
 			node1.AppendChild(node2);
 
-			if (Mode == InteractivityMode.enable_switch) // 2014-03-02 
+			if (Mode == InteractivityMode.GPIO_BUTTON) // 2014-03-02 
 			{
 				node2 = xmldoc.CreateElement("interactivityindex");
 				node2.InnerText = InteractivityIndex.ToString();
@@ -139,7 +139,7 @@ namespace ZennoLix.Sign.Model
 				node2.InnerText = ButtonEffect.ToString();
 				node1.AppendChild(node2);
 
-				if (ButtonEffect == ButtonEffect.blink)
+				if (ButtonEffect == ButtonEffect.Blink)
 				{
 					node2 = xmldoc.CreateElement("blinkinterval");
 					node2.InnerText = ButtonEffectBlinkInterval.ToString();
@@ -210,7 +210,7 @@ namespace ZennoLix.Sign.Model
             {
                 if (value == _name) return;
                 _name = value;
-                Notify();
+                Notify(null);
             }
         }
 
@@ -222,7 +222,7 @@ namespace ZennoLix.Sign.Model
 			{
 				if (value == _mode) return;
 				_mode = value;
-				Notify();
+				Notify(null);
 			}
 		}
 
@@ -234,7 +234,7 @@ namespace ZennoLix.Sign.Model
 			{
 				if (value == _index) return;
 				_index = value;
-				Notify();
+				Notify(null);
 			}
 		}
 
@@ -246,7 +246,7 @@ namespace ZennoLix.Sign.Model
             {
                 if (value == _interruptable) return;
                 _interruptable = value;
-                Notify();
+                Notify(null);
             }
         }
 
@@ -258,7 +258,7 @@ namespace ZennoLix.Sign.Model
 			{
 				if (value == _behavior) return;
 				_behavior = value;
-				Notify();
+				Notify(null);
 			}
 		}
 
@@ -270,7 +270,7 @@ namespace ZennoLix.Sign.Model
             {
                 if (value == _buttoneffect) return;
                 _buttoneffect = value;
-                Notify();
+                Notify(null);
             }
         }
 
@@ -281,7 +281,7 @@ namespace ZennoLix.Sign.Model
             {
                 if (value == _buttoneffect_blink_interval) return;
                 _buttoneffect_blink_interval = value;
-                Notify();
+                Notify(null);
             }
         }
 
@@ -295,7 +295,7 @@ namespace ZennoLix.Sign.Model
                     return;
 
                 _buttoneffect_apply_to_all = value;
-                Notify();
+                Notify(null);
             }
         }
 

@@ -1,4 +1,3 @@
-using Awesomium.Core;
 using ICSharpCode.SharpZipLib.Core;
 using ICSharpCode.SharpZipLib.Zip;
 using ZennoLix.Localization;
@@ -859,7 +858,7 @@ namespace ZennoLix.Sign.Model
             IPresentationDataChanged desc = param as IPresentationDataChanged;
             // Thumbnail notifications only raise ThumbnailChanged and do not mark the playlist
             // changed. Every other update does.
-            if (desc != null && desc.ChangedType == IPresentationDataType.Thumbnail)
+            if (desc != null && desc.ChangedType == ChangedType.Thumbnail)
             {
                 if (this.ThumbnailChanged != null)
                 {

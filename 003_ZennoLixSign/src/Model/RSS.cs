@@ -1,11 +1,8 @@
 using ZennoLix.Sign.Manager;
 using ZennoLix.Sign.Manager.Option;
-using ZennoLix.Sign.Manager.Playlist;
 using ZennoLix.Sign.Manager.Utility;
 using ZennoLix.Sign.Model.Evaluator;
-using ZennoLix.Sign.Model.PresentationParser.LinkVisitor;
 using ZennoLix.Sign.Model.Playloops;
-using ZennoLix.Sign.Model.Playloops.Visitors;
 using ZennoLix.Sign.Utility;
 
 namespace ZennoLix.Sign.Model

@@ -10,7 +10,9 @@ namespace ZennoLix.Sign.Model
     public enum TemplateSpecialType
     {
         None = 0x01,
-        LegacySD = 0x02
+        LegacySD = 0x02,
+        JapaneseCityTransfer = 0x04,
+        OneSlideWithDeviceTrigger = 0x08
     }
 
     public enum PlaybackBehavior

@@ -1,6 +1,3 @@
-using ZennoLix.Sign.CMS.Service;
-using ZennoLix.Sign.CMSAPI;
-using ZennoLix.Sign.Manager.ImageService;
 using ZennoLix.Sign.Model.PresentationParser;
 using ZennoLix.Sign.Model.Playloops;
 using Newtonsoft.Json;

@@ -1,5 +1,4 @@
 using System.Xml.Serialization;
-using ZennoLix.Sign.Manager.ImageService;
 
 namespace ZennoLix.Sign.RS232
 {

@@ -225,7 +225,7 @@ namespace ZennoLix.Sign.RS232
                 UriBuilder localUri = new UriBuilder(Assembly.GetExecutingAssembly().CodeBase);
                 string localPath = Uri.UnescapeDataString(localUri.Path);
                 string localDir = Path.GetDirectoryName(localPath);
-                string specificPath = Path.Combine(localDir, "Defaults\\RS232.builtIn.specific.xml");
+                string specificPath = Path.Combine(localDir, "Defaults", "RS232.builtIn.specific.xml");
                 // With no built-in file next to the assembly, nothing is added or updated.
                 if (!File.Exists(specificPath)) return;
 

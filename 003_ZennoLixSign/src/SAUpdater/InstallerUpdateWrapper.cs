@@ -257,7 +257,7 @@ namespace SAUpdater
                         if (result.IsUpdateAvailable)
                         {
                             Log("Update is available: ");
-                            _downloadDialog = UI.DownloadDialog.Create(ProductName, result.NewVersion);
+                            _downloadDialog = UI.DownloadDialog.Create(ProductName, result.NewVersion, result.NewFeature);
                             _downloadDialog.UserActionUpdated += _downloadDialog_UserActionUpdated;
                             _downloadDialog.Show();
                         }

@@ -116,7 +116,7 @@ namespace SAUpdater
                 }
                 #endregion
 
-                return UpdateCheckResult.CreateUpdateAvailableResult(xmlInfo.Version.ToString());
+                return UpdateCheckResult.CreateUpdateAvailableResult(xmlInfo.Version.ToString(), xmlInfo.Feature);
             });
 
             return createTask;

@@ -1,7 +1,4 @@
-using ZennoLix.Sign.Manager.Presentation;
-using ZennoLix.Sign.Manager.Timeline;
 using ZennoLix.Sign.Manager.Utility;
-using ZennoLix.Sign.Manager.ViewModel;
 using ZennoLix.Sign.Model;
 using ZennoLix.Sign.Model.Playloops;
 using ZennoLix.Sign.Utility;

@@ -2,29 +2,26 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using W3C.Smil;
 using ZennoLix.Sign.Translator.Smil;
 using ZennoLix.Sign.Translator.Smil.Attribute;
 using ZennoLix.Sign.Translator.Smil.Element;
 using ZennoLix.Sign.Translator.Smil.Element.TimeContainerElement;
+using ZennoLix.Sign.Translator.Smil.Element.MediaElement;
 using ZennoLix.Sign.Model;
 using ZennoLix.Sign.Utility;
 using System.Runtime.CompilerServices;
 using System.Linq.Expressions;
 using ZennoLix.Sign.Manager;
 using ZennoLix.Weblib;
-using ZennoLix.Dss.WebService;
 using System.Windows.Media;
 using ZennoLix.Sign.Translator.Smil.API;
 using ZennoLix.Utility;
 using System.Text.RegularExpressions;
 using ZennoLix.Sign.Model.Playloops;
-using ZennoLix.Player.PlayerSetting;
 using System.Drawing;
 using ZennoLix.Sign.RS232;
-using ZennoLix.Dss;
-using ZennoLix.Weblib.Model;
 using ZennoLix.Sign.Synchronizer;
+using ExportMode = ZennoLix.Sign.Synchronizer.ExportMode;
 
 namespace ZennoLix.Sign.Translator
 {
@@ -446,10 +443,10 @@ namespace ZennoLix.Sign.Translator
             return well_name;
         }
 
-        protected MediaObject _screen_off()
+        protected Smil_Media_Base _screen_off()
         {
-            var sa = Adapi.Smil.Element.VideoOff;
-            sa.Duration = Duration.Indefinite;
+            var sa = Smil_API_ScreenPowerControl.CreateDefaultScreenOff();
+            sa.Duration = Smil_DurationType.Indefinite;
 
             return sa;
         }
@@ -867,7 +864,7 @@ namespace ZennoLix.Sign.Translator
                     }        
                 }
             }
-            else if(_playlist.IsLEDEnable == true && _playlist.LEDMode == LEDSetting.ModeTypes.Playlist)
+            else if(_playlist.IsLEDEnable == true && _playlist.LEDMode == LEDMode.ByPlaylist)
             {
                 if (_playlist.LEDPlaylistMode == LEDPlaylistMode.Static)
                 {

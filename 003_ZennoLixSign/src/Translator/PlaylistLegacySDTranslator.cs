@@ -20,10 +20,7 @@ using ZennoLix.Sign.Translator.Smil;
 using ZennoLix.Sign.Translator.Smil.Element;
 using ZennoLix.Sign.Translator.Smil.Element.TimeContainerElement;
 using ZennoLix.Sign.Translator.Smil.Element.MediaElement;
-using ZennoLix.Sign.Translator.Smil.Module;
 using ZennoLix.Sign.Translator.Smil.Attribute;
-using ZennoLix.Sign.Translator.Smil.Atomic;
-using ZennoLix.Sign.Translator.Smil.ATT;
 using ZennoLix.Sign.Translator.Smil.API;
 
 
@@ -107,10 +104,10 @@ namespace ZennoLix.Sign.Translator
                             needScreenControl = true;
                         }
                         else
-                            time_ele.Add(Smil_API_ScreenPowerControl.CreateDefaultScreenOff(Smil_DurationType.Infinite));
+                            time_ele.Add(Smil_API_ScreenPowerControl.CreateDefaultScreenOff(Smil_DurationType.Indefinite));
 
                         time_ele.RepeatCount = Smil_RepeatCountType.None;
-                        time_ele.Duration = Smil_DurationType.Infinite;
+                        time_ele.Duration = Smil_DurationType.Indefinite;
                         // Skip slide processing, since the list is empty.
                         continue;
                     }
@@ -133,13 +130,13 @@ namespace ZennoLix.Sign.Translator
                                         needScreenControl = true;
                                     }
                                     else
-                                        time_ele.Add(Smil_API_ScreenPowerControl.CreateDefaultScreenOff(Smil_DurationType.Infinite));
+                                        time_ele.Add(Smil_API_ScreenPowerControl.CreateDefaultScreenOff(Smil_DurationType.Indefinite));
 
                                     time_ele.RepeatCount = Smil_RepeatCountType.None;
 
                                     // A slide duration of -1 means play without end.
                                     if (slide.Duration == -1)
-                                        time_ele.Duration = Smil_DurationType.Infinite;
+                                        time_ele.Duration = Smil_DurationType.Indefinite;
                                     else
                                         time_ele.Duration = slide.Duration;
                                 }
@@ -211,7 +208,7 @@ namespace ZennoLix.Sign.Translator
             /// set slide duration
             /// 
             if (slide.Duration == -1)
-                media_block.Duration = Smil_DurationType.Infinite;
+                media_block.Duration = Smil_DurationType.Indefinite;
             else
                 media_block.Duration = slide.Duration;
 

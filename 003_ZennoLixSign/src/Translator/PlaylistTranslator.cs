@@ -8,7 +8,7 @@ namespace ZennoLix.Sign.Translator
     using ZennoLix.Sign.Translator.Smil.Attribute;
     using ZennoLix.Sign.Translator.Smil;
     using ZennoLix.Sign.Synchronizer;
-    using ZennoLix.Sign.Translator.Smil.Command;
+    using ExportMode = ZennoLix.Sign.Synchronizer.ExportMode;
     using ZennoLix.Sign.Translator.Smil.Element.MediaElement;
     using ZennoLix.Sign.Translator.Smil.Element.TimeContainerElement;
     using ZennoLix.Sign.Translator.Smil.Element;
@@ -18,8 +18,6 @@ namespace ZennoLix.Sign.Translator
     using System.Windows.Media;
     using ZennoLix.Sign.Manager;
     using System.IO;
-    using ZennoLix.Sign.Web.Smil;
-    using ZennoLix.Sign.Video;
     using ZennoLix.Utility;
 
     /// <summary>
@@ -398,7 +396,7 @@ namespace ZennoLix.Sign.Translator
 
 
 
-             if (act.Behavior == InteractivityBehaviorType.PLAY_ONCE)
+             if (act.Behavior == PlaybackBehavior.Once)
              {
                  element_act_content.RepeatCount = 1;
              }
@@ -413,7 +411,7 @@ namespace ZennoLix.Sign.Translator
                  return null;
              }
 
-             // The interaction ends when its content seq ends. With PLAY_ONCE that is after one
+             // The interaction ends when its content seq ends. With Once that is after one
              // pass.
              element.End.Add(new Smil_TimingItem_Event(element_act_content, Smil_TimingItem_Event.Smil_TimingItem_EventType.End));
 

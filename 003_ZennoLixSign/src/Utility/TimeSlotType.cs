@@ -1,5 +1,4 @@
 using ZennoLix.Sign.Manager.Utility;
-using ZennoLix.Sign.Manager.ImageService;
 
 namespace ZennoLix.Sign.Utility
 {

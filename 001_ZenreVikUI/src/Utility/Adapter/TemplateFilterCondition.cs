@@ -560,7 +560,7 @@ namespace ZenreVik.UI.Utility.Adapter
 		/// Height counts as landscape, so a square layout selects landscape. The resolution step
 		/// only adds a flag: flags set earlier stay on, and an Unknown resolution adds none.
 		/// </summary>
-		public void SetAcceptLayout(Size layout, TemplateSpecialType specialType = TemplateSpecialType.Default, bool allowAllOrientation = false, bool alwaysShowResolutionOptions = false)
+		public void SetAcceptLayout(Size layout, TemplateSpecialType specialType = TemplateSpecialType.None, bool allowAllOrientation = false, bool alwaysShowResolutionOptions = false)
 		{
 			if (allowAllOrientation)
 			{
@@ -620,12 +620,12 @@ namespace ZenreVik.UI.Utility.Adapter
 		/// off. Returns true once all five options are shown, so a caller scanning tasks can stop
 		/// early. taskInfo must not be null, because its Resolution is read before anything else.
 		/// </summary>
-		public bool SetResolutionOptionVisibility(TaskFileInfo taskInfo, TemplateSpecialType restrictedSpecialType = TemplateSpecialType.Default)
+		public bool SetResolutionOptionVisibility(TaskFileInfo taskInfo, TemplateSpecialType restrictedSpecialType = TemplateSpecialType.None)
 		{
 			TemplateResolutionType.ResolutionType resolutionType = TemplateResolutionType.TransToResolutionType(taskInfo.Resolution, taskInfo.TemplateSpecialType);
 			// Under a Legacy_WebGL restriction only the LegacySD option is offered, and the task's
 			// own resolution is ignored.
-			if (restrictedSpecialType == TemplateSpecialType.Legacy_WebGL)
+			if (restrictedSpecialType == TemplateSpecialType.LegacySD)
 			{
 				this.ShowOptionLegacySD = true;
 				return true;

@@ -69,7 +69,7 @@ namespace ZenreVik.UI.Utility.Adapter
 		{
 			get
 			{
-				return (this._taskfileInfo == null) ? TemplateSpecialType.Default : this._taskfileInfo.TemplateSpecialType;
+				return (this._taskfileInfo == null) ? TemplateSpecialType.None : this._taskfileInfo.TemplateSpecialType;
 			}
 		}
 

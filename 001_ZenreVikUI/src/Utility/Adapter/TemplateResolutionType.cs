@@ -30,13 +30,13 @@ namespace ZenreVik.UI.Utility.Adapter
 		/// Classifies a size by exact match only, so 1366x768 gives Unknown. An empty size is
 		/// Unknown even for Legacy_WebGL, because that check comes first.
 		/// </summary>
-		public static TemplateResolutionType.ResolutionType TransToResolutionType(Size szSrc, TemplateSpecialType specialType = TemplateSpecialType.Default)
+		public static TemplateResolutionType.ResolutionType TransToResolutionType(Size szSrc, TemplateSpecialType specialType = TemplateSpecialType.None)
 		{
 			if (szSrc.IsEmpty)
 			{
 				return TemplateResolutionType.ResolutionType.Unknown;
 			}
-			if (specialType == TemplateSpecialType.Legacy_WebGL)
+			if (specialType == TemplateSpecialType.LegacySD)
 			{
 				return TemplateResolutionType.ResolutionType.LegacySD;
 			}

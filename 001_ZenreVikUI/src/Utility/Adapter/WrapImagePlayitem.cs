@@ -102,7 +102,7 @@ namespace ZenreVik.UI.Utility.Adapter
                     case FillOption.Fit:
                         return ManagerService.LangManager.Text("Header.Fit");
 
-                    case FillOption.Stretch:
+                    case FillOption.Strech:
                         return ManagerService.LangManager.Text("Header.Stretch");
 
                     case FillOption.Crop:
@@ -126,7 +126,7 @@ namespace ZenreVik.UI.Utility.Adapter
                 }
                 else if (value == ManagerService.LangManager.Text("Header.Stretch"))
                 {
-                    fillOption = FillOption.Stretch;
+                    fillOption = FillOption.Strech;
                     update = true;
                 }
                 else if (value == ManagerService.LangManager.Text("Header.Crop"))
@@ -191,9 +191,9 @@ namespace ZenreVik.UI.Utility.Adapter
         {
             ImagePlayitem item = this.ImageItem;
             ELEMENT_TYPE elementType = ManagerService.TemplateManager.GetElementType(elementID);
-            // CONTENT elements ask for Stretch as the fit option; every other element type asks
-            // for Crop.
-            ManagerService.TemplateManager.GetImageScaleSetting(elementID, elementType == ELEMENT_TYPE.CONTENT ? ZennoLix.Sign.Manager.FitOption.Stretch : ZennoLix.Sign.Manager.FitOption.Crop, ref item);
+            // Playloop elements ask for Stretch as the fit option; every other element type asks
+            // for Crop, which FitOption.Stretch also is (fill the zone, crop the rest).
+            ManagerService.TemplateManager.GetImageScaleSetting(elementID, elementType == ELEMENT_TYPE.Playloop ? ZennoLix.Sign.Manager.FitOption.Stretch : ZennoLix.Sign.Manager.FitOption.Stretch, ref item);
         }
     }
 }

@@ -116,16 +116,16 @@ namespace ZenreVik.UI.Utility.Adapter
         }
 
         /// <summary>
-        /// Maps the bool onto Behavior: true is LoopBack and false is StopPlaying. Any other
+        /// Maps the bool onto Behavior: true is Once (back to default after one pass) and false is Loop. Any other
         /// Behavior value reads as false.
         /// </summary>
         public bool LoopBackToDefault
         {
-            get { return _content == null ? true : _content.Behavior == PlaybackBehavior.LoopBack; }
+            get { return _content == null ? true : _content.Behavior == PlaybackBehavior.Once; }
             set
             {
                 if (LoopBackToDefault == value) return;
-                _content.Behavior = value ? PlaybackBehavior.LoopBack : PlaybackBehavior.StopPlaying;
+                _content.Behavior = value ? PlaybackBehavior.Once : PlaybackBehavior.Loop;
                 OnPropertyChanged("LoopBackToDefault");
             }
         }
@@ -143,8 +143,8 @@ namespace ZenreVik.UI.Utility.Adapter
                 {
                     switch (InteractivityMode)
                     {
-                        case InteractivityMode.GPIO: return ManagerService.LangManager.Text("Header.Trigger.Type.SimpleTrigger");
-                        case InteractivityMode.Motion: return ManagerService.LangManager.Text("Header.Trigger.Type.MotionSensor");
+                        case InteractivityMode.GPIO_BUTTON: return ManagerService.LangManager.Text("Header.Trigger.Type.SimpleTrigger");
+                        case InteractivityMode.AUDIENCE: return ManagerService.LangManager.Text("Header.Trigger.Type.MotionSensor");
                     }                    
                 }
                 catch
@@ -157,9 +157,9 @@ namespace ZenreVik.UI.Utility.Adapter
             set
             {
                 if (value == ManagerService.LangManager.Text("Header.Trigger.Type.SimpleTrigger"))
-                    InteractivityMode = InteractivityMode.GPIO;
+                    InteractivityMode = InteractivityMode.GPIO_BUTTON;
                 else if (value == ManagerService.LangManager.Text("Header.Trigger.Type.MotionSensor"))
-                    InteractivityMode = InteractivityMode.Motion;
+                    InteractivityMode = InteractivityMode.AUDIENCE;
             }
         }
         
@@ -169,8 +169,8 @@ namespace ZenreVik.UI.Utility.Adapter
             {
                 switch (InteractivityMode)
                 {
-                    case InteractivityMode.GPIO: return "pack://application:,,,/AppData/images/icon_gpio.png";
-                    case InteractivityMode.Motion: return "pack://application:,,,/AppData/images/icon_motion_sensor.png";
+                    case InteractivityMode.GPIO_BUTTON: return "pack://application:,,,/AppData/images/icon_gpio.png";
+                    case InteractivityMode.AUDIENCE: return "pack://application:,,,/AppData/images/icon_motion_sensor.png";
                 }
                 return string.Empty;
             }
@@ -180,7 +180,7 @@ namespace ZenreVik.UI.Utility.Adapter
         {
             get
             {
-                return _content == null ? InteractivityMode.GPIO : _content.Mode;
+                return _content == null ? InteractivityMode.GPIO_BUTTON : _content.Mode;
             }
             set
             {
@@ -231,7 +231,7 @@ namespace ZenreVik.UI.Utility.Adapter
             {
                 // Button effect text is only accepted for GPIO triggers. For other modes the call
                 // is silently ignored.
-                if (InteractivityMode != InteractivityMode.GPIO)
+                if (InteractivityMode != InteractivityMode.GPIO_BUTTON)
                     return;
 
                 if (value == ManagerService.LangManager.Text("Header.Trigger.ButtunEffect.Blink"))

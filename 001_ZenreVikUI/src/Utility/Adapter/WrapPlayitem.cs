@@ -34,6 +34,8 @@ namespace ZenreVik.UI.Utility.Adapter
         }
     }
 
+    public delegate void ItemDataChangedEventHandler(object sender, ItemDataChangedEventArgs e);
+
     /// <summary>
     /// Base wrapper for one playlist item in a zone. It forwards LED colour changes from the model,
     /// and it turns files into Playitems.
@@ -128,7 +130,7 @@ namespace ZenreVik.UI.Utility.Adapter
                 // hence UpdateLEDStatus.
                 return (ManagerService.EditInfoManager.CurrentPlaylist != null &&
                         ManagerService.EditInfoManager.CurrentPlaylist.IsLEDEnable &&
-                        ManagerService.EditInfoManager.CurrentPlaylist.LEDMode == LEDMode.Monocolor &&
+                        ManagerService.EditInfoManager.CurrentPlaylist.LEDMode == LEDMode.ByContent &&
                         _zoneID.Equals("ticker", StringComparison.OrdinalIgnoreCase) == false);
             }
         }
@@ -218,7 +220,7 @@ namespace ZenreVik.UI.Utility.Adapter
         /// </summary>
         public virtual FillOption FillOption
         {
-            get { return FillOption.FillScreen; }
+            get { return FillOption.Strech; }
         }
 
         /// <summary>

@@ -84,14 +84,14 @@ namespace ZenreVik.UI.Utility.Adapter
         {
             get { 
                 return _supportTypes.Contains(typeof(WidgetPlayitem)) && 
-                    _templateSpecialType == TemplateSpecialType.Normal; }
+                    _templateSpecialType == TemplateSpecialType.None; }
         }
 
         public bool IsSupportVideoin
         {
             get { 
                 return _supportTypes.Contains(typeof(VideoinPlayitem)) &&
-                    _templateSpecialType == TemplateSpecialType.Normal; }
+                    _templateSpecialType == TemplateSpecialType.None; }
         }
 
         public ObservableCollection<WrapPlayitem> Items
@@ -120,7 +120,7 @@ namespace ZenreVik.UI.Utility.Adapter
         /// Read once at construction from the current presentation. Stays Normal when no
         /// presentation is open.
         /// </summary>
-        private TemplateSpecialType _templateSpecialType = TemplateSpecialType.Normal;
+        private TemplateSpecialType _templateSpecialType = TemplateSpecialType.None;
         #endregion
 
         /// <summary>

@@ -2,7 +2,6 @@ namespace ZenreVik.UI.Utility.Adapter
 {
     using System.Windows.Media;
     using ZennoLix.Sign.Model;
-    using ZennoLix.Sign.Interactivity.Model;
 
     /// <summary>
     /// Exposes a model TextStyle to WPF binding as FontFamily and Color. Each setter writes through

@@ -169,7 +169,7 @@ namespace ZenreVik.UI.Utility.Adapter
                     case SignTextEffect.Scroll:
                         return ManagerService.LangManager.Text("Header.Ticker.Effect.Scroll");
 
-                    case SignTextEffect.Static:
+                    case SignTextEffect.None:
                         return ManagerService.LangManager.Text("Header.Ticker.Effect.Static");
 
                     default:
@@ -181,25 +181,25 @@ namespace ZenreVik.UI.Utility.Adapter
                 // Each effect carries its own scroll direction: Crawl goes bottom to top, Scroll
                 // top to bottom, Static right to left.
                 bool update = false;
-                SignTextEffect effect = SignTextEffect.Static;
-                ScrollDirection direction = ScrollDirection.RightToLeft;
+                SignTextEffect effect = SignTextEffect.None;
+                ScrollDirection direction = ScrollDirection.Left;
 
                 if (value == ManagerService.LangManager.Text("Header.Ticker.Effect.Crawl"))
                 {
                     effect = SignTextEffect.Crawl;
-                    direction = ScrollDirection.BottomToTop;
+                    direction = ScrollDirection.Up;
                     update = true;
                 }
                 else if (value == ManagerService.LangManager.Text("Header.Ticker.Effect.Scroll"))
                 {
                     effect = SignTextEffect.Scroll;
-                    direction = ScrollDirection.TopToBottom;
+                    direction = ScrollDirection.Down;
                     update = true;
                 }
                 else if (value == ManagerService.LangManager.Text("Header.Ticker.Effect.Static"))
                 {
-                    effect = SignTextEffect.Static;
-                    direction = ScrollDirection.RightToLeft;
+                    effect = SignTextEffect.None;
+                    direction = ScrollDirection.Left;
                     update = true;
                 }
 

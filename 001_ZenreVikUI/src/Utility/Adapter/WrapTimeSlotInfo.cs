@@ -91,9 +91,9 @@ namespace ZenreVik.UI.Utility.Adapter
                 if (_content.IsDefault)
                 {
                     if (!_content.IsScreenOff)
-                        name = ZenreVik.UI.ManagerService.LangManager.Text("Header.Schedule.Default");
+                        name = ManagerService.LangManager.Text("Header.Schedule.Default");
                     else
-                        name = ZenreVik.UI.ManagerService.LangManager.Text("Header.ScreenOff");
+                        name = ManagerService.LangManager.Text("Header.ScreenOff");
                 }
 
                 return name; 
@@ -115,7 +115,7 @@ namespace ZenreVik.UI.Utility.Adapter
             {
                 string name = this.Name;
                 if (string.IsNullOrEmpty(name))
-                    name = ZenreVik.UI.ManagerService.LangManager.Text("Header.EmptyEventName");
+                    name = ManagerService.LangManager.Text("Header.EmptyEventName");
 
                 return name;
             }
@@ -127,9 +127,9 @@ namespace ZenreVik.UI.Utility.Adapter
             {
                 string content_type = string.Empty;
                 if (!_content.IsScreenOff)
-                    content_type = ZenreVik.UI.ManagerService.LangManager.Text("Header.PresentationPlayback");
+                    content_type = ManagerService.LangManager.Text("Header.PresentationPlayback");
                 else
-                    content_type = ZenreVik.UI.ManagerService.LangManager.Text("Header.ScreenOff");
+                    content_type = ManagerService.LangManager.Text("Header.ScreenOff");
 
                 return content_type;
             }
@@ -156,7 +156,7 @@ namespace ZenreVik.UI.Utility.Adapter
                 string active_time = string.Empty;
                 if (_content.AllTimes)
                 {
-                    active_time = ZenreVik.UI.ManagerService.LangManager.Text("Header.Schedule.ActTime.AllDay");
+                    active_time = ManagerService.LangManager.Text("Header.Schedule.ActTime.AllDay");
                 }
                 else
                 {
@@ -180,7 +180,7 @@ namespace ZenreVik.UI.Utility.Adapter
                 // Any other mode leaves the text empty.
                 switch (_content.ScheduleType)
                 { 
-                    case TimeSlotMode.EveryWeek:
+                    case TimeSlotMode.Weekly:
                     {
                         List<DayOfWeek> workWDay = _content.WorkWDay;
                         var raw_Wday = new List<int>();
@@ -195,30 +195,30 @@ namespace ZenreVik.UI.Utility.Adapter
                         // Each digit is replaced by a localized day name. This relies on day
                         // numbers being single digits from 1 to 7, and on the replacement texts
                         // containing none of the digits replaced after them.
-                        if (show_Wday.Contains("1")) { show_Wday = show_Wday.Replace("1", ZenreVik.UI.ManagerService.LangManager.Text("Header.Mon")); }
-                        if (show_Wday.Contains("2")) { show_Wday = show_Wday.Replace("2", ZenreVik.UI.ManagerService.LangManager.Text("Header.Tue")); }
-                        if (show_Wday.Contains("3")) { show_Wday = show_Wday.Replace("3", ZenreVik.UI.ManagerService.LangManager.Text("Header.Wed")); }
-                        if (show_Wday.Contains("4")) { show_Wday = show_Wday.Replace("4", ZenreVik.UI.ManagerService.LangManager.Text("Header.Thu")); }
-                        if (show_Wday.Contains("5")) { show_Wday = show_Wday.Replace("5", ZenreVik.UI.ManagerService.LangManager.Text("Header.Fri")); }
-                        if (show_Wday.Contains("6")) { show_Wday = show_Wday.Replace("6", ZenreVik.UI.ManagerService.LangManager.Text("Header.Sat")); }
-                        if (show_Wday.Contains("7")) { show_Wday = show_Wday.Replace("7", ZenreVik.UI.ManagerService.LangManager.Text("Header.Sun")); }
-                        active_date = string.Format(ZenreVik.UI.ManagerService.LangManager.Text("Header.Schedule.ActDate.EveryWeek"), show_Wday);
+                        if (show_Wday.Contains("1")) { show_Wday = show_Wday.Replace("1", ManagerService.LangManager.Text("Header.Mon")); }
+                        if (show_Wday.Contains("2")) { show_Wday = show_Wday.Replace("2", ManagerService.LangManager.Text("Header.Tue")); }
+                        if (show_Wday.Contains("3")) { show_Wday = show_Wday.Replace("3", ManagerService.LangManager.Text("Header.Wed")); }
+                        if (show_Wday.Contains("4")) { show_Wday = show_Wday.Replace("4", ManagerService.LangManager.Text("Header.Thu")); }
+                        if (show_Wday.Contains("5")) { show_Wday = show_Wday.Replace("5", ManagerService.LangManager.Text("Header.Fri")); }
+                        if (show_Wday.Contains("6")) { show_Wday = show_Wday.Replace("6", ManagerService.LangManager.Text("Header.Sat")); }
+                        if (show_Wday.Contains("7")) { show_Wday = show_Wday.Replace("7", ManagerService.LangManager.Text("Header.Sun")); }
+                        active_date = string.Format(ManagerService.LangManager.Text("Header.Schedule.ActDate.EveryWeek"), show_Wday);
                        
                         break;
                     }
-                    case TimeSlotMode.EveryMonth:
+                    case TimeSlotMode.Monthly:
                     {
                         List<int> workMDay = _content.WorkMDay;
                         string raw_Mday = CommonAPIs.ConvertToRangeExpansion(workMDay);
-                        active_date = string.Format(ZenreVik.UI.ManagerService.LangManager.Text("Header.Schedule.ActDate.EveryMonth"), raw_Mday);
+                        active_date = string.Format(ManagerService.LangManager.Text("Header.Schedule.ActDate.EveryMonth"), raw_Mday);
                        
                         break;
                     }
                     case TimeSlotMode.SpecificDay:{
                         active_date = string.Format("{0} {1} {2} {3}",
-                                            ZenreVik.UI.ManagerService.LangManager.Text("Header.From"),
+                                            ManagerService.LangManager.Text("Header.From"),
                                             _content.BeginDate.ToString("d", System.Globalization.CultureInfo.InvariantCulture),
-                                            ZenreVik.UI.ManagerService.LangManager.Text("Header.To"),
+                                            ManagerService.LangManager.Text("Header.To"),
                                             _content.EndDate.ToString("d", System.Globalization.CultureInfo.InvariantCulture));
                         
                         break;
@@ -237,14 +237,14 @@ namespace ZenreVik.UI.Utility.Adapter
                 
                 switch (_content.ScheduleType)
                 {
-                    case TimeSlotMode.EveryWeek:
-                        type = ZenreVik.UI.ManagerService.LangManager.Text("Header.Schedule.Type.Weekly");
+                    case TimeSlotMode.Weekly:
+                        type = ManagerService.LangManager.Text("Header.Schedule.Type.Weekly");
                         break;
-                    case TimeSlotMode.EveryMonth:
-                        type = ZenreVik.UI.ManagerService.LangManager.Text("Header.Schedule.Type.Monthly");
+                    case TimeSlotMode.Monthly:
+                        type = ManagerService.LangManager.Text("Header.Schedule.Type.Monthly");
                         break;
                     case TimeSlotMode.SpecificDay:
-                        type = ZenreVik.UI.ManagerService.LangManager.Text("Header.Schedule.Type.SpecificDay");
+                        type = ManagerService.LangManager.Text("Header.Schedule.Type.SpecificDay");
                         break;
                 }
 
@@ -285,18 +285,19 @@ namespace ZenreVik.UI.Utility.Adapter
             TimeSlotInfo si = this.Content;
             switch (si.ScheduleType)
             {
-                case TimeSlotMode.EveryWeek:
+                case TimeSlotMode.Weekly:
                     {
                         List<DayOfWeek> wd = si.WorkWDay;
                         if (wd.Count <= 0)
                             return DateTime.MaxValue;
                         DayOfWeek dw = wd[0];
-                        // Takes the first listed weekday on or after today and falls back to wd[0]
-                        // for next week. For example, today Wednesday (3) with [Mon(1), Fri(5)]
-                        // gives Friday, and with [Mon] gives Monday.
+                        // Takes the first listed weekday after today, or today while its window
+                        // has not ended, and falls back to wd[0] for next week. For example, today
+                        // Wednesday (3) with [Mon(1), Fri(5)] gives Friday, and with [Mon] gives
+                        // Monday.
                         foreach (DayOfWeek w in wd)
                         {
-                            if (w >= now.DayOfWeek)
+                            if (w > now.DayOfWeek || (w == now.DayOfWeek && (si.AllTimes || si.EndTime > now.TimeOfDay)))
                             {
                                 dw = w;
                                 break;
@@ -328,7 +329,7 @@ namespace ZenreVik.UI.Utility.Adapter
                         return dest;
                     }
 
-                case TimeSlotMode.EveryMonth:
+                case TimeSlotMode.Monthly:
                     {
                         var wday = si.WorkMDay;
                         if (wday.Count <= 0)

@@ -88,7 +88,7 @@ namespace ZenreVik.UI.Utility.Adapter
             {
                 switch (FillOption)
                 {
-                    case FillOption.Stretch:
+                    case FillOption.Strech:
                         return ManagerService.LangManager.Text("Header.Stretch");
 
                     case FillOption.Fit:
@@ -107,7 +107,7 @@ namespace ZenreVik.UI.Utility.Adapter
 
                 if (value == ManagerService.LangManager.Text("Header.Stretch"))
                 {
-                    fillOption = FillOption.Stretch;
+                    fillOption = FillOption.Strech;
                     update = true;
                 }
                 else if (value == ManagerService.LangManager.Text("Header.Fit"))

@@ -130,10 +130,10 @@ namespace ZenreVik.UI.Utility.ItemEditor {
             ImageChanged                = false;
             _zoneID = zoneID;
 
-            // LED tinting is allowed only for LED-enabled playlists in Normal mode, and never in
+            // LED tinting is allowed only for LED-enabled playlists in ByContent mode, and never in
             // the "logo" zone.
             AllowLEDControl = ManagerService.EditInfoManager.CurrentPlaylist.IsLEDEnable &&
-                              ManagerService.EditInfoManager.CurrentPlaylist.LEDMode == ZennoLix.Sign.Model.LEDMode.Normal &&
+                              ManagerService.EditInfoManager.CurrentPlaylist.LEDMode == ZennoLix.Sign.Model.LEDMode.ByContent &&
                               !_zoneID.Equals("logo", StringComparison.OrdinalIgnoreCase);
 
             // rectImage is null before this call, so the Fill setter above could not apply a
@@ -144,7 +144,7 @@ namespace ZenreVik.UI.Utility.ItemEditor {
 
         private void CurrentPlaylist_LEDSettingUpdated(object sender, ZennoLix.Sign.Model.LEDSettingUpdateEventArgs args) {
             AllowLEDControl = args.IsEnabled &&
-                              args.CurrentLEDMode == ZennoLix.Sign.Model.LEDMode.Normal &&
+                              args.CurrentLEDMode == ZennoLix.Sign.Model.LEDMode.ByContent &&
                               !_zoneID.Equals("logo", StringComparison.OrdinalIgnoreCase);
         }
         /// <summary>
@@ -586,7 +586,7 @@ namespace ZenreVik.UI.Utility.ItemEditor {
                     case FillOption.Fit:
                         rectImage.Fill = _fitImageBrush;
                         break;
-                    case FillOption.Stretch:
+                    case FillOption.Strech:
                         rectImage.Fill = _stretchImageBrush;
                         break;
                     case FillOption.Crop:

@@ -84,10 +84,10 @@ namespace ZenreVik.UI.Utility.ItemEditor
             this.Background = new SolidColorBrush(_wrapItem.PreviewBackgroundColor);
             _zoneID = zoneID;
             // LED control is offered only when the playlist has LED enabled, its mode is
-            // ByPlaylist, and the zone is not "ticker" (case-insensitive). The same rule is
+            // ByContent, and the zone is not "ticker" (case-insensitive). The same rule is
             // repeated in CurrentPlaylist_LEDSettingUpdated, and the two must stay in step.
             this.AllowLEDControl = ManagerService.EditInfoManager.CurrentPlaylist.IsLEDEnable &
-                ManagerService.EditInfoManager.CurrentPlaylist.LEDMode == LEDMode.ByPlaylist &
+                ManagerService.EditInfoManager.CurrentPlaylist.LEDMode == LEDMode.ByContent &
                 !_zoneID.Equals("ticker", StringComparison.OrdinalIgnoreCase);
 
             InitializeComponent();
@@ -119,11 +119,11 @@ namespace ZenreVik.UI.Utility.ItemEditor
                 // Any option other than Fill, including ones added later, previews as Uniform.
                 switch (m_fill)
                 {
-                    case FillOption.Fill:
+                    case FillOption.Strech:
                         {
                             return Stretch.Fill;
                         }
-                    case FillOption.Uniform:
+                    case FillOption.Fit:
                         {
                             return Stretch.Uniform;
                         }
@@ -283,7 +283,7 @@ namespace ZenreVik.UI.Utility.ItemEditor
 
         void CurrentPlaylist_LEDSettingUpdated(object sender, LEDSettingUpdateEventArgs args)
         {
-            this.AllowLEDControl = args.IsEnabled & args.CurrentLEDMode == LEDMode.ByPlaylist & !_zoneID.Equals("ticker", StringComparison.OrdinalIgnoreCase);
+            this.AllowLEDControl = args.IsEnabled & args.CurrentLEDMode == LEDMode.ByContent & !_zoneID.Equals("ticker", StringComparison.OrdinalIgnoreCase);
         }
         #endregion
     }

@@ -109,7 +109,7 @@ namespace ZenreVik.UI.Utility.OptionPanel
         public void ChangeContent(string strID)
         {
             var type = typeof(OptionPanel_Detail_None);
-            // Text elements map to the Text detail and Audio elements to the Playloop detail.
+            // Text elements map to the Text detail and Playloop elements to the Playloop detail.
             // Every other element type shows None.
             switch (ManagerService.TemplateManager.GetElementType(strID))
             {
@@ -118,7 +118,7 @@ namespace ZenreVik.UI.Utility.OptionPanel
                         type = typeof(OptionPanel_Detail_Text);
                         break;
                     }
-                case ZennoLix.Sign.Model.ELEMENT_TYPE.Audio:
+                case ZennoLix.Sign.Model.ELEMENT_TYPE.Playloop:
                     {
                         type = typeof(OptionPanel_Detail_Playloop);
                         break;

@@ -7,7 +7,6 @@ using System.Windows.Input;
 using System.Windows.Shapes;
 using ZennoLix.Sign.Model;
 using ZenreVik.UI.Utility.Adapter;
-using ZenreVik.UI.Utility.Command;
 using ZennoLix.Sign.Model.Playloops;
 using System.IO;
 using ZennoLix.Sign.UI.Controls;

@@ -1,5 +1,4 @@
 using ZennoLix.Sign.Manager.Utility;
-using ZennoLix.Sign.Manager.ViewModel;
 using ZennoLix.Sign.Model;
 using System.Collections.Generic;
 

@@ -1,4 +1,3 @@
-using ZennoLix.Sign.Manager.Model;
 using ZennoLix.Sign.Manager.Utility;
 using ZennoLix.Sign.Model.PresentationParser;
 using ZennoLix.Sign.Render;

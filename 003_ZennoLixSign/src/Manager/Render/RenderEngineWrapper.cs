@@ -11,8 +11,6 @@ using System.Collections.Concurrent;
 using Awesomium.Core;
 using Awesomium.Windows.Forms;
 
-using CoreLib;
-using CoreLib.Net;
 namespace ZennoLix.Sign.Manager.Render
 {
     class RenderEngineWrapper
@@ -486,7 +484,7 @@ namespace ZennoLix.Sign.Manager.Render
                     if (document != null)
                     {
                         string strCurPageContent = (string)info.Webview.ExecuteJavascriptWithResult(@"document.documentElement.outerHTML");
-                        pathToIndexHtml = Path.GetDirectoryName(info.Webview.Source.LocalPath) + @"\" + RenderEngineWrapper.TMP_INDEX;
+                        pathToIndexHtml = Path.Combine(Path.GetDirectoryName(info.Webview.Source.LocalPath), RenderEngineWrapper.TMP_INDEX);
                         File.WriteAllText(pathToIndexHtml, strCurPageContent, Encoding.UTF8);
                     }
                 }

@@ -7,7 +7,6 @@ using System.Text;
 using System.Threading;
 using System.Windows;
 using Awesomium.Core;
-using ZennoLix.Sign.Core;
 using Newtonsoft.Json;
 using off = Microsoft.Office.Interop;
 
@@ -339,7 +338,7 @@ namespace ZennoLix.Sign.Manager.Render
 
                 // The page is saved next to the current file so relative resource paths still
                 // resolve in the second view.
-                string indexpath = Path.GetDirectoryName(info.Webview.Source.LocalPath) + @"\" + @"indexTemp.html";
+                string indexpath = Path.Combine(Path.GetDirectoryName(info.Webview.Source.LocalPath), @"indexTemp.html");
                 File.WriteAllText(indexpath, strHTML, Encoding.UTF8);
 
                 try

@@ -80,7 +80,7 @@ namespace ZennoLix.Sign.Manager.Render
                 // The live page's current DOM, including any edits made by other tasks, is copied
                 // to a temporary file beside the source so the off-screen view can load it with
                 // the same relative resources.
-                string localFilename = Path.GetDirectoryName(info.Webview.Source.LocalPath) + @"\indexTemp.html";
+                string localFilename = Path.Combine(Path.GetDirectoryName(info.Webview.Source.LocalPath), "indexTemp.html");
                 File.WriteAllText(localFilename, html, Encoding.UTF8);
 
                 try

@@ -1,6 +1,5 @@
 #region Using Directives
 
-using ZennoLix.Sign.Manager.Playlist;
 using ZennoLix.Sign.Model;
 
 #endregion

@@ -1,6 +1,4 @@
-using ZennoLix.Sign.Manager.Playlist;
 using ZennoLix.Sign.Manager.Utility;
-using ZennoLix.Sign.Manager.ViewModel;
 using ZennoLix.Sign.Utility;
 using System.Xml.Serialization;
 

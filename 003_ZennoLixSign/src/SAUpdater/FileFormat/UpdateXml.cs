@@ -149,6 +149,14 @@ namespace SAUpdater.FileFormat
         }
 
         /// <summary>
+        /// Gets the text about the new version's features, shown in the download dialog.
+        /// </summary>
+        public string Feature
+        {
+            get { return _get_value("feature"); }
+        }
+
+        /// <summary>
         /// Gets the minimum version of the application required for successfully install the update.
         /// </summary>
         public Version RequiredVersion

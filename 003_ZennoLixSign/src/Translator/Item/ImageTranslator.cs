@@ -1,5 +1,4 @@
 using ZennoLix.Sign.Manager;
-using ZennoLix.Sign.Manager.SchematicProfileParser.Define;
 using ZennoLix.Sign.Translator.Smil.Attribute;
 using ZennoLix.Sign.Translator.Smil.Element.MediaElement;
 using System;

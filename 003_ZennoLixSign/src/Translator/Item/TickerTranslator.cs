@@ -85,8 +85,8 @@ namespace ZennoLix.Sign.Translator.Item
 
             media.Add(new Smil_Parameter("lines", contents.ToString()));
             // Colors are cast to the SMIL color type so they are written in its string form.
-            media.Add(new Smil_Parameter("color", ((W3C.Smil.Color)item.Background).ToString()));
-            media.Add(new Smil_Parameter("foreColor", ((W3C.Smil.Color)item.Foreground).ToString()));
+            media.Add(new Smil_Parameter("color", ((Smil_Attr_Color)item.Background).ToString()));
+            media.Add(new Smil_Parameter("foreColor", ((Smil_Attr_Color)item.Foreground).ToString()));
 
             media.Add(new Smil_Parameter("margin", 0.ToString()));
 

@@ -1,6 +1,5 @@
 using ZennoLix.Sign.Model;
 using ZennoLix.Sign.Model.Playloops;
-using ZennoLix.Sign.Model.Playloops.Visitors;
 using ZennoLix.Sign.Utility;
 using ZennoLix.Sign.Translator.Smil.Attribute;
 using ZennoLix.Sign.Translator.Smil.Element;

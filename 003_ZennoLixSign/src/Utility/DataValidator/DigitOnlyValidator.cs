@@ -6,7 +6,7 @@ namespace ZennoLix.Sign.Utility.DataValidator
     /// Accepts one or more ASCII or Unicode decimal digits only; no sign, decimal point or empty
     /// text.
     /// </summary>
-    public class DigitOnlyValidator : BaseValidator
+    public class DigitOnlyValidator : RegexValidator
     {
         public DigitOnlyValidator()
         {

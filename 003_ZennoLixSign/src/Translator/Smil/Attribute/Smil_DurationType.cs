@@ -9,6 +9,8 @@ namespace ZennoLix.Sign.Translator.Smil.Attribute
     {
         None,
         ClockValue,
-        Indefinite
+        Indefinite,
+        /// <summary>SMIL dur="media": as long as the media itself.</summary>
+        Media
     }
 }

@@ -108,7 +108,7 @@ namespace ZennoLix.Sign.Translator.Smil.Element
         {
             Id = id;
 
-            if (dataFormat == RS232_DataFormat.CommaSeparatedHex)
+            if (dataFormat == RS232_DataFormat.Binary)
             {
                 // Hex input is expected to be separated by dashes, so "01-02-FF" becomes "01 02
                 // FF"; the bytes are not checked.

@@ -1,5 +1,4 @@
 using ZennoLix.Sign.Manager.Option;
-using ZennoLix.Sign.Manager.PresentationManager;
 using ZennoLix.Sign.Model;
 using System;
 using System.Windows;

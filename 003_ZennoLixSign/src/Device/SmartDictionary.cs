@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace ZennoLix.Collections
+{
+    public class SmartDictionary<TKey, TValue> : Dictionary<TKey, TValue>
+    {
+    }
+}

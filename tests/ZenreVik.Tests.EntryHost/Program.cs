@@ -1,0 +1,7 @@
+namespace ZenreVik.Tests.EntryHost
+{
+    static class Program
+    {
+        static void Main() { }
+    }
+}
