@@ -52,7 +52,8 @@ namespace ZennoLix.Localization
                     throw new ArgumentException("No language file for culture " + value.Name);
 
                 _strings = _load(file);
-                _culture = value;
+                // the listed instance, so the language menu can find the current culture by reference
+                _culture = AvailableCultures.First(c => c.Name == value.Name);
 
                 // The strings go into the WPF application's resources only where a WPF application runs.
                 if (AppDomain.CurrentDomain.GetAssemblies().Any(a => a.GetName().Name == "PresentationFramework"))

@@ -5,8 +5,7 @@ using System.Windows.Controls;
 namespace ZennoLix.Localization
 {
     /// <summary>
-    /// A text formed from the language string Key, used as a format with Arguments; it is formed again
-    /// when the culture changes.
+    /// A text formed from the language string Key, used as a format with Arguments.
     /// </summary>
     public class StringFormatProxy : TextBlock
     {
@@ -15,7 +14,8 @@ namespace ZennoLix.Localization
 
         public StringFormatProxy()
         {
-            LangManager.GetInstance().CultureChanged += (s, e) => _update();
+            // formed again each time it is shown, so a culture change picked meanwhile is followed
+            Loaded += (s, e) => _update();
         }
 
         public string Key

@@ -36,6 +36,8 @@ namespace ZenreVik.Tests
             {
                 lm.Culture = CultureInfo.CreateSpecificCulture("zh-TW");
                 Assert.Equal("匯出", lm.Text("Button.Export"));
+                // the language menu ticks the item whose culture is the current one (reference compare)
+                Assert.Same(lm.AvailableCultures.First(c => c.Name == "zh-TW"), lm.Culture);
                 Assert.Equal("下列檔案未加入：a.mp4", string.Format(lm.Text("Text.Warning.FileNotAdd"), "a.mp4"));
 
                 lm.Culture = CultureInfo.CreateSpecificCulture("en-US");

@@ -172,8 +172,15 @@ namespace ZenreVik.UI.Utility
         #endregion
 
         #region Public APIs
+        /// <summary>
+        /// Lists a player just added by address at once, as a status change would, so the dialog
+        /// can scroll to it.
+        /// </summary>
         public void AddPlayer(LANPlayerStatus status)
         {
+            PlayerStatus2 player;
+            if (ManagerService.PlayerManager.GetPlayerStatus(status.Uuid, out player))
+                _add_device(player);
         }
         #endregion
 

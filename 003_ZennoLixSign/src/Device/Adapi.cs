@@ -6,7 +6,7 @@ using System.Xml.Serialization;
 
 namespace ZennoLix.Adapi
 {
-    public enum FirmwareUpdateApplyIf { Always, NewerVersion, SignRemoteCheckOnly }
+    public enum FirmwareUpdateApplyIf { SignRemoteCheckOnly }
     public enum ServerSubscriptionType { TaskDownloadSite }
     public enum ServerSubscriptionMethod { AsyncPullDynamic }
 

@@ -72,7 +72,7 @@ namespace ZennoLix.Sign.Exporter {
 
                 // Every player was removed during the wait, which is how a cancel ends, so this
                 // counts as cancelled rather than failed.
-                if (_lanPlayerStatus.Count == 0) {
+                if (this.ExportPlayers.Count() == 0) {
                     JobStatus = ExportJobStatus.Cancel;
                 }
                 else {
@@ -97,12 +97,6 @@ namespace ZennoLix.Sign.Exporter {
                                                     .Select(x=>x.Key);
 
             PlayerManager.GetInstance().LanJobCancel(list);
-
-            // The removed players leave the tracked states too, so Do ends the job as Cancel.
-            JobState state;
-            foreach (Guid playerID in playerIDs) {
-                _lanPlayerStatus.TryRemove(playerID, out state);
-            }
         }
 
         public override void Dispose() {

@@ -106,9 +106,8 @@ namespace ZennoLix.Sign.Exporter {
                         foreach (var playerID in ExportPlayers) {
                             status = pm.GetPlayerCategory(playerID, out category);
 
-                            // A player with no known category ends Do here and leaves JobStatus at
-                            // Exporting.
-                            if (!status) return;
+                            // A player with no known category is skipped.
+                            if (!status) continue;
 
                             //Merge xml if wan player only
                             if (category == PlayerCategory.WAN) {

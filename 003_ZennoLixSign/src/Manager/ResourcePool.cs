@@ -105,7 +105,7 @@ namespace ZennoLix.Sign.Manager {
             // Oldest access time comes first, so the front of this array holds the least recently
             // used files.
             string[] files = _getSortedFilesByUsedTime();
-            for(int i = 0; i <= files_count-m_MaxFiles; i++) {
+            for(int i = 0; i < files_count-m_MaxFiles; i++) {
                 File.Delete(files[i]);
             }
         }

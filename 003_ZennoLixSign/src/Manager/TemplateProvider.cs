@@ -102,8 +102,7 @@ namespace ZennoLix.Sign.Manager
             if (IsLoaded == false)
             {
                 _cancelSrc.Cancel();
-                // IsLoaded is only set when the load task completes without faulting, so a faulted
-                // or cancelled task leaves this wait spinning.
+                // The continuation sets IsLoaded whether or not the load task faulted.
                 SpinWait.SpinUntil(() => { return IsLoaded; });
             }
 
@@ -113,13 +112,16 @@ namespace ZennoLix.Sign.Manager
             TaskFileInfo.ReleaseCache();
         }
         /// <summary>
-        /// Returns without loading, and without ever setting IsLoaded, when the system template
+        /// Returns without loading, with IsLoaded set and an empty list, when the system template
         /// directory does not exist.
         /// </summary>
         private void _load_templates()
         {
             if (Directory.Exists(Settings.GetInstance().SysTemplateDir) == false)
+            {
+                IsLoaded = true;
                 return;
+            }
 
             if (_listTemplates.Count > 0)
                 _listTemplates.Clear();
@@ -168,12 +170,11 @@ namespace ZennoLix.Sign.Manager
                 t.ContinueWith(
                     (prevTask) =>
                     {
-                        // A task cancelled after it started still ends as completed, so IsLoaded
-                        // becomes true and the completed event fires with a partial list.
+                        // A task cancelled after it started still ends as completed, so the
+                        // completed event fires with a partial list; a faulted load raises no event.
+                        IsLoaded = true;
                         if (prevTask.IsCompleted && !prevTask.IsFaulted)
                         {
-                            IsLoaded = true;
-
                             if (TemplateLoadCompleted != null)
                                 TemplateLoadCompleted(this, new EventArgs());
                         }

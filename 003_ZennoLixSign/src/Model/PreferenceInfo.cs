@@ -215,7 +215,7 @@ namespace ZennoLix.Sign.Model
                 if (_preview_bgcolor != value)
                 {
                     _preview_bgcolor = value;
-                    this.OnPropertyChanged("IsPreviewBackgroundColor");
+                    this.OnPropertyChanged("IsPreviewBgColor");
                 }
             }
         }

@@ -1136,6 +1136,8 @@ namespace ZennoLix.Sign.Model
 
             _org_logo_enabled = IsLogoEnabled;
             _org_bgm_enabled = IsBGMEnable;
+            _org_ledBlinkEnable = LEDBlinkEnable;
+            _org_ledBlinkInterval = LEDBlinkInterval;
 
             return true;
         }

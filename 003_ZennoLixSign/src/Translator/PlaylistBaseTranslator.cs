@@ -271,7 +271,7 @@ namespace ZennoLix.Sign.Translator
                     , _smil.Root.Header.Layout.RootLayout.Height - 1
                     )
             {
-                BackgroundColor = Colors.Transparent
+                BackgroundColor = System.Drawing.Color.Transparent
             };
 
             _smil.Root.Header.Layout.Add(bgMusic_smil_region);
@@ -293,7 +293,7 @@ namespace ZennoLix.Sign.Translator
                 )
             {
                 Id = string.Format("{0}.fullScreenTop", presentation.UUID),
-                BackgroundColor = Colors.Transparent,
+                BackgroundColor = System.Drawing.Color.Transparent,
                 MediaAlign = Smil_MediaAlignType.Center,
                 Fit = Smil_FitType.Fill,
                 ZIndex = 2                
@@ -367,7 +367,7 @@ namespace ZennoLix.Sign.Translator
                   )
             {
                 Id = string.Format("{0}.fullScreenBottom", presentation.UUID),
-                BackgroundColor = Colors.Transparent,
+                BackgroundColor = System.Drawing.Color.Transparent,
                 MediaAlign = Smil_MediaAlignType.Center,
                 Fit = Smil_FitType.Fill,
                 ZIndex = 0

@@ -328,7 +328,7 @@ namespace ZennoLix.Sign.Translator
                     Smil_Region sl = new Smil_Region(destRect.Width * r, destRect.Height * r, destRect.Left * r, destRect.Top * r)
                     {
                         Id = curSmilRefID,
-                        BackgroundColor = Colors.Black,
+                        BackgroundColor = System.Drawing.Color.Black,
                         MediaAlign = Smil_MediaAlignType.Center,
                         Fit = Smil_FitType.Meet,
 

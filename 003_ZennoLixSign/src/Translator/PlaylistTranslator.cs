@@ -659,7 +659,7 @@ namespace ZennoLix.Sign.Translator
                         smil_region = new Smil_Region(rect.Width * factor, rect.Height * factor, rect.Left * factor, rect.Top * factor)
                         {
                             Id = smil_region_Id,
-                            BackgroundColor = System.Windows.Media.Colors.Black,
+                            BackgroundColor = System.Drawing.Color.Black,
                             MediaAlign = Smil_MediaAlignType.Center,
                             Fit = Smil_FitType.Meet,
                             ZIndex = base_info.ZIndex

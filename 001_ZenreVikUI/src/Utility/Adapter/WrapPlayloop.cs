@@ -626,6 +626,7 @@ namespace ZenreVik.UI.Utility.Adapter
 
         void _insert_playitem(int index, WrapPlayitem item)
         {
+            item.PropertyChanged += WrapPlayitem_PropertyChanged;
             item.ItemDataChanged += WrapPlayitem_ItemDataChanged;
             _items.Insert(index, item);
         }

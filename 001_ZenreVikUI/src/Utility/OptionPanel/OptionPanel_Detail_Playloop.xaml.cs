@@ -169,7 +169,7 @@ namespace ZenreVik.UI.Utility.OptionPanel
                 CheckFileExists = false,
                 Filter = fileFilter
             };
-            if (dlg.ShowDialog(App.Current.MainWindow) == true)
+            if (dlg.ShowDialog(Application.Current.MainWindow) == true)
             {
                 this.PlayloopViewModel.AppendFiles(dlg.FileNames);
             }
@@ -187,7 +187,7 @@ namespace ZenreVik.UI.Utility.OptionPanel
                 Filter = "Widget Files |" + WrapPlayitem.GetOpenFileFilter(WidgetPlayitem.SupportFileExtension)
             };
 
-            if (dlg.ShowDialog(App.Current.MainWindow) == true)
+            if (dlg.ShowDialog(Application.Current.MainWindow) == true)
             {
                 this.PlayloopViewModel.AppendFiles(dlg.FileNames);
             }

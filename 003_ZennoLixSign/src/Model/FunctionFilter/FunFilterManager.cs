@@ -32,7 +32,7 @@ namespace ZennoLix.Sign.Model.FunctionFilter
                 string path = Uri.UnescapeDataString(uri.Path);
 
                 string dir = System.IO.Path.GetDirectoryName(path);
-                string filePath = System.IO.Path.Combine(dir, @"Defaults\ModelSelectFuncFilter.xml");
+                string filePath = System.IO.Path.Combine(dir, "Defaults", "ModelSelectFuncFilter.xml");
 
                 // With no file, the cache is left as it was and no error is raised.
                 if (!File.Exists(filePath))

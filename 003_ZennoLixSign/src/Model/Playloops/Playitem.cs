@@ -1133,7 +1133,21 @@ namespace ZennoLix.Sign.Model.Playloops
             var playItemType = typeof(Playloop).Assembly;
             var baseType = typeof(Playitem);
 
-            foreach (Type atype in playItemType.GetTypes())
+            // Types that cannot be loaded (the WPF screens where WPF is absent, as under Mono)
+            // are skipped; no Playitem derives from them.
+            var types = new List<Type>();
+            try { types.AddRange(playItemType.GetTypes()); }
+            catch (Exception e) when (e is TypeLoadException || e is System.Reflection.ReflectionTypeLoadException)
+            {
+                // Resolved one by one from the type definition table instead.
+                for (int row = 1; ; row++)
+                {
+                    try { var t = playItemType.ManifestModule.ResolveType(0x02000000 | row); if (baseType.IsAssignableFrom(t)) types.Add(t); }
+                    catch (ArgumentException) { break; }
+                    catch (Exception) { }
+                }
+            }
+            foreach (Type atype in types)
             {
                 // 非abstract,非interface,衍生自PlayItem物件
                 if (!atype.IsAbstract && !atype.IsInterface && baseType.IsAssignableFrom(atype))

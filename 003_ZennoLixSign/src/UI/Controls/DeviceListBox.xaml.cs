@@ -20,8 +20,8 @@ namespace ZennoLix.Sign.UI.Controls
     public partial class DeviceListBox : UserControl
     {
         public static readonly DependencyProperty DevicesProperty = DependencyProperty.Register(
-            "Devices", typeof(ObservableCollection<Device>), typeof(DeviceListBox),
-            new PropertyMetadata(null, (d, e) => ((DeviceListBox)d)._list.ItemsSource = (ObservableCollection<Device>)e.NewValue));
+            "Devices", typeof(IList<Device>), typeof(DeviceListBox),
+            new PropertyMetadata(null, (d, e) => ((DeviceListBox)d)._list.ItemsSource = (IList<Device>)e.NewValue));
 
         public static readonly DependencyProperty SelectedItemProperty = DependencyProperty.Register(
             "SelectedItem", typeof(Device), typeof(DeviceListBox),
@@ -49,9 +49,9 @@ namespace ZennoLix.Sign.UI.Controls
             SetBinding(DevicesProperty, new Binding("Devices"));
         }
 
-        public ObservableCollection<Device> Devices
+        public IList<Device> Devices
         {
-            get { return (ObservableCollection<Device>)GetValue(DevicesProperty); }
+            get { return (IList<Device>)GetValue(DevicesProperty); }
             set { SetValue(DevicesProperty, value); }
         }
 
