@@ -198,6 +198,7 @@ namespace GongSolutions.Wpf.DragDrop
         const string DataFormat = "GongSolutions.Wpf.DragDrop";
         static Point _dragStart;
         static object _dragItem;
+        static ListBox _clickedList;
         static DragInfo _dragInfo;
         static Adorner _adorner;
 
@@ -205,10 +206,12 @@ namespace GongSolutions.Wpf.DragDrop
         {
             var element = (UIElement)d;
             element.PreviewMouseLeftButtonDown -= DragSource_MouseDown;
+            element.PreviewMouseLeftButtonUp -= DragSource_MouseUp;
             element.PreviewMouseMove -= DragSource_MouseMove;
             if ((bool)e.NewValue)
             {
                 element.PreviewMouseLeftButtonDown += DragSource_MouseDown;
+                element.PreviewMouseLeftButtonUp += DragSource_MouseUp;
                 element.PreviewMouseMove += DragSource_MouseMove;
             }
         }
@@ -255,10 +258,30 @@ namespace GongSolutions.Wpf.DragDrop
             for (var d = hit; d != null && d != sender; d = d is Visual ? VisualTreeHelper.GetParent(d) : null)
                 if (d is ScrollBar || d is ButtonBase || d is TextBoxBase) return;
             object item;
-            FindItemsControl((UIElement)sender, hit, out item);
+            var listBox = FindItemsControl((UIElement)sender, hit, out item) as ListBox;
             if (item == null || item == DependencyProperty.UnsetValue) return;
             _dragItem = item;
             _dragStart = e.GetPosition((IInputElement)sender);
+            // A plain click on one of several selected items keeps the selection, so that all of
+            // them can be dragged; if no drag follows, the click selects that item alone (MouseUp).
+            _clickedList = null;
+            if (listBox != null && listBox.SelectedItems.Count > 1 && listBox.SelectedItems.Contains(item)
+                && Keyboard.Modifiers == ModifierKeys.None)
+            {
+                _clickedList = listBox;
+                e.Handled = true;
+            }
+        }
+
+        static void DragSource_MouseUp(object sender, MouseButtonEventArgs e)
+        {
+            if (_clickedList != null && _dragItem != null)
+            {
+                _clickedList.SelectedItems.Clear();
+                _clickedList.SelectedItems.Add(_dragItem);
+            }
+            _clickedList = null;
+            _dragItem = null;
         }
 
         static void DragSource_MouseMove(object sender, MouseEventArgs e)
@@ -290,6 +313,7 @@ namespace GongSolutions.Wpf.DragDrop
                 SourceCollection = itemsControl == null ? null : (itemsControl.ItemsSource ?? itemsControl.Items)
             };
             _dragItem = null;
+            _clickedList = null;
             try
             {
                 System.Windows.DragDrop.DoDragDrop(source, new DataObject(DataFormat, data), DragDropEffects.Copy | DragDropEffects.Move);

@@ -74,6 +74,53 @@ namespace ZenreVik.Tests
         }
 
         [Fact]
+        public void Usb_CachedFileGone_ExportFailsAndTheErrorIsShown()
+        {
+            var plst = ExportTestEnv.MakePlaylist();
+            string usb = ModelTestEnv.NewDir("usb");
+            Assert.Equal(ProcessingStatus.export_success, ExportTestEnv.ExportToUsb(plst, usb, null, null));
+            string cached = Directory.GetFiles(Path.Combine(ZennoLix.Sign.Manager.Settings.GetInstance().DataDir, "Sync", plst.GetPlaylistCacheFolderName()),
+                "index.smil", SearchOption.AllDirectories).Single();
+            File.Delete(cached);
+
+            string shown = null;
+            Assert.Equal(ProcessingStatus.export_fail, ExportTestEnv.ExportToUsb(plst, usb, null, (o, e) =>
+            {
+                if (e.IsCancelable) e.Cancel = false;
+                else shown = e.Message;
+            }));
+            Assert.Contains(cached, shown);
+        }
+
+        [Fact]
+        public void Usb_TranslationKeptOverARestart_NextExportReusesIt()
+        {
+            var plst = ExportTestEnv.MakePlaylist();
+            string usb = ModelTestEnv.NewDir("usb");
+            Assert.Equal(ProcessingStatus.export_success, ExportTestEnv.ExportToUsb(plst, usb, null, null));
+
+            // the program closes and starts again (ManagerService.ShutDown / StartUp)
+            var sync = ExportTestEnv.Synchronizer;
+            sync.Close();
+            Assert.Contains(plst.GUID.ToString(), File.ReadAllText(Path.Combine(ZennoLix.Sign.Manager.Settings.GetInstance().DataDir, "ContentSynchronizer")));
+            sync.StartUp();
+
+            var seen = new System.Collections.Generic.List<ProcessingStatus>();
+            EventHandler<SynchronizerStatusChangedEventArgs> h = (o, e) =>
+            {
+                ProcessingState st;
+                if (e.SourceID == plst.GUID && sync.GetContentState(plst.GUID, out st)) lock (seen) seen.Add(st.Status);
+            };
+            sync.StatusChanged += h;
+            try
+            {
+                Assert.Equal(ProcessingStatus.export_success, ExportTestEnv.ExportToUsb(plst, usb, null, new ExportTestEnv.Answer(true).Handler));
+            }
+            finally { sync.StatusChanged -= h; }
+            Assert.DoesNotContain(ProcessingStatus.playlist_translate, seen);
+        }
+
+        [Fact]
         public void Usb_FileThatCannotBeCopied_IsRetriedThenReported()
         {
             var plst = ExportTestEnv.MakePlaylist();

@@ -38,8 +38,18 @@ namespace ZenreVik.Tests
                 // first playlist: uploaded, and the player (no channel yet) is pointed at its index.smil;
                 // a player the program doesn't know (removed meanwhile) is passed over
                 var first = ExportTestEnv.MakePlaylist();
+                var progress = new System.Collections.Generic.List<string>();
+                EventHandler<SynchronizerStatusChangedEventArgs> h = (o, e) =>
+                {
+                    ProcessingState st;
+                    if (sync.GetContentState(first.GUID, out st) && st.Progress != null) lock (progress) progress.Add(st.Progress);
+                };
+                sync.StatusChanged += h;
                 sync.SynchronizeToServer(first, new[] { Guid.NewGuid(), id }, null);
                 Assert.Equal(ProcessingStatus.export_success, ExportTestEnv.WaitFinal(first.GUID, 120));
+                sync.StatusChanged -= h;
+                // the upload's progress reaches the playlist's state as "done/total"
+                Assert.Contains(progress, p => p.Contains("/"));
                 string root1 = "SignageDrive/" + first.GetPlaylistCacheFolderName() + "/SMIL/";
                 Assert.NotNull(web.Server.GetFile(svc.DriveID, root1 + "index.smil"));
                 Assert.True(PlayersLan.WaitFor(() => Channel(web, net, id).EndsWith(root1 + "index.smil"), 30));

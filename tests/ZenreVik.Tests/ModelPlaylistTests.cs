@@ -125,6 +125,14 @@ namespace ZenreVik.Tests
             var rVideo = (FilePlayitem)rItems[1];
             Assert.Contains(Path.Combine("UserResource", "backup", "clip.mp4"), new Uri(rVideo.FilePath).LocalPath);
             Assert.True(File.Exists(new Uri(rVideo.FilePath).LocalPath));
+
+            // a presentation no longer in the playlist loses its .tsk and its unpacked cache on save
+            string cache = lp.FullPath;
+            Assert.True(Directory.Exists(cache));
+            Assert.True(loaded.RemoveTimeSlot(Component.GetComponentList<TimeSlotSetting>(loaded.Content).Single()));
+            Assert.True(loaded.Save());
+            Assert.False(File.Exists(tsk));
+            Assert.False(Directory.Exists(cache));
         }
         [Fact]
         public void PresentationSave_TakesLedBlinkChangeAsSaved()

@@ -90,6 +90,7 @@ namespace ZenreVik.Tests
         /// <summary>An unpacked template: thumbnail (its size is the resolution), index page and info.xml.</summary>
         public static string MakeTemplate(bool withInfo = true, int width = 320, int height = 180)
         {
+            Init();
             string dir = Path.Combine(Settings.GetInstance().TmpPath, "tpl-" + Guid.NewGuid().ToString("N").Substring(0, 8));
             Directory.CreateDirectory(dir);
             SaveImage(Path.Combine(dir, Presentation.STR_TNUMBNAIL), width, height);

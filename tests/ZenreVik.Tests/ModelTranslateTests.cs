@@ -33,7 +33,8 @@ namespace ZenreVik.Tests
                 Mode = InteractivityMode.GPIO_BUTTON,
                 InteractivityIndex = 1,
                 Behavior = PlaybackBehavior.Once,
-                ButtonEffect = ButtonEffect.AlwaysOff,
+                ButtonEffect = ButtonEffect.Blink,
+                ButtonEffectBlinkInterval = 0.5,
                 Content = onButton
             });
             var slides = new Composite();
@@ -130,6 +131,11 @@ namespace ZenreVik.Tests
             var buttonPar = up.Ancestors("par").First(p => (string)p.Attribute("begin") == "gpio0.end");
             Assert.Equal("whenNotActive", (string)buttonPar.Attribute("restart"));
             Assert.Equal("1", (string)buttonPar.Element("seq").Attribute("repeatCount"));
+            // button 1's light blinks while the slide's default content plays: on 0.5 s of every 1 s
+            var light = all.First(e => e.Name == "ref" && Param2(e, "button") == "1" && Param2(e, "on") == "true");
+            Assert.Equal("0.5s", (string)light.Attribute("dur"));
+            Assert.Equal("1s", (string)light.Parent.Attribute("dur"));
+            Assert.Equal("indefinite", (string)light.Parent.Parent.Attribute("repeatCount"));
             var gpio = all.Single(e => (string)e.Attribute(XmlNs + "id") == "gpio0");
             Assert.Equal("accesskey(1)", (string)gpio.Attribute("begin"));
             Assert.Equal("0.01s", (string)gpio.Attribute("dur"));

@@ -73,6 +73,24 @@ namespace ZenreVik.Tests
         }
 
         [Fact]
+        public void SlotList_SortsByNextOccurrence_AnEventBeforeACycleOnATie()
+        {
+            var now = new DateTime(2026, 12, 14, 8, 0, 0);   // Monday
+            var friday = Slot(TimeSlotMode.Weekly);
+            friday.Content.WorkWDay = new List<DayOfWeek> { DayOfWeek.Friday };
+            var monday = Slot(TimeSlotMode.Weekly);
+            monday.Content.WorkWDay = new List<DayOfWeek> { DayOfWeek.Monday };
+            var today = Slot(TimeSlotMode.SpecificDay);
+            today.Content.BeginDate = today.Content.EndDate = now.Date;
+            var list = new List<WrapTimeSlotInfo> { friday, monday, today };
+            foreach (var slot in list)
+                slot.UpdateOcurrDateTime(now);
+
+            list.Sort();
+            Assert.Equal(new[] { today, monday, friday }, list);
+        }
+
+        [Fact]
         public void TimeSlots_AddDuplicateWithSlidesReorderDelete_AsThePageHandsThemOn()
         {
             using (var d = new ManagersTestDomain())

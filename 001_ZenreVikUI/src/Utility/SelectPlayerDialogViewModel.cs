@@ -289,8 +289,10 @@ namespace ZenreVik.UI.Utility
                 var allowSelect = isSupportModels(status.Model);
                 var gid = ManagerService.PlayerGroupManager.GetGroupID(status.ID);
 
-                // Players already in the current playlist are left out.
-                if (gid == ManagerService.EditInfoManager.CurrentPlaylist.GUID) continue;
+                // Players already in the current playlist are left out. With no current playlist
+                // (the status dialog's "add player" on the main page) none is.
+                var current = ManagerService.EditInfoManager.CurrentPlaylist;
+                if (current != null && gid == current.GUID) continue;
 
                 if (gid == Guid.Empty)
                 {

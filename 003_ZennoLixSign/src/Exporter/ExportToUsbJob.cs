@@ -130,6 +130,10 @@ namespace ZennoLix.Sign.Exporter {
                 break;
             }
 
+            // The error text reaches the user as a warning that can't be cancelled.
+            if (!string.IsNullOrEmpty(exceptionmsg)) {
+                InvokeWarning(new ExportWarningEventArgs(exceptionmsg, false));
+            }
             return false;
         }
 

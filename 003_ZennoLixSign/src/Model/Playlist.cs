@@ -1554,7 +1554,7 @@ namespace ZennoLix.Sign.Model
                                     TaskFileInfo.CreateTaskFile(new DirectoryInfo(ppt.FullPath), targetTskFilePath);
 
                                     //檔案複製至Playlist目錄
-                                    if (ppt.FullPath.IndexOf(TaskFileInfo.STR_UNZIP_DIR + "\\" + TaskFileInfo.STR_USERUNZIP) < 0)
+                                    if (ppt.FullPath.IndexOf(Path.Combine(TaskFileInfo.STR_UNZIP_DIR, TaskFileInfo.STR_USERUNZIP)) < 0)
                                     {
                                         string cacheFilePath = GetUserUnzipCacheFolder(targetTskFilePath);
                                         CopyFolderContents(ppt.FullPath, cacheFilePath);
@@ -1714,7 +1714,7 @@ namespace ZennoLix.Sign.Model
             {
                 // The result is an empty string when either name cannot be built. Directory.Exists
                 // then returns false for it, so callers skip the delete.
-                fullPath = Path.Combine(Settings.GetInstance().DataDir, TaskFileInfo.STR_UNZIP_DIR, TaskFileInfo.STR_USERUNZIP) + @"\" + playlistCache + @"\" + slideCache;
+                fullPath = Path.Combine(Settings.GetInstance().DataDir, TaskFileInfo.STR_UNZIP_DIR, TaskFileInfo.STR_USERUNZIP, playlistCache, slideCache);
             }
 
             return fullPath;
