@@ -34,6 +34,9 @@ namespace ZenreVik.Tests
 
             Assert.Equal(enumPage.PAGE_MAIN, ManagerService.ViewManager.CurrentPage);
             Assert.Equal("en-US", ManagerService.LangManager.Culture.Name);
+            // the feature filters are loaded: a playlist made without a model choice takes every player
+            Assert.True(ZennoLix.Sign.Model.PlaylistFuncFilter.NoFuncFilter.IsNoFilter);
+            Assert.True(ZennoLix.Sign.Model.PlaylistFuncFilter.NoFuncFilter.Support_4k_Video);
             Assert.True(ManagersTestDomainWait(() => ManagerService.TemplateProvider.IsLoaded));
 
             ManagerService.LangManager.Culture = CultureInfo.GetCultureInfo("zh-TW");

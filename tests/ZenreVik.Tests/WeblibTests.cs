@@ -83,12 +83,13 @@ namespace ZenreVik.Tests
         }
 
         /// <summary>Turns the service on for a new network whose drive was authorised earlier.</summary>
-        string EnableOnNewNetwork()
+        string EnableOnNewNetwork(Action<string> beforeEnable = null)
         {
             var name = "net-" + Guid.NewGuid().ToString("N");
             var net = (string)Newtonsoft.Json.Linq.JObject.Parse(_s.Call(HttpMethod.Post, "/v2dev/networks", "name", name, "password", "pw"))["data"]["uuid"];
             var drive = (string)Newtonsoft.Json.Linq.JObject.Parse(_s.Call(HttpMethod.Post, "/v2dev/networks/" + net + "/drives", "account", "a@test", "type", "google"))["data"];
             _s.Call(HttpMethod.Get, "/v2dev/networks/" + net + "/drives/" + drive + "/AUTH");
+            if (beforeEnable != null) beforeEnable(net);
             _enable(name, "a@test", () => { });
             Assert.Equal(net, _svc.NetworkID);
             return net;
@@ -242,11 +243,15 @@ namespace ZenreVik.Tests
         [Fact]
         public void Players_ListNetwork_ReadsEveryPlayer()
         {
-            var net = EnableOnNewNetwork();
             var a = Guid.NewGuid();
             var b = Guid.NewGuid();
-            foreach (var id in new[] { a, b })
-                _s.Call(HttpMethod.Post, "/v2dev/networks/" + net + "/players?player_uuid=" + id, "name", "P" + id.ToString().Substring(0, 4), "channel_index", "");
+            // The players are there before the login, so the refresh a login starts in the program's
+            // PlayerManager (left from other tests) sees the same list as this one.
+            EnableOnNewNetwork(net =>
+            {
+                foreach (var id in new[] { a, b })
+                    _s.Call(HttpMethod.Post, "/v2dev/networks/" + net + "/players?player_uuid=" + id, "name", "P" + id.ToString().Substring(0, 4), "channel_index", "");
+            });
 
             var job = Run(() => _wan.GetPlayersAsync());
             Assert.Equal(WebRequestJobStatus.Success, job.Status);

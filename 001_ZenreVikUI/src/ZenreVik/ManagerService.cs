@@ -145,6 +145,7 @@ namespace ZenreVik
                     , Settings.MaxResourcePoolFiles, Recent);
                 TemplateProvider.Startup();
                 TemplateManager.Startup(Recent);
+                ZennoLix.Sign.Model.FunctionFilter.FunFilterManager.Load();
 
                 // Case-insensitive product match. That product also passes a second playlist
                 // folder under LocalApplicationData.

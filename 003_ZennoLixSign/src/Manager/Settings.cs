@@ -21,7 +21,7 @@ namespace ZennoLix.Sign.Manager
     {
         #region Light weight constant settings
 
-        public static readonly string SERVER_URL = "http://127.0.0.1:8087/sign";
+        public static readonly string SERVER_URL = "http://updates.example/sites/default/files/sign";
 
         // 表示resource pool 和 device的檔案數量上限
         private const int MAX_DEVICE_FILES_IN_XML = 16 * 64;
