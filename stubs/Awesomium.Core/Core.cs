@@ -12,7 +12,7 @@ using System.Runtime.InteropServices;
 namespace Awesomium.Core
 {
     public enum LogLevel { None, Normal, Verbose }
-    public enum Error { None, Unknown }
+    public enum Error { None }
 
     public class WebConfig { public LogLevel LogLevel { get; set; } }
     public class WebPreferences { }
@@ -21,7 +21,7 @@ namespace Awesomium.Core
     public class CoreShutdownEventArgs : EventArgs { public Exception Exception { get; internal set; } }
     public delegate void CoreShutdownEventHandler(object sender, CoreShutdownEventArgs e);
 
-    public class FrameEventArgs : EventArgs { public bool IsMainFrame { get; internal set; } public Uri Url { get; internal set; } }
+    public class FrameEventArgs : EventArgs { public bool IsMainFrame { get; internal set; } }
     public delegate void FrameEventHandler(object sender, FrameEventArgs e);
 
     public class SurfaceUpdatedEventArgs : EventArgs { }
@@ -173,7 +173,7 @@ namespace Awesomium.Core
             {
                 string html = load.IsFile && File.Exists(load.LocalPath) ? File.ReadAllText(load.LocalPath) : "<html><head></head><body></body></html>";
                 lock (this) { Page = new Page(html); IsDocumentReady = true; IsLoading = false; _dirty = true; }
-                if (LoadingFrameComplete != null) LoadingFrameComplete(this, new FrameEventArgs { IsMainFrame = true, Url = load });
+                if (LoadingFrameComplete != null) LoadingFrameComplete(this, new FrameEventArgs { IsMainFrame = true });
             }
             if (_dirty) Paint();
         }
@@ -205,7 +205,7 @@ namespace Awesomium.Core
         {
             Page page;
             lock (this) page = IsDocumentReady ? Page : null;
-            if (page == null) return JSValue.Undefined;
+            if (page == null) return default(JSValue);
             bool changed;
             object result = page.Run(script, out changed);
             if (changed) _dirty = true;
@@ -230,13 +230,12 @@ namespace Awesomium.Core
         readonly bool _defined;
         JSValue(object value) { _value = value; _defined = true; }
 
-        public static JSValue Undefined { get { return default(JSValue); } }
         public bool IsUndefined { get { return !_defined; } }
         public bool IsNull { get { return _defined && _value == null; } }
 
         internal static JSValue From(WebView view, object o)
         {
-            if (o == Page.UndefinedValue) return Undefined;
+            if (o == Page.UndefinedValue) return default(JSValue);
             if (o is HtmlNode || o is Page.StyleRef) return new JSValue(new JSObject(view, o));
             return new JSValue(o);
         }
@@ -244,7 +243,6 @@ namespace Awesomium.Core
         public static explicit operator string(JSValue v) { return v._value == null ? null : Convert.ToString(v._value, System.Globalization.CultureInfo.InvariantCulture); }
         public static explicit operator bool(JSValue v) { return v._value is bool ? (bool)v._value : false; }
         public static explicit operator int(JSValue v) { return v._value == null ? 0 : Convert.ToInt32(v._value, System.Globalization.CultureInfo.InvariantCulture); }
-        public static explicit operator double(JSValue v) { return v._value == null ? 0 : Convert.ToDouble(v._value, System.Globalization.CultureInfo.InvariantCulture); }
         public static explicit operator JSObject(JSValue v) { return v._value as JSObject; }
 
         public override string ToString() { return (string)this ?? (IsUndefined ? "undefined" : "null"); }

@@ -1,7 +1,7 @@
 // Stand-in for the drag-and-drop library gong-wpf-dragdrop (assembly GongSolutions.Wpf.DragDrop),
 // which is not served here. Own code written from the callers in 001 (Page_Schedule, Page_Main,
 // WrapPlayloop): the attached properties IsDragSource / IsDropTarget / DropHandler, IDropTarget,
-// IDropInfo, IDragInfo, DefaultDropHandler (reorder within one list, ExtractData) and the adorner types.
+// IDropInfo, IDragInfo, DefaultDropHandler (offers a reorder within one list, ExtractData) and the adorner types.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -25,7 +25,6 @@ namespace GongSolutions.Wpf.DragDrop
     {
         object Data { get; }
         UIElement VisualSource { get; }
-        IEnumerable SourceCollection { get; }
     }
 
     public interface IDropInfo
@@ -44,7 +43,6 @@ namespace GongSolutions.Wpf.DragDrop
     {
         public object Data { get; set; }
         public UIElement VisualSource { get; set; }
-        public IEnumerable SourceCollection { get; set; }
     }
 
     public class DropInfo : IDropInfo
@@ -82,7 +80,7 @@ namespace GongSolutions.Wpf.DragDrop
         public Type DropTargetAdorner { get; set; }
     }
 
-    /// <summary>Moves the dragged items within the list they came from; anything else is refused.</summary>
+    /// <summary>Offers a move within the list the items came from (DragOver); anything else is refused.</summary>
     public class DefaultDropHandler : IDropTarget
     {
         public static IEnumerable ExtractData(object data)
@@ -103,21 +101,8 @@ namespace GongSolutions.Wpf.DragDrop
             }
         }
 
-        public virtual void Drop(IDropInfo dropInfo)
-        {
-            var list = dropInfo.TargetCollection as IList;
-            if (list == null || dropInfo.DragInfo == null)
-                return;
-            int index = dropInfo.InsertIndex;
-            foreach (var item in ExtractData(dropInfo.Data).Cast<object>().OrderBy(i => list.IndexOf(i)).ToList())
-            {
-                int old = list.IndexOf(item);
-                if (old < 0) continue;
-                list.RemoveAt(old);
-                if (old < index) index--;
-                list.Insert(index++, item);
-            }
-        }
+        /// <summary>Every drop target of the program binds its own handler, which does the drop.</summary>
+        public virtual void Drop(IDropInfo dropInfo) { }
     }
 
     public static class DropTargetAdorners
@@ -309,8 +294,7 @@ namespace GongSolutions.Wpf.DragDrop
             _dragInfo = new DragInfo
             {
                 Data = data,
-                VisualSource = (UIElement)itemsControl ?? source,
-                SourceCollection = itemsControl == null ? null : (itemsControl.ItemsSource ?? itemsControl.Items)
+                VisualSource = (UIElement)itemsControl ?? source
             };
             _dragItem = null;
             _clickedList = null;
