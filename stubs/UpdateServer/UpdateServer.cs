@@ -88,7 +88,8 @@ namespace UpdateServer
             {
                 server.Start();
                 Console.WriteLine("Update server stand-in: {0} serving {1}; press Enter to stop.", server.BaseUrl, root);
-                Console.ReadLine();
+                if (Console.ReadLine() == null)
+                    Thread.Sleep(Timeout.Infinite);   // no console: run until killed
             }
             return 0;
         }
