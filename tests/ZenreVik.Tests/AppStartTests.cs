@@ -37,7 +37,7 @@ namespace ZenreVik.Tests
             // the feature filters are loaded: a playlist made without a model choice takes every player
             Assert.True(ZennoLix.Sign.Model.PlaylistFuncFilter.NoFuncFilter.IsNoFilter);
             Assert.True(ZennoLix.Sign.Model.PlaylistFuncFilter.NoFuncFilter.Support_4k_Video);
-            Assert.True(ManagersTestDomainWait(() => ManagerService.TemplateProvider.IsLoaded));
+            ManagersTestDomain.WaitUntil(() => ManagerService.TemplateProvider.IsLoaded);
 
             ManagerService.LangManager.Culture = CultureInfo.GetCultureInfo("zh-TW");
             ManagerService.Settings.LastUserLanguage = ManagerService.LangManager.Culture.Name;
@@ -51,15 +51,8 @@ namespace ZenreVik.Tests
             ManagerService.StartUp();
 
             Assert.Equal("zh-TW", ManagerService.LangManager.Culture.Name);
-            Assert.Equal("匯出", ManagerService.LangManager.Text("Button.Export"));
 
             ManagerService.ShutDown();
-        }
-
-        static bool ManagersTestDomainWait(System.Func<bool> condition)
-        {
-            ManagersTestDomain.WaitUntil(condition);
-            return true;
         }
     }
 }

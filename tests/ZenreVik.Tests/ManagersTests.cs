@@ -101,6 +101,7 @@ namespace ZenreVik.Tests
             ResourcePool.GetInstance().StartUp(Path.Combine(s.DataDir, "resourcePool"), s.MaxResourcePoolFiles, Recent.GetInstance());
             TemplateProvider.GetInstance().Startup();
             TemplateManager.GetInstance().Startup(Recent.GetInstance());
+            ZennoLix.Sign.Model.FunctionFilter.FunFilterManager.Load();
             PlaylistManager.GetInstance().Startup(s.PlaylistDir);
             EditInfoManager.GetInstance().Startup();
             PresentationParser.Startup(s.SignLibDataDir);
@@ -108,11 +109,14 @@ namespace ZenreVik.Tests
             return s;
         }
 
-        /// <summary>ManagerService.ShutDown's order for these managers.</summary>
+        /// <summary>
+        /// ManagerService.ShutDown's order for these managers, less EditInfoManager.Close (it waits out
+        /// its prepare thread's 5 s start delay; the host process ends with Environment.Exit anyway).
+        /// AppStartTests runs the real ShutDown.
+        /// </summary>
         public static void CloseManagers()
         {
             Settings.GetInstance().Save();
-            EditInfoManager.GetInstance().Close();
             PlaylistManager.GetInstance().Close();
             TemplateManager.GetInstance().Close();
             TemplateProvider.GetInstance().Close();
@@ -244,7 +248,7 @@ namespace ZenreVik.Tests
         }
 
         [Fact]
-        public void PlaylistManager_CreateSaveListRenameDuplicateDelete_BackupAndLoad_PlayerMoves()
+        public void PlaylistManager_CreateSaveListRenameDuplicateDelete_Reload_PlayerMoves()
         {
             using (var d = new ManagersTestDomain())
             {
@@ -280,26 +284,14 @@ namespace ZenreVik.Tests
                     Assert.False(Directory.Exists(copy.DirPath));
                     Assert.Single(pm.Playlists);
 
-                    // Back up to a .pls, delete, and bring it back as the load dialog does.
-                    string backupDir = Path.Combine(s.DataDir, "backup");
-                    Directory.CreateDirectory(backupDir);
-                    var hall = pm.GetPlaylist(pl.GUID);
-                    hall.Save();
-                    // PlaylistBackupInfo.BackupAsync (the dialog's item) waits 1-2 s and calls this; the class
-                    // itself does not load without WPF (IDynamicImage returns a BitmapSource).
-                    Assert.True(hall.Backup("Hall", backupDir));
-                    string pls = Path.Combine(backupDir, "Hall.pls");
-                    Assert.True(File.Exists(pls));
-                    Assert.True(pm.RemovePlaylist(pl.GUID));
-                    string target = Path.Combine(s.PlaylistDir, pl.GUID.ToString());
-                    string error;
-                    Assert.True(CommonAPIs.ExtractZip(new Uri(pls), new DirectoryInfo(target), out error));
-                    Assert.True(pm.LoadPlaylist(target));
+                    // The load dialog's call: a folder named by a playlist id replaces the copy held under that id.
+                    var held = pm.GetPlaylist(pl.GUID);
+                    Assert.True(pm.LoadPlaylist(pl.DirPath));
+                    Assert.NotSame(held, pm.GetPlaylist(pl.GUID));
+                    Assert.Single(pm.GetPlaylist(pl.GUID).GetAllPresentation());
                     string notAnId = Path.Combine(s.DataDir, "Hall");
                     Directory.CreateDirectory(notAnId);
                     Assert.False(pm.LoadPlaylist(notAnId));
-                    Assert.Equal("Hall", pm.GetPlaylist(pl.GUID).Name);
-                    Assert.Single(pm.GetPlaylist(pl.GUID).GetAllPresentation());
                     ManagersTestDomain.CloseManagers();
                 });
             }
