@@ -4,7 +4,6 @@ using Xunit;
 using ZennoLix.Sign.Manager;
 using ZennoLix.Sign.Manager.Utility;
 using ZennoLix.Sign.Model;
-using ZennoLix.Sign.Model.Playloops;
 using ZenreVik.UI.Utility.Adapter;
 
 namespace ZenreVik.Tests
@@ -32,7 +31,9 @@ namespace ZenreVik.Tests
 
                     var zone = new WrapPlayloop("media", true);
                     Assert.Empty(zone.Items);
-                    Assert.Equal(tm.GetPlayloopSupportFileExtension("media"), zone.SupportFileExtension);
+                    // Basic's "media" zone (data-ia-filter="media"): images, video and widgets.
+                    Assert.Equal(new[] { "jpg", "jpeg", "png", "mpg", "mpeg", "avi", "wmv", "divx", "mov", "mp4", "xvid", "wgt" },
+                        zone.SupportFileExtension);
                     // Drag-over test of Explorer files: one supported file is enough, case aside.
                     Assert.True(zone.IsAcceptableFile(new[] { "/in/notes.txt", "/in/Photo.JPG" }));
                     Assert.True(zone.IsAcceptableFile(new[] { "/in/clip.Mp4" }));
@@ -40,12 +41,11 @@ namespace ZenreVik.Tests
                     Assert.False(zone.IsAcceptableFile(new string[0]));
                     Assert.False(zone.IsAcceptableFile(null));
 
-                    // The widget and A/V input buttons follow the zone's types on a plain template.
-                    var types = tm.GetSupportedPlayloopItemType("media", p.TemplateSpecialType);
+                    // The widget and A/V input buttons on a plain template (Basic's info.xml: specialType None)
+                    // made for every player (Func_None: AV in).
                     Assert.Equal(TemplateSpecialType.None, p.TemplateSpecialType);
-                    Assert.Equal(types.Contains(typeof(WidgetPlayitem)), zone.IsSupportWidget);
-                    Assert.Equal(types.Contains(typeof(VideoinPlayitem)), zone.IsSupportVideoin);
                     Assert.True(zone.IsSupportWidget);
+                    Assert.True(zone.IsSupportVideoin);
                     ManagersTestDomain.CloseManagers();
                 });
             }

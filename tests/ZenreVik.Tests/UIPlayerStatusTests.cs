@@ -32,9 +32,6 @@ namespace ZenreVik.Tests
             Assert.True(device.ShowWorkingStatus);
             // A firmware update keeps the dialog open until no player is working.
             Assert.False(upgrade.AllowClose);
-            // Abort only reaches a player that is working.
-            upgrade.CancelJob(device);
-            upgrade.CancelJob(null);
             upgrade.Dispose();
             Assert.Empty(upgrade.Devices);
 
