@@ -115,6 +115,8 @@ namespace ZennoLix.Sign.Translator.Item
                     media.Add(new Smil_Parameter("direction", "up"));
                     break;
                 case ScrollDirection.Down:
+                    media.Add(new Smil_Parameter("direction", "down"));
+                    break;
                 case ScrollDirection.Right:
                     throw new NotImplementedException();
             }
