@@ -3,6 +3,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Xml.Linq;
 using Xunit;
 using ZennoLix.Sign.Model;
 using ZennoLix.Sign.Model.Playloops;
@@ -28,6 +29,31 @@ namespace ZenreVik.Tests
             Assert.True(File.Exists(Path.Combine(usb, "SMIL", "index.smil")));
             Assert.NotEmpty(Directory.GetFiles(Path.Combine(usb, "SMIL", "media")));
             Assert.Contains("s3cret", File.ReadAllText(Path.Combine(usb, "config.xml")));
+        }
+
+        [Fact]
+        public void Usb_ZoneWithVideoAndScrollTicker_ShipsTheVideoAndTheTickerWidget()
+        {
+            string dir = ModelTestEnv.NewDir("media");
+            string video = Path.Combine(dir, "clip.mp4");
+            File.WriteAllBytes(video, new byte[] { 0, 0, 0, 24 });
+            string text = Path.Combine(dir, "news.txt");
+            File.WriteAllText(text, "Opening hours\nSale today");
+            // the editor's "Scroll" effect scrolls down
+            var plst = ExportTestEnv.MakePlaylist(new VideoPlayitem { FilePath = new Uri(video).AbsoluteUri },
+                new TickerPlayitem { FilePath = text, Duration = 10, Effect = SignTextEffect.Scroll, Direction = ScrollDirection.Down });
+            string usb = ModelTestEnv.NewDir("usb");
+
+            Assert.Equal(ProcessingStatus.export_success, ExportTestEnv.ExportToUsb(plst, usb, null, null));
+
+            var smil = XDocument.Load(Path.Combine(usb, "SMIL", "index.smil")).Descendants().ToList();
+            Assert.Single(smil, e => e.Name == "video");
+            var ticker = smil.Single(e => e.Name == "ref" && (string)e.Attribute("type") == "application/widget");
+            Assert.Contains(ticker.Elements("param"), p => (string)p.Attribute("name") == "direction" && (string)p.Attribute("value") == "down");
+            var media = Directory.GetFiles(Path.Combine(usb, "SMIL", "media")).Select(File.ReadAllBytes).ToList();
+            string shipped = ZennoLix.Sign.Manager.Settings.GetInstance().InternalContentDir;
+            Assert.Contains(media, m => m.SequenceEqual(File.ReadAllBytes(video)));
+            Assert.Contains(media, m => m.SequenceEqual(File.ReadAllBytes(Path.Combine(shipped, "textTicker.wgt"))));
         }
 
         [Fact]
@@ -159,12 +185,13 @@ namespace ZenreVik.Tests
             }
         }
 
-        /// <summary>A playlist with one slot, slide and presentation showing one image.</summary>
-        public static Playlist MakePlaylist()
+        /// <summary>A playlist with one slot, slide and presentation showing one image, then the given items.</summary>
+        public static Playlist MakePlaylist(params Playitem[] more)
         {
             string img = Path.Combine(ModelTestEnv.NewDir("media"), "photo.jpg");
             ModelTestEnv.SaveImage(img, 32, 18);
-            var ppt = ModelTestEnv.MakePresentation("zone1", new Rectangle(0, 0, 320, 180), new ImagePlayitem { FilePath = new Uri(img).AbsoluteUri, Duration = 5 });
+            var items = new Playitem[] { new ImagePlayitem { FilePath = new Uri(img).AbsoluteUri, Duration = 5 } }.Concat(more).ToArray();
+            var ppt = ModelTestEnv.MakePresentation("zone1", new Rectangle(0, 0, 320, 180), items);
             // the background the render engine takes of the template
             ModelTestEnv.SaveImage(ppt.ImgBackgroundPath.LocalPath, 320, 180);
 

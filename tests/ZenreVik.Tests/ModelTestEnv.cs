@@ -13,9 +13,10 @@ using ZennoLix.Sign.Model.Playloops;
 namespace ZenreVik.Tests
 {
     /// <summary>
-    /// Test environment of the model tests: Settings pointing every folder into one temp root
-    /// (the real Settings needs the program's entry assembly and the user's profile), the resource
-    /// pool and Recent started as ManagerService does, and builders for template packages and media.
+    /// Test environment of the model tests: Settings pointing the program folders at the build's output
+    /// and the data folders into one temp root (the real Settings needs the program's entry assembly and
+    /// the user's profile), the resource pool and Recent started as ManagerService does, and builders for
+    /// template packages and media.
     /// </summary>
     internal static class ModelTestEnv
     {
@@ -34,14 +35,10 @@ namespace ZenreVik.Tests
                 if (s_root != null)
                     return;
                 s_root = Path.Combine(Path.GetTempPath(), "zrv-model-" + Guid.NewGuid().ToString("N").Substring(0, 8));
-                string app = Path.Combine(s_root, "app");
+                // the program folder is the test's output, where the build copies what ZenreVik.exe ships
+                string app = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
                 string data = Path.Combine(s_root, "data");
-                Directory.CreateDirectory(Path.Combine(app, "AppData", "content"));
-                Directory.CreateDirectory(Path.Combine(app, "AppData", "images"));
-                Directory.CreateDirectory(Path.Combine(app, "SignLibData", "images"));
                 Directory.CreateDirectory(Path.Combine(data, "Tmp"));
-                SaveImage(Path.Combine(app, "SignLibData", "images", "blackbox.jpg"), 16, 16);
-                File.WriteAllText(Path.Combine(app, "AppData", "content", "textTicker.wgt"), "ticker widget");
 
                 var field = typeof(Settings).GetField("c_Instance", BindingFlags.NonPublic | BindingFlags.Static);
                 var lazy = (Lazy<Settings>)field.GetValue(null);
