@@ -1,6 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Linq;
 using System.Windows;
 using System.Windows.Threading;
 
@@ -132,7 +133,7 @@ namespace ZenreVik.UI.Page
             var items = new ObservableCollection<Utility.Adapter.TemplateInfo>();
 
             // 逐一讀取樣板資訊，過濾出來的通過過濾要求的予以顯示
-            foreach (var item in ManagerService.TemplateProvider.Templates)
+            foreach (var item in ManagerService.TemplateProvider.Templates.OrderBy(t => new Utility.Adapter.TemplateInfo(t)))
             {
                 // IsFilterOut returns true for a template that must be hidden.
                 if (!_condition.IsFilterOut(item))
@@ -267,7 +268,7 @@ namespace ZenreVik.UI.Page
         // 取得樣板清單後，過濾不需要的項目。
         private void _update_template_list()
         {
-            foreach (var item in ManagerService.TemplateProvider.Templates)
+            foreach (var item in ManagerService.TemplateProvider.Templates.OrderBy(t => new Utility.Adapter.TemplateInfo(t)))
             {
                 // 如果在卸載的過程中，跳出工作
                 if (_isUnload) return;
