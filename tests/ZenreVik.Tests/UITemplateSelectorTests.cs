@@ -10,8 +10,10 @@ namespace ZenreVik.Tests
 {
     /// <summary>
     /// The template selector page below the screen: Page_TemplateSelectorViewModel keeps a
-    /// TemplateFilterCondition set from the playlist's layout and lists TemplateProvider's
-    /// templates that IsFilterOut lets through.
+    /// TemplateFilterCondition set from the playlist's layout and the page's switches, and lists
+    /// TemplateProvider's templates that IsFilterOut lets through. (The view model wraps each in a
+    /// TemplateInfo, whose IDynamicImage.CreateImage returns a WPF BitmapSource, so neither loads
+    /// under Mono and the display order, TemplateInfo.CompareTo, is not run here.)
     /// </summary>
     public class UITemplateSelectorTests
     {
@@ -22,7 +24,8 @@ namespace ZenreVik.Tests
             {
                 d.Run(() =>
                 {
-                    ManagersTestDomain.StartManagers();
+                    TemplateProvider.GetInstance().Startup();
+                    ManagersTestDomain.WaitUntil(() => TemplateProvider.GetInstance().IsLoaded);
                     var basic = TemplateProvider.GetInstance().Templates.Single();   // 1920x1080, Education
                     var c = new TemplateFilterCondition();
                     int changes = 0;
@@ -54,12 +57,19 @@ namespace ZenreVik.Tests
                     c.IsEducation = true;
                     Assert.False(c.IsFilterOut(basic));
 
+                    // Zone counts pick empty layouts: alone they drop a designed template, beside
+                    // its design type they keep it.
+                    c.ResetCondition();
+                    c.IsZoneCount2 = true;
+                    Assert.True(c.IsFilterOut(basic));
+                    c.IsEducation = true;
+                    Assert.False(c.IsFilterOut(basic));
+
                     // The resolution buttons shown are those of the templates there are.
                     var fresh = new TemplateFilterCondition();
                     Assert.False(fresh.SetResolutionOptionVisibility(basic));
                     Assert.True(fresh.ShowOptionFullHD);
                     Assert.False(fresh.ShowOptionHD);
-                    ManagersTestDomain.CloseManagers();
                 });
             }
         }
