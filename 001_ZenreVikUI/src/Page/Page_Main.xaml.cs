@@ -313,7 +313,7 @@ namespace ZenreVik.UI.Page
 
         private void btnDeletePlaylistInfo_Click(object sender, RoutedEventArgs e)
         {
-            _raise_list_keydown_delete();
+            _delete_playlist((sender as Button).DataContext as PlaylistInfo);
         }
 
         private void btnCopyPlaylistInfo_Click(object sender, RoutedEventArgs e)
@@ -743,7 +743,11 @@ namespace ZenreVik.UI.Page
             if (Key.Delete != e.Key)
                 return;
 
-            PlaylistInfo plstinfo = _listbox.SelectedItem as PlaylistInfo;
+            _delete_playlist(_listbox.SelectedItem as PlaylistInfo);
+        }
+
+        private void _delete_playlist(PlaylistInfo plstinfo)
+        {
             if (plstinfo == null)
             {
                 return;
@@ -762,9 +766,8 @@ namespace ZenreVik.UI.Page
             }
         }
         /// <summary>
-        /// The Delete buttons and menu items reuse the list box's Delete-key path, so confirmation
-        /// and RS232 unbinding live in one place. They act on the selected playlist, not
-        /// necessarily the row that was clicked.
+        /// The Delete menu item reuses the list box's Delete-key path and acts on the selected
+        /// playlist (the row right-clicked).
         /// </summary>
         private void _raise_list_keydown_delete()
         {
