@@ -1591,12 +1591,14 @@ namespace ZenreVik
         {
             var dialog = new ZenreVik.UI.Utility.PlayerStatusDialog(players.ToArray(), mode, parameter) { Owner = this };
 
-            // The handler is attached only while the modal dialog is open.
-            dialog.PlayerAddRequested += new ZenreVik.UI.Utility.PlayerStatusDialog.PlayerAddRequestEventHandler(AddPlayerHandlerEvent);
+            // The handler is attached only while the modal dialog is open; it adds to the playlist
+            // of the players the dialog shows.
+            ZenreVik.UI.Utility.PlayerStatusDialog.PlayerAddRequestEventHandler addPlayer = (m, cb) => AddPlayerHandlerEvent(m, cb, players);
+            dialog.PlayerAddRequested += addPlayer;
 
             dialog.ShowDialog();
 
-            dialog.PlayerAddRequested -= new ZenreVik.UI.Utility.PlayerStatusDialog.PlayerAddRequestEventHandler(AddPlayerHandlerEvent);
+            dialog.PlayerAddRequested -= addPlayer;
         }
 
 
@@ -1762,21 +1764,21 @@ namespace ZenreVik
             _show_player_status_dialog(players, PlayerActionMode.Upgrade, dialog.UpdateFirmwareFile);
         }
         /// <summary>
-        /// Only Export is supported. The callback always runs, with an empty list when the player
-        /// picker was cancelled.
+        /// Only Export is supported. The players are added to the playlist (group) of the players
+        /// shown. The callback always runs, with an empty list when the player picker was cancelled.
         /// </summary>
-        private void AddPlayerHandlerEvent(PlayerActionMode mode, ZenreVik.UI.Utility.PlayerStatusDialog.PlayerAddDelegate callback)
+        private void AddPlayerHandlerEvent(PlayerActionMode mode, ZenreVik.UI.Utility.PlayerStatusDialog.PlayerAddDelegate callback, IEnumerable<Guid> shownPlayers)
         {
             if (PlayerActionMode.Export != mode)
                 throw new NotImplementedException();
 
-            Playlist playlist = ManagerService.EditInfoManager.CurrentPlaylist;
+            Guid playlistGuid = ManagerService.PlayerGroupManager.GetGroupID(shownPlayers.First());
 
             List<Guid> player_set = null;
 
-            if( this._show_export_select_player_dialog(playlist.GUID, out player_set))
+            if( this._show_export_select_player_dialog(playlistGuid, out player_set))
             {
-                SyncronizeCommandParams paramters = new SyncronizeCommandParams(playlist.GUID, player_set);
+                SyncronizeCommandParams paramters = new SyncronizeCommandParams(playlistGuid, player_set);
 
 
                 if (ManagerService.GoogleServiceManager.ServiceStatus.IsEnabled)
