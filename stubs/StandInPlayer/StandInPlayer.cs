@@ -1,6 +1,6 @@
 // Stand-in for a signage player (a device on the LAN). It listens on 127.0.0.1 only, serves its UPnP
-// description (/upnphost/desc.xml, /xmpdesc.xml, /nmpdesc.xml) and the driver protocol of the stand-in
-// driver (stubs/ZennoLix.Device, paths /driver/…). A folder is its storage; it keeps a password, a name,
+// description (/upnphost/desc.xml, /xmpdesc.xml, /nmpdesc.xml), answers SSDP searches on a UDP port
+// when asked to, and serves the driver protocol of the stand-in driver (stubs/ZennoLix.Device, paths /driver/…). A folder is its storage; it keeps a password, a name,
 // what it plays, and a copy of each firmware package it receives.
 using System;
 using System.Collections.Generic;
@@ -8,6 +8,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Security;
 using System.Text;
 using System.Threading;
@@ -17,6 +18,7 @@ namespace StandInPlayer
     public class Player
     {
         private HttpListener _listener;
+        private UdpClient _ssdp;
         private Thread _thread;
         private readonly Dictionary<string, long> _declaredSize = new Dictionary<string, long>();
         private DateTime _rebootUntil = DateTime.MinValue;
@@ -59,8 +61,36 @@ namespace StandInPlayer
             _thread.Start();
         }
 
+        /// <summary>
+        /// Answers SSDP searches (M-SEARCH for upnp:rootdevice or ssdp:all) sent to 127.0.0.1:port, 0 for
+        /// any free port, with the LOCATION of its description. Returns the port.
+        /// </summary>
+        public int AnswerSearches(int port)
+        {
+            var udp = _ssdp = new UdpClient(new IPEndPoint(IPAddress.Loopback, port));
+            new Thread(() =>
+            {
+                while (true)
+                {
+                    IPEndPoint from = null;
+                    string[] search;
+                    try { search = Encoding.ASCII.GetString(udp.Receive(ref from)).Split(new[] { "\r\n" }, StringSplitOptions.None); }
+                    catch (Exception) { return; }
+                    var st = search.Where(l => l.StartsWith("ST:", StringComparison.OrdinalIgnoreCase)).Select(l => l.Substring(3).Trim()).FirstOrDefault();
+                    if (!search[0].StartsWith("M-SEARCH ") || (st != "upnp:rootdevice" && st != "ssdp:all")) continue;
+                    var answer = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nCACHE-CONTROL: max-age=1800\r\nEXT:\r\nLOCATION: http://127.0.0.1:"
+                        + Port.ToString(CultureInfo.InvariantCulture) + "/upnphost/desc.xml\r\nSERVER: StandInPlayer UPnP/1.0\r\nST: upnp:rootdevice\r\nUSN: uuid:"
+                        + Uuid + "::upnp:rootdevice\r\n\r\n");
+                    try { udp.Send(answer, answer.Length, from); }
+                    catch (Exception) { return; }
+                }
+            }) { IsBackground = true, Name = "StandInPlayer SSDP " + Port }.Start();
+            return ((IPEndPoint)udp.Client.LocalEndPoint).Port;
+        }
+
         public void Stop()
         {
+            if (_ssdp != null) _ssdp.Close();
             var l = _listener;
             _listener = null;
             if (l != null)

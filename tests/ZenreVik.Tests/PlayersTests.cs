@@ -127,6 +127,26 @@ namespace ZenreVik.Tests
         }
 
         [Fact]
+        public void Refresh_FindsAPlayerNeverAdded_ByItsSearchAnswer_AndItComesOnline()
+        {
+            var player = PlayersLan.StartPlayer("Found", "");
+            try
+            {
+                var pm = PlayerManager.GetInstance();
+                PlayersLan.Shared();
+                PlayerStatus2 status;
+                Assert.False(pm.GetPlayerStatus(player.Uuid, out status));
+                Assert.Equal("127.0.0.1", ZennoLix.Net.UpnpDiscoverManager.SearchAddress);   // the run's SSDP_ADDRESS
+                ZennoLix.Net.UpnpDiscoverManager.SearchPort = player.AnswerSearches(0);
+
+                Assert.True(pm.RefreshPlayer().Wait(30000));
+                Assert.True(pm.GetPlayerStatus(player.Uuid, out status));
+                Assert.True(PlayersLan.WaitFor(() => status.OnlineStatus == OnlineState.Online, 20));
+            }
+            finally { player.Stop(); }
+        }
+
+        [Fact]
         public void AddByAddress_NothingThere_Fails()
         {
             var lan = PlayersLan.Shared();
