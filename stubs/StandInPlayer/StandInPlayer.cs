@@ -190,10 +190,13 @@ namespace StandInPlayer
                 case "file":
                     return Receive(req);
                 case "delete":
-                    foreach (var f in BodyLines(req))
+                    // path, size, modified time (UTC ticks, 0 for any version)
+                    foreach (var f in BodyLines(req).Select(l => l.Split('\t')))
                     {
-                        var local = Local(f);
-                        if (File.Exists(local)) File.Delete(local);
+                        var local = Local(f[0]);
+                        if (File.Exists(local) && (f[2] == "0" || (ListedSize("/" + f[0].Trim('/'), local) == long.Parse(f[1], CultureInfo.InvariantCulture)
+                            && File.GetLastWriteTimeUtc(local).Ticks == long.Parse(f[2], CultureInfo.InvariantCulture))))
+                            File.Delete(local);
                     }
                     return 200;
                 case "play":
@@ -255,12 +258,17 @@ namespace StandInPlayer
                 var rel = f.Substring(Storage.Length).Replace(Path.DirectorySeparatorChar, '/').TrimStart('/');
                 int cut = rel.LastIndexOf('/');
                 var info = new FileInfo(f);
-                long size;
-                if (!_declaredSize.TryGetValue("/" + rel, out size)) size = info.Length;
                 return string.Join("\t", "/" + (cut < 0 ? "" : rel.Substring(0, cut)), rel.Substring(cut + 1),
-                    size.ToString(CultureInfo.InvariantCulture), info.LastWriteTimeUtc.Ticks.ToString(CultureInfo.InvariantCulture),
+                    ListedSize("/" + rel, f).ToString(CultureInfo.InvariantCulture), info.LastWriteTimeUtc.Ticks.ToString(CultureInfo.InvariantCulture),
                     info.Length.ToString(CultureInfo.InvariantCulture));
             }).ToArray();
+        }
+
+        /// <summary>The size a file is listed with: the size declared by its upload, else its length.</summary>
+        private long ListedSize(string devicePath, string local)
+        {
+            long size;
+            return _declaredSize.TryGetValue(devicePath, out size) ? size : new FileInfo(local).Length;
         }
 
         private int Receive(HttpListenerRequest req)

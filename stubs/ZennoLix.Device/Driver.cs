@@ -160,9 +160,12 @@ namespace ZennoLix.Device
             return true;
         }
 
+        /// <summary>Deletes each file only while it is still the version named (size and modified time, as FindFile gave them);
+        /// a file named without a modified time is deleted whatever its version.</summary>
         public bool DeleteFiles(DeviceFile[] files)
         {
-            return Call("POST", "/driver/delete", Lines(files.Select(f => f.FullName)));
+            return Call("POST", "/driver/delete", Lines(files.Select(f => f.FullName + "\t" + f.Size.ToString(CultureInfo.InvariantCulture)
+                + "\t" + f.ModifiedTime.Ticks.ToString(CultureInfo.InvariantCulture))));
         }
 
         public string[] GetSettings()

@@ -36,6 +36,28 @@ namespace ZenreVik.Tests
         }
 
         [Fact]
+        public void Lan_EchoG2_SecondPlaylistSentAfterTheFirst_ItsIndexStaysOnThePlayer()
+        {
+            // EchoG2 players take the new files, play them, then delete what was there before.
+            var player = ExportLanEnv.StartOnline("Echo", "EchoG2");
+            try
+            {
+                var index = Path.Combine(player.Storage, "index.smil");
+                foreach (var plst in new[] { ExportTestEnv.MakePlaylist(), ExportTestEnv.MakePlaylist() })
+                {
+                    var seen = ExportLanEnv.Record(plst.GUID, () => ExportTestEnv.Synchronizer.Synchronize(plst, new[] { player.Uuid }, null));
+                    Assert.Equal(ProcessingStatus.export_success, seen.Last());
+                    var sent = Directory.GetFiles(Path.Combine(Settings.GetInstance().DataDir, "Sync", plst.GetPlaylistCacheFolderName()),
+                        "index.smil", SearchOption.AllDirectories).Single();
+                    Assert.True(File.Exists(index));
+                    Assert.Equal(File.ReadAllText(sent), File.ReadAllText(index));
+                }
+                Assert.Equal("/index.smil", player.Playing);
+            }
+            finally { player.Stop(); }
+        }
+
+        [Fact]
         public void Lan_CancelStopsARunningJob_RetrySendsItAgain()
         {
             var player = ExportLanEnv.StartOnline("Hall");
@@ -141,10 +163,10 @@ namespace ZenreVik.Tests
             }
         }
 
-        public static StandInPlayer.Player StartOnline(string name)
+        public static StandInPlayer.Player StartOnline(string name, string model = "EchoG1")
         {
             var pm = Players();
-            var player = PlayersLan.StartPlayer(name, "");
+            var player = PlayersLan.StartPlayer(name, "", model);
             PlayersLan.Add(LANPlayerManager.GetInstance(), player);
             PlayerStatus2 status = null;
             Assert.True(PlayersLan.WaitFor(() => pm.GetPlayerStatus(player.Uuid, out status) && status.OnlineStatus == OnlineState.Online, 30));
