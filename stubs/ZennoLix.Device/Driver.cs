@@ -132,10 +132,11 @@ namespace ZennoLix.Device
             return Upload(localPath, target, 1 << 20, abort);
         }
 
-        /// <summary>Sends the file in chunks; resumes after what the player already holds of it.</summary>
+        /// <summary>Sends the file in chunks; resumes after what the player already holds of it. False when the file is missing.</summary>
         public bool Upload(string localPath, DeviceFile target, int chunk, Func<bool> abort)
         {
             var info = new FileInfo(localPath);
+            if (!info.Exists) return false;
             long offset = 0;
             var onPlayer = FindFile(new DeviceFile(target.Directory, string.Empty, FileType.Media), false);
             var same = onPlayer == null ? null : onPlayer.FirstOrDefault(f => f.Name == target.Name);

@@ -274,6 +274,34 @@ namespace ZenreVik.Tests
             }
         }
 
+        [Fact]
+        public void Upgrade_PackageMovedAfterItWasPicked_JobFails()
+        {
+            var player = PlayersLan.StartPlayer("Moved", "");
+            var done = new List<JobState>();
+            PlayerManager.PlayerStatusChangeEventHandler h = (s, e) =>
+            {
+                if (e.PlayerID == player.Uuid && e.Mode == PlayerChangeMode.Done) lock (done) done.Add(e.Status.JobStatus);
+            };
+            PlayerManager.GetInstance().PlayerStatusChanged += h;
+            try
+            {
+                PlayerStatus2 status;
+                var pm = PlayersLan.Players(player, out status);
+                Assert.True(PlayersLan.WaitFor(() => status.OnlineStatus == OnlineState.Online, 20));
+
+                Assert.True(pm.LanJobUpgrade(player.Uuid, Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".pkg")));
+                Assert.True(PlayersLan.WaitFor(() => { lock (done) return done.Count > 0; }, 60));
+                lock (done) Assert.Equal(JobState.Failed, Assert.Single(done));
+                Assert.Equal(0, player.RebootCount);
+            }
+            finally
+            {
+                PlayerManager.GetInstance().PlayerStatusChanged -= h;
+                player.Stop();
+            }
+        }
+
         internal static void SetInternal(object target, string property, object value)
         {
             target.GetType().GetProperty(property).GetSetMethod(true).Invoke(target, new[] { value });

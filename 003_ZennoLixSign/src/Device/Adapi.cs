@@ -39,9 +39,12 @@ namespace ZennoLix.Adapi
         [XmlElement("md5")]
         public string Md5;
 
-        /// <summary>A firmware update of the package file, with the file's MD5 filled in.</summary>
+        /// <summary>A firmware update of the package file, with the file's MD5 filled in; without it when the
+        /// file is missing, which the Upgrade task then reports.</summary>
         public static FirmwareUpdate AutoCreateMd5(string file)
         {
+            if (!File.Exists(file))
+                return new FirmwareUpdate { Source = Path.GetFileName(file) };
             using (var md5 = MD5.Create())
             using (var s = File.OpenRead(file))
             {
