@@ -20,7 +20,6 @@ namespace ZennoLix.Weblib
         public Guid PlayerID { get; internal set; }
         public string PlayerMac { get; internal set; }
         public string PlayerName { get; internal set; }
-        public string ChannelIndex { get; internal set; }
         public WanPlayerOnlineState OnlineStatus { get; internal set; }
         public bool IsProcessing { get; internal set; }
         public string Description { get; internal set; }
@@ -41,8 +40,9 @@ namespace ZennoLix.Weblib
 
     /// <summary>
     /// The network's players on the web service. Each operation runs the weblib jobs in a
-    /// JobExecutor on a pool task; their results update the player list (WanPlayerStatusChanged)
-    /// and their progress is passed on (WanPlayerJobStatusChanged).
+    /// JobExecutor on a pool task, one operation at a time in the order asked, so a list fetched
+    /// before a pairing is applied before it; their results update the player list
+    /// (WanPlayerStatusChanged) and their progress is passed on (WanPlayerJobStatusChanged).
     /// </summary>
     public class WANPlayerManager
     {
@@ -72,6 +72,8 @@ namespace ZennoLix.Weblib
         readonly SAWebServiceManager _service;
         readonly ConcurrentDictionary<Guid, WanPlayerStatus> _players = new ConcurrentDictionary<Guid, WanPlayerStatus>();
         readonly ConcurrentDictionary<JobExecutor, byte> _running = new ConcurrentDictionary<JobExecutor, byte>();
+        readonly object _queueLock = new object();
+        Task _last = Task.FromResult(0);
 
         WANPlayerManager(SAWebServiceManager service)
         {
@@ -146,19 +148,22 @@ namespace ZennoLix.Weblib
                 _raise(PlayerChangeMode.Update, status);
             }
 
-            return Task.Factory.StartNew(() =>
+            lock (_queueLock)
             {
-                try
+                return _last = _last.ContinueWith(previous =>
                 {
-                    executor.Do();
-                }
-                finally
-                {
-                    executor.JobStatusChanged -= _executor_JobStatusChanged;
-                    byte b;
-                    _running.TryRemove(executor, out b);
-                }
-            });
+                    try
+                    {
+                        executor.Do();
+                    }
+                    finally
+                    {
+                        executor.JobStatusChanged -= _executor_JobStatusChanged;
+                        byte b;
+                        _running.TryRemove(executor, out b);
+                    }
+                }, TaskScheduler.Default);
+            }
         }
 
         void _executor_JobStatusChanged(object sender, WebRequestJobStatusChangeEventArgs args)
@@ -217,7 +222,6 @@ namespace ZennoLix.Weblib
             });
             status.PlayerMac = p.PlayerMac;
             status.PlayerName = p.PlayerName;
-            status.ChannelIndex = p.ChannelURL ?? NullChannel;
             status.OnlineStatus = _isOnline(p.HeartBeat) ? WanPlayerOnlineState.Online : WanPlayerOnlineState.Offline;
             _raise(isNew ? PlayerChangeMode.Add : PlayerChangeMode.Update, status);
         }

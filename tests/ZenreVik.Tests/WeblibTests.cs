@@ -95,32 +95,39 @@ namespace ZenreVik.Tests
             return net;
         }
 
+        /// <summary>Turns the service on and waits for the player list refresh that the program's PlayerManager starts at login.</summary>
         void _enable(string network, string account, Action whileWaiting)
         {
+            ZennoLix.Sign.Manager.PlayerManager.GetInstance();
             _svc.Disable();
             SAWebConstants.NetworkName = network;
             SAWebConstants.NetworkPassword = "pw";
             SAWebConstants.DriveAccount = account;
             var on = new ManualResetEventSlim();
+            var refreshed = new ManualResetEventSlim();
             SAWebServiceManager.SAServiceStatusChangedEventHandler h = (o, e) => { if (e.CurrentStatus.IsEnabled && e.CurrentStatus.IsConnect) on.Set(); };
+            WebRequestJob.JobStatusChangedHandler r = (o, e) => { if (e.Category == WebRequestJobCategory.HeartBeat && e.IsFinished) refreshed.Set(); };
             _svc.SAServiceStatusChanged += h;
+            _wan.WanPlayerJobStatusChanged += r;
             try
             {
                 Assert.True(_svc.Enable());
                 whileWaiting();
                 Assert.True(on.Wait(15000), "service did not come on");
+                Assert.True(refreshed.Wait(15000), "no player list refresh at login");
             }
             finally
             {
                 _svc.SAServiceStatusChanged -= h;
+                _wan.WanPlayerJobStatusChanged -= r;
             }
         }
 
-        /// <summary>Runs one WANPlayerManager operation and returns the job's last status report.</summary>
-        WebRequestJobStatusChangeEventArgs Run(Func<System.Threading.Tasks.Task> op)
+        /// <summary>Runs one WANPlayerManager operation and returns the last status report of its job, of the category given.</summary>
+        WebRequestJobStatusChangeEventArgs Run(WebRequestJobCategory category, Func<System.Threading.Tasks.Task> op)
         {
             WebRequestJobStatusChangeEventArgs last = null;
-            WebRequestJob.JobStatusChangedHandler h = (o, e) => last = e;
+            WebRequestJob.JobStatusChangedHandler h = (o, e) => { if (e.Category == category) last = e; };
             _wan.WanPlayerJobStatusChanged += h;
             try { Assert.True(op().Wait(60000)); }
             finally { _wan.WanPlayerJobStatusChanged -= h; }
@@ -132,9 +139,9 @@ namespace ZenreVik.Tests
             var id = Guid.NewGuid();
             var code = new Random().Next(100000, 999999).ToString();
             _s.Server.AddDevice(id, code);
-            Assert.Equal(WebRequestJobStatus.Success, Run(() => _wan.PairAsync(code)).Status);
+            Assert.Equal(WebRequestJobStatus.Success, Run(WebRequestJobCategory.PairByPairingCode, () => _wan.PairAsync(code)).Status);
             if (name != null)
-                Assert.Equal(WebRequestJobStatus.Success, Run(() => _wan.RenameAsync(id, name)).Status);
+                Assert.Equal(WebRequestJobStatus.Success, Run(WebRequestJobCategory.Rename, () => _wan.RenameAsync(id, name)).Status);
             return id;
         }
 
@@ -205,7 +212,7 @@ namespace ZenreVik.Tests
         {
             EnableOnNewNetwork();
             var id = Guid.NewGuid();
-            var job = Run(() => _wan.SetToWANAsync(id, "SignageDrive/PL/SMIL/index.smil", "Lobby's"));
+            var job = Run(WebRequestJobCategory.ConfigWAN, () => _wan.SetToWANAsync(id, "SignageDrive/PL/SMIL/index.smil", "Lobby's"));
             Assert.Equal(WebRequestJobStatus.Success, job.Status);
             Assert.Equal(WebRequestJobCategory.ConfigWAN, job.Category);
             Assert.Equal("Lobby's", job.Request);
@@ -231,7 +238,7 @@ namespace ZenreVik.Tests
             var modes = new List<PlayerChangeMode>();
             WANPlayerManager.WanPlayerStatusChangeEventHandler h = (o, e) => { if (e.Status.PlayerID == id) modes.Add(e.Mode); };
             _wan.WanPlayerStatusChanged += h;
-            var job = Run(() => _wan.UnpairAsync(id));
+            var job = Run(WebRequestJobCategory.Unpair, () => _wan.UnpairAsync(id));
             _wan.WanPlayerStatusChanged -= h;
 
             Assert.Equal(WebRequestJobStatus.Success, job.Status);
@@ -246,14 +253,14 @@ namespace ZenreVik.Tests
             var a = Guid.NewGuid();
             var b = Guid.NewGuid();
             // The players are there before the login, so the refresh a login starts in the program's
-            // PlayerManager (left from other tests) sees the same list as this one.
+            // PlayerManager sees the same list as this one.
             EnableOnNewNetwork(net =>
             {
                 foreach (var id in new[] { a, b })
                     _s.Call(HttpMethod.Post, "/v2dev/networks/" + net + "/players?player_uuid=" + id, "name", "P" + id.ToString().Substring(0, 4), "channel_index", "");
             });
 
-            var job = Run(() => _wan.GetPlayersAsync());
+            var job = Run(WebRequestJobCategory.HeartBeat, () => _wan.GetPlayersAsync());
             Assert.Equal(WebRequestJobStatus.Success, job.Status);
             Assert.Equal(Guid.Empty, job.PlayerID);
             Assert.Equal(new[] { a, b }.OrderBy(x => x), _wan.PlayerStatus.Select(p => p.PlayerID).OrderBy(x => x));
@@ -266,7 +273,7 @@ namespace ZenreVik.Tests
             var id = Pair();
             _s.Call(HttpMethod.Post, "/v2dev/networks/ALL/players/" + id + "/DELETE");   // removed by another client
 
-            var job = Run(() => _wan.GetPlayersAsync());
+            var job = Run(WebRequestJobCategory.HeartBeat, () => _wan.GetPlayersAsync());
             Assert.Equal(WebRequestJobStatus.Success, job.Status);
             Assert.Empty(_wan.PlayerStatus);
         }
@@ -277,12 +284,12 @@ namespace ZenreVik.Tests
             var net = EnableOnNewNetwork();
             _s.Server.ExpireToken(net);
 
-            var job = Run(() => _wan.GetPlayersAsync());
+            var job = Run(WebRequestJobCategory.HeartBeat, () => _wan.GetPlayersAsync());
             Assert.Equal(WebRequestJobStatus.Fail, job.Status);
             Assert.Equal(WebRequestJobErrorType.TokenExpired, job.SubTask.JobResult.ErrorType);
 
             _s.Call(HttpMethod.Get, "/v2dev/networks/" + net + "/drives/" + _svc.DriveID + "/AUTH");
-            Assert.Equal(WebRequestJobStatus.Success, Run(() => _wan.GetPlayersAsync()).Status);
+            Assert.Equal(WebRequestJobStatus.Success, Run(WebRequestJobCategory.HeartBeat, () => _wan.GetPlayersAsync()).Status);
         }
 
         [Fact]
@@ -296,12 +303,12 @@ namespace ZenreVik.Tests
             {
                 SAWebConstants.DefaultWebRequestTimeout = 1;
                 WeblibServer.PointAt(((IPEndPoint)hang.LocalEndpoint).Port);
-                var job = Run(() => _wan.GetPlayersAsync());
+                var job = Run(WebRequestJobCategory.HeartBeat, () => _wan.GetPlayersAsync());
                 Assert.Equal(WebRequestJobStatus.Fail, job.Status);
                 Assert.Equal(WebRequestJobErrorType.ServerQueryTimeout, job.SubTask.JobResult.ErrorType);
 
                 WeblibServer.PointAt(WeblibServer.FreePort());
-                job = Run(() => _wan.GetPlayersAsync());
+                job = Run(WebRequestJobCategory.HeartBeat, () => _wan.GetPlayersAsync());
                 Assert.Equal(WebRequestJobStatus.Fail, job.Status);
                 Assert.Equal(WebRequestJobErrorType.Unknown, job.SubTask.JobResult.ErrorType);
             }
@@ -385,7 +392,7 @@ namespace ZenreVik.Tests
             a.AddScriptFile(TempFile("a.smil", playerSmil), new SAWebUploadFileInfo("index.smil", null, null));
             Assert.True(_svc.UploadFile(a, new CancellationTokenSource()));
             var id = Guid.NewGuid();
-            Assert.Equal(WebRequestJobStatus.Success, Run(() => _wan.SetToWANAsync(id, "SignageDrive/CH/SMIL/index.smil", "Shop")).Status);
+            Assert.Equal(WebRequestJobStatus.Success, Run(WebRequestJobCategory.ConfigWAN, () => _wan.SetToWANAsync(id, "SignageDrive/CH/SMIL/index.smil", "Shop")).Status);
 
             var b = new SAWebUploadFileEntity("SignageDrive/PL3/SMIL", "SignageDrive/PL3/SMIL/media");
             b.AddScriptFile(TempFile("b.smil", "<smil/>"), new SAWebUploadFileInfo("index.smil", null, null));
