@@ -127,6 +127,26 @@ namespace ZenreVik.Tests
         }
 
         [Fact]
+        public void Refresh_FindsAPlayerNeverAdded_ByItsSearchAnswer_AndItComesOnline()
+        {
+            var player = PlayersLan.StartPlayer("Found", "");
+            try
+            {
+                var pm = PlayerManager.GetInstance();
+                PlayersLan.Shared();
+                PlayerStatus2 status;
+                Assert.False(pm.GetPlayerStatus(player.Uuid, out status));
+                Assert.Equal("127.0.0.1", ZennoLix.Net.UpnpDiscoverManager.SearchAddress);   // the run's SSDP_ADDRESS
+                ZennoLix.Net.UpnpDiscoverManager.SearchPort = player.AnswerSearches(0);
+
+                Assert.True(pm.RefreshPlayer().Wait(30000));
+                Assert.True(pm.GetPlayerStatus(player.Uuid, out status));
+                Assert.True(PlayersLan.WaitFor(() => status.OnlineStatus == OnlineState.Online, 20));
+            }
+            finally { player.Stop(); }
+        }
+
+        [Fact]
         public void AddByAddress_NothingThere_Fails()
         {
             var lan = PlayersLan.Shared();
@@ -246,6 +266,34 @@ namespace ZenreVik.Tests
                 Assert.Equal(File.ReadAllBytes(firmware), File.ReadAllBytes(player.ReceivedFirmware));
                 Assert.Equal(1, player.RebootCount);
                 Assert.False(File.Exists(Path.Combine(player.Storage, "__update.pkg")));
+            }
+            finally
+            {
+                PlayerManager.GetInstance().PlayerStatusChanged -= h;
+                player.Stop();
+            }
+        }
+
+        [Fact]
+        public void Upgrade_PackageMovedAfterItWasPicked_JobFails()
+        {
+            var player = PlayersLan.StartPlayer("Moved", "");
+            var done = new List<JobState>();
+            PlayerManager.PlayerStatusChangeEventHandler h = (s, e) =>
+            {
+                if (e.PlayerID == player.Uuid && e.Mode == PlayerChangeMode.Done) lock (done) done.Add(e.Status.JobStatus);
+            };
+            PlayerManager.GetInstance().PlayerStatusChanged += h;
+            try
+            {
+                PlayerStatus2 status;
+                var pm = PlayersLan.Players(player, out status);
+                Assert.True(PlayersLan.WaitFor(() => status.OnlineStatus == OnlineState.Online, 20));
+
+                Assert.True(pm.LanJobUpgrade(player.Uuid, Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".pkg")));
+                Assert.True(PlayersLan.WaitFor(() => { lock (done) return done.Count > 0; }, 60));
+                lock (done) Assert.Equal(JobState.Failed, Assert.Single(done));
+                Assert.Equal(0, player.RebootCount);
             }
             finally
             {
