@@ -43,7 +43,12 @@ namespace ZenreVik.Tests
             try
             {
                 var index = Path.Combine(player.Storage, "index.smil");
-                foreach (var plst in new[] { ExportTestEnv.MakePlaylist(), ExportTestEnv.MakePlaylist() })
+                // The second holds one more image, so its index.smil differs in size: the job keeps a file of the
+                // same size and second on the player, and two index files may be written in one second.
+                var more = Path.Combine(ModelTestEnv.NewDir("media"), "more.jpg");
+                ModelTestEnv.SaveImage(more, 32, 18);
+                var second = new ZennoLix.Sign.Model.Playloops.ImagePlayitem { FilePath = new Uri(more).AbsoluteUri, Duration = 5 };
+                foreach (var plst in new[] { ExportTestEnv.MakePlaylist(), ExportTestEnv.MakePlaylist(second) })
                 {
                     var seen = ExportLanEnv.Record(plst.GUID, () => ExportTestEnv.Synchronizer.Synchronize(plst, new[] { player.Uuid }, null));
                     Assert.Equal(ProcessingStatus.export_success, seen.Last());
