@@ -1698,7 +1698,6 @@ namespace ZenreVik
             if (_updater == null)
             {
                 _updater = new SAUpdater.InstallerUpdateWrapper(System.IO.Path.Combine(ManagerService.Settings.DataDir, "update"));
-                _updater.NotifyWhenNoUpdateAvailable = notifyWhenNoUpdateAvailable;
                 _updater.DeployLevel = ManagerService.Settings.DeployLevel;
                 _updater.UpgradeCode = ManagerService.Settings.UpgradeCode;
                 _updater.UpdateXmlName = ManagerService.Settings.UpdateXmlName;
@@ -1711,6 +1710,8 @@ namespace ZenreVik
             }
 
 
+            // each check says whether it reports "no update" (the silent check at start does not)
+            _updater.NotifyWhenNoUpdateAvailable = notifyWhenNoUpdateAvailable;
             _updater.InstallerDownloadCompleted += new SAUpdater.InstallerUpdateWrapper.InstallerDownloadCompletedHandler(_updater_InstallerDownloadCompleted);
 
             try
