@@ -73,6 +73,7 @@ namespace ZenreVik.Tests
             // save: config.xml and the presentation's .tsk
             string dir = ModelTestEnv.NewDir("pl");
             var pl = MakePlaylist(dir, "Lobby", ppt);
+            pl.TemplateSpecialType = TemplateSpecialType.LegacySD;   // picks the translator at export
             Assert.True(pl.Save());
             Assert.True(File.Exists(Path.Combine(dir, "config.xml")));
             string tsk = Path.Combine(dir, ppt.UUID + ".tsk");
@@ -101,6 +102,7 @@ namespace ZenreVik.Tests
             var dupLoaded = new Playlist(dir2);
             Assert.True(dupLoaded.Load());
             Assert.Equal("Lobby copy", dupLoaded.Name);
+            Assert.Equal(TemplateSpecialType.LegacySD, dupLoaded.TemplateSpecialType);
 
             // delete
             Assert.True(dup.Delete());

@@ -112,9 +112,9 @@ namespace ZennoLix.Sign.Model
 
         public Playlist Duplicate(Guid id, string name, Uri path)
         {
-            // The duplicate gets a new id and folder but keeps the function filter and volume. LED
-            // and RS232 settings are not copied and stay at their defaults.
-            Playlist duplicate = new Playlist(id, name, path.LocalPath, this._funcFilter);
+            // The duplicate gets a new id and folder but keeps the function filter, the template
+            // special type and volume. LED and RS232 settings are not copied and stay at their defaults.
+            Playlist duplicate = new Playlist(id, name, path.LocalPath, this._funcFilter, this._templateSpecialType);
             duplicate.Volume = this.Volume;
 
             if (this.Content != null)
