@@ -241,12 +241,10 @@ namespace ZenreVik.Tests
             }
         }
 
-        [Fact]
-        public void Upgrade_SendsTheFirmwareFile_PlayerRebootsAndJobCompletes()
+        /// <summary>Starts the upgrade as the player status dialog does, once the player is online, and
+        /// returns the job's Done states once there is one.</summary>
+        static List<JobState> Upgrade(StandInPlayer.Player player, string firmware, int seconds, out PlayerStatus2 status)
         {
-            var player = PlayersLan.StartPlayer("Fw", "");
-            var firmware = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".pkg");
-            File.WriteAllBytes(firmware, Enumerable.Range(0, 300000).Select(i => (byte)(i * 7)).ToArray());
             var done = new List<JobState>();
             PlayerManager.PlayerStatusChangeEventHandler h = (s, e) =>
             {
@@ -256,50 +254,50 @@ namespace ZenreVik.Tests
             PlayerManager.GetInstance().PlayerStatusChanged += h;
             try
             {
-                PlayerStatus2 status;
                 var pm = PlayersLan.Players(player, out status);
-                Assert.True(PlayersLan.WaitFor(() => status.OnlineStatus == OnlineState.Online, 20));
+                var s2 = status;
+                Assert.True(PlayersLan.WaitFor(() => s2.OnlineStatus == OnlineState.Online, 20));
 
                 Assert.True(pm.LanJobUpgrade(player.Uuid, firmware));
-                Assert.True(PlayersLan.WaitFor(() => { lock (done) return done.Count > 0; }, 170));
-                lock (done) Assert.True(done.Contains(JobState.Completed), status.LanStatus.Log);
-                Assert.Equal(File.ReadAllBytes(firmware), File.ReadAllBytes(player.ReceivedFirmware));
-                Assert.Equal(1, player.RebootCount);
-                Assert.False(File.Exists(Path.Combine(player.Storage, "__update.pkg")));
+                Assert.True(PlayersLan.WaitFor(() => { lock (done) return done.Count > 0; }, seconds));
+                lock (done) return done.ToList();
             }
             finally
             {
                 PlayerManager.GetInstance().PlayerStatusChanged -= h;
-                player.Stop();
             }
+        }
+
+        [Fact]
+        public void Upgrade_SendsTheFirmwareFile_PlayerRebootsAndJobCompletes()
+        {
+            var player = PlayersLan.StartPlayer("Fw", "");
+            var firmware = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".pkg");
+            File.WriteAllBytes(firmware, Enumerable.Range(0, 300000).Select(i => (byte)(i * 7)).ToArray());
+            try
+            {
+                PlayerStatus2 status;
+                var done = Upgrade(player, firmware, 170, out status);
+                Assert.True(done.Contains(JobState.Completed), status.LanStatus.Log);
+                Assert.Equal(File.ReadAllBytes(firmware), File.ReadAllBytes(player.ReceivedFirmware));
+                Assert.Equal(1, player.RebootCount);
+                Assert.False(File.Exists(Path.Combine(player.Storage, "__update.pkg")));
+            }
+            finally { player.Stop(); }
         }
 
         [Fact]
         public void Upgrade_PackageMovedAfterItWasPicked_JobFails()
         {
             var player = PlayersLan.StartPlayer("Moved", "");
-            var done = new List<JobState>();
-            PlayerManager.PlayerStatusChangeEventHandler h = (s, e) =>
-            {
-                if (e.PlayerID == player.Uuid && e.Mode == PlayerChangeMode.Done) lock (done) done.Add(e.Status.JobStatus);
-            };
-            PlayerManager.GetInstance().PlayerStatusChanged += h;
             try
             {
                 PlayerStatus2 status;
-                var pm = PlayersLan.Players(player, out status);
-                Assert.True(PlayersLan.WaitFor(() => status.OnlineStatus == OnlineState.Online, 20));
-
-                Assert.True(pm.LanJobUpgrade(player.Uuid, Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".pkg")));
-                Assert.True(PlayersLan.WaitFor(() => { lock (done) return done.Count > 0; }, 60));
-                lock (done) Assert.Equal(JobState.Failed, Assert.Single(done));
+                var done = Upgrade(player, Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".pkg"), 60, out status);
+                Assert.Equal(JobState.Failed, Assert.Single(done));
                 Assert.Equal(0, player.RebootCount);
             }
-            finally
-            {
-                PlayerManager.GetInstance().PlayerStatusChanged -= h;
-                player.Stop();
-            }
+            finally { player.Stop(); }
         }
 
         internal static void SetInternal(object target, string property, object value)
