@@ -206,8 +206,14 @@ namespace ZenreVik.Tests
                 Assert.True(PlayersLan.WaitFor(() => PlayersLan.Status(lan, player.Uuid).OnlineState == OnlineState.Online, 20));
                 player.Stop();
                 var status = PlayersLan.Status(lan, player.Uuid);
-                SetInternal(status, "LastMoniterTime", DateTime.Now.AddMinutes(-2));
-                Assert.True(PlayersLan.WaitFor(() => status.OnlineState == OnlineState.Idle, 30));
+                // The monitor looks at a player once a minute; a look while the add's locate is still running adds
+                // no job, so the last look is set back until the silent player is seen.
+                Assert.True(PlayersLan.WaitFor(() =>
+                {
+                    if (status.OnlineState == OnlineState.Idle) return true;
+                    SetInternal(status, "LastMoniterTime", DateTime.Now.AddMinutes(-2));
+                    return false;
+                }, 30), status.OnlineState.ToString());
             }
             finally { player.Stop(); }
         }
