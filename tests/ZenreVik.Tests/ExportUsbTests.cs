@@ -143,6 +143,7 @@ namespace ZenreVik.Tests
                 Assert.Equal(ProcessingStatus.export_success, ExportTestEnv.ExportToUsb(plst, usb, null, new ExportTestEnv.Answer(true).Handler));
             }
             finally { sync.StatusChanged -= h; }
+            Assert.Contains(ProcessingStatus.export_success, seen);
             Assert.DoesNotContain(ProcessingStatus.playlist_translate, seen);
         }
 

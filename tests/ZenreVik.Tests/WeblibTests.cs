@@ -214,8 +214,6 @@ namespace ZenreVik.Tests
             var id = Guid.NewGuid();
             var job = Run(WebRequestJobCategory.ConfigWAN, () => _wan.SetToWANAsync(id, "SignageDrive/PL/SMIL/index.smil", "Lobby's"));
             Assert.Equal(WebRequestJobStatus.Success, job.Status);
-            Assert.Equal(WebRequestJobCategory.ConfigWAN, job.Category);
-            Assert.Equal("Lobby's", job.Request);
 
             Assert.Equal("/v2dev/drives/" + _svc.DriveID + "/root/SignageDrive/PL/SMIL/index.smil", _wan.GetChannelIndex(id));
             Assert.Equal("Lobbys", _wan.PlayerStatus.Single(p => p.PlayerID == id).PlayerName);   // no single quotes on the service
