@@ -52,23 +52,14 @@ namespace ZenreVik.Tests
         [Fact]
         public void Playlist_SaveLoadDuplicateDeleteBackupRestore()
         {
-            string media = ModelTestEnv.NewDir("media");
-            string img = Path.Combine(media, "photo.jpg");
-            ModelTestEnv.SaveImage(img, 64, 48);
-            string video = Path.Combine(media, "clip.mp4");
-            File.WriteAllBytes(video, new byte[] { 0, 0, 0, 24 });
-            string audio = Path.Combine(media, "song.mp3");
-            File.WriteAllBytes(audio, new byte[] { 0xFF, 0xFB });
-            string text = Path.Combine(media, "news.txt");
-            File.WriteAllText(text, "Hello");
-            string wgt = ModelTestEnv.MakeWidget(media, "clock");
+            var files = new ModelTestEnv.MediaFiles("Hello");
 
             var ppt = ModelTestEnv.MakePresentation("zone1", new Rectangle(0, 0, 320, 180),
-                new ImagePlayitem() { FilePath = new Uri(img).AbsoluteUri, Duration = 9 },
-                new VideoPlayitem() { FilePath = new Uri(video).AbsoluteUri },
-                new AudioPlayitem() { FilePath = audio },
-                new TickerPlayitem() { FilePath = text, Effect = SignTextEffect.Scroll, Background = Color.FromArgb(128, 1, 2, 3) },
-                new WidgetPlayitem() { FilePath = wgt, Duration = 12 });
+                new ImagePlayitem() { FilePath = new Uri(files.Image).AbsoluteUri, Duration = 9 },
+                new VideoPlayitem() { FilePath = new Uri(files.Video).AbsoluteUri },
+                new AudioPlayitem() { FilePath = files.Audio },
+                new TickerPlayitem() { FilePath = files.Text, Effect = SignTextEffect.Scroll, Background = Color.FromArgb(128, 1, 2, 3) },
+                new WidgetPlayitem() { FilePath = files.Widget, Duration = 12 });
 
             // save: config.xml and the presentation's .tsk
             string dir = ModelTestEnv.NewDir("pl");

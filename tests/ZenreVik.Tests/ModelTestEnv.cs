@@ -111,6 +111,26 @@ namespace ZenreVik.Tests
             return ppt;
         }
 
+        /// <summary>One file of each media kind in a new folder: image, video, audio, ticker text and a widget.</summary>
+        public class MediaFiles
+        {
+            public readonly string Image, Video, Audio, Text, Widget;
+
+            public MediaFiles(string tickerText)
+            {
+                string media = NewDir("media");
+                Image = Path.Combine(media, "photo.jpg");
+                SaveImage(Image, 64, 48);
+                Video = Path.Combine(media, "clip.mp4");
+                File.WriteAllBytes(Video, new byte[] { 0, 0, 0, 24 });
+                Audio = Path.Combine(media, "song.mp3");
+                File.WriteAllBytes(Audio, new byte[] { 0xFF, 0xFB });
+                Text = Path.Combine(media, "news.txt");
+                File.WriteAllText(Text, tickerText);
+                Widget = MakeWidget(media, "clock");
+            }
+        }
+
         public static string MakeWidget(string dir, string name)
         {
             string src = Path.Combine(dir, name + "-src");

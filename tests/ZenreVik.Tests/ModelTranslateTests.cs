@@ -56,25 +56,16 @@ namespace ZenreVik.Tests
         [Fact]
         public void Translate_WritesIndexSmilWithRegionsMediaTriggersAndRs232()
         {
-            string media = ModelTestEnv.NewDir("media");
-            string img = Path.Combine(media, "photo.jpg");
-            ModelTestEnv.SaveImage(img, 64, 48);
-            string video = Path.Combine(media, "clip.mp4");
-            File.WriteAllBytes(video, new byte[] { 0, 0, 0, 24 });
-            string audio = Path.Combine(media, "song.mp3");
-            File.WriteAllBytes(audio, new byte[] { 0xFF, 0xFB });
-            string text = Path.Combine(media, "news.txt");
-            File.WriteAllText(text, "Line one  \nLine two");
-            string wgt = ModelTestEnv.MakeWidget(media, "clock");
+            var files = new ModelTestEnv.MediaFiles("Line one  \nLine two");
 
             var main = ModelTestEnv.MakePresentation("zone1", new Rectangle(10, 20, 160, 90),
-                new ImagePlayitem() { FilePath = new Uri(img).AbsoluteUri, Duration = 7, FillOption = FillOption.Strech, TransitionType = TransitionType.FadeIn },
-                new VideoPlayitem() { FilePath = new Uri(video).AbsoluteUri, FillOption = FillOption.Fit },
-                new AudioPlayitem() { FilePath = audio },
-                new TickerPlayitem() { FilePath = text, Duration = 20, Effect = SignTextEffect.Crawl, Direction = ScrollDirection.Left, FontSize = TextFontSize.Large, Background = Color.FromArgb(255, 0, 0, 128) },
-                new WidgetPlayitem() { FilePath = wgt, Duration = 15 });
+                new ImagePlayitem() { FilePath = new Uri(files.Image).AbsoluteUri, Duration = 7, FillOption = FillOption.Strech, TransitionType = TransitionType.FadeIn },
+                new VideoPlayitem() { FilePath = new Uri(files.Video).AbsoluteUri, FillOption = FillOption.Fit },
+                new AudioPlayitem() { FilePath = files.Audio },
+                new TickerPlayitem() { FilePath = files.Text, Duration = 20, Effect = SignTextEffect.Crawl, Direction = ScrollDirection.Left, FontSize = TextFontSize.Large, Background = Color.FromArgb(255, 0, 0, 128) },
+                new WidgetPlayitem() { FilePath = files.Widget, Duration = 15 });
             var onButton = ModelTestEnv.MakePresentation("zone1", new Rectangle(0, 0, 320, 180),
-                new TickerPlayitem() { FilePath = text, Duration = 10, Direction = ScrollDirection.Up });
+                new TickerPlayitem() { FilePath = files.Text, Duration = 10, Direction = ScrollDirection.Up });
 
             string protocolName = "Display-" + Guid.NewGuid().ToString("N").Substring(0, 6);
             var protocol = new RS232Protocol() { DisplayName = protocolName, Name = protocolName, Command_Display_On = "ON", Command_Display_Off = "OFF", SendEOL = RS232_EOL.CR };
@@ -154,8 +145,8 @@ namespace ZenreVik.Tests
             // media list and state data agree
             var dataNames = smil.Descendants("data").Single().Elements().Select(e => e.Value).ToList();
             Assert.All(dataNames, d => Assert.Contains(result.ContentFiles, f => "media/" + f.TransedValue == d));
-            Assert.Contains(result.ContentFiles, f => f.SourceFile == video);
-            Assert.Contains(result.ContentFiles, f => f.SourceFile == wgt);
+            Assert.Contains(result.ContentFiles, f => f.SourceFile == files.Video);
+            Assert.Contains(result.ContentFiles, f => f.SourceFile == files.Widget);
             Assert.Equal("6d33fe72-05fa-11dd-b015-000000010004",
                 (string)smil.Descendants("meta").Single(m => (string)m.Attribute("name") == "adapi:renderer").Attribute("content"));
         }
