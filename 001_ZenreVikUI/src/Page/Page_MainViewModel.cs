@@ -566,8 +566,8 @@ namespace ZenreVik.UI.Page
         /// <summary>
         /// A negative index or a null playlist is ignored. An existing entry with the same GUID is
         /// disposed and replaced by a new PlaylistInfo. The removal shifts later entries down one,
-        /// hence index--. For example, an existing entry at 2 and a requested index of 5 give an
-        /// insert at 4.
+        /// so index is lowered only when the old entry lay before it. For example, an existing
+        /// entry at 2 and a requested index of 5 give an insert at 4.
         /// </summary>
         void _insert_ui_playlistinfo(Playlist playlist, int index)
         {
@@ -576,8 +576,9 @@ namespace ZenreVik.UI.Page
             var info = Playlists.SingleOrDefault(i => i.GUID.Equals(playlist.GUID));
             if (info != null)
             {
+                int oldIndex = Playlists.IndexOf(info);
                 _remove_ui_playlistinfo(info.GUID);
-                index--;
+                if (oldIndex < index) index--;
             }
             info = new PlaylistInfo(playlist);
             // Renames made in the view reach the manager through this handler. It is unsubscribed
