@@ -993,6 +993,14 @@ namespace ZenreVik.UI.Page
             if (this.InteractivityToBeCopied == null)
                 return;
 
+            if (slideInfo.Interactivity.Count >= PlaylistTranslatorConstant.GPIO_MAX_COUNT)
+            {
+                System.Windows.MessageBox.Show("Current version supports at most "
+                    + PlaylistTranslatorConstant.GPIO_MAX_COUNT.ToString() + " trigger events for each slide.", string.Empty,
+                    MessageBoxButton.OK, MessageBoxImage.Warning);
+                return;
+            }
+
             WrapInteractivityInfo winfo = new WrapInteractivityInfo(slideInfo);
             winfo.UpdateSetting(this.InteractivityToBeCopied);
             if (_show_set_interactivity_dialog(winfo))  // 顯示 Dialog 讓使用者修改設定
