@@ -43,8 +43,7 @@ namespace ZenreVik.UI.Utility.Adapter
         {
             get
             {
-                Uri textUri = new Uri(TickerItem.FilePath);
-                return Path.GetFileName(textUri.LocalPath);
+                return Path.GetFileName(FilePath);
             }
         }
         public string FilePath
