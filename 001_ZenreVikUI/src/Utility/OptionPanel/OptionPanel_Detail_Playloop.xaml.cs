@@ -378,8 +378,8 @@ namespace ZenreVik.UI.Utility.OptionPanel
                     var selectedItems = PlayloopViewModel.SelectedItems;
                     if (selectedItems.Count() <= 1)
                     {
-                        var selectedItem = selectedItems.First();
-                        if (selectedItem.CanOpenedByWindowsProgram)
+                        var selectedItem = selectedItems.FirstOrDefault();
+                        if (selectedItem != null && selectedItem.CanOpenedByWindowsProgram)
                         {                            
                             item.Visibility = Visibility.Visible;
                         }
