@@ -275,7 +275,7 @@ namespace ZenreVik.UI.Utility
         private void Window_ValidationError(object sender, ValidationErrorEventArgs e)
         {
             _validationErrorHandler.ErrorUpdate(e);
-            btnOKCancel.OKIsEnabled = _validationErrorHandler.HasError ? false : true;
+            _update_ok_button();
             btnApplyGlobalSetting.IsEnabled = _validationErrorHandler.HasError ? false : true;
         }
 
