@@ -81,7 +81,7 @@ namespace ZenreVik.UI.Utility
 
         /// <summary>
         /// Computed on each read, so the click and text handlers raise OKIsEnable to refresh the OK
-        /// button. Only the Weekly and Monthly choices are checked.
+        /// button. Only the Weekly, Monthly and SpecificDay choices are checked.
         /// </summary>
         public bool OKIsEnable
         {
@@ -104,6 +104,10 @@ namespace ZenreVik.UI.Utility
                     // disables OK.
                     foreach(int d in days)
                         canOk &= (d > 0 && d <= 31);
+                }
+                else if (this.radioBtnSpecificDay.IsChecked == true)
+                {
+                    canOk &= (this.pickerDateBegin.SelectedDate != null && this.pickerDateEnd.SelectedDate != null);
                 }
 
                 return canOk;
@@ -274,11 +278,13 @@ namespace ZenreVik.UI.Utility
         private void pickerDateBegin_SelectedDateChanged(object sender, SelectionChangedEventArgs e)
         {
             _adjustDate();
+            this.OnPropertyChanged("OKIsEnable");
         }
 
         private void pickerDateEnd_SelectedDateChanged(object sender, SelectionChangedEventArgs e)
         {
             _adjustDate();
+            this.OnPropertyChanged("OKIsEnable");
         }
 
         /// <summary>
