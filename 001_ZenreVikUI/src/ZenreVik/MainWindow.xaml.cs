@@ -705,6 +705,13 @@ namespace ZenreVik
         {
             _show_hide_ProgressBarDialog(false);
 
+            if (e.Error != null)
+            {
+                ZennoLix.Panda.Controls.MessageBox.Show(ManagerService.LangManager.Text("Text.Warning.Export.Fail"));
+
+                return;
+            }
+
             /**
              * error occure 
              * */ 
