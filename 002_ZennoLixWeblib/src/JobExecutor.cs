@@ -71,7 +71,10 @@ namespace ZennoLix.Weblib
 				var task = default(WebRequestJob);
 				lock (_subTaskQueue)
 				{
-					task = _subTaskQueue.Dequeue();
+					if (_subTaskQueue.Count > 0)
+					{
+						task = _subTaskQueue.Dequeue();
+					}
 				}
 
 				if (task != null)
