@@ -46,9 +46,10 @@ namespace ZennoLix.Weblib
         {
             if (response.ResponseData != null && response.IsFault)
             {            
-                // Message and Result are dereferenced directly, so this needs both fields present
-                // in the data.
-                if ((response.ResponseData.Message.IndexOf("file not found", StringComparison.OrdinalIgnoreCase) == 0) &&
+                // Message and Result must both be present in the data; otherwise the answer is
+                // unknown.
+                if (response.ResponseData.Message != null && response.ResponseData.Result != null &&
+                    (response.ResponseData.Message.IndexOf("file not found", StringComparison.OrdinalIgnoreCase) == 0) &&
                     response.ResponseData.Result.IndexOf("API_FAIL", StringComparison.OrdinalIgnoreCase) == 0)
                 {
                     return false;
