@@ -610,7 +610,13 @@ namespace ZennoLix.Weblib
 
                 // insert swap
                 // insert bf prefetch end
-                lastPrefetch = xmlContents.IndexOf("</par>", lastPrefetch) + "</par>".Length;
+                lastPrefetch = xmlContents.IndexOf("</par>", lastPrefetch);
+                if (lastPrefetch < 0)
+                {
+                    SignStaticLogger.LogError("The format of A-smil is wrong . \"</par>\" missing.");
+                    return false;
+                }
+                lastPrefetch += "</par>".Length;
 
                 // This par begins one second after "__allPrefetched" starts. It runs for good, and
                 // restart="never" stops it from firing twice, so the swap page loads once in the
