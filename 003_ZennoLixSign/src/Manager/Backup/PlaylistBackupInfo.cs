@@ -269,6 +269,10 @@ namespace ZennoLix.Sign.Manager.Backup
         {
             using (Bitmap bmp = this.Thumbnail as Bitmap)
             {
+                if (bmp == null)
+                {
+                    return null;
+                }
                 // Landscape thumbnails are converted with 160 and portrait ones with 80. The
                 // bitmap is disposed once the conversion returns.
                 return (bmp.Width > bmp.Height) ? ZennoLix.Sign.Utility.CommonAPIs.BitmapToBitmapSource(bmp, 160)
