@@ -268,6 +268,15 @@ namespace ZenreVik.Tests
                     Assert.Equal("Lobby", loaded.Name);
                     Assert.Single(loaded.GetAllPresentation());
 
+                    // A folder of the old layout (not named by id) for the same playlist: a rename saved
+                    // under the id survives the starts that follow.
+                    DirectoryIO.Copy(pl.DirPath, Path.Combine(s.PlaylistDir, "Lobby"), true);
+                    pm.RenamePlaylist(pl.GUID, "Hall");
+                    pm.SavePlaylist(pl.GUID);
+                    pm.Startup(s.PlaylistDir);
+                    pm.Startup(s.PlaylistDir);
+                    Assert.Equal("Hall", pm.GetPlaylist(pl.GUID).Name);
+
                     pm.RenamePlaylist(pl.GUID, "Hall");
                     Assert.True(pm.IsPlaylistExist("HALL"));
                     var copy = pm.DuplicatePlaylist(pl.GUID, "Hall copy");

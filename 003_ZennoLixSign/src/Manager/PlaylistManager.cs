@@ -415,16 +415,20 @@ namespace ZennoLix.Sign.Manager
                 if (playlist.Load())
                 {
                     string newfolder = Path.Combine(Path.GetDirectoryName(d), playlist.GUID.ToString());
+                    if (_dicPlaylist.ContainsKey(playlist.GUID))
+                    {
+                        // Already converted and loaded from its id-named folder, which is left as
+                        // it is.
+                        continue;
+                    }
                     if (Directory.Exists(newfolder))
                     {
-                        // An id-named folder that already exists for this GUID is deleted and
-                        // replaced by the copy. If that playlist was loaded in the first pass,
-                        // TryAdd for the copy returns false and the object already in memory
-                        // stays.
+                        // An id-named folder that exists for this GUID but did not load in the
+                        // first pass is deleted and replaced by the copy.
                         DirectoryIO.Delete(newfolder);
                     }
-                    // The old folder is copied, not moved, so it stays on disk and is converted
-                    // again on every startup.
+                    // The old folder is copied, not moved, so it stays on disk; once its id-named
+                    // copy loads, later startups skip it.
                     DirectoryIO.Copy(d, newfolder, true);
                     playlist = new Playlist(newfolder);
                     if (playlist.Load())
