@@ -242,7 +242,7 @@ namespace ZennoLix.Sign.Manager
             GC.SuppressFinalize(this);
             {
                 PresentationParser removedItem = null;
-                do { } while (!s_object.TryRemove(_parserid, out removedItem));
+                s_object.TryRemove(_parserid, out removedItem);
             }
         }
         #endregion
@@ -458,7 +458,7 @@ namespace ZennoLix.Sign.Manager
         /// </summary>
         static void bgw_generateScreenShotTopBg_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            var removeObject = e.Result as LoadInfo;
+            var removeObject = (e.Error == null && !e.Cancelled) ? e.Result as LoadInfo : null;
             if (removeObject != null) removeObject.IsLoadeComplete = true;
             s_bgw_generateScreenShotTopBg_doneEvent.Set();
         }
