@@ -135,12 +135,15 @@ namespace Awesomium.Core
         }
 
         public event FrameEventHandler LoadingFrameComplete;
+        public event FrameEventHandler LoadingFrameFailed;
 
         public int Width { get; private set; }
         public int Height { get; private set; }
         public bool IsLoading { get; private set; }
         public bool IsDocumentReady { get; private set; }
         public bool IsTransparent { get; set; }
+        /// <summary>Pages run in this process here, so a view never crashes.</summary>
+        public bool IsCrashed { get { return false; } }
 
         public ISurface Surface
         {
@@ -171,9 +174,11 @@ namespace Awesomium.Core
             lock (this) { load = _pending; _pending = null; }
             if (load != null)
             {
-                string html = load.IsFile && File.Exists(load.LocalPath) ? File.ReadAllText(load.LocalPath) : "<html><head></head><body></body></html>";
+                bool missing = load.IsFile && !File.Exists(load.LocalPath);
+                string html = load.IsFile && !missing ? File.ReadAllText(load.LocalPath) : "<html><head></head><body></body></html>";
                 lock (this) { Page = new Page(html); IsDocumentReady = true; IsLoading = false; _dirty = true; }
-                if (LoadingFrameComplete != null) LoadingFrameComplete(this, new FrameEventArgs { IsMainFrame = true });
+                var loaded = missing ? LoadingFrameFailed : LoadingFrameComplete;
+                if (loaded != null) loaded(this, new FrameEventArgs { IsMainFrame = true });
             }
             if (_dirty) Paint();
         }

@@ -348,6 +348,7 @@ namespace ZennoLix.Sign.Manager.Render
                     using (WebView browser = WebCore.CreateWebView(info.Webview.Width, info.Webview.Height, WebCore.CreateWebSession(new WebPreferences())))
                     {
                         bool finishedLoading = false;
+                        bool loadFailed = false;
 
                         browser.Source = new Uri(indexpath);
                         browser.LoadingFrameComplete += (s, e) =>
@@ -355,13 +356,25 @@ namespace ZennoLix.Sign.Manager.Render
                             if (e.IsMainFrame)
                                 finishedLoading = true;
                         };
+                        browser.LoadingFrameFailed += (s, e) =>
+                        {
+                            if (e.IsMainFrame)
+                                loadFailed = true;
+                        };
 
                         // Awesomium only raises events while WebCore.Update is pumped, so this
-                        // loop spins on the calling thread until the main frame loads.
-                        while (!finishedLoading)
+                        // loop spins on the calling thread until the main frame loads, fails or
+                        // the view crashes.
+                        while (!finishedLoading && !loadFailed && !browser.IsCrashed)
                         {
                             Thread.Sleep(1);
                             WebCore.Update();
+                        }
+
+                        if (!finishedLoading)
+                        {
+                            BackgroundImage = null;
+                            return;
                         }
 
                         using (JSObject objBrowser = (JSObject)(browser.ExecuteJavascriptWithResult("document")))
