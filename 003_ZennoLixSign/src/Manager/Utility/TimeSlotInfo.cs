@@ -123,10 +123,10 @@ namespace ZennoLix.Sign.Manager.Utility
             timeSlot.AllTimes = AllTimes;
             timeSlot.BeginTime = BeginTime;
             timeSlot.EndTime = EndTime;
-            // Assigns the same list instances, so the duplicate and the source share their weekday
-            // and month-day lists.
-            timeSlot.WorkWDay = WorkWDay;
-            timeSlot.WorkMDay = WorkMDay;
+            // Copies the weekday and month-day lists into new instances, so the duplicate and the
+            // source keep separate lists.
+            timeSlot.WorkWDay = new List<DayOfWeek>(WorkWDay);
+            timeSlot.WorkMDay = new List<int>(WorkMDay);
             timeSlot.BeginDate = BeginDate;
             timeSlot.EndDate = EndDate;
             timeSlot.EnableTrigger = EnableTrigger;
