@@ -2477,6 +2477,7 @@ namespace ZennoLix.Sign.Manager
 								var text5 = (string)job.Argument;
 								if (text5 == null)
 								{
+									job.Cancel();
 									return;
 								}
 								if (playerStatus.Api == DeviceApi.Xmp2 || playerStatus.Api == DeviceApi.Adapi20Console)
