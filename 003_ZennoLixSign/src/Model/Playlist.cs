@@ -1043,10 +1043,15 @@ namespace ZennoLix.Sign.Model
             if(!_loadPresentation(out ppt, xnode_timeslot, culture, version)==true) return false;
 
             var activity = new DefaultActivitySetting();
+            activity.Content = ppt;
+
+            Composite activityList = new Composite();
+            activityList.Attach(this);
+            activityList.Add(activity);
 
             Composite slidesList = new Composite();
             slidesList.Attach(this);
-            slidesList.Add(new SlideSetting { Content = ppt});
+            slidesList.Add(new SlideSetting { Content = activityList});
 
             timesetting.Content = slidesList;
             return true;
@@ -1528,6 +1533,8 @@ namespace ZennoLix.Sign.Model
                     decorator.Save(xmldoc, activityxE, culture);
 
                     Presentation ppt = decorator.Content as Presentation;                 
+                    if (ppt == null)
+                        continue;
                     var pnode = xmldoc.CreateElement("presentation");
                     if (ppt.IsScreenOff)
                     {
