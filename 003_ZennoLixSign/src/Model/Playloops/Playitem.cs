@@ -350,7 +350,7 @@ namespace ZennoLix.Sign.Model.Playloops
 							// The shell reports media duration in 100-nanosecond units, 10,000,000
 							// per second. For example, 1,234,567,890 becomes 123 seconds after
 							// integer division.
-							m_duration = Convert.ToInt32(file.Properties.System.Media.Duration.Value) / 10000000;
+							m_duration = Convert.ToInt32(file.Properties.System.Media.Duration.Value / 10000000);
                             }
                     }
                     catch
@@ -481,7 +481,7 @@ namespace ZennoLix.Sign.Model.Playloops
                         {
 							// Same 100-nanosecond conversion as VideoPlayitem, so 1,800,000,000
 							// units gives 180 seconds.
-							m_duration = Convert.ToInt32(file.Properties.System.Media.Duration.Value) / 10000000;
+							m_duration = Convert.ToInt32(file.Properties.System.Media.Duration.Value / 10000000);
                         }
                     }
                     catch
