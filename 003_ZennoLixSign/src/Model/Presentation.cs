@@ -257,7 +257,7 @@ namespace ZennoLix.Sign.Model
                             {
                                 Logo logo = this.GetLogo(element_id);
 
-                                clonedObj.SetLogo(element_id, logo.Item);
+                                clonedObj._dicLogo.TryAdd(element_id, logo.Clone());
                             }
                             break;
                         case ELEMENT_TYPE.Text:
@@ -610,7 +610,10 @@ namespace ZennoLix.Sign.Model
                             break;
                         case ELEMENT_TYPE.Logo:
                             {
-                                dicLogo[id] = GetLogo(id);
+                                Logo logo = GetLogo(id);
+
+                                if (logo != null)
+                                    dicLogo[id] = logo.Clone();
                             }
                             break;
                     }
@@ -630,6 +633,9 @@ namespace ZennoLix.Sign.Model
 
                 if (dicPlayloop.Count > 0)
                     memento.Playloop = dicPlayloop;
+
+                if (dicLogo.Count > 0)
+                    memento.Logo = dicLogo;
 
                 if (dicTextStyle.Count > 0)
                     memento.GroupTextStyle = dicTextStyle;
@@ -1486,8 +1492,8 @@ namespace ZennoLix.Sign.Model
             }
 
             // The fallback leaves blink settings untouched. Only logo and BGM are forced off.
-            _logo_enabled = false;
-            _bgm_enabled = false;
+            _org_logo_enabled = _logo_enabled = false;
+            _org_bgm_enabled = _bgm_enabled = false;
         }
 
         private XmlDocument _getXmldocDefaultContent()
