@@ -363,7 +363,7 @@ namespace ZennoLix.Sign.Model
             else
                 UnzipPath = System.IO.Path.Combine(unzipRootFolderPath,
                      string.Format("{0}{1}", ZennoLix.Utility.Id.NewFromTime(System.IO.File.GetCreationTime(srcTskFilePath)).ToString(),
-                     System.IO.Path.GetFileNameWithoutExtension(srcTskFilePath).Substring(0, 4)));
+                     System.IO.Path.GetFileNameWithoutExtension(srcTskFilePath).Substring(0, Math.Min(4, System.IO.Path.GetFileNameWithoutExtension(srcTskFilePath).Length))));
 
             return true;
         }
