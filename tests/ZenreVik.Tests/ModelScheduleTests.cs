@@ -56,6 +56,8 @@ namespace ZenreVik.Tests
             slides2.Add(slide2);
             specific.Content = slides2;
             pl.AddTimeSlot(specific);
+            // a monthly slot saved before any day is chosen
+            pl.AddTimeSlot(new TimeSlotSetting(Guid.NewGuid()) { Name = "Monthly", Mode = TimeSlotMode.Monthly, Content = new Composite() });
 
             Assert.True(pl.Save());
 
@@ -65,7 +67,8 @@ namespace ZenreVik.Tests
             Assert.Equal("Schedule <&>", back.Name);
 
             var slots = Component.GetComponentList<TimeSlotSetting>(back.Content);
-            Assert.Equal(2, slots.Count);
+            Assert.Equal(3, slots.Count);
+            Assert.Empty(slots[2].DayOfMonth);
             var w = slots[0];
             Assert.Equal(weekly.UUID, w.UUID);
             Assert.Equal("Mornings", w.Name);

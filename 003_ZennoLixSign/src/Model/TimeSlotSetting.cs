@@ -226,9 +226,9 @@ namespace ZennoLix.Sign.Model
                             return false;
                         }
                         var dayOfMonth = new List<int>();
-                        foreach (var day in node.InnerText.Split(new char[] { ',' }))
+                        foreach (var day in node.InnerText.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
                         {
-                            // Non-numeric or empty text throws here rather than returning false.
+                            // Non-numeric text throws here rather than returning false.
                             // Values above 31 pass this check and are then dropped by the
                             // DayOfMonth setter.
                             int d = Convert.ToInt32(day);
