@@ -138,7 +138,7 @@ namespace ZennoLix.Sign.Model
             }
 
             var wgtLastModified = File.GetLastWriteTimeUtc(WidgetFilePath.LocalPath);
-            var filename = Path.GetFileNameWithoutExtension(WidgetFilePath.LocalPath);
+            var filename = Path.GetFileNameWithoutExtension(WidgetFilePath.LocalPath) + "_" + _path_hash(WidgetFilePath.LocalPath);
 
             
             _unzippath = Path.Combine(tmpwgtdir, filename);
@@ -185,6 +185,15 @@ namespace ZennoLix.Sign.Model
                 return bExtractZipSuccessed;
             }
             return false;
+        }
+
+        private static string _path_hash(string path)
+        {
+            using (var md5 = System.Security.Cryptography.MD5.Create())
+            {
+                var bytes = md5.ComputeHash(System.Text.Encoding.UTF8.GetBytes(Path.GetFullPath(path)));
+                return BitConverter.ToString(bytes, 0, 8).Replace("-", string.Empty);
+            }
         }
 
         private bool _loadconfig()
