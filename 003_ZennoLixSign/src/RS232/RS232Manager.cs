@@ -169,7 +169,7 @@ namespace ZennoLix.Sign.RS232
         public RS232Protocol GetProtocol()
         {
             //  Find last select protocol, if there is no protocol selected, return protocol named "New".
-            return _savedProtocols.Where(item => IsNewProtocol(item.Key)).FirstOrDefault().Value.Clone() as RS232Protocol;
+            return GetProtocol(LastSelectProtocolName);
         }
 
         public RS232Protocol GetProtocol(string protocolDisplayName)
