@@ -92,8 +92,8 @@ namespace SignApp.Logger
     private static Object _fileWriterObjectLocker = new Object();
     private static List<string> _logFileList = null;
     /// <summary>
-    /// This starts at class load time and changes only when a line is actually written. Daily
-    /// rolling compares its date with today.
+    /// This starts at class load time and changes when a line is actually written or the file
+    /// rolls. Daily rolling compares its date with today.
     /// </summary>
     private static DateTime _lastLogDate = DateTime.Now;
 
@@ -604,6 +604,7 @@ namespace SignApp.Logger
           {
             return ret;
           }
+          _lastLogDate = DateTime.Now;
           lock (_logFileList)
           {
             _logFileList.Remove(oldPath);
@@ -666,6 +667,7 @@ namespace SignApp.Logger
             _fileWriterObject.Close();
           }
           catch { }
+          _fileWriterObject = null;
         }
 
         try
