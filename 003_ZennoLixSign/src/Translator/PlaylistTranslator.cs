@@ -603,7 +603,7 @@ namespace ZennoLix.Sign.Translator
             System.Drawing.Rectangle rect;
             string smil_region_Id;
             Smil_Region smil_region;
-            int factor;
+            double factor;
             Smil_TimeContainer_Base seq;
             ReadonlyPlayloop playloops;
             // Only visible playloops with a non-empty rect, and background music when enabled, are
@@ -651,12 +651,13 @@ namespace ZennoLix.Sign.Translator
                     }
                     else
                     {
-                        // Integer division, so the scale factor is always a whole number. With a
+                        // Floating-point scale factor, rounded per coordinate. With a
                         // root layout width of 1920 and a PixelWidth of 960 the factor is 2, and a
-                        // 100x50 rect at (10,20) becomes a 200x100 region at (20,40). Any
-                        // fractional ratio is truncated.
-                        factor = SMIL.Root.Header.Layout.RootLayout.Width / presentation.PixelWidth;
-                        smil_region = new Smil_Region(rect.Width * factor, rect.Height * factor, rect.Left * factor, rect.Top * factor)
+                        // 100x50 rect at (10,20) becomes a 200x100 region at (20,40). Fractional
+                        // ratios are kept.
+                        factor = (double)SMIL.Root.Header.Layout.RootLayout.Width / presentation.PixelWidth;
+                        smil_region = new Smil_Region((int)Math.Round(rect.Width * factor), (int)Math.Round(rect.Height * factor),
+                            (int)Math.Round(rect.Left * factor), (int)Math.Round(rect.Top * factor))
                         {
                             Id = smil_region_Id,
                             BackgroundColor = System.Drawing.Color.Black,
