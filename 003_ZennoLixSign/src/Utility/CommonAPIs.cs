@@ -152,8 +152,10 @@ namespace ZennoLix.Sign.Utility
 
             szImage = new System.Drawing.Size();
             using (ShellFile sFile = ShellFile.FromFilePath(fileUri.LocalPath)) {
-                szImage.Width = Convert.ToInt32(_get_shell_property_value(sFile.Properties.GetProperty(SystemProperties.System.Image.HorizontalSize)));
-                szImage.Height = Convert.ToInt32(_get_shell_property_value(sFile.Properties.GetProperty(SystemProperties.System.Image.VerticalSize)));
+                string sWidth = _get_shell_property_value(sFile.Properties.GetProperty(SystemProperties.System.Image.HorizontalSize));
+                string sHeight = _get_shell_property_value(sFile.Properties.GetProperty(SystemProperties.System.Image.VerticalSize));
+                szImage.Width = sWidth.Length == 0 ? 0 : Convert.ToInt32(sWidth);
+                szImage.Height = sHeight.Length == 0 ? 0 : Convert.ToInt32(sHeight);
             }
             return true;
         }
