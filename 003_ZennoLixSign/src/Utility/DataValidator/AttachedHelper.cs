@@ -84,9 +84,6 @@ namespace ZennoLix.Sign.Utility.DataValidator
                 Popup popup = sender as Popup;
                 if (null != popup)
                 {
-                    popup.Loaded -= new RoutedEventHandler(popupElement_Loaded);
-                    popup.Unloaded -= new RoutedEventHandler(popupElement_Unloaded);
-
                     Border removedBorder = null;
                     _pool.TryRemove(popup, out removedBorder);
                 }
@@ -201,7 +198,14 @@ namespace ZennoLix.Sign.Utility.DataValidator
                             }
                         }                        
                     }
-                    catch (Exception) { }
+                    catch (Exception)
+                    {
+                        // Popups outside the tracked scroller cannot be placed against it; keep them visible.
+                        if (null != item.Value)
+                        {
+                            item.Value.Opacity = 1;
+                        }
+                    }
                 }
 
                 if (intersect)
