@@ -96,6 +96,7 @@ namespace ZennoLix.Sign.Utility
                             }
                             catch(Exception)
                             {
+                                return;
                             }
                         }                        
                     }                        
@@ -103,7 +104,7 @@ namespace ZennoLix.Sign.Utility
             }
 
             
-            // Memory is always cleared, even if saving failed, so later reads fall back to the
+            // Memory is cleared only when saving did not fail, so later reads fall back to the
             // cache file or default image.
             _image.Image=null;
         }
