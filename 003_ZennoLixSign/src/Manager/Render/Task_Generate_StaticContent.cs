@@ -93,21 +93,28 @@ namespace ZennoLix.Sign.Manager.Render
                         awWebView.Surface = awSurface;
 
                         bool finishedLoading = false;
+                        bool loadFailed = false;
 
                         awWebView.Source = new Uri(localFilename);
 
-                        // The handler is attached after Source is set, but loading only advances
-                        // inside WebCore.Update, so the event cannot be missed before the loop
+                        // The handlers are attached after Source is set, but loading only advances
+                        // inside WebCore.Update, so the events cannot be missed before the loop
                         // starts.
                         awWebView.LoadingFrameComplete += (s, e) => { if (e.IsMainFrame) finishedLoading = true; };
+                        awWebView.LoadingFrameFailed += (s, e) => { if (e.IsMainFrame) loadFailed = true; };
 
-                        // Busy-waits on this thread, pumping WebCore until the main frame reports
-                        // loaded; if that event never fires for the main frame, this loop does not
-                        // end.
-                        while (!finishedLoading)
+                        // Busy-waits on this thread, pumping WebCore until the main frame loads,
+                        // fails or the view crashes.
+                        while (!finishedLoading && !loadFailed && !awWebView.IsCrashed)
                         {
                             Thread.Sleep(1);
                             WebCore.Update();
+                        }
+
+                        if (!finishedLoading)
+                        {
+                            imgStaticContent = null;
+                            return;
                         }
 
                         using (JSObject jsoffscreenDocument = (JSObject)awWebView.ExecuteJavascriptWithResult("document"))
