@@ -320,12 +320,12 @@ namespace ZennoLix.Sign.Translator
                 // Background music gets no region and does not affect the z-index range.
                 if (eleInfo.ElementType != ELEMENT_TYPE.BackgroundMusic)
                 {
-                    // Integer division, so the scale factor is truncated. With a 1920-wide root
+                    // Floating-point scale factor, rounded per coordinate. With a 1920-wide root
                     // layout and a 960-pixel presentation, r is 2 and a 100x50 rect at (10,20)
-                    // becomes 200x100 at (20,40). With 1280 and 960, r is 1 and rects are not
-                    // scaled.
-                    int r = SMIL.Root.Header.Layout.RootLayout.Width / presentation.PixelWidth;
-                    Smil_Region sl = new Smil_Region(destRect.Width * r, destRect.Height * r, destRect.Left * r, destRect.Top * r)
+                    // becomes 200x100 at (20,40). With 1280 and 960, r is 4/3.
+                    double r = (double)SMIL.Root.Header.Layout.RootLayout.Width / presentation.PixelWidth;
+                    Smil_Region sl = new Smil_Region((int)Math.Round(destRect.Width * r), (int)Math.Round(destRect.Height * r),
+                        (int)Math.Round(destRect.Left * r), (int)Math.Round(destRect.Top * r))
                     {
                         Id = curSmilRefID,
                         BackgroundColor = System.Drawing.Color.Black,
