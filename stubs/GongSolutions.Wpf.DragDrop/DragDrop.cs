@@ -1,5 +1,5 @@
 // Stand-in for the drag-and-drop library gong-wpf-dragdrop (assembly GongSolutions.Wpf.DragDrop),
-// which is not served here. Own code written from the callers in 001 (Page_Schedule, Page_Main,
+// which is not served here. Own code written from the callers in the program (Page_Schedule, Page_Main,
 // WrapPlayloop): the attached properties IsDragSource / IsDropTarget / DropHandler, IDropTarget,
 // IDropInfo, IDragInfo, DefaultDropHandler (offers a reorder within one list, ExtractData) and the adorner types.
 using System;

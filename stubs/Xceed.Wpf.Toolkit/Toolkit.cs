@@ -1,5 +1,5 @@
 // Stand-in for Extended.Wpf.Toolkit (assembly Xceed.Wpf.Toolkit), which is not served here.
-// Own code written from the callers in 001: WatermarkTextBox (TimeSlotSettingDialog,
+// Own code written from the callers in the program: WatermarkTextBox (TimeSlotSettingDialog,
 // InteractivitySettingDialog) and the Value of TimePicker (TimeSlotSettingDialog._adjustTime).
 using System;
 using System.Windows;

@@ -16,7 +16,7 @@ namespace ZenreVik.Tests
     /// the entry assembly (its AssemblyTitle and the embedded ZenreVik.SignConfig.xml) and its data
     /// folders from Application.StartupPath; the test runner has neither, so Run executes the code
     /// in a process of ZenreVik.Tests.EntryHost.exe, an empty program in the test output folder
-    /// built from 001's own AssemblyInfo.cs and SignConfig.xml. The code is a lambda that captures
+    /// built from the program's own AssemblyInfo.cs and SignConfig.xml. The code is a lambda that captures
     /// nothing (it is serialized to that process). LocalApplicationData, and so Settings.DataDir,
     /// is DataHome through XDG_DATA_HOME; a second instance on the same DataHome sees what the
     /// first one saved.
