@@ -207,22 +207,10 @@ namespace ZennoLix.Sign.Exporter
         {
             get
             {
-                bool lockTaken = false;
-                IEnumerable<Guid> players;
-                object obj2 = this._playerLocker;
-                try
+                lock (this._playerLocker)
                 {
-                    Monitor.Enter(obj2, ref lockTaken);
-                    players = this._exportPlayers.ToList<Guid>();
+                    return this._exportPlayers.ToList<Guid>();
                 }
-                finally
-                {
-                    if (lockTaken)
-                    {
-                        Monitor.Exit(obj2);
-                    }
-                }
-                return players;
             }
         }
 
