@@ -163,26 +163,15 @@ namespace ZennoLix.Sign.Exporter
         {
             get
             {
-                bool loposk = false;
-                ExportJobStatus status;
-                try
+                lock (this._statusLocker)
                 {
-                    Monitor.Enter(this._statusLocker, ref loposk);
-                    status = this._jobStatus;
+                    return this._jobStatus;
                 }
-                finally
-                {
-                    if (loposk)
-                        Monitor.Exit(this._statusLocker);
-                }
-                return status;
             }
             set
             {
-                bool loposk = false;
-                try
+                lock (this._statusLocker)
                 {
-                    Monitor.Enter(this._statusLocker, ref loposk);
                     // Only a real change raises the event, so setting the same status twice
                     // notifies once.
                     if (this._jobStatus != value)
@@ -190,11 +179,6 @@ namespace ZennoLix.Sign.Exporter
                         this._jobStatus = value;
                         this.OnJobStatusChange(this._jobStatus, this._exportMode, null, null, null);
                     }
-                }
-                finally
-                {
-                    if (loposk)
-                        Monitor.Exit(this._statusLocker);
                 }
             }
         }
