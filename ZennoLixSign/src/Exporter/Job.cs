@@ -299,11 +299,8 @@ namespace ZennoLix.Sign.Exporter
         {
             var plrIDs = new List<Guid>();
 
-            bool lockTaken = false;
-            object sync = _playerLocker;
-            try
+            lock (_playerLocker)
             {
-                Monitor.Enter(sync, ref lockTaken);
                 foreach (var guid in playerIDs)
                 {
                     // Duplicates are skipped, and only newly added IDs are returned.
@@ -314,30 +311,16 @@ namespace ZennoLix.Sign.Exporter
                     }
                 }
             }
-            finally
-            {
-                if (lockTaken)
-                {
-                    Monitor.Exit(sync);
-                }
-            }
             return plrIDs;
         }
 
         protected IEnumerable<Guid> RemoveAllPlayers()
         {
             List<Guid> players = null;
-            bool lockTaken = false;
-            object sync = _playerLocker;
-            try
+            lock (_playerLocker)
             {
-                Monitor.Enter(sync, ref lockTaken);
                 players = this._exportPlayers.ToList<Guid>();
                 this._exportPlayers.Clear();
-            }
-            finally
-            {
-                if (lockTaken) Monitor.Exit(sync);
             }
 
             // Status is set after the lock is released, so status handlers never run while the
@@ -350,11 +333,8 @@ namespace ZennoLix.Sign.Exporter
         protected virtual IEnumerable<Guid> RemovePlayer(IEnumerable<Guid> playerIDs)
         {
             var lstLogIDs = new List<Guid>();
-            bool lockTaken = false;
-            object sync = _playerLocker;
-            try
+            lock (_playerLocker)
             {
-                Monitor.Enter(sync, ref lockTaken);
                 foreach (var guid in playerIDs)
                 {
                     if (this._exportPlayers.Contains(guid))
@@ -366,10 +346,6 @@ namespace ZennoLix.Sign.Exporter
                         }
                     }
                 }
-            }
-            finally
-            {
-                if (lockTaken) Monitor.Exit(sync);
             }
 
             // The count is read outside the player lock; a job that lost no player here (a USB
