@@ -210,25 +210,25 @@ namespace ZennoLix.Sign.Exporter {
                     validfilepath.Add(x.DestFilePath.ToLower());
                 }
 
-                CopyFileExecutor item2 = proc_queue.FirstOrDefault();
+                CopyFileExecutor copyExecutor = proc_queue.FirstOrDefault();
 
-                while (item2 != null && JobStatus != ExportJobStatus.Cancel) {
+                while (copyExecutor != null && JobStatus != ExportJobStatus.Cancel) {
                     proc_queue.RemoveFirst();
 
-                    if (EXPORT_TO_USB_MAX_RETRY_COUNT <= item2.ExecuteCount) {
+                    if (EXPORT_TO_USB_MAX_RETRY_COUNT <= copyExecutor.ExecuteCount) {
                         //exception count exceed maximum retry count
-                        fault_queue.AddLast(item2);
+                        fault_queue.AddLast(copyExecutor);
                     }
-                    else if (item2.CopyFile()) {
+                    else if (copyExecutor.CopyFile()) {
                         //successfully executed
-                        suc_queue.AddLast(item2);
+                        suc_queue.AddLast(copyExecutor);
                     }
                     else {
                         //copy failed and retry later
-                        proc_queue.AddLast(item2);
+                        proc_queue.AddLast(copyExecutor);
                     }
 
-                    item2 = proc_queue.FirstOrDefault();
+                    copyExecutor = proc_queue.FirstOrDefault();
                 }
 
                 // Skipped on cancel so a partly written export does not also lose its older files.
