@@ -420,30 +420,30 @@ namespace ZennoLix.Sign.Manager
 			}
 			private void _execute()
 			{
-				int num = 0;
-				int num2 = 0;
+				int taskIndex = 0;
+				int progress = 0;
 				for (int i = 0; i < 3; i++)
 				{
 					if (this.m_Abort)
 					{
 						break;
 					}
-					num = 0;
-					num2 = 0;
+					taskIndex = 0;
+					progress = 0;
 					this.m_TaskList.Clear();
 					foreach (LANPlayerManager.Task current in this.m_originTaskList)
 					{
 						this.m_TaskList.Add(current);
 					}
-					this._update_player_job_progress(num2);
-					this._update_player_job_state(this.m_Type + " " + (num + 1) + "/" + this.m_TaskList.Count, i);
-					while (num < this.m_TaskList.Count)
+					this._update_player_job_progress(progress);
+					this._update_player_job_state(this.m_Type + " " + (taskIndex + 1) + "/" + this.m_TaskList.Count, i);
+					while (taskIndex < this.m_TaskList.Count)
 					{
 						if (this.m_Abort)
 						{
 							break;
 						}
-						if (this.m_TaskList[num].Type == LANPlayerManager.TaskType.Locate)
+						if (this.m_TaskList[taskIndex].Type == LANPlayerManager.TaskType.Locate)
 						{
 							IDeviceDriver deviceDriver = this._login();
 							if (deviceDriver == null)
@@ -452,10 +452,10 @@ namespace ZennoLix.Sign.Manager
 							}
 							deviceDriver.Logout();
 						}
-						else if (this.m_TaskList[num].Type == LANPlayerManager.TaskType.Upload)
+						else if (this.m_TaskList[taskIndex].Type == LANPlayerManager.TaskType.Upload)
 						{
-							this._update_player_job_state(this.m_Type + " " + (num + 1) + "/" + this.m_TaskList.Count, i);
-							object[] array = (object[])this.m_TaskList[num].Argument;
+							this._update_player_job_state(this.m_Type + " " + (taskIndex + 1) + "/" + this.m_TaskList.Count, i);
+							object[] array = (object[])this.m_TaskList[taskIndex].Argument;
 							var fileInfo = new FileInfo((string)array[0]);
 							var deviceFile = ((DeviceFile)array[1]).Clone();
 							int num3 = (int)array[2];
@@ -487,7 +487,7 @@ namespace ZennoLix.Sign.Manager
 							{
 								if (num3 > 0)
 								{
-									this.InsertTask(LANPlayerManager.Task.CreateUpload(fileInfo.FullName, deviceFile, num3 - 1, true), num + 1);
+									this.InsertTask(LANPlayerManager.Task.CreateUpload(fileInfo.FullName, deviceFile, num3 - 1, true), taskIndex + 1);
 								}
 								else
 								{
@@ -497,10 +497,10 @@ namespace ZennoLix.Sign.Manager
 							}
 							deviceDriver.Logout();
 						}
-						else if (this.m_TaskList[num].Type == LANPlayerManager.TaskType.Delete)
+						else if (this.m_TaskList[taskIndex].Type == LANPlayerManager.TaskType.Delete)
 						{
-							this._update_player_job_state(this.m_Type + " " + (num + 1) + "/" + this.m_TaskList.Count, i);
-							DeviceFile[] array2 = (DeviceFile[])this.m_TaskList[num].Argument;
+							this._update_player_job_state(this.m_Type + " " + (taskIndex + 1) + "/" + this.m_TaskList.Count, i);
+							DeviceFile[] array2 = (DeviceFile[])this.m_TaskList[taskIndex].Argument;
 							DeviceFile[] array3 = array2;
 							for (int j = 0; j < array3.Length; j++)
 							{
@@ -519,7 +519,7 @@ namespace ZennoLix.Sign.Manager
 							}
 							deviceDriver.Logout();
 						}
-						else if (this.m_TaskList[num].Type == LANPlayerManager.TaskType.GetSystemInfo)
+						else if (this.m_TaskList[taskIndex].Type == LANPlayerManager.TaskType.GetSystemInfo)
 						{
 							this._update_player_job_log("Get Player System Info.");
 							IDeviceDriver deviceDriver = null;
@@ -537,7 +537,7 @@ namespace ZennoLix.Sign.Manager
 							deviceDriver.Logout();
 							this._update_player_system_info(systemInfo);
 						}
-						else if (this.m_TaskList[num].Type == LANPlayerManager.TaskType.SetWAN)
+						else if (this.m_TaskList[taskIndex].Type == LANPlayerManager.TaskType.SetWAN)
 						{
 							this._update_player_job_log("Set WAN.");
 							IDeviceDriver deviceDriver = null;
@@ -553,7 +553,7 @@ namespace ZennoLix.Sign.Manager
 							}
 							deviceDriver.Logout();
 						}
-						else if (this.m_TaskList[num].Type == LANPlayerManager.TaskType.Play)
+						else if (this.m_TaskList[taskIndex].Type == LANPlayerManager.TaskType.Play)
 						{
 							this._update_player_job_log("Resume playback.");
 							IDeviceDriver deviceDriver = null;
@@ -585,9 +585,9 @@ namespace ZennoLix.Sign.Manager
 							}
 							deviceDriver.Logout();
 						}
-						else if (this.m_TaskList[num].Type == LANPlayerManager.TaskType.PlayCustom)
+						else if (this.m_TaskList[taskIndex].Type == LANPlayerManager.TaskType.PlayCustom)
 						{
-							var array = (object[])this.m_TaskList[num].Argument;
+							var array = (object[])this.m_TaskList[taskIndex].Argument;
 							var deviceFile = (DeviceFile)array[0];
 							var flag3 = (bool)array[1];
 							this._update_player_job_log("Play " + deviceFile.Name);
@@ -624,9 +624,9 @@ namespace ZennoLix.Sign.Manager
 							}
 							deviceDriver.Logout();
 						}
-						else if (this.m_TaskList[num].Type == LANPlayerManager.TaskType.Stop)
+						else if (this.m_TaskList[taskIndex].Type == LANPlayerManager.TaskType.Stop)
 						{
-							this._update_player_job_state(this.m_Type + " " + (num + 1) + "/" + this.m_TaskList.Count, i);
+							this._update_player_job_state(this.m_Type + " " + (taskIndex + 1) + "/" + this.m_TaskList.Count, i);
 							this._update_player_job_log("Stop playback.");
 							IDeviceDriver deviceDriver = null;
 							deviceDriver = this._login();
@@ -651,9 +651,9 @@ namespace ZennoLix.Sign.Manager
 							}
 							deviceDriver.Logout();
 						}
-						else if (this.m_TaskList[num].Type == LANPlayerManager.TaskType.GetSettings)
+						else if (this.m_TaskList[taskIndex].Type == LANPlayerManager.TaskType.GetSettings)
 						{
-							this._update_player_job_state(this.m_Type + " " + (num + 1) + "/" + this.m_TaskList.Count, i);
+							this._update_player_job_state(this.m_Type + " " + (taskIndex + 1) + "/" + this.m_TaskList.Count, i);
 							this._update_player_job_log("Get settings");
 							IDeviceDriver deviceDriver = null;
 							deviceDriver = this._login();
@@ -694,10 +694,10 @@ namespace ZennoLix.Sign.Manager
 							}
 							deviceDriver.Logout();
 						}
-						else if (this.m_TaskList[num].Type == LANPlayerManager.TaskType.Reboot)
+						else if (this.m_TaskList[taskIndex].Type == LANPlayerManager.TaskType.Reboot)
 						{
-							this._update_player_job_state(this.m_Type + " " + (num + 1) + "/" + this.m_TaskList.Count, i);
-							var array = (object[])this.m_TaskList[num].Argument;
+							this._update_player_job_state(this.m_Type + " " + (taskIndex + 1) + "/" + this.m_TaskList.Count, i);
+							var array = (object[])this.m_TaskList[taskIndex].Argument;
 							int num4 = (int)array[0];
 							bool flag4 = (bool)array[1];
 							var newip = (string)array[2];
@@ -782,10 +782,10 @@ namespace ZennoLix.Sign.Manager
 								Thread.Sleep(500);
 							}
 						}
-						else if (this.m_TaskList[num].Type == LANPlayerManager.TaskType.Wait)
+						else if (this.m_TaskList[taskIndex].Type == LANPlayerManager.TaskType.Wait)
 						{
-							this._update_player_job_state(this.m_Type + " " + (num + 1) + "/" + this.m_TaskList.Count, i);
-							int num5 = (int)this.m_TaskList[num].Argument;
+							this._update_player_job_state(this.m_Type + " " + (taskIndex + 1) + "/" + this.m_TaskList.Count, i);
+							int num5 = (int)this.m_TaskList[taskIndex].Argument;
 							var now2 = DateTime.Now;
 							var timeSpan2 = new TimeSpan(0, 0, 0, 0, num5);
 							this._update_player_job_log("Waiting");
@@ -798,10 +798,10 @@ namespace ZennoLix.Sign.Manager
 								Thread.Sleep(500);
 							}
 						}
-						else if (this.m_TaskList[num].Type == LANPlayerManager.TaskType.Config)
+						else if (this.m_TaskList[taskIndex].Type == LANPlayerManager.TaskType.Config)
 						{
-							this._update_player_job_state(this.m_Type + " " + (num + 1) + "/" + this.m_TaskList.Count, i);
-							var dictionary = (Dictionary<string, string>)this.m_TaskList[num].Argument;
+							this._update_player_job_state(this.m_Type + " " + (taskIndex + 1) + "/" + this.m_TaskList.Count, i);
+							var dictionary = (Dictionary<string, string>)this.m_TaskList[taskIndex].Argument;
 							IDeviceDriver deviceDriver = null;
 							deviceDriver = this._login();
 							if (deviceDriver == null || this.m_Abort || this._api != DeviceApi.Adapi20Console)
@@ -815,10 +815,10 @@ namespace ZennoLix.Sign.Manager
 							}
 							deviceDriver.Logout();
 						}
-						else if (this.m_TaskList[num].Type == LANPlayerManager.TaskType.Upgrade)
+						else if (this.m_TaskList[taskIndex].Type == LANPlayerManager.TaskType.Upgrade)
 						{
-							this._update_player_job_state(this.m_Type + " " + (num + 1) + "/" + (this.m_TaskList.Count), i);
-							var fileName = (string)this.m_TaskList[num].Argument;
+							this._update_player_job_state(this.m_Type + " " + (taskIndex + 1) + "/" + (this.m_TaskList.Count), i);
+							var fileName = (string)this.m_TaskList[taskIndex].Argument;
 							if (!File.Exists(fileName))
 							{
 								this._update_player_job_state(this.m_Type + " File not found: " + fileName, i);
@@ -857,7 +857,7 @@ namespace ZennoLix.Sign.Manager
 								Thread.Sleep(1000);
 							}
 						}
-						else if (this.m_TaskList[num].Type == LANPlayerManager.TaskType.PreAction)
+						else if (this.m_TaskList[taskIndex].Type == LANPlayerManager.TaskType.PreAction)
 						{
 							var deviceVersion = DeviceVersion.Parse(this._firmwareVersion);
 							var deviceVersion2 = LANPlayerStatus.ExportRequiredVersion(this._deviceType);
@@ -875,9 +875,9 @@ namespace ZennoLix.Sign.Manager
 							}
 							deviceDriver.Logout();
 						}
-						else if (this.m_TaskList[num].Type == LANPlayerManager.TaskType.StopOfStopThen)
+						else if (this.m_TaskList[taskIndex].Type == LANPlayerManager.TaskType.StopOfStopThen)
 						{
-							var dictionary2 = (Dictionary<string, DeviceFile>)this.m_TaskList[num].Argument;
+							var dictionary2 = (Dictionary<string, DeviceFile>)this.m_TaskList[taskIndex].Argument;
 							var list = new List<LANPlayerManager.Task>();
 							IDeviceDriver deviceDriver = null;
 							deviceDriver = this._login();
@@ -911,16 +911,16 @@ namespace ZennoLix.Sign.Manager
 								}
 							}
 							deviceDriver.Logout();
-							int num8 = num + 1;
+							int num8 = taskIndex + 1;
 							foreach (LANPlayerManager.Task current3 in list)
 							{
 								this.InsertTask(current3, num8++);
 							}
 						}
-						else if (this.m_TaskList[num].Type == LANPlayerManager.TaskType.RollCall_StopThen || this.m_TaskList[num].Type == LANPlayerManager.TaskType.RollCall_PlayAnd)
+						else if (this.m_TaskList[taskIndex].Type == LANPlayerManager.TaskType.RollCall_StopThen || this.m_TaskList[taskIndex].Type == LANPlayerManager.TaskType.RollCall_PlayAnd)
 						{
 							var list2 = new List<LANPlayerManager.Task>();
-							var dictionary2 = (Dictionary<string, DeviceFile>)this.m_TaskList[num].Argument;
+							var dictionary2 = (Dictionary<string, DeviceFile>)this.m_TaskList[taskIndex].Argument;
 							if (dictionary2 == null)
 							{
 								break;
@@ -1015,7 +1015,7 @@ namespace ZennoLix.Sign.Manager
 							{
 								break;
 							}
-							switch (this.m_TaskList[num].Type)
+							switch (this.m_TaskList[taskIndex].Type)
 							{
 							case LANPlayerManager.TaskType.RollCall_StopThen:
 								if (list5.Count > 0)
@@ -1048,13 +1048,13 @@ namespace ZennoLix.Sign.Manager
 								}
 								break;
 							}
-							int num11 = num + 1;
+							int num11 = taskIndex + 1;
 							foreach (LANPlayerManager.Task current9 in list2)
 							{
 								this.InsertTask(current9, num11++);
 							}
 						}
-						else if (this.m_TaskList[num].Type == LANPlayerManager.TaskType.PostAction)
+						else if (this.m_TaskList[taskIndex].Type == LANPlayerManager.TaskType.PostAction)
 						{
 							IDeviceDriver deviceDriver = null;
 							deviceDriver = this._login();
@@ -1064,15 +1064,15 @@ namespace ZennoLix.Sign.Manager
 							}
 							deviceDriver.Logout();
 						}
-						num++;
-						int num12 = num * 100 / this.m_TaskList.Count;
-						if (num12 > num2)
+						taskIndex++;
+						int newProgress = taskIndex * 100 / this.m_TaskList.Count;
+						if (newProgress > progress)
 						{
-							num2 = num12;
+							progress = newProgress;
 						}
-						this._update_player_job_progress(num2);
+						this._update_player_job_progress(progress);
 					}
-					if (num == this.m_TaskList.Count)
+					if (taskIndex == this.m_TaskList.Count)
 					{
 						break;
 					}
@@ -1085,7 +1085,7 @@ namespace ZennoLix.Sign.Manager
 				}
 				else
 				{
-					if (num == this.m_TaskList.Count)
+					if (taskIndex == this.m_TaskList.Count)
 					{
 						this._update_player_online_state(OnlineState.Online);
 						this.m_ExecuteState = JobState.Completed;
