@@ -455,11 +455,11 @@ namespace ZennoLix.Sign.Manager
 						else if (this.m_TaskList[taskIndex].Type == LANPlayerManager.TaskType.Upload)
 						{
 							this._update_player_job_state(this.m_Type + " " + (taskIndex + 1) + "/" + this.m_TaskList.Count, i);
-							object[] array = (object[])this.m_TaskList[taskIndex].Argument;
-							var fileInfo = new FileInfo((string)array[0]);
-							var deviceFile = ((DeviceFile)array[1]).Clone();
-							int num3 = (int)array[2];
-							bool flag = (bool)array[3];
+							object[] uploadArgs = (object[])this.m_TaskList[taskIndex].Argument;
+							var fileInfo = new FileInfo((string)uploadArgs[0]);
+							var deviceFile = ((DeviceFile)uploadArgs[1]).Clone();
+							int retry = (int)uploadArgs[2];
+							bool resume = (bool)uploadArgs[3];
 							IDeviceDriver deviceDriver = null;
 							this._update_player_job_log("Upload: " + deviceFile + " " + fileInfo);
 							deviceDriver = this._login();
@@ -467,27 +467,27 @@ namespace ZennoLix.Sign.Manager
 							{
 								break;
 							}
-							bool flag2 = false;
+							bool uploaded = false;
 							if (this._family == DeviceHardwareFamily.EchoP1)
 							{
 								var xmpApi = (XmpApi)deviceDriver;
 								if (xmpApi.Upload(fileInfo.FullName, deviceFile, 716800, this._is_abort))
 								{
-									flag2 = true;
+									uploaded = true;
 								}
 							}
 							else
 							{
 								if (deviceDriver.Upload(fileInfo.FullName, deviceFile, this._is_abort))
 								{
-									flag2 = true;
+									uploaded = true;
 								}
 							}
-							if (!flag2)
+							if (!uploaded)
 							{
-								if (num3 > 0)
+								if (retry > 0)
 								{
-									this.InsertTask(LANPlayerManager.Task.CreateUpload(fileInfo.FullName, deviceFile, num3 - 1, true), taskIndex + 1);
+									this.InsertTask(LANPlayerManager.Task.CreateUpload(fileInfo.FullName, deviceFile, retry - 1, true), taskIndex + 1);
 								}
 								else
 								{
