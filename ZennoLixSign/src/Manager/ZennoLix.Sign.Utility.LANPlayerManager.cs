@@ -500,12 +500,10 @@ namespace ZennoLix.Sign.Manager
 						else if (this.m_TaskList[taskIndex].Type == LANPlayerManager.TaskType.Delete)
 						{
 							this._update_player_job_state(this.m_Type + " " + (taskIndex + 1) + "/" + this.m_TaskList.Count, i);
-							DeviceFile[] array2 = (DeviceFile[])this.m_TaskList[taskIndex].Argument;
-							DeviceFile[] array3 = array2;
-							for (int j = 0; j < array3.Length; j++)
+							DeviceFile[] filesToDelete = (DeviceFile[])this.m_TaskList[taskIndex].Argument;
+							foreach (DeviceFile fileToDelete in filesToDelete)
 							{
-								DeviceFile deviceFile2 = array3[j];
-								this._update_player_job_log("Delete: " + deviceFile2.FullName);
+								this._update_player_job_log("Delete: " + fileToDelete.FullName);
 							}
 							IDeviceDriver deviceDriver = null;
 							deviceDriver = this._login();
@@ -513,7 +511,7 @@ namespace ZennoLix.Sign.Manager
 							{
 								break;
 							}
-							if (array2.Length > 0 && !deviceDriver.DeleteFiles(array2))
+							if (filesToDelete.Length > 0 && !deviceDriver.DeleteFiles(filesToDelete))
 							{
 								break;
 							}
