@@ -562,12 +562,12 @@ namespace ZennoLix.Sign.Manager
 							}
 							if (this._api == DeviceApi.Xmp2)
 							{
-								var xmpApi2 = deviceDriver as XmpApi;
-								if (xmpApi2 == null)
+								var xmpApi = deviceDriver as XmpApi;
+								if (xmpApi == null)
 								{
 									break;
 								}
-								xmpApi2.Play(new DeviceFile("/", "index.smil", FileType.Media));
+								xmpApi.Play(new DeviceFile("/", "index.smil", FileType.Media));
 							}
 							else
 							{
@@ -585,9 +585,9 @@ namespace ZennoLix.Sign.Manager
 						}
 						else if (this.m_TaskList[taskIndex].Type == LANPlayerManager.TaskType.PlayCustom)
 						{
-							var array = (object[])this.m_TaskList[taskIndex].Argument;
-							var deviceFile = (DeviceFile)array[0];
-							var flag3 = (bool)array[1];
+							var playArgs = (object[])this.m_TaskList[taskIndex].Argument;
+							var deviceFile = (DeviceFile)playArgs[0];
+							var background = (bool)playArgs[1];
 							this._update_player_job_log("Play " + deviceFile.Name);
 							IDeviceDriver deviceDriver = null;
 							deviceDriver = this._login();
@@ -597,12 +597,12 @@ namespace ZennoLix.Sign.Manager
 							}
 							if (this._api == DeviceApi.Xmp2)
 							{
-								var xmpApi2 = deviceDriver as XmpApi;
-								if (xmpApi2 == null)
+								var xmpApi = deviceDriver as XmpApi;
+								if (xmpApi == null)
 								{
 									break;
 								}
-								xmpApi2.Play(deviceFile, flag3);
+								xmpApi.Play(deviceFile, background);
 								if (this._family == DeviceHardwareFamily.EchoP1)
 								{
 									Thread.Sleep(3000);
@@ -634,8 +634,8 @@ namespace ZennoLix.Sign.Manager
 							}
 							if (this._api == DeviceApi.Xmp2)
 							{
-								var xmpApi2 = deviceDriver as XmpApi;
-								if (xmpApi2 == null || !xmpApi2.Stop())
+								var xmpApi = deviceDriver as XmpApi;
+								if (xmpApi == null || !xmpApi.Stop())
 								{
 									break;
 								}
