@@ -659,20 +659,20 @@ namespace ZennoLix.Sign.Manager
 							{
 								break;
 							}
-							var dictionary = new Dictionary<string, string>();
-							string text = string.Empty;
+							var settings = new Dictionary<string, string>();
+							string modelNumber = string.Empty;
 							string nickname = string.Empty;
-							string[] array4 = deviceDriver.GetSettings();
-							for (int k = 0; k + 1 < array4.Length; k += 2)
+							string[] settingPairs = deviceDriver.GetSettings();
+							for (int k = 0; k + 1 < settingPairs.Length; k += 2)
 							{
-								dictionary.Add(array4[k], array4[k + 1]);
+								settings.Add(settingPairs[k], settingPairs[k + 1]);
 							}
 							SAUpnpDeviceDescription sAUpnpDeviceDescription = UpnpDeviceParser.Parse(deviceDriver.UpnpDescriptionUri());
 							if (sAUpnpDeviceDescription != null)
 							{
-								if (dictionary.ContainsKey("info.playerName"))
+								if (settings.ContainsKey("info.playerName"))
 								{
-									nickname = dictionary["info.playerName"];
+									nickname = settings["info.playerName"];
 								}
 								else
 								{
@@ -683,11 +683,11 @@ namespace ZennoLix.Sign.Manager
 								}
 								if (sAUpnpDeviceDescription != null)
 								{
-									text = sAUpnpDeviceDescription.Device.ModelNumber;
+									modelNumber = sAUpnpDeviceDescription.Device.ModelNumber;
 								}
 								if (this.PlayerSettingUpdated != null)
 								{
-									this.PlayerSettingUpdated(this, new PlayerSettingEventArgs(this._playerID, nickname, text));
+									this.PlayerSettingUpdated(this, new PlayerSettingEventArgs(this._playerID, nickname, modelNumber));
 								}
 							}
 							deviceDriver.Logout();
