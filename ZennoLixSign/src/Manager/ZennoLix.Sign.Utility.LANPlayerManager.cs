@@ -695,25 +695,25 @@ namespace ZennoLix.Sign.Manager
 						else if (this.m_TaskList[taskIndex].Type == LANPlayerManager.TaskType.Reboot)
 						{
 							this._update_player_job_state(this.m_Type + " " + (taskIndex + 1) + "/" + this.m_TaskList.Count, i);
-							var array = (object[])this.m_TaskList[taskIndex].Argument;
-							int num4 = (int)array[0];
-							bool flag4 = (bool)array[1];
-							var newip = (string)array[2];
+							var rebootArgs = (object[])this.m_TaskList[taskIndex].Argument;
+							int seconds = (int)rebootArgs[0];
+							bool force = (bool)rebootArgs[1];
+							var newip = (string)rebootArgs[2];
 							var now = DateTime.Now;
-							if (num4 < 30)
+							if (seconds < 30)
 							{
-								num4 = 30;
+								seconds = 30;
 							}
 							else
 							{
-								if (num4 > 600)
+								if (seconds > 600)
 								{
-									num4 = 600;
+									seconds = 600;
 								}
 							}
-							TimeSpan timeSpan = new TimeSpan(0, 0, num4);
+							TimeSpan rebootTimeout = new TimeSpan(0, 0, seconds);
 							IDeviceDriver deviceDriver = null;
-							if (flag4)
+							if (force)
 							{
 								this._update_player_job_log("Forcing reboot");
 								deviceDriver = this._login();
@@ -736,7 +736,7 @@ namespace ZennoLix.Sign.Manager
 								this._update_player_address(newip, 80);
 							}
 							this._update_player_job_log("Waiting reboot");
-							while (DateTime.Now - now < timeSpan)
+							while (DateTime.Now - now < rebootTimeout)
 							{
 								if (this.m_Abort)
 								{
@@ -783,11 +783,11 @@ namespace ZennoLix.Sign.Manager
 						else if (this.m_TaskList[taskIndex].Type == LANPlayerManager.TaskType.Wait)
 						{
 							this._update_player_job_state(this.m_Type + " " + (taskIndex + 1) + "/" + this.m_TaskList.Count, i);
-							int num5 = (int)this.m_TaskList[taskIndex].Argument;
-							var now2 = DateTime.Now;
-							var timeSpan2 = new TimeSpan(0, 0, 0, 0, num5);
+							int milliseconds = (int)this.m_TaskList[taskIndex].Argument;
+							var waitStart = DateTime.Now;
+							var waitTime = new TimeSpan(0, 0, 0, 0, milliseconds);
 							this._update_player_job_log("Waiting");
-							while (DateTime.Now - now2 < timeSpan2)
+							while (DateTime.Now - waitStart < waitTime)
 							{
 								if (this.m_Abort)
 								{
