@@ -841,12 +841,12 @@ namespace ZennoLix.Sign.Manager
 								break;
 							}
 							this._update_player_job_log("Firmware updating");
-							int num6 = 180;
+							int updateSeconds = 180;
 							if (this._family == DeviceHardwareFamily.EchoG1 || this._family == DeviceHardwareFamily.EchoG2)
 							{
-								num6 = 60;
+								updateSeconds = 60;
 							}
-							for (int num7 = 0; num7 < num6; num7++)
+							for (int second = 0; second < updateSeconds; second++)
 							{
 								if (this.m_Abort)
 								{
@@ -857,12 +857,12 @@ namespace ZennoLix.Sign.Manager
 						}
 						else if (this.m_TaskList[taskIndex].Type == LANPlayerManager.TaskType.PreAction)
 						{
-							var deviceVersion = DeviceVersion.Parse(this._firmwareVersion);
-							var deviceVersion2 = LANPlayerStatus.ExportRequiredVersion(this._deviceType);
-							if (deviceVersion != null && deviceVersion < deviceVersion2)
+							var playerVersion = DeviceVersion.Parse(this._firmwareVersion);
+							var requiredVersion = LANPlayerStatus.ExportRequiredVersion(this._deviceType);
+							if (playerVersion != null && playerVersion < requiredVersion)
 							{
 								this._update_player_job_state(this.m_Type + " Firmware is out of date.", i);
-								this._update_player_job_log("Minimum required version: " + deviceVersion2.ToString());
+								this._update_player_job_log("Minimum required version: " + requiredVersion.ToString());
 								break;
 							}
 							IDeviceDriver deviceDriver = null;
