@@ -875,8 +875,8 @@ namespace ZennoLix.Sign.Manager
 						}
 						else if (this.m_TaskList[taskIndex].Type == LANPlayerManager.TaskType.StopOfStopThen)
 						{
-							var dictionary2 = (Dictionary<string, DeviceFile>)this.m_TaskList[taskIndex].Argument;
-							var list = new List<LANPlayerManager.Task>();
+							var contentsOfSyncing = (Dictionary<string, DeviceFile>)this.m_TaskList[taskIndex].Argument;
+							var newTasks = new List<LANPlayerManager.Task>();
 							IDeviceDriver deviceDriver = null;
 							deviceDriver = this._login();
 							if (deviceDriver == null)
@@ -885,34 +885,30 @@ namespace ZennoLix.Sign.Manager
 							}
 							if (this._api == DeviceApi.Xmp2 || this._api == DeviceApi.Adapi20Console)
 							{
-								list.Add(LANPlayerManager.Task.CreateStop());
-								if (dictionary2.Count > 0)
+								newTasks.Add(LANPlayerManager.Task.CreateStop());
+								if (contentsOfSyncing.Count > 0)
 								{
 									var target = new DeviceFile("", "index.smil", FileType.Media);
-									using (Dictionary<string, DeviceFile>.Enumerator enumerator2 = dictionary2.GetEnumerator())
+									foreach (var content in contentsOfSyncing)
 									{
-										while (enumerator2.MoveNext())
+										if (content.Value.Name.EndsWith(".smil", StringComparison.OrdinalIgnoreCase))
 										{
-											var current2 = enumerator2.Current;
-											if (current2.Value.Name.EndsWith(".smil", StringComparison.OrdinalIgnoreCase))
-											{
-												target = current2.Value;
-											}
-											list.Add(LANPlayerManager.Task.CreateUpload(current2.Key, current2.Value, 0, false));
+											target = content.Value;
 										}
+										newTasks.Add(LANPlayerManager.Task.CreateUpload(content.Key, content.Value, 0, false));
 									}
-									list.Add(LANPlayerManager.Task.CreatePlayCunstom(target, false));
+									newTasks.Add(LANPlayerManager.Task.CreatePlayCunstom(target, false));
 								}
 								if (this._api == DeviceApi.Adapi20Console)
 								{
-									list.Add(LANPlayerManager.Task.CreateWait(5000));
+									newTasks.Add(LANPlayerManager.Task.CreateWait(5000));
 								}
 							}
 							deviceDriver.Logout();
-							int num8 = taskIndex + 1;
-							foreach (LANPlayerManager.Task current3 in list)
+							int insertPosition = taskIndex + 1;
+							foreach (LANPlayerManager.Task newTask in newTasks)
 							{
-								this.InsertTask(current3, num8++);
+								this.InsertTask(newTask, insertPosition++);
 							}
 						}
 						else if (this.m_TaskList[taskIndex].Type == LANPlayerManager.TaskType.RollCall_StopThen || this.m_TaskList[taskIndex].Type == LANPlayerManager.TaskType.RollCall_PlayAnd)
