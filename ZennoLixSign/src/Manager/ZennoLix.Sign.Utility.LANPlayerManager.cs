@@ -914,25 +914,25 @@ namespace ZennoLix.Sign.Manager
 						else if (this.m_TaskList[taskIndex].Type == LANPlayerManager.TaskType.RollCall_StopThen || this.m_TaskList[taskIndex].Type == LANPlayerManager.TaskType.RollCall_PlayAnd)
 						{
 							var list2 = new List<LANPlayerManager.Task>();
-							var dictionary2 = (Dictionary<string, DeviceFile>)this.m_TaskList[taskIndex].Argument;
-							if (dictionary2 == null)
+							var contentsToSync = (Dictionary<string, DeviceFile>)this.m_TaskList[taskIndex].Argument;
+							if (contentsToSync == null)
 							{
 								break;
 							}
-							DeviceFile[] array5 = null;
+							DeviceFile[] playerFiles = null;
 							IDeviceDriver deviceDriver = null;
 							deviceDriver = this._login();
 							if (deviceDriver == null)
 							{
 								break;
 							}
-							array5 = deviceDriver.FindFile(new DeviceFile(string.Empty, string.Empty, FileType.Media), true);
+							playerFiles = deviceDriver.FindFile(new DeviceFile(string.Empty, string.Empty, FileType.Media), true);
 							deviceDriver.Logout();
 							if (this.m_Abort)
 							{
 								break;
 							}
-							if (array5 == null)
+							if (playerFiles == null)
 							{
 								if (this._api != DeviceApi.Xmp2 && this._api != DeviceApi.Adapi20Console)
 								{
@@ -941,67 +941,65 @@ namespace ZennoLix.Sign.Manager
 								this._update_player_job_log("File system error, reset player first.");
 								break;
 							}
-							var dictionary3 = new Dictionary<string, DeviceFile>();
-							var list3 = new List<DeviceFile>();
-							var list4 = new List<DeviceFile>();
-							foreach (var current4 in dictionary2)
+							var filesToUpload = new Dictionary<string, DeviceFile>();
+							var keptFiles = new List<DeviceFile>();
+							var resumedFiles = new List<DeviceFile>();
+							foreach (var content in contentsToSync)
 							{
-								var fileInfo2 = new FileInfo(current4.Key);
-								if (fileInfo2.Exists)
+								var localFile = new FileInfo(content.Key);
+								if (localFile.Exists)
 								{
-									bool flag5 = false;
-									DeviceFile deviceFile4 = null;
-									var array6 = array5;
-									for (int num10 = 0; num10 < array6.Length; num10++)
+									bool alreadyOnPlayer = false;
+									DeviceFile partialFile = null;
+									foreach (var playerFile in playerFiles)
 									{
-										var deviceFile5 = array6[num10];
-										if (deviceFile5.FileType == FileType.Media && !deviceFile5.Name.StartsWith("PLAYLIST", StringComparison.OrdinalIgnoreCase) && deviceFile5.Directory.Equals(current4.Value.Directory, StringComparison.Ordinal) && deviceFile5.Name.Equals(current4.Value.Name, StringComparison.Ordinal))
+										if (playerFile.FileType == FileType.Media && !playerFile.Name.StartsWith("PLAYLIST", StringComparison.OrdinalIgnoreCase) && playerFile.Directory.Equals(content.Value.Directory, StringComparison.Ordinal) && playerFile.Name.Equals(content.Value.Name, StringComparison.Ordinal))
 										{
-											if (this._api == DeviceApi.Xmp1 || _compare_mtime(deviceFile5.ModifiedTime, fileInfo2.LastWriteTime))
+											if (this._api == DeviceApi.Xmp1 || _compare_mtime(playerFile.ModifiedTime, localFile.LastWriteTime))
 											{
-												if (deviceFile5.Size == fileInfo2.Length)
+												if (playerFile.Size == localFile.Length)
 												{
-													if (deviceFile5.TransferedSize == deviceFile5.Size)
+													if (playerFile.TransferedSize == playerFile.Size)
 													{
-														flag5 = true;
-														list3.Add(deviceFile5);
+														alreadyOnPlayer = true;
+														keptFiles.Add(playerFile);
 														break;
 													}
-													if (deviceFile5.TransferedSize >= deviceFile5.Size || (deviceFile4 != null && deviceFile5.TransferedSize <= deviceFile4.TransferedSize))
+													if (playerFile.TransferedSize >= playerFile.Size || (partialFile != null && playerFile.TransferedSize <= partialFile.TransferedSize))
 													{
 														continue;
 													}
-													deviceFile4 = deviceFile5;
+													partialFile = playerFile;
 													continue;
 												}
 											}
 											if (this._api == DeviceApi.Xmp2)
 											{
-												list3.Add(deviceFile5);
+												keptFiles.Add(playerFile);
 												break;
 											}
 										}
 									}
-									if (!flag5)
+									if (!alreadyOnPlayer)
 									{
-										if (deviceFile4 != null)
+										if (partialFile != null)
 										{
-											dictionary3.Add(current4.Key, deviceFile4);
-											list4.Add(deviceFile4);
+											filesToUpload.Add(content.Key, partialFile);
+											resumedFiles.Add(partialFile);
 										}
 										else
 										{
-											dictionary3.Add(current4.Key, current4.Value);
+											filesToUpload.Add(content.Key, content.Value);
 										}
 									}
 								}
 							}
-							var list5 = new List<DeviceFile>(array5);
-							foreach (var current5 in list3)
+							var list5 = new List<DeviceFile>(playerFiles);
+							foreach (var current5 in keptFiles)
 							{
 								list5.Remove(current5);
 							}
-							foreach (var current6 in list4)
+							foreach (var current6 in resumedFiles)
 							{
 								list5.Remove(current6);
 							}
@@ -1016,7 +1014,7 @@ namespace ZennoLix.Sign.Manager
 								{
 									list2.Add(LANPlayerManager.Task.CreateDelete(list5.ToArray()));
 								}
-								using (Dictionary<string, DeviceFile>.Enumerator enumerator4 = dictionary3.GetEnumerator())
+								using (Dictionary<string, DeviceFile>.Enumerator enumerator4 = filesToUpload.GetEnumerator())
 								{
 									while (enumerator4.MoveNext())
 									{
@@ -1027,7 +1025,7 @@ namespace ZennoLix.Sign.Manager
 								list2.Add(LANPlayerManager.Task.CreatePlay());
 								break;
 							case LANPlayerManager.TaskType.RollCall_PlayAnd:
-								using (Dictionary<string, DeviceFile>.Enumerator enumerator5 = dictionary3.GetEnumerator())
+								using (Dictionary<string, DeviceFile>.Enumerator enumerator5 = filesToUpload.GetEnumerator())
 								{
 									while (enumerator5.MoveNext())
 									{
