@@ -913,7 +913,7 @@ namespace ZennoLix.Sign.Manager
 						}
 						else if (this.m_TaskList[taskIndex].Type == LANPlayerManager.TaskType.RollCall_StopThen || this.m_TaskList[taskIndex].Type == LANPlayerManager.TaskType.RollCall_PlayAnd)
 						{
-							var list2 = new List<LANPlayerManager.Task>();
+							var newTasks = new List<LANPlayerManager.Task>();
 							var contentsToSync = (Dictionary<string, DeviceFile>)this.m_TaskList[taskIndex].Argument;
 							if (contentsToSync == null)
 							{
@@ -994,14 +994,14 @@ namespace ZennoLix.Sign.Manager
 									}
 								}
 							}
-							var list5 = new List<DeviceFile>(playerFiles);
-							foreach (var current5 in keptFiles)
+							var filesToDelete = new List<DeviceFile>(playerFiles);
+							foreach (var keptFile in keptFiles)
 							{
-								list5.Remove(current5);
+								filesToDelete.Remove(keptFile);
 							}
-							foreach (var current6 in resumedFiles)
+							foreach (var resumedFile in resumedFiles)
 							{
-								list5.Remove(current6);
+								filesToDelete.Remove(resumedFile);
 							}
 							if (this.m_Abort)
 							{
@@ -1010,40 +1010,32 @@ namespace ZennoLix.Sign.Manager
 							switch (this.m_TaskList[taskIndex].Type)
 							{
 							case LANPlayerManager.TaskType.RollCall_StopThen:
-								if (list5.Count > 0)
+								if (filesToDelete.Count > 0)
 								{
-									list2.Add(LANPlayerManager.Task.CreateDelete(list5.ToArray()));
+									newTasks.Add(LANPlayerManager.Task.CreateDelete(filesToDelete.ToArray()));
 								}
-								using (Dictionary<string, DeviceFile>.Enumerator enumerator4 = filesToUpload.GetEnumerator())
+								foreach (var upload in filesToUpload)
 								{
-									while (enumerator4.MoveNext())
-									{
-										var current7 = enumerator4.Current;
-										list2.Add(LANPlayerManager.Task.CreateUpload(current7.Key, current7.Value, 3, false));
-									}
+									newTasks.Add(LANPlayerManager.Task.CreateUpload(upload.Key, upload.Value, 3, false));
 								}
-								list2.Add(LANPlayerManager.Task.CreatePlay());
+								newTasks.Add(LANPlayerManager.Task.CreatePlay());
 								break;
 							case LANPlayerManager.TaskType.RollCall_PlayAnd:
-								using (Dictionary<string, DeviceFile>.Enumerator enumerator5 = filesToUpload.GetEnumerator())
+								foreach (var upload in filesToUpload)
 								{
-									while (enumerator5.MoveNext())
-									{
-										var current8 = enumerator5.Current;
-										list2.Add(LANPlayerManager.Task.CreateUpload(current8.Key, current8.Value, 3, false));
-									}
+									newTasks.Add(LANPlayerManager.Task.CreateUpload(upload.Key, upload.Value, 3, false));
 								}
-								list2.Add(LANPlayerManager.Task.CreatePlay());
-								if (list5.Count > 0)
+								newTasks.Add(LANPlayerManager.Task.CreatePlay());
+								if (filesToDelete.Count > 0)
 								{
-									list2.Add(LANPlayerManager.Task.CreateDelete(list5.ToArray()));
+									newTasks.Add(LANPlayerManager.Task.CreateDelete(filesToDelete.ToArray()));
 								}
 								break;
 							}
-							int num11 = taskIndex + 1;
-							foreach (LANPlayerManager.Task current9 in list2)
+							int insertPosition = taskIndex + 1;
+							foreach (LANPlayerManager.Task newTask in newTasks)
 							{
-								this.InsertTask(current9, num11++);
+								this.InsertTask(newTask, insertPosition++);
 							}
 						}
 						else if (this.m_TaskList[taskIndex].Type == LANPlayerManager.TaskType.PostAction)
