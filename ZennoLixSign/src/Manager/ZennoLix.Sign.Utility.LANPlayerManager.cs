@@ -1088,9 +1088,9 @@ namespace ZennoLix.Sign.Manager
 			}
 			private static bool _compare_mtime(DateTime t1, DateTime t2)
 			{
-				var dateTime = t1.ToUniversalTime();
-				var dateTime2 = t2.ToUniversalTime();
-				return dateTime.Year == dateTime2.Year && dateTime.Month == dateTime2.Month && dateTime.Day == dateTime2.Day && dateTime.Hour == dateTime2.Hour && dateTime.Minute == dateTime2.Minute && dateTime.Second == dateTime2.Second;
+				var utc1 = t1.ToUniversalTime();
+				var utc2 = t2.ToUniversalTime();
+				return utc1.Year == utc2.Year && utc1.Month == utc2.Month && utc1.Day == utc2.Day && utc1.Hour == utc2.Hour && utc1.Minute == utc2.Minute && utc1.Second == utc2.Second;
 			}
 		}
 		public event LANPlayerManager.PlayerJobStatusChangeHandler PlayerJobStatusChanged;
