@@ -1219,20 +1219,16 @@ namespace ZennoLix.Sign.Manager
 				try
 				{
 					var groupManager = PlayerGroupManager.GetInstance();
-					var list = (from pair in this.m_PlayerStatusMap
+					var ungroupedPlayerIDs = (from pair in this.m_PlayerStatusMap
 					where groupManager.GetGroupID(pair.Key) == System.Guid.Empty
 					select pair.Key).ToList<Guid>();
 					LockCookie lockCookie = this.m_StatusMapReadWriteLock.UpgradeToWriterLock(10000);
 					try
 					{
-						using (var enumerator2 = list.GetEnumerator())
+						foreach (var playerID in ungroupedPlayerIDs)
 						{
-							while (enumerator2.MoveNext())
-							{
-								var current2 = enumerator2.Current;
-								LANPlayerStatus removed;
-								this.m_PlayerStatusMap.TryRemove(current2, out removed);
-							}
+							LANPlayerStatus removed;
+							this.m_PlayerStatusMap.TryRemove(playerID, out removed);
 						}
 					}
 					finally
