@@ -1278,48 +1278,48 @@ namespace ZennoLix.Sign.Manager
 		}
 		public void CancelJob(IEnumerable<Guid> canceledPlayerIDs)
 		{
-			List<LANPlayerManager.PlayerJob> list = this._get_pendingjob_thread_safe();
-			if (list != null)
+			List<LANPlayerManager.PlayerJob> pendingJobs = this._get_pendingjob_thread_safe();
+			if (pendingJobs != null)
 			{
-				foreach (LANPlayerManager.PlayerJob current in from x in list
+				foreach (LANPlayerManager.PlayerJob pendingJob in from x in pendingJobs
 				where canceledPlayerIDs.Contains(x.PlayerUuid) && x.Type != JobType.Locate
 				select x)
 				{
-					current.Cancel();
+					pendingJob.Cancel();
 				}
 			}
-			List<LANPlayerManager.PlayerJob> list2 = this._get_executingjob_thread_safe();
-			if (list2 != null)
+			List<LANPlayerManager.PlayerJob> executingJobs = this._get_executingjob_thread_safe();
+			if (executingJobs != null)
 			{
-				foreach (LANPlayerManager.PlayerJob current2 in from x in list2
+				foreach (LANPlayerManager.PlayerJob executingJob in from x in executingJobs
 				where canceledPlayerIDs.Contains(x.PlayerUuid) && x.Type != JobType.Locate
 				select x)
 				{
-					current2.Abort();
+					executingJob.Abort();
 				}
 			}
 		}
 		public void CancelJob(Guid playerID)
 		{
-			List<LANPlayerManager.PlayerJob> list = this._get_pendingjob_thread_safe();
-			if (list != null)
+			List<LANPlayerManager.PlayerJob> pendingJobs = this._get_pendingjob_thread_safe();
+			if (pendingJobs != null)
 			{
-				foreach (LANPlayerManager.PlayerJob current in list)
+				foreach (LANPlayerManager.PlayerJob pendingJob in pendingJobs)
 				{
-					if (current.PlayerUuid == playerID && current.Type != JobType.Locate)
+					if (pendingJob.PlayerUuid == playerID && pendingJob.Type != JobType.Locate)
 					{
-						current.Cancel();
+						pendingJob.Cancel();
 					}
 				}
 			}
-			List<LANPlayerManager.PlayerJob> list2 = this._get_executingjob_thread_safe();
-			if (list2 != null)
+			List<LANPlayerManager.PlayerJob> executingJobs = this._get_executingjob_thread_safe();
+			if (executingJobs != null)
 			{
-				foreach (LANPlayerManager.PlayerJob current2 in from x in list2
+				foreach (LANPlayerManager.PlayerJob executingJob in from x in executingJobs
 				where x.PlayerUuid == playerID && x.Type != JobType.Locate
 				select x)
 				{
-					current2.Abort();
+					executingJob.Abort();
 				}
 			}
 		}
@@ -1491,20 +1491,20 @@ namespace ZennoLix.Sign.Manager
 			}
 			this.m_Finalizing = true;
 			this.StatusChanged = null;
-			List<LANPlayerManager.PlayerJob> list = this._get_pendingjob_thread_safe();
-			if (list != null)
+			List<LANPlayerManager.PlayerJob> pendingJobs = this._get_pendingjob_thread_safe();
+			if (pendingJobs != null)
 			{
-				foreach (LANPlayerManager.PlayerJob current in list)
+				foreach (LANPlayerManager.PlayerJob pendingJob in pendingJobs)
 				{
-					current.Abort();
+					pendingJob.Abort();
 				}
 			}
-			List<LANPlayerManager.PlayerJob> list2 = this._get_executingjob_thread_safe();
-			if (list2 != null)
+			List<LANPlayerManager.PlayerJob> executingJobs = this._get_executingjob_thread_safe();
+			if (executingJobs != null)
 			{
-				foreach (LANPlayerManager.PlayerJob current2 in list2)
+				foreach (LANPlayerManager.PlayerJob executingJob in executingJobs)
 				{
-					current2.Abort();
+					executingJob.Abort();
 				}
 			}
 			this._upnpDiscoverManager.Stop();
