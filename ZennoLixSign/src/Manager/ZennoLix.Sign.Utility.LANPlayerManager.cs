@@ -2036,19 +2036,19 @@ namespace ZennoLix.Sign.Manager
 			{
 				return;
 			}
-			var playerHistory = new PlayerHistory();
+			var playlistHistory = new PlayerHistory();
 			var source = this.m_PlayerStatusMap.ToArray();
-			var enumerable = from x in source
+			var playerStatuses = from x in source
 			select x.Value;
-			foreach (var current in enumerable)
+			foreach (var playerStatus in playerStatuses)
 			{
-				playerHistory.Add(new PlayerHistoryItem(current.Uuid, current.Host, current.Port, current.Name, current.Model, Cipher.DESEncryptToBase64(current.Password)));
+				playlistHistory.Add(new PlayerHistoryItem(playerStatus.Uuid, playerStatus.Host, playerStatus.Port, playerStatus.Name, playerStatus.Model, Cipher.DESEncryptToBase64(playerStatus.Password)));
 			}
 			var xmlSerializer = new XmlSerializer(typeof(PlayerHistory));
 			try
 			{
 				var fileStream = File.Create(this.m_playerInfoInPlaylist.FullName);
-				xmlSerializer.Serialize(fileStream, playerHistory);
+				xmlSerializer.Serialize(fileStream, playlistHistory);
 				fileStream.Close();
 			}
 			catch (Exception)
@@ -2058,16 +2058,16 @@ namespace ZennoLix.Sign.Manager
 			{
 				return;
 			}
-			var playerHistory2 = new PlayerHistory();
+			var manualAddHistory = new PlayerHistory();
 			try
 			{
-				foreach (var current2 in this.m_ManualAddPlayerStatusMap.Values)
+				foreach (var historyItem in this.m_ManualAddPlayerStatusMap.Values)
 				{
-					playerHistory2.Add(current2);
+					manualAddHistory.Add(historyItem);
 				}
-				var fileStream2 = File.Create(this.m_playerInfoManualAdd.FullName);
-				xmlSerializer.Serialize(fileStream2, playerHistory2);
-				fileStream2.Close();
+				var fileStream = File.Create(this.m_playerInfoManualAdd.FullName);
+				xmlSerializer.Serialize(fileStream, manualAddHistory);
+				fileStream.Close();
 			}
 			catch (Exception)
 			{
