@@ -2085,21 +2085,21 @@ namespace ZennoLix.Sign.Manager
 			{
 				var playerHistory = (PlayerHistory)xmlSerializer.Deserialize(XmlReader.Create(streamReader, new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit }));
 				streamReader.Close();
-				foreach (var current in playerHistory.Items)
+				foreach (var historyItem in playerHistory.Items)
 				{
-					var guid = Guid.Parse(current.Uuid);
+					var guid = Guid.Parse(historyItem.Uuid);
 					if (!(guid == Guid.Empty))
 					{
 						var item = new LANPlayerStatus(guid)
 						{
-							Name = current.Name,
-							Host = current.Host,
-							Model = current.ModelName,
-							Port = current.Port,
-							Password = Cipher.DESDecryptFromBase64(current.Password)
+							Name = historyItem.Name,
+							Host = historyItem.Host,
+							Model = historyItem.ModelName,
+							Port = historyItem.Port,
+							Password = Cipher.DESDecryptFromBase64(historyItem.Password)
 						};
 						this._add_playerstatus(item);
-						this.m_ManualAddPlayerStatusMap.TryAdd(current.Uuid, current);
+						this.m_ManualAddPlayerStatusMap.TryAdd(historyItem.Uuid, historyItem);
 					}
 				}
 				int count = this.m_ManualAddPlayerStatusMap.Count;
@@ -2108,41 +2108,41 @@ namespace ZennoLix.Sign.Manager
 					var localIPAddress = CommonAPIs.GetLocalIPAddress();
 					if (!string.IsNullOrEmpty(localIPAddress))
 					{
-						int num = count - LANPlayerConstant.MAX_ALLOW_PLAYERS;
-						foreach (var current2 in this.m_ManualAddPlayerStatusMap.Values)
+						int excess = count - LANPlayerConstant.MAX_ALLOW_PLAYERS;
+						foreach (var historyItem in this.m_ManualAddPlayerStatusMap.Values)
 						{
-							if (num <= 0)
+							if (excess <= 0)
 							{
 								break;
 							}
-							var text = localIPAddress.Substring(0, localIPAddress.LastIndexOf('.'));
-							var text2 = current2.Host.Substring(0, current2.Host.LastIndexOf('.'));
-							if (text.Equals(text2, StringComparison.OrdinalIgnoreCase))
+							var localSubnet = localIPAddress.Substring(0, localIPAddress.LastIndexOf('.'));
+							var playerSubnet = historyItem.Host.Substring(0, historyItem.Host.LastIndexOf('.'));
+							if (localSubnet.Equals(playerSubnet, StringComparison.OrdinalIgnoreCase))
 							{
 								PlayerHistoryItem removed;
-								this.m_ManualAddPlayerStatusMap.TryRemove(current2.Uuid, out removed);
-								num--;
+								this.m_ManualAddPlayerStatusMap.TryRemove(historyItem.Uuid, out removed);
+								excess--;
 							}
 						}
 					}
 					count = this.m_ManualAddPlayerStatusMap.Count;
 					if (count > LANPlayerConstant.MAX_ALLOW_PLAYERS)
 					{
-						int num2 = count - LANPlayerConstant.MAX_ALLOW_PLAYERS;
-						var list = this.m_ManualAddPlayerStatusMap.Values.ToList<PlayerHistoryItem>();
-						list.Sort(delegate(PlayerHistoryItem x, PlayerHistoryItem y)
+						int excess = count - LANPlayerConstant.MAX_ALLOW_PLAYERS;
+						var itemsByAddTime = this.m_ManualAddPlayerStatusMap.Values.ToList<PlayerHistoryItem>();
+						itemsByAddTime.Sort(delegate(PlayerHistoryItem x, PlayerHistoryItem y)
 						{
 							return x.ManualAddTime.CompareTo(y.ManualAddTime);
 						});
-						foreach (var current4 in list)
+						foreach (var historyItem in itemsByAddTime)
 						{
-							if (num2 <= 0)
+							if (excess <= 0)
 							{
 								break;
 							}
-							PlayerHistoryItem removed2;
-							this.m_ManualAddPlayerStatusMap.TryRemove(current4.Uuid, out removed2);
-							num2--;
+							PlayerHistoryItem removed;
+							this.m_ManualAddPlayerStatusMap.TryRemove(historyItem.Uuid, out removed);
+							excess--;
 						}
 					}
 				}
