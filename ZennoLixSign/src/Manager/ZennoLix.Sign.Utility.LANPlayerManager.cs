@@ -2165,18 +2165,18 @@ namespace ZennoLix.Sign.Manager
 			{
 				var playerHistory = (PlayerHistory)xmlSerializer.Deserialize(XmlReader.Create(streamReader, new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit }));
 				streamReader.Close();
-				foreach (var current in playerHistory.Items)
+				foreach (var historyItem in playerHistory.Items)
 				{
-					var guid = Guid.Parse(current.Uuid);
+					var guid = Guid.Parse(historyItem.Uuid);
 					if (!(guid == Guid.Empty))
 					{
 						var item = new LANPlayerStatus(guid)
 						{
-							Name = current.Name,
-							Host = current.Host,
-							Model = current.ModelName,
-							Port = current.Port,
-							Password = Cipher.DESDecryptFromBase64(current.Password)
+							Name = historyItem.Name,
+							Host = historyItem.Host,
+							Model = historyItem.ModelName,
+							Port = historyItem.Port,
+							Password = Cipher.DESDecryptFromBase64(historyItem.Password)
 						};
 						this._add_playerstatus(item);
 					}
