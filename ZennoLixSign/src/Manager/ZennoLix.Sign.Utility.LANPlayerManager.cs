@@ -2243,20 +2243,20 @@ namespace ZennoLix.Sign.Manager
 					this.m_ExecutingJobReadWriteLock.AcquireReaderLock(10000);
 					try
 					{
-						foreach (var current in this.m_ExecutingJobQueue)
+						foreach (var executingJob in this.m_ExecutingJobQueue)
 						{
-							if (this.m_Finalizing || current.State == JobState.Canceled || current.State == JobState.Completed || current.State == JobState.Failed)
+							if (this.m_Finalizing || executingJob.State == JobState.Canceled || executingJob.State == JobState.Completed || executingJob.State == JobState.Failed)
 							{
-								current.Abort();
-								current.UpdatePlayerOnlineStateEvent -= new LANPlayerManager.PlayerJob.UpdatePlayerOnlineStateEventHandler(this._update_player_online_state);
-								current.UpdatePlayerJobStateEvent -= new LANPlayerManager.PlayerJob.UpdatePlayerJobStateEventHandler(this._update_player_job_state);
-								current.UpdatePlayerJobProgressEvent -= new LANPlayerManager.PlayerJob.UpdatePlayerJobProgressEventHandler(this._update_player_job_progress);
-								current.UpdatePlayerJobLogEvent -= new LANPlayerManager.PlayerJob.UpdatePlayerJobLogEventHandler(this._update_player_job_log);
-								current.PlayerSettingUpdated -= new LANPlayerManager.PlayerJob.UpdatePlayerSettingsEventHandler(this.newjob_PlayerSettingUpdated);
-								current.UpdatePlayerPasswordEvent -= new LANPlayerManager.PlayerJob.UpdatePlayerPasswordEventHandler(this._update_player_password);
-								current.UpdatePlayerAddressEvent -= new LANPlayerManager.PlayerJob.UpdatePlayerAddressEventHandler(this._update_player_address);
-								current.PlayerSystemInfoUpdated -= new LANPlayerManager.PlayerJob.UpdatePlayerSystemInfoEventHandler(this.newjob_PlayerSystemInfoUpdated);
-								excutingJobtoRemove.Add(current);
+								executingJob.Abort();
+								executingJob.UpdatePlayerOnlineStateEvent -= new LANPlayerManager.PlayerJob.UpdatePlayerOnlineStateEventHandler(this._update_player_online_state);
+								executingJob.UpdatePlayerJobStateEvent -= new LANPlayerManager.PlayerJob.UpdatePlayerJobStateEventHandler(this._update_player_job_state);
+								executingJob.UpdatePlayerJobProgressEvent -= new LANPlayerManager.PlayerJob.UpdatePlayerJobProgressEventHandler(this._update_player_job_progress);
+								executingJob.UpdatePlayerJobLogEvent -= new LANPlayerManager.PlayerJob.UpdatePlayerJobLogEventHandler(this._update_player_job_log);
+								executingJob.PlayerSettingUpdated -= new LANPlayerManager.PlayerJob.UpdatePlayerSettingsEventHandler(this.newjob_PlayerSettingUpdated);
+								executingJob.UpdatePlayerPasswordEvent -= new LANPlayerManager.PlayerJob.UpdatePlayerPasswordEventHandler(this._update_player_password);
+								executingJob.UpdatePlayerAddressEvent -= new LANPlayerManager.PlayerJob.UpdatePlayerAddressEventHandler(this._update_player_address);
+								executingJob.PlayerSystemInfoUpdated -= new LANPlayerManager.PlayerJob.UpdatePlayerSystemInfoEventHandler(this.newjob_PlayerSystemInfoUpdated);
+								excutingJobtoRemove.Add(executingJob);
 							}
 						}
 						if (excutingJobtoRemove.Count > 0)
@@ -2286,49 +2286,49 @@ namespace ZennoLix.Sign.Manager
 					this.m_PendingJobReadWriteLock.AcquireReaderLock(10000);
 					try
 					{
-						foreach (var current2 in this.m_PendingJobQueue)
+						foreach (var pendingJob in this.m_PendingJobQueue)
 						{
-							if (current2.State == JobState.Canceled)
+							if (pendingJob.State == JobState.Canceled)
 							{
-								pendingJobtoRemove.Add(current2);
-								current2.UpdatePlayerOnlineStateEvent -= new LANPlayerManager.PlayerJob.UpdatePlayerOnlineStateEventHandler(this._update_player_online_state);
-								current2.UpdatePlayerJobStateEvent -= new LANPlayerManager.PlayerJob.UpdatePlayerJobStateEventHandler(this._update_player_job_state);
-								current2.UpdatePlayerJobProgressEvent -= new LANPlayerManager.PlayerJob.UpdatePlayerJobProgressEventHandler(this._update_player_job_progress);
-								current2.UpdatePlayerJobLogEvent -= new LANPlayerManager.PlayerJob.UpdatePlayerJobLogEventHandler(this._update_player_job_log);
-								current2.PlayerSettingUpdated -= new LANPlayerManager.PlayerJob.UpdatePlayerSettingsEventHandler(this.newjob_PlayerSettingUpdated);
-								current2.UpdatePlayerPasswordEvent -= new LANPlayerManager.PlayerJob.UpdatePlayerPasswordEventHandler(this._update_player_password);
-								current2.UpdatePlayerAddressEvent -= new LANPlayerManager.PlayerJob.UpdatePlayerAddressEventHandler(this._update_player_address);
-								current2.PlayerSystemInfoUpdated -= new LANPlayerManager.PlayerJob.UpdatePlayerSystemInfoEventHandler(this.newjob_PlayerSystemInfoUpdated);
+								pendingJobtoRemove.Add(pendingJob);
+								pendingJob.UpdatePlayerOnlineStateEvent -= new LANPlayerManager.PlayerJob.UpdatePlayerOnlineStateEventHandler(this._update_player_online_state);
+								pendingJob.UpdatePlayerJobStateEvent -= new LANPlayerManager.PlayerJob.UpdatePlayerJobStateEventHandler(this._update_player_job_state);
+								pendingJob.UpdatePlayerJobProgressEvent -= new LANPlayerManager.PlayerJob.UpdatePlayerJobProgressEventHandler(this._update_player_job_progress);
+								pendingJob.UpdatePlayerJobLogEvent -= new LANPlayerManager.PlayerJob.UpdatePlayerJobLogEventHandler(this._update_player_job_log);
+								pendingJob.PlayerSettingUpdated -= new LANPlayerManager.PlayerJob.UpdatePlayerSettingsEventHandler(this.newjob_PlayerSettingUpdated);
+								pendingJob.UpdatePlayerPasswordEvent -= new LANPlayerManager.PlayerJob.UpdatePlayerPasswordEventHandler(this._update_player_password);
+								pendingJob.UpdatePlayerAddressEvent -= new LANPlayerManager.PlayerJob.UpdatePlayerAddressEventHandler(this._update_player_address);
+								pendingJob.PlayerSystemInfoUpdated -= new LANPlayerManager.PlayerJob.UpdatePlayerSystemInfoEventHandler(this.newjob_PlayerSystemInfoUpdated);
 							}
 							else
 							{
-								if (this._permission_execute_job(current2))
+								if (this._permission_execute_job(pendingJob))
 								{
 									this.m_ExecutingJobReadWriteLock.AcquireWriterLock(10000);
 									try
 									{
-										this.m_ExecutingJobQueue.Add(current2);
+										this.m_ExecutingJobQueue.Add(pendingJob);
 									}
 									finally
 									{
 										this.m_ExecutingJobReadWriteLock.ReleaseWriterLock();
 									}
-									pendingJobtoRemove.Add(current2);
-									this._execute_job(current2);
+									pendingJobtoRemove.Add(pendingJob);
+									this._execute_job(pendingJob);
 									break;
 								}
 							}
 						}
 						if (pendingJobtoRemove.Count > 0)
 						{
-							var lockCookie2 = this.m_PendingJobReadWriteLock.UpgradeToWriterLock(10000);
+							var lockCookie = this.m_PendingJobReadWriteLock.UpgradeToWriterLock(10000);
 							try
 							{
 								this.m_PendingJobQueue.RemoveAll((LANPlayerManager.PlayerJob x) => pendingJobtoRemove.Contains(x));
 							}
 							finally
 							{
-								this.m_PendingJobReadWriteLock.DowngradeFromWriterLock(ref lockCookie2);
+								this.m_PendingJobReadWriteLock.DowngradeFromWriterLock(ref lockCookie);
 							}
 						}
 					}
