@@ -2382,9 +2382,9 @@ namespace ZennoLix.Sign.Manager
 							job.AddTask(LANPlayerManager.Task.CreateRollCallStopThen(files));
 							break;
 						case DeviceHardwareFamily.EchoP1:
-							foreach (var current1 in this.m_PlayerSyncingContent[DeviceHardwareFamily.EchoP1])
+							foreach (var syncingContent in this.m_PlayerSyncingContent[DeviceHardwareFamily.EchoP1])
 							{
-								files.Add(current1.Key, current1.Value);
+								files.Add(syncingContent.Key, syncingContent.Value);
 							}
 							job.AddTask(LANPlayerManager.Task.CreateStopOfStopThen(this.m_PlayerSyncingContent[DeviceHardwareFamily.EchoP1]));
 							job.AddTask(LANPlayerManager.Task.CreateRollCallStopThen(files));
@@ -2392,37 +2392,37 @@ namespace ZennoLix.Sign.Manager
 						case DeviceHardwareFamily.EchoP2:
 						{
 							bool rendererSwitched = false;
-							foreach (var current in files)
+							foreach (var exportFile in files)
 							{
-								if (current.Value.Name == "index.smil")
+								if (exportFile.Value.Name == "index.smil")
 								{
-									var text = "adapi:renderer";
-									var text2 = string.Empty;
-									if (playerStatus.MutableJobProperty.ContainsKey(text))
+									var rendererMetaName = "adapi:renderer";
+									var currentRenderer = string.Empty;
+									if (playerStatus.MutableJobProperty.ContainsKey(rendererMetaName))
 									{
-										text2 = playerStatus.MutableJobProperty[text];
+										currentRenderer = playerStatus.MutableJobProperty[rendererMetaName];
 									}
-									var text3 = string.Empty;
-									string[] array = Xml.QuickGetNodesAttribute(current.Key, "/smil/head/meta[@name='" + text + "']", "content");
-									for (int i = 0; i < array.Length; i++)
+									var requestedRenderer = string.Empty;
+									string[] rendererContents = Xml.QuickGetNodesAttribute(exportFile.Key, "/smil/head/meta[@name='" + rendererMetaName + "']", "content");
+									for (int i = 0; i < rendererContents.Length; i++)
 									{
-										var text4 = array[i];
-										if (text4.Equals(Meta.Switch2QT().Content) || text4.Equals(Meta.Switch2V2().Content))
+										var content = rendererContents[i];
+										if (content.Equals(Meta.Switch2QT().Content) || content.Equals(Meta.Switch2V2().Content))
 										{
-											text3 = text4;
+											requestedRenderer = content;
 										}
 									}
-									if (text3.Equals(text2))
+									if (requestedRenderer.Equals(currentRenderer))
 									{
 										break;
 									}
-									foreach (var current2 in this.m_PlayerSyncingContent[DeviceHardwareFamily.EchoP1])
+									foreach (var syncingContent in this.m_PlayerSyncingContent[DeviceHardwareFamily.EchoP1])
 									{
-										files.Add(current2.Key, current2.Value);
+										files.Add(syncingContent.Key, syncingContent.Value);
 									}
 									job.AddTask(LANPlayerManager.Task.CreateStopOfStopThen(this.m_PlayerSyncingContent[DeviceHardwareFamily.EchoP1]));
 									job.AddTask(LANPlayerManager.Task.CreateRollCallStopThen(files));
-									playerStatus.MutableJobProperty[text] = text3;
+									playerStatus.MutableJobProperty[rendererMetaName] = requestedRenderer;
 									rendererSwitched = true;
 									break;
 								}
