@@ -2443,10 +2443,10 @@ namespace ZennoLix.Sign.Manager
 					{
 						if (job.Type == JobType.Configure)
 						{
-							var dictionary2 = (Dictionary<string, string>)job.Argument;
+							var settings = (Dictionary<string, string>)job.Argument;
 							if (playerStatus.Api == DeviceApi.Adapi20Console)
 							{
-								job.AddTask(LANPlayerManager.Task.CreateConfig(dictionary2));
+								job.AddTask(LANPlayerManager.Task.CreateConfig(settings));
 							}
 							job.AddTask(LANPlayerManager.Task.CreateGetSettings());
 						}
@@ -2454,71 +2454,71 @@ namespace ZennoLix.Sign.Manager
 						{
 							if (job.Type == JobType.Upgrade)
 							{
-								var text5 = (string)job.Argument;
-								if (text5 == null)
+								var firmware = (string)job.Argument;
+								if (firmware == null)
 								{
 									job.Cancel();
 									return;
 								}
 								if (playerStatus.Api == DeviceApi.Xmp2 || playerStatus.Api == DeviceApi.Adapi20Console)
 								{
-									var target = new DeviceFile("", "__update.pkg", FileType.Media);
-									var adapi2Task = FirmwareUpdate.AutoCreateMd5(text5);
+									var packageFile = new DeviceFile("", "__update.pkg", FileType.Media);
+									var adapi2Task = FirmwareUpdate.AutoCreateMd5(firmware);
 									((ZennoLix.Adapi.Task)adapi2Task).RetryInterval = -1;
 									adapi2Task.Version.ApplyIf = FirmwareUpdateApplyIf.SignRemoteCheckOnly;
 									adapi2Task.Version.Version = "";
-									adapi2Task.Source = target.Name;
-									var deviceFile = new DeviceFile("", "__update_" + ((ZennoLix.Adapi.Task)adapi2Task).Id + ".tsk", FileType.Media);
-									var tempFile = LANPlayerManager.c_RecycledBin.AutoCreateTempFile(job.PlayerUuid + "-" + deviceFile.Name);
+									adapi2Task.Source = packageFile.Name;
+									var taskFile = new DeviceFile("", "__update_" + ((ZennoLix.Adapi.Task)adapi2Task).Id + ".tsk", FileType.Media);
+									var taskTempFile = LANPlayerManager.c_RecycledBin.AutoCreateTempFile(job.PlayerUuid + "-" + taskFile.Name);
 									var taskSchedule = new TaskSchedule();
 									taskSchedule.TimedTaskList.AddTask(adapi2Task);
-									Xml.SerializeToXml(taskSchedule, tempFile.FullName, "http://schemas.adfotain.org/adapi-1.0");
-									string text6 = deviceFile.Name;
+									Xml.SerializeToXml(taskSchedule, taskTempFile.FullName, "http://schemas.adfotain.org/adapi-1.0");
+									string taskDownloadSite = taskFile.Name;
 									if (playerStatus.Api == DeviceApi.Xmp2)
 									{
-										adapi2Task.Source = target.ResolveBaseUri(new Uri(XmpApi.LocalContentBaseUri)).AbsoluteUri;
-										text6 = deviceFile.ResolveBaseUri(new Uri(XmpApi.LocalContentBaseUri)).AbsoluteUri;
+										adapi2Task.Source = packageFile.ResolveBaseUri(new Uri(XmpApi.LocalContentBaseUri)).AbsoluteUri;
+										taskDownloadSite = taskFile.ResolveBaseUri(new Uri(XmpApi.LocalContentBaseUri)).AbsoluteUri;
 									}
-									var target2 = new DeviceFile("", "__update.smil", FileType.Media);
-									var tempFile2 = LANPlayerManager.c_RecycledBin.AutoCreateTempFile(job.PlayerUuid + "-" + target2.Name);
+									var smilFile = new DeviceFile("", "__update.smil", FileType.Media);
+									var smilTempFile = LANPlayerManager.c_RecycledBin.AutoCreateTempFile(job.PlayerUuid + "-" + smilFile.Name);
 									var adapiSmil = new AdapiSmil();
 									var server = new Server();
 									server.Name = "Manager Express";
 									server.Version = typeof(LANPlayerManager).Assembly.GetName().Version.ToString();
-									server.AddSubsciption(ServerSubscriptionType.TaskDownloadSite, text6, ServerSubscriptionMethod.AsyncPullDynamic);
+									server.AddSubsciption(ServerSubscriptionType.TaskDownloadSite, taskDownloadSite, ServerSubscriptionMethod.AsyncPullDynamic);
 									adapiSmil.Header.Metadatas.Add(server);
 									adapiSmil.Header.Add(Meta.WithoutSwitchDisplayDriver());
-									Xml.SerializeToXml(adapiSmil, tempFile2.FullName);
+									Xml.SerializeToXml(adapiSmil, smilTempFile.FullName);
 									if (playerStatus.Family == DeviceHardwareFamily.EchoP1)
 									{
 										job.AddTask(LANPlayerManager.Task.CreateStop());
 										if (this.m_PlayerSyncingContent.ContainsKey(DeviceHardwareFamily.EchoP1))
 										{
-											var target3 = new DeviceFile("", "__sync.smil", FileType.Media);
-											foreach (var current3 in this.m_PlayerSyncingContent[DeviceHardwareFamily.EchoP1])
+											var syncSmilFile = new DeviceFile("", "__sync.smil", FileType.Media);
+											foreach (var syncingContent in this.m_PlayerSyncingContent[DeviceHardwareFamily.EchoP1])
 											{
-												job.AddTask(LANPlayerManager.Task.CreateUpload(current3.Key, current3.Value, 2, false));
-												if (current3.Value.Name.EndsWith(".smil", StringComparison.OrdinalIgnoreCase))
+												job.AddTask(LANPlayerManager.Task.CreateUpload(syncingContent.Key, syncingContent.Value, 2, false));
+												if (syncingContent.Value.Name.EndsWith(".smil", StringComparison.OrdinalIgnoreCase))
 												{
-													target3 = current3.Value;
+													syncSmilFile = syncingContent.Value;
 												}
 											}
-											job.AddTask(LANPlayerManager.Task.CreatePlayCunstom(target3, true));
+											job.AddTask(LANPlayerManager.Task.CreatePlayCunstom(syncSmilFile, true));
 										}
 									}
-									job.AddTask(LANPlayerManager.Task.CreateUpload(text5, target, 2, false));
-									job.AddTask(LANPlayerManager.Task.CreateUpload(tempFile2.FullName, target2, 2, false));
-									job.AddTask(LANPlayerManager.Task.CreateUpload(tempFile.FullName, deviceFile, 2, false));
+									job.AddTask(LANPlayerManager.Task.CreateUpload(firmware, packageFile, 2, false));
+									job.AddTask(LANPlayerManager.Task.CreateUpload(smilTempFile.FullName, smilFile, 2, false));
+									job.AddTask(LANPlayerManager.Task.CreateUpload(taskTempFile.FullName, taskFile, 2, false));
 									job.AddTask(LANPlayerManager.Task.CreateStop());
-									job.AddTask(LANPlayerManager.Task.CreatePlayCunstom(target2, true));
+									job.AddTask(LANPlayerManager.Task.CreatePlayCunstom(smilFile, true));
 									job.AddTask(LANPlayerManager.Task.CreateUpgrade((string)job.Argument));
 									job.AddTask(LANPlayerManager.Task.CreateReboot(150, false, playerStatus.Host));
 									job.AddTask(LANPlayerManager.Task.CreateGetSettings());
 									job.AddTask(LANPlayerManager.Task.CreateDelete(new DeviceFile[]
 									{
-										target2,
-										deviceFile,
-										target
+										smilFile,
+										taskFile,
+										packageFile
 									}));
 								}
 								else
