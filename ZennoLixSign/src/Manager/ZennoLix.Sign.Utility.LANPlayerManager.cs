@@ -2464,11 +2464,11 @@ namespace ZennoLix.Sign.Manager
 								{
 									var packageFile = new DeviceFile("", "__update.pkg", FileType.Media);
 									var adapi2Task = FirmwareUpdate.AutoCreateMd5(firmware);
-									((ZennoLix.Adapi.Task)adapi2Task).RetryInterval = -1;
+									adapi2Task.RetryInterval = -1;
 									adapi2Task.Version.ApplyIf = FirmwareUpdateApplyIf.SignRemoteCheckOnly;
 									adapi2Task.Version.Version = "";
 									adapi2Task.Source = packageFile.Name;
-									var taskFile = new DeviceFile("", "__update_" + ((ZennoLix.Adapi.Task)adapi2Task).Id + ".tsk", FileType.Media);
+									var taskFile = new DeviceFile("", "__update_" + adapi2Task.Id + ".tsk", FileType.Media);
 									var taskTempFile = LANPlayerManager.c_RecycledBin.AutoCreateTempFile(job.PlayerUuid + "-" + taskFile.Name);
 									var taskSchedule = new TaskSchedule();
 									taskSchedule.TimedTaskList.AddTask(adapi2Task);
