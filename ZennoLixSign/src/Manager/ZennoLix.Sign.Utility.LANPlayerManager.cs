@@ -1719,7 +1719,7 @@ namespace ZennoLix.Sign.Manager
 			{
 				return false;
 			}
-			int num = 0;
+			int sameTypeJobCount = 0;
 			try
 			{
 				this.m_ExecutingJobReadWriteLock.AcquireReaderLock(10000);
@@ -1729,15 +1729,15 @@ namespace ZennoLix.Sign.Manager
 					{
 						return false;
 					}
-					foreach (LANPlayerManager.PlayerJob current in this.m_ExecutingJobQueue)
+					foreach (LANPlayerManager.PlayerJob executingJob in this.m_ExecutingJobQueue)
 					{
-						if (current.PlayerUuid == job.PlayerUuid && current.Type != JobType.Locate)
+						if (executingJob.PlayerUuid == job.PlayerUuid && executingJob.Type != JobType.Locate)
 						{
 							return false;
 						}
-						if (current.Type == job.Type)
+						if (executingJob.Type == job.Type)
 						{
-							num++;
+							sameTypeJobCount++;
 						}
 					}
 				}
@@ -1752,31 +1752,31 @@ namespace ZennoLix.Sign.Manager
 			switch (job.Type)
 			{
 			case JobType.Locate:
-				if (num < LANPlayerConstant.MAX_EXECUTING_LOCATE)
+				if (sameTypeJobCount < LANPlayerConstant.MAX_EXECUTING_LOCATE)
 				{
 					return true;
 				}
 				break;
 			case JobType.Export:
-				if (num < LANPlayerConstant.MAX_EXECUTING_EXPORT)
+				if (sameTypeJobCount < LANPlayerConstant.MAX_EXECUTING_EXPORT)
 				{
 					return true;
 				}
 				break;
 			case JobType.Configure:
-				if (num < LANPlayerConstant.MAX_EXECUTING_CONFIGURE)
+				if (sameTypeJobCount < LANPlayerConstant.MAX_EXECUTING_CONFIGURE)
 				{
 					return true;
 				}
 				break;
 			case JobType.Upgrade:
-				if (num < LANPlayerConstant.MAX_EXECUTING_UPGRADE)
+				if (sameTypeJobCount < LANPlayerConstant.MAX_EXECUTING_UPGRADE)
 				{
 					return true;
 				}
 				break;
 			case JobType.SetWAN:
-				if (num < LANPlayerConstant.MAX_EXECUTING_SETWAN)
+				if (sameTypeJobCount < LANPlayerConstant.MAX_EXECUTING_SETWAN)
 				{
 					return true;
 				}
