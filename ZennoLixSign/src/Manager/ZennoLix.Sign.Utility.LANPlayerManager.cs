@@ -1196,10 +1196,10 @@ namespace ZennoLix.Sign.Manager
 			}
 			if (desc != null)
 			{
-				var lANPlayerStatus = this._upnpdesc_to_status(desc);
-				if (lANPlayerStatus != null && this._add_playerstatus(lANPlayerStatus))
+				var playerStatus = this._upnpdesc_to_status(desc);
+				if (playerStatus != null && this._add_playerstatus(playerStatus))
 				{
-					this._newjob(JobType.Locate, lANPlayerStatus.Uuid, null);
+					this._newjob(JobType.Locate, playerStatus.Uuid, null);
 				}
 			}
 		}
@@ -1258,12 +1258,12 @@ namespace ZennoLix.Sign.Manager
 		{
 			foreach (var current in playerIDs)
 			{
-				LANPlayerStatus lANPlayerStatus;
-				if (this.m_PlayerStatusMap.TryGetValue(current, out lANPlayerStatus))
+				LANPlayerStatus playerStatus;
+				if (this.m_PlayerStatusMap.TryGetValue(current, out playerStatus))
 				{
-					lANPlayerStatus.JobState = state;
-					lANPlayerStatus.JobProgress = 0;
-					lANPlayerStatus.JobStateMessage = jobMessage;
+					playerStatus.JobState = state;
+					playerStatus.JobProgress = 0;
+					playerStatus.JobStateMessage = jobMessage;
 				}
 			}
 			this.m_HasUpdated = (playerIDs.Count<Guid>() > 0);
@@ -1392,16 +1392,16 @@ namespace ZennoLix.Sign.Manager
 					var message2 = string.Format(LangManager.GetInstance().Text("Text.Warning.PlayerAddFail"), host);
 					return LANPlayerManualAddResult.CreateErrorResult(message2);
 				}
-				var lANPlayerStatus = this._upnpdesc_to_status(tcs.Task.Result);
-				if (lANPlayerStatus != null)
+				var playerStatus = this._upnpdesc_to_status(tcs.Task.Result);
+				if (playerStatus != null)
 				{
-					if (this._add_playerstatus(lANPlayerStatus))
+					if (this._add_playerstatus(playerStatus))
 					{
-						this.m_ManualAddPlayerStatusMap[lANPlayerStatus.Uuid.ToString()] = new PlayerHistoryItem(lANPlayerStatus.Uuid, lANPlayerStatus.Host, lANPlayerStatus.Port, lANPlayerStatus.Name, lANPlayerStatus.Model, DateTime.Now);
-						this._newjob(JobType.Locate, lANPlayerStatus.Uuid, null);
-						return LANPlayerManualAddResult.CreateSuccessResult(lANPlayerStatus);
+						this.m_ManualAddPlayerStatusMap[playerStatus.Uuid.ToString()] = new PlayerHistoryItem(playerStatus.Uuid, playerStatus.Host, playerStatus.Port, playerStatus.Name, playerStatus.Model, DateTime.Now);
+						this._newjob(JobType.Locate, playerStatus.Uuid, null);
+						return LANPlayerManualAddResult.CreateSuccessResult(playerStatus);
 					}
-					return LANPlayerManualAddResult.CreateErrorResult("The player model(" + lANPlayerStatus.Model + ") is not supported");
+					return LANPlayerManualAddResult.CreateErrorResult("The player model(" + playerStatus.Model + ") is not supported");
 				}
 				else
 				{
@@ -1432,13 +1432,13 @@ namespace ZennoLix.Sign.Manager
 			{
 				return false;
 			}
-			LANPlayerStatus lANPlayerStatus;
-			if (!this.m_PlayerStatusMap.TryGetValue(playerID, out lANPlayerStatus))
+			LANPlayerStatus playerStatus;
+			if (!this.m_PlayerStatusMap.TryGetValue(playerID, out playerStatus))
 			{
 				return false;
 			}
-			lANPlayerStatus.Password = password;
-			lANPlayerStatus.OnlineState = OnlineState.Validating;
+			playerStatus.Password = password;
+			playerStatus.OnlineState = OnlineState.Validating;
 			if (mode == PlayerActionMode.None)
 			{
 				if (!this._newjob(JobType.Locate, playerID, null))
@@ -1476,7 +1476,7 @@ namespace ZennoLix.Sign.Manager
 					}
 				}
 			}
-			this.OnPlayerStatusChanged(playerID, PlayerChangeMode.Update, lANPlayerStatus);
+			this.OnPlayerStatusChanged(playerID, PlayerChangeMode.Update, playerStatus);
 			return true;
 		}
 		public void SetModelFilter(DeviceType filter)
@@ -1574,12 +1574,12 @@ namespace ZennoLix.Sign.Manager
 			{
 				return false;
 			}
-			LANPlayerStatus lANPlayerStatus;
-			if (!this.m_PlayerStatusMap.TryGetValue(playerID, out lANPlayerStatus))
+			LANPlayerStatus playerStatus;
+			if (!this.m_PlayerStatusMap.TryGetValue(playerID, out playerStatus))
 			{
 				return false;
 			}
-			if (jobType != JobType.Locate && (lANPlayerStatus.OnlineState == OnlineState.Missing || lANPlayerStatus.OnlineState == OnlineState.InvalidPassword))
+			if (jobType != JobType.Locate && (playerStatus.OnlineState == OnlineState.Missing || playerStatus.OnlineState == OnlineState.InvalidPassword))
 			{
 				return false;
 			}
@@ -1587,7 +1587,7 @@ namespace ZennoLix.Sign.Manager
 			{
 				return false;
 			}
-			var playerJob = new LANPlayerManager.PlayerJob(jobType, lANPlayerStatus.Uuid, lANPlayerStatus.Type, lANPlayerStatus.Api, lANPlayerStatus.Family, lANPlayerStatus.FirmwareVersion, lANPlayerStatus.Host, lANPlayerStatus.Port, lANPlayerStatus.Password, argument);
+			var playerJob = new LANPlayerManager.PlayerJob(jobType, playerStatus.Uuid, playerStatus.Type, playerStatus.Api, playerStatus.Family, playerStatus.FirmwareVersion, playerStatus.Host, playerStatus.Port, playerStatus.Password, argument);
 			playerJob.UpdatePlayerOnlineStateEvent += new LANPlayerManager.PlayerJob.UpdatePlayerOnlineStateEventHandler(this._update_player_online_state);
 			playerJob.UpdatePlayerJobStateEvent += new LANPlayerManager.PlayerJob.UpdatePlayerJobStateEventHandler(this._update_player_job_state);
 			playerJob.UpdatePlayerJobProgressEvent += new LANPlayerManager.PlayerJob.UpdatePlayerJobProgressEventHandler(this._update_player_job_progress);
@@ -1627,7 +1627,7 @@ namespace ZennoLix.Sign.Manager
 			}
 			try
 			{
-				var lANPlayerStatus = this.m_PlayerStatusMap.AddOrUpdate(addStatus.Uuid, addStatus, delegate(Guid key, LANPlayerStatus oldValue)
+				var playerStatus = this.m_PlayerStatusMap.AddOrUpdate(addStatus.Uuid, addStatus, delegate(Guid key, LANPlayerStatus oldValue)
 				{
 					oldValue.Name = addStatus.Name;
 					oldValue.Host = addStatus.Host;
@@ -1637,7 +1637,7 @@ namespace ZennoLix.Sign.Manager
 					return oldValue;
 				});
 				this.m_HasUpdated = true;
-				this.OnPlayerStatusChanged(addStatus.Uuid, PlayerChangeMode.Update, lANPlayerStatus);
+				this.OnPlayerStatusChanged(addStatus.Uuid, PlayerChangeMode.Update, playerStatus);
 				return true;
 			}
 			catch (Exception)
@@ -1647,26 +1647,26 @@ namespace ZennoLix.Sign.Manager
 		}
 		private LANPlayerStatus _upnpdesc_to_status(SAUpnpDeviceDescription desc)
 		{
-			LANPlayerStatus lANPlayerStatus = null;
+			LANPlayerStatus playerStatus = null;
 			if (desc.Device.UDN.StartsWith("UUID:", StringComparison.OrdinalIgnoreCase))
 			{
 				Guid uuid;
 				try
 				{
 					uuid = new Guid(desc.Device.UDN.Substring(5));
-					lANPlayerStatus = new LANPlayerStatus(uuid);
+					playerStatus = new LANPlayerStatus(uuid);
 				}
 				catch (FormatException)
 				{
 					return null;
 				}
-				lANPlayerStatus.Model = desc.Device.ModelName;
-				lANPlayerStatus.ModelDescription = desc.Device.ModelDescription;
-				lANPlayerStatus.Host = desc.Host;
-				lANPlayerStatus.Port = desc.Port;
-				lANPlayerStatus.Name = desc.IANickname;
+				playerStatus.Model = desc.Device.ModelName;
+				playerStatus.ModelDescription = desc.Device.ModelDescription;
+				playerStatus.Host = desc.Host;
+				playerStatus.Port = desc.Port;
+				playerStatus.Name = desc.IANickname;
 			}
-			return lANPlayerStatus;
+			return playerStatus;
 		}
 		private bool _permission_add_job(JobType jobType, Guid playerID)
 		{
@@ -1710,8 +1710,8 @@ namespace ZennoLix.Sign.Manager
 			catch (ApplicationException)
 			{
 			}
-			LANPlayerStatus lANPlayerStatus;
-			return this.m_PlayerStatusMap.TryGetValue(playerID, out lANPlayerStatus);
+			LANPlayerStatus playerStatus;
+			return this.m_PlayerStatusMap.TryGetValue(playerID, out playerStatus);
 		}
 		private bool _permission_execute_job(LANPlayerManager.PlayerJob job)
 		{
@@ -1807,33 +1807,33 @@ namespace ZennoLix.Sign.Manager
 			{
 				return;
 			}
-			LANPlayerStatus lANPlayerStatus;
-			if (!this.m_PlayerStatusMap.TryGetValue(playerID, out lANPlayerStatus))
+			LANPlayerStatus playerStatus;
+			if (!this.m_PlayerStatusMap.TryGetValue(playerID, out playerStatus))
 			{
 				return;
 			}
 			if (state == OnlineState.Online || state == OnlineState.InvalidPassword || state == OnlineState.Validating)
 			{
-				lANPlayerStatus.LastOnlineTime = DateTime.Now;
+				playerStatus.LastOnlineTime = DateTime.Now;
 				this.m_HasUpdated = true;
 			}
-			if (state == OnlineState.Missing && DateTime.Now - lANPlayerStatus.LastOnlineTime <= new TimeSpan(0, 2, 0))
+			if (state == OnlineState.Missing && DateTime.Now - playerStatus.LastOnlineTime <= new TimeSpan(0, 2, 0))
 			{
 				state = OnlineState.Idle;
 				this.m_HasUpdated = true;
 			}
-			if (state == OnlineState.Idle && lANPlayerStatus.OnlineState == OnlineState.Validating)
+			if (state == OnlineState.Idle && playerStatus.OnlineState == OnlineState.Validating)
 			{
 				this.m_HasUpdated = true;
 			}
-			if (lANPlayerStatus.OnlineState != state)
+			if (playerStatus.OnlineState != state)
 			{
-				lANPlayerStatus.OnlineState = state;
+				playerStatus.OnlineState = state;
 				this.m_HasUpdated = true;
 			}
 			if (this.m_HasUpdated)
 			{
-				this.OnPlayerStatusChanged(playerID, PlayerChangeMode.Update, lANPlayerStatus);
+				this.OnPlayerStatusChanged(playerID, PlayerChangeMode.Update, playerStatus);
 			}
 		}
 		private void newjob_PlayerSystemInfoUpdated(Guid playerID, PlayerSystemInfo info)
@@ -1842,31 +1842,31 @@ namespace ZennoLix.Sign.Manager
 			{
 				return;
 			}
-			LANPlayerStatus lANPlayerStatus;
-			if (!this.m_PlayerStatusMap.TryGetValue(playerID, out lANPlayerStatus))
+			LANPlayerStatus playerStatus;
+			if (!this.m_PlayerStatusMap.TryGetValue(playerID, out playerStatus))
 			{
 				return;
 			}
 			if (info.FactoryInfo != null)
 			{
-				lANPlayerStatus.SerialNumber = info.FactoryInfo.SerialNumber;
-				lANPlayerStatus.FactoryDefaults = info.FactoryInfo.FactoryDefaults;
+				playerStatus.SerialNumber = info.FactoryInfo.SerialNumber;
+				playerStatus.FactoryDefaults = info.FactoryInfo.FactoryDefaults;
 				this.m_HasUpdated = true;
 			}
 			if (info.FirmwareInfo != null)
 			{
-				lANPlayerStatus.FirmwareVersion = info.FirmwareInfo.FirmwareVersion;
+				playerStatus.FirmwareVersion = info.FirmwareInfo.FirmwareVersion;
 				this.m_HasUpdated = true;
 			}
 			if (info.ModelInfo != null)
 			{
-				lANPlayerStatus.PCB = info.ModelInfo.PCB;
-				lANPlayerStatus.PCBRevision = info.ModelInfo.PCBRevision;
+				playerStatus.PCB = info.ModelInfo.PCB;
+				playerStatus.PCBRevision = info.ModelInfo.PCBRevision;
 				this.m_HasUpdated = true;
 			}
 			if (this.m_HasUpdated)
 			{
-				this.OnPlayerStatusChanged(playerID, PlayerChangeMode.Update, lANPlayerStatus);
+				this.OnPlayerStatusChanged(playerID, PlayerChangeMode.Update, playerStatus);
 			}
 		}
 		private void _update_player_job_log(LANPlayerManager.PlayerJob job, string message)
@@ -1883,14 +1883,14 @@ namespace ZennoLix.Sign.Manager
 			{
 				return;
 			}
-			LANPlayerStatus lANPlayerStatus;
-			if (!this.m_PlayerStatusMap.TryGetValue(job.PlayerUuid, out lANPlayerStatus))
+			LANPlayerStatus playerStatus;
+			if (!this.m_PlayerStatusMap.TryGetValue(job.PlayerUuid, out playerStatus))
 			{
 				return;
 			}
-			lANPlayerStatus.MutableLog.AppendLine(DateTime.Now.ToString("HH:mm:ss") + " " + message);
+			playerStatus.MutableLog.AppendLine(DateTime.Now.ToString("HH:mm:ss") + " " + message);
 			this.m_HasUpdated = true;
-			this.OnPlayerStatusChanged(job.PlayerUuid, PlayerChangeMode.Update, lANPlayerStatus);
+			this.OnPlayerStatusChanged(job.PlayerUuid, PlayerChangeMode.Update, playerStatus);
 		}
 		private void _update_player_job_progress(LANPlayerManager.PlayerJob job, int percentage)
 		{
@@ -1902,16 +1902,16 @@ namespace ZennoLix.Sign.Manager
 			{
 				return;
 			}
-			LANPlayerStatus lANPlayerStatus;
-			if (!this.m_PlayerStatusMap.TryGetValue(job.PlayerUuid, out lANPlayerStatus))
+			LANPlayerStatus playerStatus;
+			if (!this.m_PlayerStatusMap.TryGetValue(job.PlayerUuid, out playerStatus))
 			{
 				return;
 			}
-			if (lANPlayerStatus.JobProgress != percentage)
+			if (playerStatus.JobProgress != percentage)
 			{
-				lANPlayerStatus.JobProgress = percentage;
+				playerStatus.JobProgress = percentage;
 				this.m_HasUpdated = true;
-				this.OnPlayerStatusChanged(job.PlayerUuid, PlayerChangeMode.Update, lANPlayerStatus);
+				this.OnPlayerStatusChanged(job.PlayerUuid, PlayerChangeMode.Update, playerStatus);
 			}
 		}
 		private void _update_player_password(Guid playerID, string password)
@@ -1920,17 +1920,17 @@ namespace ZennoLix.Sign.Manager
 			{
 				return;
 			}
-			LANPlayerStatus lANPlayerStatus;
-			if (!this.m_PlayerStatusMap.TryGetValue(playerID, out lANPlayerStatus))
+			LANPlayerStatus playerStatus;
+			if (!this.m_PlayerStatusMap.TryGetValue(playerID, out playerStatus))
 			{
 				return;
 			}
-			if (!lANPlayerStatus.Password.Equals(password))
+			if (!playerStatus.Password.Equals(password))
 			{
-				lANPlayerStatus.Password = password;
-				lANPlayerStatus.OnlineState = OnlineState.Validating;
+				playerStatus.Password = password;
+				playerStatus.OnlineState = OnlineState.Validating;
 				this.m_HasUpdated = true;
-				this.OnPlayerStatusChanged(playerID, PlayerChangeMode.Update, lANPlayerStatus);
+				this.OnPlayerStatusChanged(playerID, PlayerChangeMode.Update, playerStatus);
 			}
 		}
 		private void _update_player_address(Guid playerID, string host, int port)
@@ -1939,24 +1939,24 @@ namespace ZennoLix.Sign.Manager
 			{
 				return;
 			}
-			LANPlayerStatus lANPlayerStatus;
-			if (!this.m_PlayerStatusMap.TryGetValue(playerID, out lANPlayerStatus))
+			LANPlayerStatus playerStatus;
+			if (!this.m_PlayerStatusMap.TryGetValue(playerID, out playerStatus))
 			{
 				return;
 			}
-			if (!lANPlayerStatus.Host.Equals(host))
+			if (!playerStatus.Host.Equals(host))
 			{
-				lANPlayerStatus.Host = host;
+				playerStatus.Host = host;
 				this.m_HasUpdated = true;
 			}
-			if (lANPlayerStatus.Port != port)
+			if (playerStatus.Port != port)
 			{
-				lANPlayerStatus.Port = port;
+				playerStatus.Port = port;
 				this.m_HasUpdated = true;
 			}
 			if (this.m_HasUpdated)
 			{
-				this.OnPlayerStatusChanged(playerID, PlayerChangeMode.Update, lANPlayerStatus);
+				this.OnPlayerStatusChanged(playerID, PlayerChangeMode.Update, playerStatus);
 			}
 		}
 		private void newjob_PlayerSettingUpdated(LANPlayerManager.PlayerJob job, PlayerSettingEventArgs args)
@@ -1965,25 +1965,25 @@ namespace ZennoLix.Sign.Manager
 			{
 				return;
 			}
-			LANPlayerStatus lANPlayerStatus;
-			if (!this.m_PlayerStatusMap.TryGetValue(job.PlayerUuid, out lANPlayerStatus))
+			LANPlayerStatus playerStatus;
+			if (!this.m_PlayerStatusMap.TryGetValue(job.PlayerUuid, out playerStatus))
 			{
 				return;
 			}
-			if (!lANPlayerStatus.Name.Equals(args.NickName))
+			if (!playerStatus.Name.Equals(args.NickName))
 			{
-				lANPlayerStatus.Name = args.NickName;
+				playerStatus.Name = args.NickName;
 				this.m_HasUpdated = true;
 			}
-			if (!lANPlayerStatus.FirmwareVersion.Equals(args.FirmwareVersion))
+			if (!playerStatus.FirmwareVersion.Equals(args.FirmwareVersion))
 			{
-				lANPlayerStatus.FirmwareVersion = args.FirmwareVersion;
+				playerStatus.FirmwareVersion = args.FirmwareVersion;
 				this.m_HasUpdated = true;
 			}
-			lANPlayerStatus.LastGetSettingsTime = DateTime.Now;
+			playerStatus.LastGetSettingsTime = DateTime.Now;
 			if (this.m_HasUpdated)
 			{
-				this.OnPlayerStatusChanged(args.PlayerID, PlayerChangeMode.Update, lANPlayerStatus);
+				this.OnPlayerStatusChanged(args.PlayerID, PlayerChangeMode.Update, playerStatus);
 			}
 		}
 		private void _update_player_job_state(LANPlayerManager.PlayerJob job, string message)
@@ -1996,14 +1996,14 @@ namespace ZennoLix.Sign.Manager
 			{
 				return;
 			}
-			LANPlayerStatus lANPlayerStatus;
-			if (!this.m_PlayerStatusMap.TryGetValue(job.PlayerUuid, out lANPlayerStatus))
+			LANPlayerStatus playerStatus;
+			if (!this.m_PlayerStatusMap.TryGetValue(job.PlayerUuid, out playerStatus))
 			{
 				return;
 			}
-			if (lANPlayerStatus.JobState != job.State)
+			if (playerStatus.JobState != job.State)
 			{
-				lANPlayerStatus.JobState = job.State;
+				playerStatus.JobState = job.State;
 				this.m_HasUpdated = true;
 				if (this.PlayerJobStatusChanged != null)
 				{
@@ -2015,18 +2015,18 @@ namespace ZennoLix.Sign.Manager
 					});
 				}
 			}
-			if (!string.IsNullOrEmpty(message) && lANPlayerStatus.JobStateMessage != message)
+			if (!string.IsNullOrEmpty(message) && playerStatus.JobStateMessage != message)
 			{
-				lANPlayerStatus.JobStateMessage = message;
+				playerStatus.JobStateMessage = message;
 				this.m_HasUpdated = true;
 				this._update_player_job_log(job, message);
 			}
 			if (this.m_HasUpdated)
 			{
-				this.OnPlayerStatusChanged(job.PlayerUuid, PlayerChangeMode.JobStatus, lANPlayerStatus);
+				this.OnPlayerStatusChanged(job.PlayerUuid, PlayerChangeMode.JobStatus, playerStatus);
 				if (job.State == JobState.Completed || job.State == JobState.Failed || job.State == JobState.Canceled)
 				{
-					this.OnPlayerStatusChanged(job.PlayerUuid, PlayerChangeMode.Done, lANPlayerStatus);
+					this.OnPlayerStatusChanged(job.PlayerUuid, PlayerChangeMode.Done, playerStatus);
 				}
 			}
 		}
