@@ -1349,7 +1349,7 @@ namespace ZennoLix.Sign.Manager
 				var tcs = new TaskCompletionSource<SAUpnpDeviceDescription>();
 				var task = System.Threading.Tasks.Task.Factory.StartNew(delegate
 				{
-					var list = new List<System.Threading.Tasks.Task>();
+					var probeTasks = new List<System.Threading.Tasks.Task>();
 					for (int j = 0; j < paths.Length; j++)
 					{
 						var path = paths[j];
@@ -1359,7 +1359,7 @@ namespace ZennoLix.Sign.Manager
 							while (enumerator.MoveNext())
 							{
 								var currentPort = enumerator.Current;
-								list.Add(System.Threading.Tasks.Task.Factory.StartNew<SAUpnpDeviceDescription>(() => UpnpDeviceParser.Parse(new Uri("http://" + host + ":" + currentPort.ToString(CultureInfo.InvariantCulture) + path))).ContinueWith(delegate(System.Threading.Tasks.Task<SAUpnpDeviceDescription> prevTask)
+								probeTasks.Add(System.Threading.Tasks.Task.Factory.StartNew<SAUpnpDeviceDescription>(() => UpnpDeviceParser.Parse(new Uri("http://" + host + ":" + currentPort.ToString(CultureInfo.InvariantCulture) + path))).ContinueWith(delegate(System.Threading.Tasks.Task<SAUpnpDeviceDescription> prevTask)
 								{
 									if (prevTask.IsCompleted && prevTask.Result != null)
 									{
@@ -1374,7 +1374,7 @@ namespace ZennoLix.Sign.Manager
 							enumerator.Dispose();
 						}
 					}
-					System.Threading.Tasks.Task.WaitAll(list.ToArray());
+					System.Threading.Tasks.Task.WaitAll(probeTasks.ToArray());
 				});
 				System.Threading.Tasks.Task.WaitAny(new System.Threading.Tasks.Task[]
 				{
@@ -1389,8 +1389,8 @@ namespace ZennoLix.Sign.Manager
 				}
 				if (tcs.Task.Result == null)
 				{
-					var message2 = string.Format(LangManager.GetInstance().Text("Text.Warning.PlayerAddFail"), host);
-					return LANPlayerManualAddResult.CreateErrorResult(message2);
+					var message = string.Format(LangManager.GetInstance().Text("Text.Warning.PlayerAddFail"), host);
+					return LANPlayerManualAddResult.CreateErrorResult(message);
 				}
 				var playerStatus = this._upnpdesc_to_status(tcs.Task.Result);
 				if (playerStatus != null)
