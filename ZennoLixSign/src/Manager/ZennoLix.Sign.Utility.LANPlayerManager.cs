@@ -431,9 +431,9 @@ namespace ZennoLix.Sign.Manager
 					taskIndex = 0;
 					progress = 0;
 					this.m_TaskList.Clear();
-					foreach (LANPlayerManager.Task current in this.m_originTaskList)
+					foreach (LANPlayerManager.Task originTask in this.m_originTaskList)
 					{
-						this.m_TaskList.Add(current);
+						this.m_TaskList.Add(originTask);
 					}
 					this._update_player_job_progress(progress);
 					this._update_player_job_state(this.m_Type + " " + (taskIndex + 1) + "/" + this.m_TaskList.Count, i);
@@ -1256,10 +1256,10 @@ namespace ZennoLix.Sign.Manager
 		}
 		public void JobReset(IEnumerable<Guid> playerIDs, JobState state = JobState.None, string jobMessage = null)
 		{
-			foreach (var current in playerIDs)
+			foreach (var playerID in playerIDs)
 			{
 				LANPlayerStatus playerStatus;
-				if (this.m_PlayerStatusMap.TryGetValue(current, out playerStatus))
+				if (this.m_PlayerStatusMap.TryGetValue(playerID, out playerStatus))
 				{
 					playerStatus.JobState = state;
 					playerStatus.JobProgress = 0;
@@ -2193,14 +2193,14 @@ namespace ZennoLix.Sign.Manager
 			Thread.Sleep(5000);
 			while (!this.m_Finalizing)
 			{
-				var playerStatus = (from x in this.m_PlayerStatusMap
+				var playerStatuses = (from x in this.m_PlayerStatusMap
 				select x.Value).ToList<LANPlayerStatus>();
-				foreach (var current in playerStatus)
+				foreach (var playerStatus in playerStatuses)
 				{
-					if ((current.Type & this.m_PlayerModelFilter) == current.Type && this._need_to_relocate(current))
+					if ((playerStatus.Type & this.m_PlayerModelFilter) == playerStatus.Type && this._need_to_relocate(playerStatus))
 					{
-						current.LastMoniterTime = DateTime.Now;
-						this._newjob(JobType.Locate, current.Uuid, null);
+						playerStatus.LastMoniterTime = DateTime.Now;
+						this._newjob(JobType.Locate, playerStatus.Uuid, null);
 					}
 				}
 				for (int i = 0; i < 25; i++)
