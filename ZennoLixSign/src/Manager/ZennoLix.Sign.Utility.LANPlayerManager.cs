@@ -1353,25 +1353,16 @@ namespace ZennoLix.Sign.Manager
 					for (int j = 0; j < paths.Length; j++)
 					{
 						var path = paths[j];
-						var enumerator = ports.GetEnumerator();
-						try
+						foreach (var currentPort in ports)
 						{
-							while (enumerator.MoveNext())
+							probeTasks.Add(System.Threading.Tasks.Task.Factory.StartNew<SAUpnpDeviceDescription>(() => UpnpDeviceParser.Parse(new Uri("http://" + host + ":" + currentPort.ToString(CultureInfo.InvariantCulture) + path))).ContinueWith(delegate(System.Threading.Tasks.Task<SAUpnpDeviceDescription> prevTask)
 							{
-								var currentPort = enumerator.Current;
-								probeTasks.Add(System.Threading.Tasks.Task.Factory.StartNew<SAUpnpDeviceDescription>(() => UpnpDeviceParser.Parse(new Uri("http://" + host + ":" + currentPort.ToString(CultureInfo.InvariantCulture) + path))).ContinueWith(delegate(System.Threading.Tasks.Task<SAUpnpDeviceDescription> prevTask)
+								if (prevTask.IsCompleted && prevTask.Result != null)
 								{
-									if (prevTask.IsCompleted && prevTask.Result != null)
-									{
-										tcs.TrySetResult(prevTask.Result);
-									}
+									tcs.TrySetResult(prevTask.Result);
 								}
-								));
 							}
-						}
-						finally
-						{
-							enumerator.Dispose();
+							));
 						}
 					}
 					System.Threading.Tasks.Task.WaitAll(probeTasks.ToArray());
