@@ -397,21 +397,21 @@ namespace ZennoLix.Sign.Manager
 				{
 					return null;
 				}
-				SAUpnpDeviceDescription sAUpnpDeviceDescription = null;
+				SAUpnpDeviceDescription upnpDescription = null;
 				for (int i = 0; i <= 2; i++)
 				{
 					if (this.m_Abort)
 					{
 						return null;
 					}
-					sAUpnpDeviceDescription = UpnpDeviceParser.Parse(result.UpnpDescriptionUri());
-					if (sAUpnpDeviceDescription != null)
+					upnpDescription = UpnpDeviceParser.Parse(result.UpnpDescriptionUri());
+					if (upnpDescription != null)
 					{
 						break;
 					}
 					Thread.Sleep(200);
 				}
-				if (sAUpnpDeviceDescription == null || !sAUpnpDeviceDescription.Device.UDN.StartsWith("UUID:", StringComparison.OrdinalIgnoreCase) || !(this._playerID == new Guid(sAUpnpDeviceDescription.Device.UDN.Substring(5))))
+				if (upnpDescription == null || !upnpDescription.Device.UDN.StartsWith("UUID:", StringComparison.OrdinalIgnoreCase) || !(this._playerID == new Guid(upnpDescription.Device.UDN.Substring(5))))
 				{
 					this._update_player_online_state(OnlineState.Missing);
 					return null;
@@ -667,8 +667,8 @@ namespace ZennoLix.Sign.Manager
 							{
 								settings.Add(settingPairs[k], settingPairs[k + 1]);
 							}
-							SAUpnpDeviceDescription sAUpnpDeviceDescription = UpnpDeviceParser.Parse(deviceDriver.UpnpDescriptionUri());
-							if (sAUpnpDeviceDescription != null)
+							SAUpnpDeviceDescription upnpDescription = UpnpDeviceParser.Parse(deviceDriver.UpnpDescriptionUri());
+							if (upnpDescription != null)
 							{
 								if (settings.ContainsKey("info.playerName"))
 								{
@@ -676,14 +676,14 @@ namespace ZennoLix.Sign.Manager
 								}
 								else
 								{
-									if (sAUpnpDeviceDescription != null)
+									if (upnpDescription != null)
 									{
-										nickname = sAUpnpDeviceDescription.IANickname;
+										nickname = upnpDescription.IANickname;
 									}
 								}
-								if (sAUpnpDeviceDescription != null)
+								if (upnpDescription != null)
 								{
-									modelNumber = sAUpnpDeviceDescription.Device.ModelNumber;
+									modelNumber = upnpDescription.Device.ModelNumber;
 								}
 								if (this.PlayerSettingUpdated != null)
 								{
