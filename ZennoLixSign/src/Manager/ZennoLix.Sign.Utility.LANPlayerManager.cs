@@ -1777,19 +1777,19 @@ namespace ZennoLix.Sign.Manager
 		}
 		private bool _need_to_relocate(LANPlayerStatus status)
 		{
-			var timeSpan = DateTime.Now - status.LastMoniterTime;
+			var sinceLastMonitor = DateTime.Now - status.LastMoniterTime;
 			switch (status.OnlineState)
 			{
 			case OnlineState.Idle:
-				return timeSpan > new TimeSpan(0, 0, 15);
+				return sinceLastMonitor > new TimeSpan(0, 0, 15);
 			case OnlineState.Missing:
-				return timeSpan > new TimeSpan(0, 0, 30);
+				return sinceLastMonitor > new TimeSpan(0, 0, 30);
 			case OnlineState.Online:
 			case OnlineState.InvalidPassword:
 			case OnlineState.Validating:
-				return timeSpan > new TimeSpan(0, 1, 0);
+				return sinceLastMonitor > new TimeSpan(0, 1, 0);
 			default:
-				return timeSpan > new TimeSpan(0, 5, 0);
+				return sinceLastMonitor > new TimeSpan(0, 5, 0);
 			}
 		}
 		private void _update_player_online_state(Guid playerID, OnlineState state)
