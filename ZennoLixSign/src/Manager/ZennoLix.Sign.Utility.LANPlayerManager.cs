@@ -2081,7 +2081,7 @@ namespace ZennoLix.Sign.Manager
 					var guid = Guid.Parse(historyItem.Uuid);
 					if (!(guid == Guid.Empty))
 					{
-						var item = new LANPlayerStatus(guid)
+						var playerStatus = new LANPlayerStatus(guid)
 						{
 							Name = historyItem.Name,
 							Host = historyItem.Host,
@@ -2089,7 +2089,7 @@ namespace ZennoLix.Sign.Manager
 							Port = historyItem.Port,
 							Password = Cipher.DESDecryptFromBase64(historyItem.Password)
 						};
-						this._add_playerstatus(item);
+						this._add_playerstatus(playerStatus);
 						this.m_ManualAddPlayerStatusMap.TryAdd(historyItem.Uuid, historyItem);
 					}
 				}
@@ -2161,7 +2161,7 @@ namespace ZennoLix.Sign.Manager
 					var guid = Guid.Parse(historyItem.Uuid);
 					if (!(guid == Guid.Empty))
 					{
-						var item = new LANPlayerStatus(guid)
+						var playerStatus = new LANPlayerStatus(guid)
 						{
 							Name = historyItem.Name,
 							Host = historyItem.Host,
@@ -2169,7 +2169,7 @@ namespace ZennoLix.Sign.Manager
 							Port = historyItem.Port,
 							Password = Cipher.DESDecryptFromBase64(historyItem.Password)
 						};
-						this._add_playerstatus(item);
+						this._add_playerstatus(playerStatus);
 					}
 				}
 			}
