@@ -297,7 +297,7 @@ namespace ZennoLix.Sign.Exporter
 
         protected virtual IEnumerable<Guid> AddPlayer(IEnumerable<Guid> playerIDs)
         {
-            var plrIDs = new List<Guid>();
+            var addedIDs = new List<Guid>();
 
             lock (_playerLocker)
             {
@@ -307,11 +307,11 @@ namespace ZennoLix.Sign.Exporter
                     if (!this._exportPlayers.Contains(guid))
                     {
                         this._exportPlayers.Add(guid);
-                        plrIDs.Add(guid);
+                        addedIDs.Add(guid);
                     }
                 }
             }
-            return plrIDs;
+            return addedIDs;
         }
 
         protected IEnumerable<Guid> RemoveAllPlayers()
@@ -332,7 +332,7 @@ namespace ZennoLix.Sign.Exporter
 
         protected virtual IEnumerable<Guid> RemovePlayer(IEnumerable<Guid> playerIDs)
         {
-            var lstLogIDs = new List<Guid>();
+            var removedIDs = new List<Guid>();
             lock (_playerLocker)
             {
                 foreach (var guid in playerIDs)
@@ -342,7 +342,7 @@ namespace ZennoLix.Sign.Exporter
 
                         if (this._exportPlayers.Remove(guid))
                         {
-                            lstLogIDs.Add(guid);
+                            removedIDs.Add(guid);
                         }
                     }
                 }
@@ -350,11 +350,11 @@ namespace ZennoLix.Sign.Exporter
 
             // The count is read outside the player lock; a job that lost no player here (a USB
             // job has none) keeps its status.
-            if (lstLogIDs.Count > 0 && this._exportPlayers.Count == 0)
+            if (removedIDs.Count > 0 && this._exportPlayers.Count == 0)
             {
                 this.JobStatus = ExportJobStatus.Cancel;
             }
-            return lstLogIDs;
+            return removedIDs;
         }
 
         /// <summary>
