@@ -289,21 +289,13 @@ namespace ZenreVik.UI.Page
         private void _loadEditData()
         {
             // clear operation
-            bool lockTaken = false; try
+            // This is the same lock as in TemplateManager_UpdateThumbnailEvent. That handler
+            // only posts work to the Dispatcher, so it can be raised from another thread.
+            // Dropping the reference does not abort a refresh that is already queued, and that
+            // refresh can still run after this reload.
+            lock (this.lockobj_update_thumbnail)
             {
-                // This is the same lock as in TemplateManager_UpdateThumbnailEvent. That handler
-                // only posts work to the Dispatcher, so it can be raised from another thread.
-                // Dropping the reference does not abort a refresh that is already queued, and that
-                // refresh can still run after this reload.
-                System.Threading.Monitor.Enter(this.lockobj_update_thumbnail, ref lockTaken);
                 _operation_update_thumbnail = null;
-            }
-            finally
-            {
-                if (lockTaken)
-                {
-                    System.Threading.Monitor.Exit(this.lockobj_update_thumbnail);
-                }
             }
 
             #region clear data
@@ -635,17 +627,9 @@ namespace ZenreVik.UI.Page
            // updates the preview.
            if (e.Information.id.Equals(ManagerService.EditInfoManager.CurrentPresentation.UUID))
             {
-                bool lockTaken = false; try
+                lock (this.lockobj_update_thumbnail)
                 {
-                    System.Threading.Monitor.Enter(this.lockobj_update_thumbnail, ref lockTaken);
                     _invoke_update_thumbnail(this._setImagePreviewSource, ref this._operation_update_thumbnail);
-                }
-                finally
-                {
-                    if (lockTaken)
-                    {
-                        System.Threading.Monitor.Exit(this.lockobj_update_thumbnail);
-                    }
                 }
             }
           
@@ -1835,32 +1819,16 @@ namespace ZenreVik.UI.Page
         {
             get
             {
-                bool lockTaken = false; try
+                lock (this.lock_object_change_edit_mode)
                 {
-                    System.Threading.Monitor.Enter(this.lock_object_change_edit_mode, ref lockTaken);
                     return this._editmode;
-                }
-                finally
-                {
-                    if (lockTaken)
-                    {
-                        System.Threading.Monitor.Exit(this.lock_object_change_edit_mode);
-                    }
                 }
             }
             set
             {
-                bool lockTaken = false; try
+                lock (this.lock_object_change_edit_mode)
                 {
-                    System.Threading.Monitor.Enter(this.lock_object_change_edit_mode, ref lockTaken);
                     this._editmode = value;
-                }
-                finally
-                {
-                    if (lockTaken)
-                    {
-                        System.Threading.Monitor.Exit(this.lock_object_change_edit_mode);
-                    }
                 }
                 // The lock covers only the field. The visual changes below touch WPF elements, so
                 // this setter has to run on the UI thread.
