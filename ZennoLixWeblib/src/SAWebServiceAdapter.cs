@@ -238,9 +238,9 @@ namespace ZennoLix.Weblib
             }
             Uri uri;
             {
-                // The signage service is reached over plain http. Port is cast to int for
+                // The signage service is reached over plain http. Port and host go to
                 // UriBuilder and RequestUri is used as the path.
-                var ub = new UriBuilder("http", request.Host, (int)request.Port, request.RequestUri);
+                var ub = new UriBuilder("http", request.Host, request.Port, request.RequestUri);
                 if (request.QueryString != null)
                 {
                     // UriBuilder adds the leading '?' itself, so QueryString should hold only
@@ -280,12 +280,12 @@ namespace ZennoLix.Weblib
                         {
                             // Cookies are bound to the request uri so the handler sends them only
                             // to that host and path.
-                            var bc = new CookieContainer();
+                            var cookies = new CookieContainer();
                             foreach (var i in request.Cookie)
                             {
-                                bc.Add(uri, new System.Net.Cookie(i.Key, i.Value));
+                                cookies.Add(uri, new System.Net.Cookie(i.Key, i.Value));
                             }
-                            httpHandler.CookieContainer = bc;
+                            httpHandler.CookieContainer = cookies;
                         }
                         // A per-request WaitTimeout overrides the default, which is given in
                         // seconds.
@@ -295,23 +295,23 @@ namespace ZennoLix.Weblib
                             // This switch is process-wide. It stops the request body from waiting
                             // on a "100 Continue" reply before it is sent.
                             ServicePointManager.Expect100Continue = false;
-                            var t = httpClient.SendAsync(httpRequest, HttpCompletionOption.ResponseContentRead);
+                            var sendTask = httpClient.SendAsync(httpRequest, HttpCompletionOption.ResponseContentRead);
                             // The call blocks here despite the method name. If the wait expires, a
                             // 504 GatewayTimeout fault is built locally, not received from the
                             // server.
-                            if (t.Wait(httpClient.Timeout))
+                            if (sendTask.Wait(httpClient.Timeout))
                             {
-                                if (t.IsCompleted && t.IsFaulted == false)
+                                if (sendTask.IsCompleted && sendTask.IsFaulted == false)
                                 {
-                                    var response = t.Result;
-                                    var t2 = response.Content.ReadAsStringAsync();
+                                    var response = sendTask.Result;
+                                    var readTask = response.Content.ReadAsStringAsync();
                                     // The body is read under its own separate wait, after the
                                     // response headers have arrived.
-                                    if (t2.Wait(SAWebConstants.DefaultWebRequestTimeout))
+                                    if (readTask.Wait(SAWebConstants.DefaultWebRequestTimeout))
                                     {
-                                        if (t2.IsCompleted && t2.IsFaulted == false)
+                                        if (readTask.IsCompleted && readTask.IsFaulted == false)
                                         {
-                                            var data = t2.Result;
+                                            var data = readTask.Result;
                                             if (response.IsSuccessStatusCode)
                                             {
                                                 // If the JSON cannot be parsed, the exception
@@ -330,13 +330,13 @@ namespace ZennoLix.Weblib
                                                     response.StatusCode);
                                             }
                                         }
-                                        return SAWSResponse.CreateErrorResponse(t2.Exception, response.StatusCode);
+                                        return SAWSResponse.CreateErrorResponse(readTask.Exception, response.StatusCode);
                                     }
                                     return SAWSResponse.CreateErrorResponse("Read Web packet Task Timeout", response.StatusCode);
                                 }
                                 // Reached when the send task faulted. The status code is unknown,
                                 // so none is set.
-                                return SAWSResponse.CreateErrorResponse(t.Exception);
+                                return SAWSResponse.CreateErrorResponse(sendTask.Exception);
                             }
                             return SAWSResponse.CreateErrorResponse("SendAsync Task Request Timeout", HttpStatusCode.GatewayTimeout);
                         }
@@ -380,7 +380,7 @@ namespace ZennoLix.Weblib
             }
             Uri uri;
             {
-                var ub = new UriBuilder("http", request.Host, (int)request.Port, request.RequestUri);
+                var ub = new UriBuilder("http", request.Host, request.Port, request.RequestUri);
                 if (request.QueryString != null)
                 {
                     ub.Query = request.QueryString;
@@ -412,12 +412,12 @@ namespace ZennoLix.Weblib
                     {
                         if (request.Cookie != null)
                         {
-                            var bc = new CookieContainer();
+                            var cookies = new CookieContainer();
                             foreach (var i in request.Cookie)
                             {
-                                bc.Add(uri, new System.Net.Cookie(i.Key, i.Value));
+                                cookies.Add(uri, new System.Net.Cookie(i.Key, i.Value));
                             }
-                            httpHandler.CookieContainer = bc;
+                            httpHandler.CookieContainer = cookies;
                         }
                         httpClient.Timeout = (request.WaitTimeout != null) ? request.WaitTimeout.Value : TimeSpan.FromSeconds(SAWebConstants.DefaultWebRequestTimeout);
                         try
@@ -426,18 +426,18 @@ namespace ZennoLix.Weblib
                             // Same as the overload above, but the token can cancel the send. A
                             // cancel surfaces through the catch below as a fault, not as a cancel
                             // result.
-                            var t = httpClient.SendAsync(httpRequest, HttpCompletionOption.ResponseContentRead, cancelToken);
-                            if (t.Wait(httpClient.Timeout))
+                            var sendTask = httpClient.SendAsync(httpRequest, HttpCompletionOption.ResponseContentRead, cancelToken);
+                            if (sendTask.Wait(httpClient.Timeout))
                             {
-                                if (t.IsCompleted && t.IsFaulted == false)
+                                if (sendTask.IsCompleted && sendTask.IsFaulted == false)
                                 {
-                                    var response = t.Result;
-                                    var t2 = response.Content.ReadAsStringAsync();
-                                    if (t2.Wait(SAWebConstants.DefaultWebRequestTimeout))
+                                    var response = sendTask.Result;
+                                    var readTask = response.Content.ReadAsStringAsync();
+                                    if (readTask.Wait(SAWebConstants.DefaultWebRequestTimeout))
                                     {
-                                        if (t2.IsCompleted && t2.IsFaulted == false)
+                                        if (readTask.IsCompleted && readTask.IsFaulted == false)
                                         {
-                                            var data = t2.Result;
+                                            var data = readTask.Result;
                                             if (response.IsSuccessStatusCode)
                                             {
                                                 var r = SAWebHelper.DeserializeFromJson<TResponse>(data);
@@ -452,11 +452,11 @@ namespace ZennoLix.Weblib
                                                     response.StatusCode);
                                             }
                                         }
-                                        return SAWSResponse.CreateErrorResponse(t2.Exception, response.StatusCode);
+                                        return SAWSResponse.CreateErrorResponse(readTask.Exception, response.StatusCode);
                                     }
                                     return SAWSResponse.CreateErrorResponse("Read Web packet Task Timeout", response.StatusCode);
                                 }
-                                return SAWSResponse.CreateErrorResponse(t.Exception);
+                                return SAWSResponse.CreateErrorResponse(sendTask.Exception);
                             }
                             return SAWSResponse.CreateErrorResponse("SendAsync Task Request Timeout", HttpStatusCode.GatewayTimeout);
                         }
@@ -503,7 +503,7 @@ namespace ZennoLix.Weblib
             Uri uri;
             {
                 // Uploads use the upload host's scheme (https by default), unlike the signage calls.
-                var ub = new UriBuilder(SAWebConstants.UploadScheme, request.Host, (int)request.Port, request.RequestUri);
+                var ub = new UriBuilder(SAWebConstants.UploadScheme, request.Host, request.Port, request.RequestUri);
                 if (request.QueryString != null)
                 {
                     ub.Query = request.QueryString;
@@ -556,12 +556,12 @@ namespace ZennoLix.Weblib
                     {
                         if (request.Cookie != null)
                         {
-                            var bc = new CookieContainer();
+                            var cookies = new CookieContainer();
                             foreach (var i in request.Cookie)
                             {
-                                bc.Add(uri, new System.Net.Cookie(i.Key, i.Value));
+                                cookies.Add(uri, new System.Net.Cookie(i.Key, i.Value));
                             }
-                            httpHandler.CookieContainer = bc;
+                            httpHandler.CookieContainer = cookies;
                         }
                         // The client is new for each call, so the check always passes and the
                         // bearer token is set on every request.
@@ -573,18 +573,18 @@ namespace ZennoLix.Weblib
                         try
                         {
                             ServicePointManager.Expect100Continue = false;
-                            var t = httpClient.SendAsync(httpRequest, HttpCompletionOption.ResponseContentRead, cancelToken);
-                            if (t.Wait(httpClient.Timeout))
+                            var sendTask = httpClient.SendAsync(httpRequest, HttpCompletionOption.ResponseContentRead, cancelToken);
+                            if (sendTask.Wait(httpClient.Timeout))
                             {
-                                if (t.IsCompleted && t.IsFaulted == false)
+                                if (sendTask.IsCompleted && sendTask.IsFaulted == false)
                                 {
-                                    var response = t.Result;
-                                    var t2 = response.Content.ReadAsStringAsync();
-                                    if (t2.Wait(SAWebConstants.DefaultWebRequestTimeout))
+                                    var response = sendTask.Result;
+                                    var readTask = response.Content.ReadAsStringAsync();
+                                    if (readTask.Wait(SAWebConstants.DefaultWebRequestTimeout))
                                     {
-                                        if (t2.IsCompleted && t2.IsFaulted == false)
+                                        if (readTask.IsCompleted && readTask.IsFaulted == false)
                                         {
-                                            var data = t2.Result;
+                                            var data = readTask.Result;
                                             if (response.IsSuccessStatusCode)
                                             {
                                                 var r = SAWebHelper.DeserializeFromJson<TResponse>(data);
@@ -597,11 +597,11 @@ namespace ZennoLix.Weblib
                                                     response.StatusCode);
                                             }
                                         }
-                                        return SAWSResponse.CreateErrorResponse(t2.Exception, response.StatusCode);
+                                        return SAWSResponse.CreateErrorResponse(readTask.Exception, response.StatusCode);
                                     }
                                     return SAWSResponse.CreateErrorResponse("Read Web packet Task Timeout", response.StatusCode);
                                 }
-                                return SAWSResponse.CreateErrorResponse(t.Exception);
+                                return SAWSResponse.CreateErrorResponse(sendTask.Exception);
                             }
                             return SAWSResponse.CreateErrorResponse("SendAsync Task Request Timeout", HttpStatusCode.GatewayTimeout);
                         }
