@@ -107,7 +107,7 @@ namespace ZenreVik.UI.Utility
                 string n = string.Empty;
                 if (_supportModelDescriptions.Count > 0)
                 {
-                    n = string.Join(", ", _supportModelDescriptions.Select(n1 => n1));
+                    n = string.Join(", ", _supportModelDescriptions);
                 }
                 return n;
             }
@@ -279,8 +279,8 @@ namespace ZenreVik.UI.Utility
         /// </summary>
         private Device[] _do_get_devices()
         {
-            var d1 = new List<Device>();
-            var d2 = new List<Device>();
+            var unassignedDevices = new List<Device>();
+            var otherPlaylistDevices = new List<Device>();
 
             foreach (var status in ManagerService.PlayerManager.Players)
             {
@@ -296,19 +296,19 @@ namespace ZenreVik.UI.Utility
 
                 if (gid == Guid.Empty)
                 {
-                    d1.Add(new Device(status) { ShowPlaylistName = true, IsEditable = false, ShowWorkingStatus = false, AllowSelect = allowSelect, PlaylistNameText = LangManager.GetInstance().Text("Header.PlayerUnused") });
+                    unassignedDevices.Add(new Device(status) { ShowPlaylistName = true, IsEditable = false, ShowWorkingStatus = false, AllowSelect = allowSelect, PlaylistNameText = LangManager.GetInstance().Text("Header.PlayerUnused") });
                 }
                 else
                 {
                     var playlist = ManagerService.PlaylistManager.GetPlaylist(gid);
-                    d2.Add(new Device(status) { ShowPlaylistName = true, IsEditable = false, ShowWorkingStatus = false, AllowSelect = allowSelect, PlaylistNameText = string.Format("{0} : {1}", LangManager.GetInstance().Text("Header.Playlist"), string.IsNullOrEmpty(playlist.Name) ? ManagerService.LangManager.Text("Header.EmptyPlaylistName") : playlist.Name) });
+                    otherPlaylistDevices.Add(new Device(status) { ShowPlaylistName = true, IsEditable = false, ShowWorkingStatus = false, AllowSelect = allowSelect, PlaylistNameText = string.Format("{0} : {1}", LangManager.GetInstance().Text("Header.Playlist"), string.IsNullOrEmpty(playlist.Name) ? ManagerService.LangManager.Text("Header.EmptyPlaylistName") : playlist.Name) });
                 }
             }
 
             // Unassigned players come first, sorted by name, then players of other playlists
             // sorted by their playlist label. The final OrderBy is stable, so it moves
             // unselectable devices to the end and keeps that order within each part.
-            return (from a in d1 orderby a.Name select a).Concat(from a in d2 orderby a.PlaylistNameText select a).OrderBy(x => !x.AllowSelect).ToArray();
+            return (from a in unassignedDevices orderby a.Name select a).Concat(from a in otherPlaylistDevices orderby a.PlaylistNameText select a).OrderBy(x => !x.AllowSelect).ToArray();
         }
         #endregion
     }
