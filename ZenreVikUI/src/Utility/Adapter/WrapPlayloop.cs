@@ -537,10 +537,10 @@ namespace ZenreVik.UI.Utility.Adapter
         /// </summary>
         bool _show_setting_dialog(IEnumerable<WrapPlayitem> listItemsToSetting)
         {
-            PlayItemsSettingDialog consignee_window = new PlayItemsSettingDialog();
-            consignee_window.Items = listItemsToSetting;
-            consignee_window.Owner = Application.Current.MainWindow;
-            var result = consignee_window.ShowDialog();
+            PlayItemsSettingDialog settingDialog = new PlayItemsSettingDialog();
+            settingDialog.Items = listItemsToSetting;
+            settingDialog.Owner = Application.Current.MainWindow;
+            var result = settingDialog.ShowDialog();
             if (result == false)
             {
                 return false;
@@ -681,8 +681,7 @@ namespace ZenreVik.UI.Utility.Adapter
                 }
                 else if (item is WrapWidgetPlayitem)
                 {
-                    var WWitem = item as WrapWidgetPlayitem;
-                    list_item.Add(WWitem);
+                    list_item.Add(item);
                 }
             }
 
@@ -826,7 +825,7 @@ namespace ZenreVik.UI.Utility.Adapter
                     // example, an item at 2 dropped at insert index 2 or 3.
                     if (srcList.Count == 1)
                     {
-                        var index = Items.IndexOf((WrapPlayitem)srcList[0]);
+                        var index = Items.IndexOf(srcList[0]);
                         if ((index == insertIndex) || (index == insertIndex - 1))
                             return;
                     }
