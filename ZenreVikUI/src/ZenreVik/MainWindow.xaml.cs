@@ -506,11 +506,11 @@ namespace ZenreVik
                 foreach (DependencyObject control in _controls_disabled)
                 {
                     Type t = control.GetType();
-                    System.Reflection.PropertyInfo PI = t.GetProperty("IsEnabled");
+                    System.Reflection.PropertyInfo isEnabledProperty = t.GetProperty("IsEnabled");
 
-                    if (null != PI)
+                    if (null != isEnabledProperty)
                     {
-                        PI.SetValue(control, true, null);
+                        isEnabledProperty.SetValue(control, true, null);
                     }
                 }
 
@@ -559,11 +559,11 @@ namespace ZenreVik
             if (!exceptelements.Contains(d))
             {
                 Type t = d.GetType();
-                System.Reflection.PropertyInfo PI = t.GetProperty("IsEnabled");
+                System.Reflection.PropertyInfo isEnabledProperty = t.GetProperty("IsEnabled");
 
-                if (null != PI)
+                if (null != isEnabledProperty)
                 {
-                    PI.SetValue(d, false, null);
+                    isEnabledProperty.SetValue(d, false, null);
                     _controls_disabled.Add(d);
                     return;
                 }
@@ -818,7 +818,7 @@ namespace ZenreVik
             var dialog = new ZenreVik.UI.Utility.ExportToUsbDialog()
             {
                 SelectedPath = _find_usb_path(),
-                Owner = (Window)this
+                Owner = this
             };
 
             if (!dialog.ShowDialog().GetValueOrDefault())
@@ -839,13 +839,13 @@ namespace ZenreVik
 
             try
             {
-                System.Management.ManagementObjectSearcher disk = new System.Management.ManagementObjectSearcher("root\\CIMV2",
+                System.Management.ManagementObjectSearcher diskDriveSearcher = new System.Management.ManagementObjectSearcher("root\\CIMV2",
                   "SELECT * FROM Win32_DiskDrive");
-                foreach (System.Management.ManagementObject diskDrive in disk.Get())
+                foreach (System.Management.ManagementObject diskDrive in diskDriveSearcher.Get())
                 {
-                    string s = diskDrive["InterfaceType"].ToString();
+                    string interfaceType = diskDrive["InterfaceType"].ToString();
 
-                    if (s == "USB")
+                    if (interfaceType == "USB")
                     {
                         foreach (System.Management.ManagementObject partition in diskDrive.GetRelated("Win32_DiskPartition"))
                         {
@@ -1087,10 +1087,10 @@ namespace ZenreVik
                 return true;
             }
 
-            MessageBoxResult _mbr = ZennoLix.Panda.Controls.MessageBox.Show(confirmSaveMessage, MessageBoxButton.YesNoCancel, MessageBoxImage.None);
+            MessageBoxResult answer = ZennoLix.Panda.Controls.MessageBox.Show(confirmSaveMessage, MessageBoxButton.YesNoCancel, MessageBoxImage.None);
 
 
-            switch (_mbr)
+            switch (answer)
             {
                 case MessageBoxResult.Yes:
 
