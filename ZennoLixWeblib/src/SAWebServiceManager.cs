@@ -649,7 +649,7 @@ namespace ZennoLix.Weblib
                     return false;
                 }
 
-                //1-4 上傳 A+B vsxml
+                //1-4 上傳 A+B smil
                 // 取得播放器的指定排程路徑
                 var getAssignSmilResult = SAWebGetPlayerInfo.GetPlayer(this.NetworkID, playerID.ToString());
                 if (getAssignSmilResult.IsFault || getAssignSmilResult.ResponseData == null || getAssignSmilResult.ResponseData.Data == null)
@@ -692,7 +692,7 @@ namespace ZennoLix.Weblib
                 }
                 SignStaticLogger.LogInfo("Upload A+B smil.");
 
-                //1-5 設定prepare_vsxml
+                //1-5 設定prepare_smil
                 OnFileUploadStatusUpdate(SAWebFileUploadStateChangeEventArgs.CreateSuccessPlayerStatusUpdate(3, 4, 
                     playerID,"Reset channel index"));
 
