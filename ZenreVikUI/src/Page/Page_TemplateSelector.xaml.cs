@@ -89,8 +89,8 @@ namespace ZenreVik.UI.Page
                 return Guid.Empty;
 
             // Every entry in Items is a TemplateInfo, so this cast holds for any selected item.
-            var temp = (Utility.Adapter.TemplateInfo)_listbox.SelectedItem;
-            return temp.UUID;
+            var template = (Utility.Adapter.TemplateInfo)_listbox.SelectedItem;
+            return template.UUID;
         }
 
         private void _scroll_to_top()
