@@ -174,7 +174,7 @@ namespace ZenreVik.UI.Utility.OptionPanel
                 this.PlayloopViewModel.AppendFiles(dlg.FileNames);
             }
         }
-        private void btnAddVideoin_Click(object sendere)
+        private void btnAddVideoin_Click(object sender)
         {
             this.PlayloopViewModel.AppendPlayitem(new VideoinPlayitem());
         }
@@ -234,10 +234,9 @@ namespace ZenreVik.UI.Utility.OptionPanel
         /** <summary> 執行刪除動作 </summary> */
         private void _raise_listbox_keydown_delete()
         {
-            Key key = Key.Delete;
             this._listbox.RaiseEvent(new System.Windows.Input.KeyEventArgs(Keyboard.PrimaryDevice,
                                                                            PresentationSource.FromVisual(this._listbox),
-                                                                           0, key)
+                                                                           0, Key.Delete)
                                      {
                                          RoutedEvent = Keyboard.KeyDownEvent
                                      });
@@ -263,10 +262,9 @@ namespace ZenreVik.UI.Utility.OptionPanel
 
         private bool _confirmDeleteItem(int count)
         {
-            MessageBoxButton everyCase = MessageBoxButton.YesNo;
             string msg = string.Format(ManagerService.LangManager.Text("Text.Warning.DeleteItem"), count);
             // Any result other than Yes cancels the delete.
-            return MessageBoxResult.Yes == ZennoLix.Panda.Controls.MessageBox.Show(msg, everyCase, MessageBoxImage.None);
+            return MessageBoxResult.Yes == ZennoLix.Panda.Controls.MessageBox.Show(msg, MessageBoxButton.YesNo, MessageBoxImage.None);
         }
 
         object m_selectedItem = null;
@@ -280,9 +278,9 @@ namespace ZenreVik.UI.Utility.OptionPanel
                 // True only when a selection was already remembered. The first selection after
                 // loading is stored but not written back as the preview index. A cleared selection
                 // (null) keeps the remembered item.
-                bool isFirstChanged = this.m_selectedItem != null;
+                bool hadPreviousSelection = this.m_selectedItem != null;
                 this.m_selectedItem = this._listbox.SelectedItem;
-                if (isFirstChanged) // 第一次啟動設定, 不用回記憶
+                if (hadPreviousSelection) // 第一次啟動設定, 不用回記憶
                 {
                     // The position in the list becomes the preview step; for example, the third
                     // item gives 2.
