@@ -41,10 +41,10 @@ namespace ZenreVik.UI.Utility.OptionPanel
         {
             if (this.DataContext != null)
             {
-                WrapTextStyle addaptor = (WrapTextStyle)this.DataContext;
-                if (addaptor != null)
+                WrapTextStyle styleWrapper = (WrapTextStyle)this.DataContext;
+                if (styleWrapper != null)
                 {
-                    addaptor.PropertyChanged -= TextStyle_PropertyChanged;
+                    styleWrapper.PropertyChanged -= TextStyle_PropertyChanged;
                 }
                 this.DataContext = null;
             }
@@ -68,20 +68,20 @@ namespace ZenreVik.UI.Utility.OptionPanel
         /// </summary>
         private void TextStyle_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            WrapTextStyle addaptor = (WrapTextStyle)this.DataContext;
-            if (addaptor != null)
+            WrapTextStyle styleWrapper = (WrapTextStyle)this.DataContext;
+            if (styleWrapper != null)
             {
-                ZennoLix.Sign.Model.TextStyle texttemplate = new TextStyle()
+                ZennoLix.Sign.Model.TextStyle style = new TextStyle()
                 {
-                    Font = addaptor.Font.Source,
-                    Fontsize = addaptor.Fontsize,
-                    Color = System.Drawing.Color.FromArgb(addaptor.Color.A,
-                                                          addaptor.Color.R,
-                                                          addaptor.Color.G,
-                                                          addaptor.Color.B),
+                    Font = styleWrapper.Font.Source,
+                    Fontsize = styleWrapper.Fontsize,
+                    Color = System.Drawing.Color.FromArgb(styleWrapper.Color.A,
+                                                          styleWrapper.Color.R,
+                                                          styleWrapper.Color.G,
+                                                          styleWrapper.Color.B),
                 };
 
-                ManagerService.TemplateManager.SetTextStyle(_groupname, texttemplate);
+                ManagerService.TemplateManager.SetTextStyle(_groupname, style);
                 _update_clear_button();
             }
         }
@@ -129,21 +129,21 @@ namespace ZenreVik.UI.Utility.OptionPanel
         private string _groupname = string.Empty;
         private void btnFontSizeIncrease_Click(object sender, RoutedEventArgs e)
         {
-            WrapTextStyle addaptor = (WrapTextStyle)this.DataContext;
-            if (addaptor != null)
+            WrapTextStyle styleWrapper = (WrapTextStyle)this.DataContext;
+            if (styleWrapper != null)
             {
                 // The size moves in steps of 1.0. The write-back happens through PropertyChanged,
                 // and the button state is refreshed here too.
-                addaptor.Fontsize += 1.0;
+                styleWrapper.Fontsize += 1.0;
                 _update_clear_button();
             }
         }
         private void btnFontSizeDecrease_Click(object sender, RoutedEventArgs e)
         {
-            WrapTextStyle addaptor = (WrapTextStyle)this.DataContext;
-            if (addaptor != null)
+            WrapTextStyle styleWrapper = (WrapTextStyle)this.DataContext;
+            if (styleWrapper != null)
             {
-                addaptor.Fontsize -= 1.0;
+                styleWrapper.Fontsize -= 1.0;
                 _update_clear_button();
             }
         }
