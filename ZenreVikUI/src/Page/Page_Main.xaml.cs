@@ -273,7 +273,7 @@ namespace ZenreVik.UI.Page
                 System.Windows.MessageBox.Show("The playlist name \"" + playlistName + "\" already exists. Please use another name!!!");
                 return;
             }
-            bool isShowSelectModel = true;
+            bool proceed = true;
             PlaylistFuncFilter fltr = PlaylistFuncFilter.NoFuncFilter;
             // The model dialog appears only when there is more than one filter to choose from.
             // Cancelling it aborts creation.
@@ -287,11 +287,11 @@ namespace ZenreVik.UI.Page
                 }
                 else
                 {
-                    isShowSelectModel = false;
+                    proceed = false;
                 }
             }
 
-            if(isShowSelectModel)
+            if(proceed)
             {
                 PlaylistCreationParameter prms = new PlaylistCreationParameter(_toolbarAddPlaylist.Text, fltr);
 
@@ -771,13 +771,11 @@ namespace ZenreVik.UI.Page
         /// </summary>
         private void _raise_list_keydown_delete()
         {
-            Key k = Key.Delete;
-            RoutedEvent f = Keyboard.KeyDownEvent;
             _listbox.RaiseEvent(
                 new KeyEventArgs(
                     Keyboard.PrimaryDevice,
                     PresentationSource.FromVisual(_listbox), 
-                    0, k) { RoutedEvent = f });
+                    0, Key.Delete) { RoutedEvent = Keyboard.KeyDownEvent });
         }
 
         #region Handle the pairing-code toolbar
