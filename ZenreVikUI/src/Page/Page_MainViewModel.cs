@@ -261,20 +261,20 @@ namespace ZenreVik.UI.Page
             }
 
             //Check if playlist supports all devices
-            var targetItemList = new List<Device>();
+            var droppedDevices = new List<Device>();
             // DragOver only accepts a single Device or a List<Device>, so one of these two casts
             // applies.
             if (dropInfo.Data is Device)
-                targetItemList.Add((Device)dropInfo.Data);
+                droppedDevices.Add((Device)dropInfo.Data);
             else
-                targetItemList = (List<Device>)dropInfo.Data;
+                droppedDevices = (List<Device>)dropInfo.Data;
 
             // Every dropped player's model must match a filter entry, ignoring case. If any one
             // fails, nothing is assigned and the message lists the failing names.
             if (!targetPlaylist.Playlist.FuncFilter.IsNoFilter)
             {
                 var notSupportedDevices = new List<string>();
-                foreach (var d in targetItemList)
+                foreach (var d in droppedDevices)
                 {
                     var filter = targetPlaylist.Playlist.FuncFilter.SupportModelNames.FirstOrDefault(x => x.ModelName.Equals(d.Model, StringComparison.OrdinalIgnoreCase));
                     if (filter == null) notSupportedDevices.Add(d.Name);
@@ -292,7 +292,7 @@ namespace ZenreVik.UI.Page
             //Check if the number of players has over the maximum allowed number
             var assignedIDs = ManagerService.PlayerGroupManager.GetAllAssignedPlayersID();
             int newAssignedCount = 0;
-            foreach (var p in targetItemList)
+            foreach (var p in droppedDevices)
             {
                 if (!assignedIDs.Contains(p.Uuid)) newAssignedCount++;
             }
@@ -311,10 +311,10 @@ namespace ZenreVik.UI.Page
                 d.IsSelected = false;
             }
 
-            var droppeddevices = targetItemList.Select(p => p.Uuid).ToList();
+            var droppedIDs = droppedDevices.Select(p => p.Uuid).ToList();
             foreach (var device in targetPlaylist.Devices)
             {
-                if (droppeddevices.Contains(device.Uuid))
+                if (droppedIDs.Contains(device.Uuid))
                 {
                     device.IsSelected = true;
                 }
@@ -327,7 +327,7 @@ namespace ZenreVik.UI.Page
             }
 
             var playersIDList = new List<Guid>();
-            foreach (var p in targetItemList)
+            foreach (var p in droppedDevices)
             {
                 targetPlaylist.ShowDeviceList = true;
                 ManagerService.PlaylistManager.AddPlayer(targetPlaylist.GUID, p.Uuid);
@@ -479,7 +479,7 @@ namespace ZenreVik.UI.Page
             // no options, so it runs even when this task is cancelled or faults.
             Task.Factory.StartNew(o =>
             {
-                var t = (CancellationToken)o;
+                var token = (CancellationToken)o;
                 var playlistIDs = new HashSet<Guid>(allPlaylist.Select(p => p.GUID));
 
                 // index is the target position in the UpdatedTime-descending order. After the loop
@@ -488,7 +488,7 @@ namespace ZenreVik.UI.Page
                 int index = 0;
                 foreach (var currentPlaylist in allPlaylist)
                 {
-                    if (t.IsCancellationRequested) return;
+                    if (token.IsCancellationRequested) return;
 
                     var info = Playlists.FirstOrDefault(i => i.Playlist == currentPlaylist);
                     if (info == null)
