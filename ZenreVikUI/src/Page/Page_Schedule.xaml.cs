@@ -215,12 +215,12 @@ namespace ZenreVik.UI.Page
             switch (param.enumtype)
             {
                 case ParamDuplicate.DuplicateType.TimeSlot:
-                    TimeSlotInfo timeslot = param.param[0] as TimeSlotInfo;
-                    TimeSlotInfo newTimeSlot = param.param[1] as TimeSlotInfo;
+                    TimeSlotInfo copiedTimeSlot = param.param[0] as TimeSlotInfo;
+                    TimeSlotInfo sourceTimeSlot = param.param[1] as TimeSlotInfo;
                     // Element 0 is the slot that gets added to the playlist before its slides are
                     // duplicated.
-                    ManagerService.EditInfoManager.AddTimeSlot(timeslot);
-                    ManagerService.EditInfoManager.DuplicateSlides(timeslot, newTimeSlot);
+                    ManagerService.EditInfoManager.AddTimeSlot(copiedTimeSlot);
+                    ManagerService.EditInfoManager.DuplicateSlides(copiedTimeSlot, sourceTimeSlot);
                     break;
 
                 case ParamDuplicate.DuplicateType.Slide:
@@ -1272,8 +1272,8 @@ namespace ZenreVik.UI.Page
             List<Guid> guids = new List<Guid>();
             string title = string.Empty;
 
-            object ii = box.SelectedItem;
-            if (ii is WrapTimeSlotInfo)
+            object selectedItem = box.SelectedItem;
+            if (selectedItem is WrapTimeSlotInfo)
             {   // time slot
                 title = ManagerService.LangManager.Text("Header.Schedule.Title");
                 // Default time slots are never deleted. A selection holding only default slots
@@ -1282,13 +1282,13 @@ namespace ZenreVik.UI.Page
                     if (wtsl.IsDefault == false)
                         guids.Add(wtsl.Content.UUID);
             }
-            else if (ii is WrapSlideInfo)
+            else if (selectedItem is WrapSlideInfo)
             {   // slide
                 title = ManagerService.LangManager.Text("Header.Presentation");
                 foreach (WrapSlideInfo wsld in box.SelectedItems)
                     guids.Add(wsld.Content.UUID);
             }
-            else if (ii is WrapInteractivityInfo)
+            else if (selectedItem is WrapInteractivityInfo)
             {   // interactivity
                 title = ManagerService.LangManager.Text("Header.EventTrigger");
                 foreach (WrapInteractivityInfo winfo in box.SelectedItems)
@@ -1301,11 +1301,11 @@ namespace ZenreVik.UI.Page
             if (_confirm_delete_item(guids.Count, title) == false)
                 return;
 
-            if (ii is WrapTimeSlotInfo)
+            if (selectedItem is WrapTimeSlotInfo)
                 ManagerService.EditInfoManager.RemoveTimeSlot(guids);
-            else if (ii is WrapSlideInfo)
+            else if (selectedItem is WrapSlideInfo)
                 ManagerService.EditInfoManager.RemoveSlide(guids);
-            else if (ii is WrapInteractivityInfo)
+            else if (selectedItem is WrapInteractivityInfo)
                 ManagerService.EditInfoManager.RemoveInteractivity(guids);
         }
 
