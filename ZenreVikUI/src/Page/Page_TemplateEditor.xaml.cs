@@ -368,8 +368,8 @@ namespace ZenreVik.UI.Page
         private void _clear_screenOff_panel()
         {
             // The stored screen-off times are copied tick for tick, seconds included.
-            this.timeScreenOffBegin2.Value = new TimeSpan(defaultScreenOff.BeginTime.Ticks);
-            this.timeScreenOffEnd2.Value = new TimeSpan(defaultScreenOff.EndTime.Ticks);
+            this.timeScreenOffBegin2.Value = defaultScreenOff.BeginTime;
+            this.timeScreenOffEnd2.Value = defaultScreenOff.EndTime;
         }
 
         private void _updateScreenOffPanel()
@@ -954,10 +954,10 @@ namespace ZenreVik.UI.Page
                 }
                 if (ELEMENT_TYPE.Playloop == type)
                 {
-                    WrapPlayloop wplaylist = ManagerService.EditInfoManager.CurrEditElementMetaData as WrapPlayloop;
-                    if (null != wplaylist)
+                    WrapPlayloop wplayloop = ManagerService.EditInfoManager.CurrEditElementMetaData as WrapPlayloop;
+                    if (null != wplayloop)
                     {
-                        wplaylist.ReplacePlayitem(ManagerService.TemplateManager.GetCurrPreviewIndex(CurrEditID), playitem);
+                        wplayloop.ReplacePlayitem(ManagerService.TemplateManager.GetCurrPreviewIndex(CurrEditID), playitem);
                     }
                 }
                 else if (ELEMENT_TYPE.Logo == type)
@@ -995,10 +995,10 @@ namespace ZenreVik.UI.Page
                 {
                     (playitem as PowerPointPlayitem).FillOption = editor.Fill;
                 }
-                WrapPlayloop wplaylist = ManagerService.EditInfoManager.CurrEditElementMetaData as WrapPlayloop;
-                if (null != wplaylist)
+                WrapPlayloop wplayloop = ManagerService.EditInfoManager.CurrEditElementMetaData as WrapPlayloop;
+                if (null != wplayloop)
                 {
-                    wplaylist.ReplacePlayitem(ManagerService.TemplateManager.GetCurrPreviewIndex(CurrEditID), playitem);
+                    wplayloop.ReplacePlayitem(ManagerService.TemplateManager.GetCurrPreviewIndex(CurrEditID), playitem);
                 }
                 #endregion
             }
@@ -1008,7 +1008,7 @@ namespace ZenreVik.UI.Page
         private void _change_current_playitem(string strID, Type type)
         {
             ELEMENT_TYPE eType = ManagerService.TemplateManager.GetElementType(strID);
-            WrapPlayloop wplaylist = ManagerService.EditInfoManager.CurrEditElementMetaData as WrapPlayloop;
+            WrapPlayloop wplayloop = ManagerService.EditInfoManager.CurrEditElementMetaData as WrapPlayloop;
             Playitem newPlayitem = null;
             // Direct input needs no file.
             if (typeof(VideoinPlayitem) == type)
@@ -1039,19 +1039,19 @@ namespace ZenreVik.UI.Page
                     {
                         newPlayitem = WrapPlayitem.GeneratePlayitemByFile(strID, confineTypeList, file);
                     }
-                    else if (wplaylist != null)
+                    else if (wplayloop != null)
                     {
                         WrapPlayitem wItem = null;
                         if (confineTypeList.Count > 0)
                         {
-                            if (wplaylist.GenerateWrapPlayitem(ref wItem, confineTypeList, file))
+                            if (wplayloop.GenerateWrapPlayitem(ref wItem, confineTypeList, file))
                             {
                                 newPlayitem = wItem.Item;
                             }
                         }
                         else
                         {
-                            if (wplaylist.GenerateWrapPlayitem(ref wItem, file))
+                            if (wplayloop.GenerateWrapPlayitem(ref wItem, file))
                             {
                                 newPlayitem = wItem.Item;
                             }
@@ -1077,11 +1077,11 @@ namespace ZenreVik.UI.Page
                 // item is appended.
                 if (0 <= currindex)
                 {
-                    wplaylist.ReplacePlayitem(currindex, newPlayitem);
+                    wplayloop.ReplacePlayitem(currindex, newPlayitem);
                 }
                 else
                 {
-                    wplaylist.AppendPlayitem(newPlayitem);
+                    wplayloop.AppendPlayitem(newPlayitem);
                 }
                 this._showHideVideoIcon();
             }
@@ -1971,9 +1971,9 @@ namespace ZenreVik.UI.Page
             double convertX = 0;
             double convertY = 0;
             if (logicalImageWidth != 0)
-                convertX = Convert.ToDouble(ptBrowser.X * actualImageWidth) / logicalImageWidth;
+                convertX = ptBrowser.X * actualImageWidth / logicalImageWidth;
             if (logicalImageHeight != 0)
-                convertY = Convert.ToDouble(ptBrowser.Y * actualImageHeight) / logicalImageHeight;
+                convertY = ptBrowser.Y * actualImageHeight / logicalImageHeight;
             // _imagePreviewPanel.Width is bound to the canvas width in XAML, and Stretch="Uniform"
             // centres the image, so half the spare width is the left margin.
             convertX += (_imagePreviewPanel.Width - actualImageWidth) / 2;
@@ -2201,7 +2201,7 @@ namespace ZenreVik.UI.Page
                     {
                         tsE = tsE - new TimeSpan(1, 0, 0, 0);
                     }
-                    this.timeScreenOffEnd2.Value = new TimeSpan(tsE.Ticks);
+                    this.timeScreenOffEnd2.Value = tsE;
                 }
             }
         }
