@@ -339,7 +339,7 @@ namespace ZenreVik.UI.Utility.Adapter
         public static IList<Playitem> GeneratePlayitemByFiles(string elementID, IEnumerable<Type> restrictTypes, IEnumerable<string> files)
         {
             List<string> invalidFiles = new List<string>();
-            List<string> longNameViedoFiles = new List<string>();
+            List<string> disallowedVideoFiles = new List<string>();
             List<string> invalidPPTFiles = new List<string>();
             List<string> invalidWidgetFiles = new List<string>();
             List<string> longFileNameFiles = new List<string>();
@@ -385,7 +385,7 @@ namespace ZenreVik.UI.Utility.Adapter
                     {
                         // A video of a disallowed type is reported with the VideoMultiRegion
                         // warning.
-                        longNameViedoFiles.Add(filename);
+                        disallowedVideoFiles.Add(filename);
                     }
                 }
                 else if (PowerPointPlayitem.FileExtension.Contains(ext))
@@ -448,9 +448,9 @@ namespace ZenreVik.UI.Utility.Adapter
                 messages.Add(string.Format(ManagerService.LangManager.Text("Text.Warning.FileNameTooLong") + System.Environment.NewLine+System.Environment.NewLine, CommonAPIs.AvailableFileLength) + 
                              string.Format(ManagerService.LangManager.Text("Text.Warning.FileNotAdd"), _join_filename(longFileNameFiles)));
 
-            if (longNameViedoFiles.Count > 0)
+            if (disallowedVideoFiles.Count > 0)
                 messages.Add(string.Format(ManagerService.LangManager.Text("Text.Warning.VideoMultiRegion") + System.Environment.NewLine + System.Environment.NewLine +
-                                           ManagerService.LangManager.Text("Text.Warning.FileNotAdd"), _join_filename(longNameViedoFiles)));
+                                           ManagerService.LangManager.Text("Text.Warning.FileNotAdd"), _join_filename(disallowedVideoFiles)));
 
             if (invalidPPTFiles.Count > 0)
                 messages.Add(string.Format(ManagerService.LangManager.Text("Text.Warning.PPTNotInstalled") + System.Environment.NewLine + System.Environment.NewLine +
