@@ -331,8 +331,8 @@ namespace ZenreVik.UI.Utility.Adapter
 
                 case TimeSlotMode.Monthly:
                     {
-                        var wday = si.WorkMDay;
-                        if (wday.Count <= 0)
+                        var monthDays = si.WorkMDay;
+                        if (monthDays.Count <= 0)
                             return DateTime.MaxValue;
                         var start_date = new DateTime(now.Year, now.Month, 1);
                         // Scans this month and then the next one. Days past the end of a month are
@@ -341,7 +341,7 @@ namespace ZenreVik.UI.Utility.Adapter
                         // MaxValue.
                         for (int t = 0; t < 2; t++)
                         {
-                            foreach (int d in wday)
+                            foreach (int d in monthDays)
                             {
                                 if (d <= DateTime.DaysInMonth(start_date.Year, start_date.Month))
                                 {
