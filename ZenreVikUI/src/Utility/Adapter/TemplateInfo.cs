@@ -289,12 +289,12 @@ namespace ZenreVik.UI.Utility.Adapter
 				}
 				// Negated so names sort descending, and the sign is normalized to -1 or 1. Equal
 				// names fall back to UUID, also descending.
-				int num = this.Name.CompareTo(templateInfo.Name) * -1;
-				if (num == 0)
+				int nameOrder = this.Name.CompareTo(templateInfo.Name) * -1;
+				if (nameOrder == 0)
 				{
 					return this.UUID.CompareTo(templateInfo.UUID) * -1;
 				}
-				return (num < 0) ? -1 : 1;
+				return (nameOrder < 0) ? -1 : 1;
 			}
 		}
 	}
