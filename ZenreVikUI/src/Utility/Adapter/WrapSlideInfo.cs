@@ -158,9 +158,9 @@ namespace ZenreVik.UI.Utility.Adapter
 
         void _init_interactivity()
         {
-            foreach (var witem in _content.Interactivity)
+            foreach (var interactivity in _content.Interactivity)
             {
-                _Interactivity.Add(new WrapInteractivityInfo(Content, witem));
+                _Interactivity.Add(new WrapInteractivityInfo(Content, interactivity));
             }
         }
 
