@@ -46,13 +46,13 @@ namespace ZenreVik.UI.Utility.Adapter
 
                 // Prefer the resource pool's thumbnail. When that gives no image, decode the
                 // source file itself.
-                BitmapImage remoteImage = CommonAPIs.GetBitmapImage(ManagerService.ResourcePool.GetFileThumbnail(imageUri), 0);
-                if (remoteImage == null)
+                BitmapImage thumbnail = CommonAPIs.GetBitmapImage(ManagerService.ResourcePool.GetFileThumbnail(imageUri), 0);
+                if (thumbnail == null)
                 {
-                    remoteImage = CommonAPIs.GetBitmapImage(imageUri, 0);
+                    thumbnail = CommonAPIs.GetBitmapImage(imageUri, 0);
                 }
 
-                return remoteImage;
+                return thumbnail;
             }
         }
 
