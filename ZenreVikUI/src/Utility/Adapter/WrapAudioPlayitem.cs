@@ -46,8 +46,8 @@ namespace ZenreVik.UI.Utility.Adapter
         {
             get
             {
-                System.Uri pptUri = new System.Uri(AudioItem.FilePath);
-                return pptUri.LocalPath;
+                System.Uri audioUri = new System.Uri(AudioItem.FilePath);
+                return audioUri.LocalPath;
             }
         }
 
