@@ -293,8 +293,6 @@ namespace ZenreVik.UI.Utility
         /// </summary>
         private void _adjustTime(ref TimePicker pickerBegin, ref TimePicker pickerEnd)
         {
-            TimeSpan begin = pickerBegin.Value;
-            TimeSpan end = pickerEnd.Value;
             // Only hours and minutes count, so 10:00:05 and 10:00:50 are treated as equal.
             TimeSpan beginAdjusted = new TimeSpan(pickerBegin.Value.Hours, pickerBegin.Value.Minutes, 0);
             TimeSpan endAdjusted = new TimeSpan(pickerEnd.Value.Hours, pickerEnd.Value.Minutes, 0);
