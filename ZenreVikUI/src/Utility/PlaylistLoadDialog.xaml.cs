@@ -146,8 +146,8 @@ namespace ZenreVik.UI.Utility
                             // The target is known not to exist here, so the move does not hit an
                             // existing destination.
                             Directory.Move(tempPlaylistFolder, targetFolder);
-                            var playlist = ManagerService.PlaylistManager.LoadPlaylist(targetFolder);
-                            if (playlist)
+                            var loaded = ManagerService.PlaylistManager.LoadPlaylist(targetFolder);
+                            if (loaded)
                             {
                                 info.LoadStatus = BackupStatus.Success;
                                 info.TargetFolder = targetFolder;
@@ -288,8 +288,8 @@ namespace ZenreVik.UI.Utility
                                 return;
                             }
 
-                            var playlist = ManagerService.PlaylistManager.LoadPlaylist(pToLoad.TargetFolder);
-                            if (playlist)
+                            var loaded = ManagerService.PlaylistManager.LoadPlaylist(pToLoad.TargetFolder);
+                            if (loaded)
                             {
                                 pToLoad.LoadStatus = BackupStatus.Success;
                             }
@@ -343,16 +343,16 @@ namespace ZenreVik.UI.Utility
         {
             // The duplicates are collected on the UI thread before the task starts, so the batch
             // works on a fixed list.
-            List<PlaylistLoadInfo> _duplicateInfos = new List<PlaylistLoadInfo>();
+            List<PlaylistLoadInfo> duplicateInfos = new List<PlaylistLoadInfo>();
             foreach (var loadInfo in _loadInfos)
             {
                 if (loadInfo.LoadStatus == BackupStatus.Duplicate)
                 {
-                    _duplicateInfos.Add(loadInfo);
+                    duplicateInfos.Add(loadInfo);
                 }
             }
 
-            if (_duplicateInfos.Count > 0)
+            if (duplicateInfos.Count > 0)
             {
                 btnCancel.IsEnabled = false;
                 btnContinue.IsEnabled = false;
@@ -361,13 +361,13 @@ namespace ZenreVik.UI.Utility
                 {
                     // All selected entries leave Duplicate before any work begins. This means none
                     // is counted again when the batch ends.
-                    foreach (var loadInfo in _duplicateInfos)
+                    foreach (var loadInfo in duplicateInfos)
                     {
                         loadInfo.LoadStatus = BackupStatus.InProgress;
                     }
 
                     string tempPlaylistFolder;
-                    foreach (var loadInfo in _duplicateInfos)
+                    foreach (var loadInfo in duplicateInfos)
                     {
                         tempPlaylistFolder = Path.Combine(_targetUnzipBaseFolder, Path.GetFileNameWithoutExtension(loadInfo.SrcPath));
                         if (Directory.Exists(tempPlaylistFolder))
@@ -387,8 +387,8 @@ namespace ZenreVik.UI.Utility
                                 continue;
                             }
 
-                            var playlist = ManagerService.PlaylistManager.LoadPlaylist(loadInfo.TargetFolder);
-                            if (playlist)
+                            var loaded = ManagerService.PlaylistManager.LoadPlaylist(loadInfo.TargetFolder);
+                            if (loaded)
                             {
                                 loadInfo.LoadStatus = BackupStatus.Success;
                             }
