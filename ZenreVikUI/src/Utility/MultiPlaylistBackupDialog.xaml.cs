@@ -63,15 +63,15 @@ namespace ZenreVik.UI.Utility
             // This setter runs on the worker thread, not the UI thread.
             LoadingProgress = 0;
             var bw = sender as BackgroundWorker;
-            var reports = _currentPlaylistSrcs.OrderByDescending(a => a.UpdatedTime);
+            var sortedPlaylists = _currentPlaylistSrcs.OrderByDescending(a => a.UpdatedTime);
             int i=1;
-            foreach (var aFile in reports)
+            foreach (var playlist in sortedPlaylists)
             {
-                var reportInfo = new ZennoLix.Sign.Manager.Backup.PlaylistBackupInfo(aFile);
-                reportInfo.PlaylistItemSelected += info_PlaylistItemSelected;
+                var backupInfo = new ZennoLix.Sign.Manager.Backup.PlaylistBackupInfo(playlist);
+                backupInfo.PlaylistItemSelected += info_PlaylistItemSelected;
                 // The last item always reports 100, which turns IsLoading off and hides the bar.
                 // With 3 playlists the values are 33, 66, 100.
-                bw.ReportProgress(100 * i / reports.Count(), reportInfo);
+                bw.ReportProgress(100 * i / sortedPlaylists.Count(), backupInfo);
                 i++;
                 // Paces the list so items appear one by one. Twenty playlists take about six
                 // seconds to list.
@@ -246,12 +246,12 @@ namespace ZenreVik.UI.Utility
 
         private void btnSelectBackupFolder_Click(object sender, RoutedEventArgs e)
         {
-            System.Windows.Forms.FolderBrowserDialog saveFolder = new System.Windows.Forms.FolderBrowserDialog();
+            System.Windows.Forms.FolderBrowserDialog folderDialog = new System.Windows.Forms.FolderBrowserDialog();
 
-            var result = saveFolder.ShowDialog();
+            var result = folderDialog.ShowDialog();
             if (result == System.Windows.Forms.DialogResult.OK)
             {
-                this.BackupFolder = saveFolder.SelectedPath;
+                this.BackupFolder = folderDialog.SelectedPath;
             }
         }
 
@@ -282,11 +282,11 @@ namespace ZenreVik.UI.Utility
             {
                 this.WarningMessage = ManagerService.LangManager.Text("Text.Global.Warning.FileNameNoEmpty");
 
-                foreach (var aBackBackup in filenameIsEmptyPlaylists)
+                foreach (var unnamedBackup in filenameIsEmptyPlaylists)
                 {
-                    aBackBackup.BackupStatus = BackupStatus.Fail;
-                    aBackBackup.ErrorMessage = ManagerService.LangManager.Text("Text.Global.Warning.FileNameNoEmpty");
-                    aBackBackup.IsValid = false;
+                    unnamedBackup.BackupStatus = BackupStatus.Fail;
+                    unnamedBackup.ErrorMessage = ManagerService.LangManager.Text("Text.Global.Warning.FileNameNoEmpty");
+                    unnamedBackup.IsValid = false;
                 }
 
                 return;
