@@ -23,12 +23,12 @@ namespace ZenreVik.UI.Utility
             WrapTickerPlayitem wrapper = (sender as Button).DataContext as WrapTickerPlayitem;
             if (wrapper == null) return;
 
-            Microsoft.Win32.OpenFileDialog fileName = new Microsoft.Win32.OpenFileDialog();
-            fileName.Filter = "Media Files|" + WrapPlayitem.GetOpenFileFilter(ZennoLix.Sign.Model.Playloops.TickerPlayitem.SupportFileExtension);
-            bool? ret = fileName.ShowDialog(Application.Current.MainWindow);
+            Microsoft.Win32.OpenFileDialog fileDialog = new Microsoft.Win32.OpenFileDialog();
+            fileDialog.Filter = "Media Files|" + WrapPlayitem.GetOpenFileFilter(ZennoLix.Sign.Model.Playloops.TickerPlayitem.SupportFileExtension);
+            bool? ret = fileDialog.ShowDialog(Application.Current.MainWindow);
             if (ret == false) return;
 
-            string filePath = fileName.FileName;
+            string filePath = fileDialog.FileName;
             string ext = System.IO.Path.GetExtension(filePath).ToLower();
             // GetExtension returns an empty string when the name has no extension, so such files
             // skip this block and FilePath stays unchanged.
