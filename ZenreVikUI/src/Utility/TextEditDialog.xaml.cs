@@ -29,12 +29,12 @@ namespace ZenreVik.UI.Utility
         /// </summary>
         private static void IsTextChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
         {
-            TextEditDialog manager = obj as TextEditDialog;
-            if (manager != null)
+            TextEditDialog dialog = obj as TextEditDialog;
+            if (dialog != null)
             {
-                if (manager.TextChanged != null)
+                if (dialog.TextChanged != null)
                 {
-                    manager.TextChanged(manager, new EventArgs());
+                    dialog.TextChanged(dialog, new EventArgs());
                 }
             }
         }
