@@ -71,14 +71,14 @@ namespace ZenreVik.UI.Utility
             // prompt appears only when that exact file already exists.
             if (File.Exists(Path.Combine(_backupFolder, _backupInfo.SaveFileName + ".pls")))
             {
-                bool? hr = new WarningDialog(
+                bool? answer = new WarningDialog(
                         ManagerService.LangManager.Text("Text.Global.Warning.ReplaceDuplicateFile"),
                         ManagerService.LangManager.Text("Text.Global.Continue")
                     )
                 { Owner = this }.ShowDialog();
 
                 // Only an explicit false cancels. A null result still goes on to overwrite.
-                if (hr == false) return;
+                if (answer == false) return;
             }
 
             tbWarning.Text = null;
