@@ -93,15 +93,15 @@ namespace ZenreVik.UI.Utility
             {
                 // A null task means no add was started, so neither the progress bar nor the
                 // continuation runs.
-                var t = ManagerService.PlayerManager.AddLanPlayerAsync(ip, PLAYER_PORT, (warning) =>
+                var addTask = ManagerService.PlayerManager.AddLanPlayerAsync(ip, PLAYER_PORT, (warning) =>
                 {
                     System.Windows.MessageBox.Show(warning);
                 });
-                if (t != null)
+                if (addTask != null)
                 {
                     // The continuation changes the view model and the toolbar, so it is queued to
                     // the calling (UI) context.
-                    t.ContinueWith(prevTask =>
+                    addTask.ContinueWith(prevTask =>
                     {
                         // Hide the progress bar.
                         {
@@ -188,9 +188,8 @@ namespace ZenreVik.UI.Utility
             // moves nothing.
             if (query.Count() > 0)
             {
-                var style = MessageBoxButton.YesNo;
                 var msg = ManagerService.LangManager.Text("Text.Warning.AssignPlayerToPlaylist");
-                if (MessageBoxResult.Yes != ZennoLix.Panda.Controls.MessageBox.Show(msg, style, MessageBoxImage.None))
+                if (MessageBoxResult.Yes != ZennoLix.Panda.Controls.MessageBox.Show(msg, MessageBoxButton.YesNo, MessageBoxImage.None))
                 {
                     return;
                 }
