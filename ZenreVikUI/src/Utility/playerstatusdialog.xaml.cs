@@ -132,13 +132,13 @@ namespace ZenreVik.UI.Utility
         private void btnAddPlayer_Click(object sender, RoutedEventArgs e)
         {
             // Copied to a local so the null check and the call use the same delegate.
-            var hanlder = PlayerAddRequested;
+            var handler = PlayerAddRequested;
 
-            if (hanlder != null)
+            if (handler != null)
             {
                 // The handler picks players for the current mode and reports them back through
                 // AddPlayer.
-                hanlder(ViewModel.Mode, AddPlayer);
+                handler(ViewModel.Mode, AddPlayer);
             }
         }
 
