@@ -105,12 +105,12 @@ namespace ZenreVik
             }
         }
 
-        private static void _show_exception(Exception eobj, bool? terminating)
+        private static void _show_exception(Exception exception, bool? terminating)
         {
             // Exceptions thrown while a window closes are not reported; the process just exits
             // with code 1.
-            if (eobj != null &&
-                eobj.StackTrace.Contains("System.Windows.Window.WmClose()"))
+            if (exception != null &&
+                exception.StackTrace.Contains("System.Windows.Window.WmClose()"))
             {
                 Environment.Exit(1);
             }
@@ -146,18 +146,18 @@ namespace ZenreVik
                                      " Terminating.");
                 else
                     writer.WriteLine("ApplicationThreadException");
-                if (eobj == null)
+                if (exception == null)
                 {
-                    writer.WriteLine(eobj.ToString());
+                    writer.WriteLine(exception.ToString());
                 }
                 else
                 {
                     writer.WriteLine("== Exception.Message ==");
-                    writer.WriteLine(eobj.Message);
+                    writer.WriteLine(exception.Message);
                     writer.WriteLine("== Exception.StackTrace ==");
-                    writer.WriteLine(eobj.StackTrace);
+                    writer.WriteLine(exception.StackTrace);
                     writer.WriteLine("== Exception.InnerException ==");
-                    writer.WriteLine(eobj.InnerException);
+                    writer.WriteLine(exception.InnerException);
                     writer.WriteLine("-- Exception.End --");
                 }
             }
