@@ -591,18 +591,18 @@ namespace ZenreVik
         /// </summary>
         private void _set_system_menu_enable(bool enable)
         {
-            IntPtr ip_hWindow = new System.Windows.Interop.WindowInteropHelper(this).Handle;
+            IntPtr hwnd = new System.Windows.Interop.WindowInteropHelper(this).Handle;
 
             // Clearing WS_SYSMENU removes the system menu together with the title-bar buttons;
             // setting it restores them.
-            uint dwLeftMenuWindowStyle = GetWindowLong(ip_hWindow, GWL_STYLE);
+            uint windowStyle = GetWindowLong(hwnd, GWL_STYLE);
 
             if (enable)
-                dwLeftMenuWindowStyle |= WS_SYSMENU;
+                windowStyle |= WS_SYSMENU;
             else
-                dwLeftMenuWindowStyle &= ~WS_SYSMENU;
+                windowStyle &= ~WS_SYSMENU;
 
-            SetWindowLong(ip_hWindow, GWL_STYLE, dwLeftMenuWindowStyle);
+            SetWindowLong(hwnd, GWL_STYLE, windowStyle);
         }
 
         private void Window_GotKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
@@ -728,9 +728,9 @@ namespace ZenreVik
                  return;
             }
 
-            Playlist presentation = e.Result as Playlist;
+            Playlist playlist = e.Result as Playlist;
 
-            if (presentation == null)
+            if (playlist == null)
             {
                 string message = ManagerService.LangManager.Text("Text.Warning.Export.Fail");
 
@@ -749,16 +749,16 @@ namespace ZenreVik
 
                     // With no players assigned yet, the user must pick some; cancelling the picker
                     // exports nothing.
-                    if (presentation.PlayersID.Count <= 0)
+                    if (playlist.PlayersID.Count <= 0)
                     {
-                        if (!_show_export_select_player_dialog(presentation.GUID, out selected_players))
+                        if (!_show_export_select_player_dialog(playlist.GUID, out selected_players))
                         {
                             return;
                         }
 
                         foreach (Guid playerID in selected_players)
                         {
-                            presentation.AddPlayer(playerID); //add output player
+                            playlist.AddPlayer(playerID); //add output player
                         } 
                     }
 
@@ -771,7 +771,7 @@ namespace ZenreVik
                             return;
                         }
 
-                        SyncronizeCommandParams paramters = new SyncronizeCommandParams(presentation.GUID, presentation.PlayersID);
+                        SyncronizeCommandParams paramters = new SyncronizeCommandParams(playlist.GUID, playlist.PlayersID);
                         if (Commands.UploadServer.CanExecute(paramters))
                         {
                             Commands.UploadServer.Execute(paramters);
@@ -785,8 +785,8 @@ namespace ZenreVik
                         // Without the cloud service, content goes straight to the players assigned
                         // to this playlist over the LAN.
                         ManagerService.ContentSynchronizer.Synchronize(
-                            presentation,
-                            ZennoLix.Sign.Manager.PlayerGroupManager.GetInstance().GetAssignedPlayersByID(presentation.GUID),
+                            playlist,
+                            ZennoLix.Sign.Manager.PlayerGroupManager.GetInstance().GetAssignedPlayersByID(playlist.GUID),
                             null
                             );
                     }
@@ -795,15 +795,15 @@ namespace ZenreVik
                 case ExportMode.USB:
                     
                     Uri targetDrive;
-                    string Password;
+                    string password;
 
                     // A cancelled USB dialog exports nothing.
-                    if (_show_export_usb_dialog(out targetDrive, out Password))
+                    if (_show_export_usb_dialog(out targetDrive, out password))
                     {
                         ManagerService.ContentSynchronizer.Synchronize(
-                            presentation,
+                            playlist,
                             targetDrive,
-                            Password
+                            password
                             );
                     }
                     break;
