@@ -967,21 +967,21 @@ namespace ZenreVik
 
                                     case EnumAddMode.Slide:
 
-                                        SlideInfo _slide_info = ManagerService.EditInfoManager.AddParam as SlideInfo;
+                                        SlideInfo slideInfo = ManagerService.EditInfoManager.AddParam as SlideInfo;
 
-                                        ManagerService.EditInfoManager.AddSlide(_slide_info);
+                                        ManagerService.EditInfoManager.AddSlide(slideInfo);
 
-                                        ManagerService.EditInfoManager.CurrentSlide = _slide_info;
+                                        ManagerService.EditInfoManager.CurrentSlide = slideInfo;
 
                                         break;
 
                                     case EnumAddMode.Interactivity:
 
-                                        InteractivityInfo _interactivity_info = ManagerService.EditInfoManager.AddParam as InteractivityInfo;
+                                        InteractivityInfo interactivityInfo = ManagerService.EditInfoManager.AddParam as InteractivityInfo;
 
-                                        ManagerService.EditInfoManager.AddInteractivity(_interactivity_info);
+                                        ManagerService.EditInfoManager.AddInteractivity(interactivityInfo);
 
-                                        ManagerService.EditInfoManager.CurrentInteractivity = _interactivity_info;
+                                        ManagerService.EditInfoManager.CurrentInteractivity = interactivityInfo;
                                         break;
 
                                     default:
@@ -1188,11 +1188,11 @@ namespace ZenreVik
 
                     bool canDiscard = false;
 
-                    Playlist _playlist = EditInfoManager.GetInstance().CurrentPlaylist;
+                    Playlist playlist = EditInfoManager.GetInstance().CurrentPlaylist;
 
-                    if (_playlist != null)
+                    if (playlist != null)
                     {
-                        canDiscard = _playlist.ContentChanged;
+                        canDiscard = playlist.ContentChanged;
                     }
 
                     return canDiscard;
@@ -1619,9 +1619,9 @@ namespace ZenreVik
             if (CurrentPageViewModel is Page_TemplateEditor)
             {
               
-                Page_TemplateEditor CurrentPageViewModelTemp = CurrentPageViewModel as Page_TemplateEditor;
+                Page_TemplateEditor editorPage = CurrentPageViewModel as Page_TemplateEditor;
           
-                CurrentPageViewModelTemp.Close_edit_mode();
+                editorPage.Close_edit_mode();
             }
 
             Keyboard.ClearFocus();
@@ -1839,14 +1839,14 @@ namespace ZenreVik
 
         private void menuEnableRS232_Click(object sender, RoutedEventArgs e)
         {
-            Playlist _currentPlaylist = EditInfoManager.GetInstance().CurrentPlaylist;
+            Playlist currentPlaylist = EditInfoManager.GetInstance().CurrentPlaylist;
 
-            if (_currentPlaylist == null)
+            if (currentPlaylist == null)
             {
                 return;
             }
 
-            RS232Dialog dlg = new RS232Dialog(_currentPlaylist.SelectedRS232ProtcolName, _currentPlaylist.GUID, RS232BindType.Playlist, _currentPlaylist.Name);
+            RS232Dialog dlg = new RS232Dialog(currentPlaylist.SelectedRS232ProtcolName, currentPlaylist.GUID, RS232BindType.Playlist, currentPlaylist.Name);
 
             dlg.Owner = App.Current.MainWindow;
             
@@ -1861,8 +1861,8 @@ namespace ZenreVik
             if (this.CurrentPageViewModel is Page_TemplateEditor)
             {
               
-                Page_TemplateEditor CurrentPageViewModelTemp = this.CurrentPageViewModel as Page_TemplateEditor;
-                CurrentPageViewModelTemp.Close_edit_mode();
+                Page_TemplateEditor editorPage = this.CurrentPageViewModel as Page_TemplateEditor;
+                editorPage.Close_edit_mode();
 
                 /**
                  * Check if we have a playlist loaded
@@ -1946,28 +1946,28 @@ namespace ZenreVik
 
         private void mnuTools_SubmenuOpened(object sender, RoutedEventArgs e)
         {
-            Playlist _currentPlaylist = EditInfoManager.GetInstance().CurrentPlaylist;
+            Playlist currentPlaylist = EditInfoManager.GetInstance().CurrentPlaylist;
 
-            if (_currentPlaylist == null)
+            if (currentPlaylist == null)
             {
                 return;
             }
 
             // A stored protocol that no longer exists turns RS232 off on the playlist and clears
             // its protocol name.
-            if (_currentPlaylist.IsRS232Enable)
+            if (currentPlaylist.IsRS232Enable)
             {
-                if (!string.IsNullOrEmpty(_currentPlaylist.SelectedRS232ProtcolName)
+                if (!string.IsNullOrEmpty(currentPlaylist.SelectedRS232ProtcolName)
                     &&
-                    RS232Manager.GetInstance().CheckProtocolExist(_currentPlaylist.SelectedRS232ProtcolName))
+                    RS232Manager.GetInstance().CheckProtocolExist(currentPlaylist.SelectedRS232ProtcolName))
                 {
                     menuEnableRS232.Header = ManagerService.LangManager.Text("Text.RS232.Header.Modify");
                 }
                 else
                 {
                     menuEnableRS232.Header = ManagerService.LangManager.Text("Text.RS232.Header.Enable");
-                    _currentPlaylist.IsRS232Enable = false;
-                    _currentPlaylist.SelectedRS232ProtcolName = null;
+                    currentPlaylist.IsRS232Enable = false;
+                    currentPlaylist.SelectedRS232ProtcolName = null;
                 }
             }
             else
