@@ -736,7 +736,7 @@ namespace ZenreVik.UI.Page
                         List<Type> confineTypeList = new List<Type>();
                         switch (dlg.TickerMode)
                         {
-                            case 0:
+                            case TickerMode.TextFile:
                                 confineTypeList.Add(typeof(TickerPlayitem));
                                 break;
                             default:
