@@ -332,7 +332,7 @@ namespace ZenreVik
         {
             ManagerService.ContentSynchronizer.ProcessWarning += new EventHandler<WarningEventArgs>(_syncManager_ProcessWarning);
 
-            ManagerService.LangManager.CultureChanged += new EventHandler(_lanManager_CultureChanged);
+            ManagerService.LangManager.CultureChanged += new EventHandler(_langManager_CultureChanged);
 
             ManagerService.PlaylistManager.StatusChanged += new EventHandler<PlaylistChangedEventArgs>(_playlistManager_StatusChanged);
 
@@ -444,7 +444,7 @@ namespace ZenreVik
         {
             ManagerService.ContentSynchronizer.ProcessWarning -= new EventHandler<WarningEventArgs>(_syncManager_ProcessWarning);
 
-            ManagerService.LangManager.CultureChanged -= new EventHandler(_lanManager_CultureChanged);
+            ManagerService.LangManager.CultureChanged -= new EventHandler(_langManager_CultureChanged);
 
             ManagerService.PlaylistManager.StatusChanged -= new EventHandler<PlaylistChangedEventArgs>(_playlistManager_StatusChanged);
 
@@ -480,7 +480,7 @@ namespace ZenreVik
         /// <summary>
         /// Culture changed event handler.
         /// </summary>
-        private void _lanManager_CultureChanged(object sender, EventArgs e)
+        private void _langManager_CultureChanged(object sender, EventArgs e)
         {
             this._update_language_menuitem();
             this._update_google_service_menuitem();
