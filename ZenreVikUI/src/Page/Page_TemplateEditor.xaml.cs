@@ -289,21 +289,13 @@ namespace ZenreVik.UI.Page
         private void _loadEditData()
         {
             // clear operation
-            bool lockTaken = false; try
+            // This is the same lock as in TemplateManager_UpdateThumbnailEvent. That handler
+            // only posts work to the Dispatcher, so it can be raised from another thread.
+            // Dropping the reference does not abort a refresh that is already queued, and that
+            // refresh can still run after this reload.
+            lock (this.lockobj_update_thumbnail)
             {
-                // This is the same lock as in TemplateManager_UpdateThumbnailEvent. That handler
-                // only posts work to the Dispatcher, so it can be raised from another thread.
-                // Dropping the reference does not abort a refresh that is already queued, and that
-                // refresh can still run after this reload.
-                System.Threading.Monitor.Enter(this.lockobj_update_thumbnail, ref lockTaken);
                 _operation_update_thumbnail = null;
-            }
-            finally
-            {
-                if (lockTaken)
-                {
-                    System.Threading.Monitor.Exit(this.lockobj_update_thumbnail);
-                }
             }
 
             #region clear data
@@ -376,8 +368,8 @@ namespace ZenreVik.UI.Page
         private void _clear_screenOff_panel()
         {
             // The stored screen-off times are copied tick for tick, seconds included.
-            this.timeScreenOffBegin2.Value = new TimeSpan(defaultScreenOff.BeginTime.Ticks);
-            this.timeScreenOffEnd2.Value = new TimeSpan(defaultScreenOff.EndTime.Ticks);
+            this.timeScreenOffBegin2.Value = defaultScreenOff.BeginTime;
+            this.timeScreenOffEnd2.Value = defaultScreenOff.EndTime;
         }
 
         private void _updateScreenOffPanel()
@@ -635,17 +627,9 @@ namespace ZenreVik.UI.Page
            // updates the preview.
            if (e.Information.id.Equals(ManagerService.EditInfoManager.CurrentPresentation.UUID))
             {
-                bool lockTaken = false; try
+                lock (this.lockobj_update_thumbnail)
                 {
-                    System.Threading.Monitor.Enter(this.lockobj_update_thumbnail, ref lockTaken);
                     _invoke_update_thumbnail(this._setImagePreviewSource, ref this._operation_update_thumbnail);
-                }
-                finally
-                {
-                    if (lockTaken)
-                    {
-                        System.Threading.Monitor.Exit(this.lockobj_update_thumbnail);
-                    }
                 }
             }
           
@@ -752,7 +736,7 @@ namespace ZenreVik.UI.Page
                         List<Type> confineTypeList = new List<Type>();
                         switch (dlg.TickerMode)
                         {
-                            case 0:
+                            case TickerMode.TextFile:
                                 confineTypeList.Add(typeof(TickerPlayitem));
                                 break;
                             default:
@@ -970,10 +954,10 @@ namespace ZenreVik.UI.Page
                 }
                 if (ELEMENT_TYPE.Playloop == type)
                 {
-                    WrapPlayloop wplaylist = ManagerService.EditInfoManager.CurrEditElementMetaData as WrapPlayloop;
-                    if (null != wplaylist)
+                    WrapPlayloop wplayloop = ManagerService.EditInfoManager.CurrEditElementMetaData as WrapPlayloop;
+                    if (null != wplayloop)
                     {
-                        wplaylist.ReplacePlayitem(ManagerService.TemplateManager.GetCurrPreviewIndex(CurrEditID), playitem);
+                        wplayloop.ReplacePlayitem(ManagerService.TemplateManager.GetCurrPreviewIndex(CurrEditID), playitem);
                     }
                 }
                 else if (ELEMENT_TYPE.Logo == type)
@@ -1011,10 +995,10 @@ namespace ZenreVik.UI.Page
                 {
                     (playitem as PowerPointPlayitem).FillOption = editor.Fill;
                 }
-                WrapPlayloop wplaylist = ManagerService.EditInfoManager.CurrEditElementMetaData as WrapPlayloop;
-                if (null != wplaylist)
+                WrapPlayloop wplayloop = ManagerService.EditInfoManager.CurrEditElementMetaData as WrapPlayloop;
+                if (null != wplayloop)
                 {
-                    wplaylist.ReplacePlayitem(ManagerService.TemplateManager.GetCurrPreviewIndex(CurrEditID), playitem);
+                    wplayloop.ReplacePlayitem(ManagerService.TemplateManager.GetCurrPreviewIndex(CurrEditID), playitem);
                 }
                 #endregion
             }
@@ -1024,7 +1008,7 @@ namespace ZenreVik.UI.Page
         private void _change_current_playitem(string strID, Type type)
         {
             ELEMENT_TYPE eType = ManagerService.TemplateManager.GetElementType(strID);
-            WrapPlayloop wplaylist = ManagerService.EditInfoManager.CurrEditElementMetaData as WrapPlayloop;
+            WrapPlayloop wplayloop = ManagerService.EditInfoManager.CurrEditElementMetaData as WrapPlayloop;
             Playitem newPlayitem = null;
             // Direct input needs no file.
             if (typeof(VideoinPlayitem) == type)
@@ -1055,19 +1039,19 @@ namespace ZenreVik.UI.Page
                     {
                         newPlayitem = WrapPlayitem.GeneratePlayitemByFile(strID, confineTypeList, file);
                     }
-                    else if (wplaylist != null)
+                    else if (wplayloop != null)
                     {
                         WrapPlayitem wItem = null;
                         if (confineTypeList.Count > 0)
                         {
-                            if (wplaylist.GenerateWrapPlayitem(ref wItem, confineTypeList, file))
+                            if (wplayloop.GenerateWrapPlayitem(ref wItem, confineTypeList, file))
                             {
                                 newPlayitem = wItem.Item;
                             }
                         }
                         else
                         {
-                            if (wplaylist.GenerateWrapPlayitem(ref wItem, file))
+                            if (wplayloop.GenerateWrapPlayitem(ref wItem, file))
                             {
                                 newPlayitem = wItem.Item;
                             }
@@ -1093,11 +1077,11 @@ namespace ZenreVik.UI.Page
                 // item is appended.
                 if (0 <= currindex)
                 {
-                    wplaylist.ReplacePlayitem(currindex, newPlayitem);
+                    wplayloop.ReplacePlayitem(currindex, newPlayitem);
                 }
                 else
                 {
-                    wplaylist.AppendPlayitem(newPlayitem);
+                    wplayloop.AppendPlayitem(newPlayitem);
                 }
                 this._showHideVideoIcon();
             }
@@ -1835,32 +1819,16 @@ namespace ZenreVik.UI.Page
         {
             get
             {
-                bool lockTaken = false; try
+                lock (this.lock_object_change_edit_mode)
                 {
-                    System.Threading.Monitor.Enter(this.lock_object_change_edit_mode, ref lockTaken);
                     return this._editmode;
-                }
-                finally
-                {
-                    if (lockTaken)
-                    {
-                        System.Threading.Monitor.Exit(this.lock_object_change_edit_mode);
-                    }
                 }
             }
             set
             {
-                bool lockTaken = false; try
+                lock (this.lock_object_change_edit_mode)
                 {
-                    System.Threading.Monitor.Enter(this.lock_object_change_edit_mode, ref lockTaken);
                     this._editmode = value;
-                }
-                finally
-                {
-                    if (lockTaken)
-                    {
-                        System.Threading.Monitor.Exit(this.lock_object_change_edit_mode);
-                    }
                 }
                 // The lock covers only the field. The visual changes below touch WPF elements, so
                 // this setter has to run on the UI thread.
@@ -2003,9 +1971,9 @@ namespace ZenreVik.UI.Page
             double convertX = 0;
             double convertY = 0;
             if (logicalImageWidth != 0)
-                convertX = Convert.ToDouble(ptBrowser.X * actualImageWidth) / logicalImageWidth;
+                convertX = ptBrowser.X * actualImageWidth / logicalImageWidth;
             if (logicalImageHeight != 0)
-                convertY = Convert.ToDouble(ptBrowser.Y * actualImageHeight) / logicalImageHeight;
+                convertY = ptBrowser.Y * actualImageHeight / logicalImageHeight;
             // _imagePreviewPanel.Width is bound to the canvas width in XAML, and Stretch="Uniform"
             // centres the image, so half the spare width is the left margin.
             convertX += (_imagePreviewPanel.Width - actualImageWidth) / 2;
@@ -2233,7 +2201,7 @@ namespace ZenreVik.UI.Page
                     {
                         tsE = tsE - new TimeSpan(1, 0, 0, 0);
                     }
-                    this.timeScreenOffEnd2.Value = new TimeSpan(tsE.Ticks);
+                    this.timeScreenOffEnd2.Value = tsE;
                 }
             }
         }

@@ -332,7 +332,7 @@ namespace ZenreVik
         {
             ManagerService.ContentSynchronizer.ProcessWarning += new EventHandler<WarningEventArgs>(_syncManager_ProcessWarning);
 
-            ManagerService.LangManager.CultureChanged += new EventHandler(_lanManager_CultureChanged);
+            ManagerService.LangManager.CultureChanged += new EventHandler(_langManager_CultureChanged);
 
             ManagerService.PlaylistManager.StatusChanged += new EventHandler<PlaylistChangedEventArgs>(_playlistManager_StatusChanged);
 
@@ -444,7 +444,7 @@ namespace ZenreVik
         {
             ManagerService.ContentSynchronizer.ProcessWarning -= new EventHandler<WarningEventArgs>(_syncManager_ProcessWarning);
 
-            ManagerService.LangManager.CultureChanged -= new EventHandler(_lanManager_CultureChanged);
+            ManagerService.LangManager.CultureChanged -= new EventHandler(_langManager_CultureChanged);
 
             ManagerService.PlaylistManager.StatusChanged -= new EventHandler<PlaylistChangedEventArgs>(_playlistManager_StatusChanged);
 
@@ -480,7 +480,7 @@ namespace ZenreVik
         /// <summary>
         /// Culture changed event handler.
         /// </summary>
-        private void _lanManager_CultureChanged(object sender, EventArgs e)
+        private void _langManager_CultureChanged(object sender, EventArgs e)
         {
             this._update_language_menuitem();
             this._update_google_service_menuitem();
@@ -506,11 +506,11 @@ namespace ZenreVik
                 foreach (DependencyObject control in _controls_disabled)
                 {
                     Type t = control.GetType();
-                    System.Reflection.PropertyInfo PI = t.GetProperty("IsEnabled");
+                    System.Reflection.PropertyInfo isEnabledProperty = t.GetProperty("IsEnabled");
 
-                    if (null != PI)
+                    if (null != isEnabledProperty)
                     {
-                        PI.SetValue(control, true, null);
+                        isEnabledProperty.SetValue(control, true, null);
                     }
                 }
 
@@ -559,11 +559,11 @@ namespace ZenreVik
             if (!exceptelements.Contains(d))
             {
                 Type t = d.GetType();
-                System.Reflection.PropertyInfo PI = t.GetProperty("IsEnabled");
+                System.Reflection.PropertyInfo isEnabledProperty = t.GetProperty("IsEnabled");
 
-                if (null != PI)
+                if (null != isEnabledProperty)
                 {
-                    PI.SetValue(d, false, null);
+                    isEnabledProperty.SetValue(d, false, null);
                     _controls_disabled.Add(d);
                     return;
                 }
@@ -591,18 +591,18 @@ namespace ZenreVik
         /// </summary>
         private void _set_system_menu_enable(bool enable)
         {
-            IntPtr ip_hWindow = new System.Windows.Interop.WindowInteropHelper(this).Handle;
+            IntPtr hwnd = new System.Windows.Interop.WindowInteropHelper(this).Handle;
 
             // Clearing WS_SYSMENU removes the system menu together with the title-bar buttons;
             // setting it restores them.
-            uint dwLeftMenuWindowStyle = GetWindowLong(ip_hWindow, GWL_STYLE);
+            uint windowStyle = GetWindowLong(hwnd, GWL_STYLE);
 
             if (enable)
-                dwLeftMenuWindowStyle |= WS_SYSMENU;
+                windowStyle |= WS_SYSMENU;
             else
-                dwLeftMenuWindowStyle &= ~WS_SYSMENU;
+                windowStyle &= ~WS_SYSMENU;
 
-            SetWindowLong(ip_hWindow, GWL_STYLE, dwLeftMenuWindowStyle);
+            SetWindowLong(hwnd, GWL_STYLE, windowStyle);
         }
 
         private void Window_GotKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
@@ -728,9 +728,9 @@ namespace ZenreVik
                  return;
             }
 
-            Playlist presentation = e.Result as Playlist;
+            Playlist playlist = e.Result as Playlist;
 
-            if (presentation == null)
+            if (playlist == null)
             {
                 string message = ManagerService.LangManager.Text("Text.Warning.Export.Fail");
 
@@ -749,16 +749,16 @@ namespace ZenreVik
 
                     // With no players assigned yet, the user must pick some; cancelling the picker
                     // exports nothing.
-                    if (presentation.PlayersID.Count <= 0)
+                    if (playlist.PlayersID.Count <= 0)
                     {
-                        if (!_show_export_select_player_dialog(presentation.GUID, out selected_players))
+                        if (!_show_export_select_player_dialog(playlist.GUID, out selected_players))
                         {
                             return;
                         }
 
                         foreach (Guid playerID in selected_players)
                         {
-                            presentation.AddPlayer(playerID); //add output player
+                            playlist.AddPlayer(playerID); //add output player
                         } 
                     }
 
@@ -771,7 +771,7 @@ namespace ZenreVik
                             return;
                         }
 
-                        SyncronizeCommandParams paramters = new SyncronizeCommandParams(presentation.GUID, presentation.PlayersID);
+                        SyncronizeCommandParams paramters = new SyncronizeCommandParams(playlist.GUID, playlist.PlayersID);
                         if (Commands.UploadServer.CanExecute(paramters))
                         {
                             Commands.UploadServer.Execute(paramters);
@@ -785,8 +785,8 @@ namespace ZenreVik
                         // Without the cloud service, content goes straight to the players assigned
                         // to this playlist over the LAN.
                         ManagerService.ContentSynchronizer.Synchronize(
-                            presentation,
-                            ZennoLix.Sign.Manager.PlayerGroupManager.GetInstance().GetAssignedPlayersByID(presentation.GUID),
+                            playlist,
+                            ZennoLix.Sign.Manager.PlayerGroupManager.GetInstance().GetAssignedPlayersByID(playlist.GUID),
                             null
                             );
                     }
@@ -795,15 +795,15 @@ namespace ZenreVik
                 case ExportMode.USB:
                     
                     Uri targetDrive;
-                    string Password;
+                    string password;
 
                     // A cancelled USB dialog exports nothing.
-                    if (_show_export_usb_dialog(out targetDrive, out Password))
+                    if (_show_export_usb_dialog(out targetDrive, out password))
                     {
                         ManagerService.ContentSynchronizer.Synchronize(
-                            presentation,
+                            playlist,
                             targetDrive,
-                            Password
+                            password
                             );
                     }
                     break;
@@ -818,7 +818,7 @@ namespace ZenreVik
             var dialog = new ZenreVik.UI.Utility.ExportToUsbDialog()
             {
                 SelectedPath = _find_usb_path(),
-                Owner = (Window)this
+                Owner = this
             };
 
             if (!dialog.ShowDialog().GetValueOrDefault())
@@ -839,13 +839,13 @@ namespace ZenreVik
 
             try
             {
-                System.Management.ManagementObjectSearcher disk = new System.Management.ManagementObjectSearcher("root\\CIMV2",
+                System.Management.ManagementObjectSearcher diskDriveSearcher = new System.Management.ManagementObjectSearcher("root\\CIMV2",
                   "SELECT * FROM Win32_DiskDrive");
-                foreach (System.Management.ManagementObject diskDrive in disk.Get())
+                foreach (System.Management.ManagementObject diskDrive in diskDriveSearcher.Get())
                 {
-                    string s = diskDrive["InterfaceType"].ToString();
+                    string interfaceType = diskDrive["InterfaceType"].ToString();
 
-                    if (s == "USB")
+                    if (interfaceType == "USB")
                     {
                         foreach (System.Management.ManagementObject partition in diskDrive.GetRelated("Win32_DiskPartition"))
                         {
@@ -967,21 +967,21 @@ namespace ZenreVik
 
                                     case EnumAddMode.Slide:
 
-                                        SlideInfo _slide_info = ManagerService.EditInfoManager.AddParam as SlideInfo;
+                                        SlideInfo slideInfo = ManagerService.EditInfoManager.AddParam as SlideInfo;
 
-                                        ManagerService.EditInfoManager.AddSlide(_slide_info);
+                                        ManagerService.EditInfoManager.AddSlide(slideInfo);
 
-                                        ManagerService.EditInfoManager.CurrentSlide = _slide_info;
+                                        ManagerService.EditInfoManager.CurrentSlide = slideInfo;
 
                                         break;
 
                                     case EnumAddMode.Interactivity:
 
-                                        InteractivityInfo _interactivity_info = ManagerService.EditInfoManager.AddParam as InteractivityInfo;
+                                        InteractivityInfo interactivityInfo = ManagerService.EditInfoManager.AddParam as InteractivityInfo;
 
-                                        ManagerService.EditInfoManager.AddInteractivity(_interactivity_info);
+                                        ManagerService.EditInfoManager.AddInteractivity(interactivityInfo);
 
-                                        ManagerService.EditInfoManager.CurrentInteractivity = _interactivity_info;
+                                        ManagerService.EditInfoManager.CurrentInteractivity = interactivityInfo;
                                         break;
 
                                     default:
@@ -1087,10 +1087,10 @@ namespace ZenreVik
                 return true;
             }
 
-            MessageBoxResult _mbr = ZennoLix.Panda.Controls.MessageBox.Show(confirmSaveMessage, MessageBoxButton.YesNoCancel, MessageBoxImage.None);
+            MessageBoxResult answer = ZennoLix.Panda.Controls.MessageBox.Show(confirmSaveMessage, MessageBoxButton.YesNoCancel, MessageBoxImage.None);
 
 
-            switch (_mbr)
+            switch (answer)
             {
                 case MessageBoxResult.Yes:
 
@@ -1188,11 +1188,11 @@ namespace ZenreVik
 
                     bool canDiscard = false;
 
-                    Playlist _playlist = EditInfoManager.GetInstance().CurrentPlaylist;
+                    Playlist playlist = EditInfoManager.GetInstance().CurrentPlaylist;
 
-                    if (_playlist != null)
+                    if (playlist != null)
                     {
-                        canDiscard = _playlist.ContentChanged;
+                        canDiscard = playlist.ContentChanged;
                     }
 
                     return canDiscard;
@@ -1619,9 +1619,9 @@ namespace ZenreVik
             if (CurrentPageViewModel is Page_TemplateEditor)
             {
               
-                Page_TemplateEditor CurrentPageViewModelTemp = CurrentPageViewModel as Page_TemplateEditor;
+                Page_TemplateEditor editorPage = CurrentPageViewModel as Page_TemplateEditor;
           
-                CurrentPageViewModelTemp.Close_edit_mode();
+                editorPage.Close_edit_mode();
             }
 
             Keyboard.ClearFocus();
@@ -1839,14 +1839,14 @@ namespace ZenreVik
 
         private void menuEnableRS232_Click(object sender, RoutedEventArgs e)
         {
-            Playlist _currentPlaylist = EditInfoManager.GetInstance().CurrentPlaylist;
+            Playlist currentPlaylist = EditInfoManager.GetInstance().CurrentPlaylist;
 
-            if (_currentPlaylist == null)
+            if (currentPlaylist == null)
             {
                 return;
             }
 
-            RS232Dialog dlg = new RS232Dialog(_currentPlaylist.SelectedRS232ProtcolName, _currentPlaylist.GUID, RS232BindType.Playlist, _currentPlaylist.Name);
+            RS232Dialog dlg = new RS232Dialog(currentPlaylist.SelectedRS232ProtcolName, currentPlaylist.GUID, RS232BindType.Playlist, currentPlaylist.Name);
 
             dlg.Owner = App.Current.MainWindow;
             
@@ -1861,8 +1861,8 @@ namespace ZenreVik
             if (this.CurrentPageViewModel is Page_TemplateEditor)
             {
               
-                Page_TemplateEditor CurrentPageViewModelTemp = this.CurrentPageViewModel as Page_TemplateEditor;
-                CurrentPageViewModelTemp.Close_edit_mode();
+                Page_TemplateEditor editorPage = this.CurrentPageViewModel as Page_TemplateEditor;
+                editorPage.Close_edit_mode();
 
                 /**
                  * Check if we have a playlist loaded
@@ -1946,28 +1946,28 @@ namespace ZenreVik
 
         private void mnuTools_SubmenuOpened(object sender, RoutedEventArgs e)
         {
-            Playlist _currentPlaylist = EditInfoManager.GetInstance().CurrentPlaylist;
+            Playlist currentPlaylist = EditInfoManager.GetInstance().CurrentPlaylist;
 
-            if (_currentPlaylist == null)
+            if (currentPlaylist == null)
             {
                 return;
             }
 
             // A stored protocol that no longer exists turns RS232 off on the playlist and clears
             // its protocol name.
-            if (_currentPlaylist.IsRS232Enable)
+            if (currentPlaylist.IsRS232Enable)
             {
-                if (!string.IsNullOrEmpty(_currentPlaylist.SelectedRS232ProtcolName)
+                if (!string.IsNullOrEmpty(currentPlaylist.SelectedRS232ProtcolName)
                     &&
-                    RS232Manager.GetInstance().CheckProtocolExist(_currentPlaylist.SelectedRS232ProtcolName))
+                    RS232Manager.GetInstance().CheckProtocolExist(currentPlaylist.SelectedRS232ProtcolName))
                 {
                     menuEnableRS232.Header = ManagerService.LangManager.Text("Text.RS232.Header.Modify");
                 }
                 else
                 {
                     menuEnableRS232.Header = ManagerService.LangManager.Text("Text.RS232.Header.Enable");
-                    _currentPlaylist.IsRS232Enable = false;
-                    _currentPlaylist.SelectedRS232ProtcolName = null;
+                    currentPlaylist.IsRS232Enable = false;
+                    currentPlaylist.SelectedRS232ProtcolName = null;
                 }
             }
             else
