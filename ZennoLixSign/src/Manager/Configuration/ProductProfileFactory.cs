@@ -30,7 +30,7 @@ namespace ZennoLix.Sign.Manager.Configuration
             xns.AddNamespace("sign", xml_namespace);
 
             string wantedName = productName ?? string.Empty;
-            XmlNode xparegather_product = null;
+            XmlNode xmatched_product = null;
             foreach (XmlNode xproduct in xcfgdoc.DocumentElement.SelectNodes("sign:productList/sign:product", xns))
             {
                 bool matches = false;
@@ -44,25 +44,25 @@ namespace ZennoLix.Sign.Manager.Configuration
                 }
                 if (matches)
                 {
-                    xparegather_product = xproduct;
+                    xmatched_product = xproduct;
                     break;
                 }
             }
-            // When no product matched, xparegather_product is null and the first call below
+            // When no product matched, xmatched_product is null and the first call below
             // throws, which lands in the catch. A missing templatefilterkey, upgradecode,
             // updatexmlfilename or modelList, or an upgradecode that is not a GUID, does the same.
             try
             {
-                XmlNode xparegather_product_profile = xparegather_product.SelectSingleNode("sign:profile", xns);
+                XmlNode xmatched_product_profile = xmatched_product.SelectSingleNode("sign:profile", xns);
                 ProductProfile product = new ProductProfile()
                 {
                     ProductName = productName,
-                    TemplateFilterKey = xparegather_product_profile.SelectSingleNode("sign:templatefilterkey", xns).InnerText,
-                    UpgradeCode = Guid.Parse(xparegather_product_profile.SelectSingleNode("sign:upgradecode", xns).InnerText),
-                    UpdateXMLFileName = xparegather_product_profile.SelectSingleNode("sign:updatexmlfilename", xns).InnerText
+                    TemplateFilterKey = xmatched_product_profile.SelectSingleNode("sign:templatefilterkey", xns).InnerText,
+                    UpgradeCode = Guid.Parse(xmatched_product_profile.SelectSingleNode("sign:upgradecode", xns).InnerText),
+                    UpdateXMLFileName = xmatched_product_profile.SelectSingleNode("sign:updatexmlfilename", xns).InnerText
                 };
 
-                XmlNode xallowed_model_list = xparegather_product.SelectSingleNode("sign:modelList", xns);
+                XmlNode xallowed_model_list = xmatched_product.SelectSingleNode("sign:modelList", xns);
 
                 // Each player entry with a known internalType adds one entry per compatible model
                 // of that type. An entry whose type is missing, unknown or not in the pool adds
