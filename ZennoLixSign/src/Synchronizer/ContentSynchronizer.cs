@@ -91,7 +91,7 @@ namespace ZennoLix.Sign.Synchronizer
 
         bool _bRunProcessJob = false;
         Thread _thread_process_job = null;
-        ConcurrentQueue<ExportBaseJob> _JobQueue2 = new ConcurrentQueue<ExportBaseJob>();
+        ConcurrentQueue<ExportBaseJob> _JobQueue = new ConcurrentQueue<ExportBaseJob>();
         ConcurrentDictionary<Guid, ProcessingState> _dicSourceStatus = new ConcurrentDictionary<Guid, ProcessingState>();
         ConcurrentDictionary<Guid, ProcessingState> _dicPlayerStatus = new ConcurrentDictionary<Guid, ProcessingState>();
         #endregion
@@ -146,7 +146,7 @@ namespace ZennoLix.Sign.Synchronizer
                 // Every queued job, including the one in progress, is cancelled so Do returns and
                 // the wait below can end; jobs not yet run are marked Cancel but stay in the
                 // queue.
-                foreach (ExportBaseJob job in _JobQueue2.ToArray())
+                foreach (ExportBaseJob job in _JobQueue.ToArray())
                 {
                     job.Cancel();
                     job.JobStatus = ExportJobStatus.Cancel;
@@ -178,7 +178,7 @@ namespace ZennoLix.Sign.Synchronizer
         {
             Task.Factory.StartNew(() =>
             {
-                foreach (ExportBaseJob job in _JobQueue2.ToArray())
+                foreach (ExportBaseJob job in _JobQueue.ToArray())
                 {
                     if (job.Source.GUID == playlistID)
                     {
@@ -200,7 +200,7 @@ namespace ZennoLix.Sign.Synchronizer
         {
             Task.Factory.StartNew(() =>
             {
-                foreach (ExportBaseJob job in _JobQueue2.ToArray())
+                foreach (ExportBaseJob job in _JobQueue.ToArray())
                 {
                     job.Cancel(players);
                 }
@@ -266,7 +266,7 @@ namespace ZennoLix.Sign.Synchronizer
                 // Each queued job first gives up any of these players it already holds, so a
                 // player is exported by at most one job; the players a job releases have their LAN
                 // job state reset to None.
-                foreach (ExportBaseJob job in _JobQueue2.ToArray())
+                foreach (ExportBaseJob job in _JobQueue.ToArray())
                 {
                     IEnumerable<Guid> unused = job.Cancel(lstExDest);
                     if (unused.Count() > 0)
@@ -290,7 +290,7 @@ namespace ZennoLix.Sign.Synchronizer
                     job.JobStatusChanged += new ExportBaseJob.JobStatusChangeEventHandler(job_JobStatusChanged);
                     job.WarningPrompted += new ExportBaseJob.WarningPromptEventHandler(job_WarningPrompted);
                     _update_processing_status2(job);
-                    _JobQueue2.Enqueue(job);
+                    _JobQueue.Enqueue(job);
                 }
             }
             catch (Exception)
@@ -311,7 +311,7 @@ namespace ZennoLix.Sign.Synchronizer
             try
             {
                 bool bMerge = false;
-                foreach (ExportBaseJob job in _JobQueue2.ToArray())
+                foreach (ExportBaseJob job in _JobQueue.ToArray())
                 {
                     IEnumerable<Guid> unused = job.Cancel(exportPlayers);
 
@@ -331,7 +331,7 @@ namespace ZennoLix.Sign.Synchronizer
                     job.JobStatusChanged += new ExportBaseJob.JobStatusChangeEventHandler(job_JobStatusChanged);
                     job.WarningPrompted += new ExportBaseJob.WarningPromptEventHandler(job_WarningPrompted);
                     _update_processing_status2(job);
-                    _JobQueue2.Enqueue(job);
+                    _JobQueue.Enqueue(job);
                     PlayerManager.GetInstance().ConfigureToWan(exportPlayers);
                 }
             }
@@ -362,7 +362,7 @@ namespace ZennoLix.Sign.Synchronizer
             job.JobStatusChanged += new ExportBaseJob.JobStatusChangeEventHandler(job_JobStatusChanged);
             job.WarningPrompted += new ExportBaseJob.WarningPromptEventHandler(job_WarningPrompted);
             _update_processing_status2(job);
-            _JobQueue2.Enqueue(job);
+            _JobQueue.Enqueue(job);
         }
         #endregion
 
@@ -448,18 +448,18 @@ namespace ZennoLix.Sign.Synchronizer
         private void _process_job()
         {
             // The queue head stays in place while it runs, so Cancel and Merge calls made from
-            // other threads still see the running job through _JobQueue2.ToArray(); it is dequeued
+            // other threads still see the running job through _JobQueue.ToArray(); it is dequeued
             // only after Do and result handling finish.
             while (_bRunProcessJob)
             {
                 ExportBaseJob job = null;
-                if (_JobQueue2.TryPeek(out job))
+                if (_JobQueue.TryPeek(out job))
                 {
                     job.Do();
                     _process_job_result(job);
                     // This dequeues the job that was peeked: only this thread removes items, so
                     // the head cannot change between TryPeek and TryDequeue.
-                    _JobQueue2.TryDequeue(out job);
+                    _JobQueue.TryDequeue(out job);
                     // Handlers are detached before Dispose so a disposed job can no longer raise
                     // status or warning events into this synchronizer.
                     job.JobStatusChanged -= job_JobStatusChanged;
@@ -469,7 +469,7 @@ namespace ZennoLix.Sign.Synchronizer
 
                 // Sleeps 100 ms when idle and 1 ms between back-to-back jobs, so the loop neither
                 // spins nor delays queued work.
-                if (_JobQueue2.IsEmpty)
+                if (_JobQueue.IsEmpty)
                 {
                     Thread.Sleep(100);
                 }
