@@ -289,7 +289,7 @@ namespace ZennoLix.Sign.Synchronizer
                     ExportBaseJob job = new ExportToLanJob(plst, lstExDest, _dataProvider);
                     job.JobStatusChanged += new ExportBaseJob.JobStatusChangeEventHandler(job_JobStatusChanged);
                     job.WarningPrompted += new ExportBaseJob.WarningPromptEventHandler(job_WarningPrompted);
-                    _update_processing_status2(job);
+                    _update_processing_status(job);
                     _JobQueue.Enqueue(job);
                 }
             }
@@ -330,7 +330,7 @@ namespace ZennoLix.Sign.Synchronizer
                     ExportBaseJob job = new ExportToWanJob(plst, exportPlayers, _dataProvider);
                     job.JobStatusChanged += new ExportBaseJob.JobStatusChangeEventHandler(job_JobStatusChanged);
                     job.WarningPrompted += new ExportBaseJob.WarningPromptEventHandler(job_WarningPrompted);
-                    _update_processing_status2(job);
+                    _update_processing_status(job);
                     _JobQueue.Enqueue(job);
                     PlayerManager.GetInstance().ConfigureToWan(exportPlayers);
                 }
@@ -353,7 +353,7 @@ namespace ZennoLix.Sign.Synchronizer
             ExportBaseJob job = sender as ExportBaseJob;
             if (job != null)
             {
-                _update_processing_status2(job.Source.GUID, args);
+                _update_processing_status(job.Source.GUID, args);
             }
         }
         public void Synchronize(Playlist plst, Uri destination, string password)
@@ -361,7 +361,7 @@ namespace ZennoLix.Sign.Synchronizer
             ExportBaseJob job = new ExportToUsbJob(plst, destination, password, _dataProvider);
             job.JobStatusChanged += new ExportBaseJob.JobStatusChangeEventHandler(job_JobStatusChanged);
             job.WarningPrompted += new ExportBaseJob.WarningPromptEventHandler(job_WarningPrompted);
-            _update_processing_status2(job);
+            _update_processing_status(job);
             _JobQueue.Enqueue(job);
         }
         #endregion
@@ -544,7 +544,7 @@ namespace ZennoLix.Sign.Synchronizer
         /// Records the state a job has when it is queued. An existing entry keeps its progress,
         /// description and error text; only status, mode and time are replaced.
         /// </summary>
-        private void _update_processing_status2(ExportBaseJob job)
+        private void _update_processing_status(ExportBaseJob job)
         {
             ProcessingStatus sTatus = _get_processing_status(job.JobStatus);
             _dicSourceStatus.AddOrUpdate(job.Source.GUID,
@@ -566,7 +566,7 @@ namespace ZennoLix.Sign.Synchronizer
         /// Unlike the queue-time update, this overwrites progress, description and error with the
         /// values in the event, including nulls.
         /// </summary>
-        private void _update_processing_status2(Guid sourceID, JobStatusChangeEventArgs args)
+        private void _update_processing_status(Guid sourceID, JobStatusChangeEventArgs args)
         {
             ProcessingStatus sTatus = _get_processing_status(args.JobStatus);
             _dicSourceStatus.AddOrUpdate(sourceID,
