@@ -190,13 +190,13 @@ namespace ZennoLix.Sign.Synchronizer
         }
         public void CancelPlayerExport(IEnumerable<Guid> players)
         {
-            _cancel_player_job2(players);
+            _cancel_player_job(players);
         }
         /// <summary>
         /// Each job drops the given players from its own target set; jobs without them are left as
         /// they are.
         /// </summary>
-        private void _cancel_player_job2(IEnumerable<Guid> players)
+        private void _cancel_player_job(IEnumerable<Guid> players)
         {
             Task.Factory.StartNew(() =>
             {
