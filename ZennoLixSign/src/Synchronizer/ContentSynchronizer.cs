@@ -514,29 +514,29 @@ namespace ZennoLix.Sign.Synchronizer
         /// </summary>
         private ProcessingStatus _get_processing_status(ExportJobStatus exportStatus)
         {
-            ProcessingStatus sTatus = ProcessingStatus.Unknown;
+            ProcessingStatus status = ProcessingStatus.Unknown;
             switch (exportStatus)
             {
                 case ExportJobStatus.Success:
-                    sTatus = ProcessingStatus.export_success;
+                    status = ProcessingStatus.export_success;
                     break;
                 case ExportJobStatus.Fail:
-                    sTatus = ProcessingStatus.export_fail;
+                    status = ProcessingStatus.export_fail;
                     break;
                 case ExportJobStatus.Cancel:
-                    sTatus = ProcessingStatus.cancel;
+                    status = ProcessingStatus.cancel;
                     break;
                 case ExportJobStatus.Translating:
-                    sTatus = ProcessingStatus.playlist_translate;
+                    status = ProcessingStatus.playlist_translate;
                     break;
                 case ExportJobStatus.Waiting:
-                    sTatus = ProcessingStatus.pending;
+                    status = ProcessingStatus.pending;
                     break;
                 default:
-                    sTatus = ProcessingStatus.export_processing;
+                    status = ProcessingStatus.export_processing;
                     break;
             }
-            return sTatus;
+            return status;
         }
 
 
@@ -546,16 +546,16 @@ namespace ZennoLix.Sign.Synchronizer
         /// </summary>
         private void _update_processing_status(ExportBaseJob job)
         {
-            ProcessingStatus sTatus = _get_processing_status(job.JobStatus);
+            ProcessingStatus status = _get_processing_status(job.JobStatus);
             _dicSourceStatus.AddOrUpdate(job.Source.GUID,
                 new ProcessingState()
                 {
-                    Status = sTatus,
+                    Status = status,
                     Mode = job.ExportMode,
                 },
                 (key, oldValue) =>
                 {
-                    oldValue.Status = sTatus;
+                    oldValue.Status = status;
                     oldValue.Mode = job.ExportMode;
                     oldValue.ProcessTime = DateTime.Now;
                     return oldValue;
@@ -568,16 +568,16 @@ namespace ZennoLix.Sign.Synchronizer
         /// </summary>
         private void _update_processing_status(Guid sourceID, JobStatusChangeEventArgs args)
         {
-            ProcessingStatus sTatus = _get_processing_status(args.JobStatus);
+            ProcessingStatus status = _get_processing_status(args.JobStatus);
             _dicSourceStatus.AddOrUpdate(sourceID,
                 new ProcessingState()
                 {
-                    Status = sTatus,
+                    Status = status,
                     Mode = args.ExportMode,
                 },
                 (key, oldValue) =>
                 {
-                    oldValue.Status = sTatus;
+                    oldValue.Status = status;
                     oldValue.Mode = args.ExportMode;
                     oldValue.ProcessTime = DateTime.Now;
                     oldValue.Description = args.Description;
