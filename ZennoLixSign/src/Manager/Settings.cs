@@ -314,11 +314,11 @@ namespace ZennoLix.Sign.Manager
                 STR_PRODUCT_DEPLOY_URL, UpdateXmlFilePath,
                 STR_PRODUCT_UPDATE_XML, UpdateXmlFileName,
 
-                STR_MAX_ASSIGNED_PLAYER_COUNT, "50",
-                STR_MAX_PLAYLIST_COUNT, "50",
+                STR_MAX_ASSIGNED_PLAYER_COUNT, "" + MAX_ASSIGNED_PLAYER_COUNT,
+                STR_MAX_PLAYLIST_COUNT, "" + MAX_PLAYLIST_COUNT,
               
-                STR_MAX_SCHEDULE_COUNT, "50",
-                STR_MAX_PRESENTATION_COUNT, "50",
+                STR_MAX_SCHEDULE_COUNT, "" + MAX_SCHEDULE_COUNT,
+                STR_MAX_PRESENTATION_COUNT, "" + MAX_PRESENTATION_COUNT,
                 STR_MAX_GPIO_COUNT, "" + MAX_GPIO_COUNT
                 );
             #endregion
