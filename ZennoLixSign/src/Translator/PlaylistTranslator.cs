@@ -158,7 +158,7 @@ namespace ZennoLix.Sign.Translator
 
                                     ele_ts.RepeatCount = Smil_RepeatCountType.None;
                                     // A duration of -1 means play until interrupted.
-                                    if (ss.Duration == -1)
+                                    if (ss.Duration == DefaultActivitySetting.DUR_NONE)
                                     {
                                         ele_ts.Duration = Smil_DurationType.Indefinite;
                                     }
@@ -431,7 +431,7 @@ namespace ZennoLix.Sign.Translator
 
             // A duration of -1 means indefinite. Otherwise the slide, including its endlessly
             // repeating default content, is cut at this duration.
-            if (slide.Duration == -1)
+            if (slide.Duration == DefaultActivitySetting.DUR_NONE)
             {
                 ele_slide.Duration = Smil_DurationType.Indefinite;
             }
