@@ -135,7 +135,7 @@ namespace ZennoLix.Sign.Translator
                                     time_ele.RepeatCount = Smil_RepeatCountType.None;
 
                                     // A slide duration of -1 means play without end.
-                                    if (slide.Duration == -1)
+                                    if (slide.Duration == DefaultActivitySetting.DUR_NONE)
                                         time_ele.Duration = Smil_DurationType.Indefinite;
                                     else
                                         time_ele.Duration = slide.Duration;
@@ -207,7 +207,7 @@ namespace ZennoLix.Sign.Translator
             ///
             /// set slide duration
             /// 
-            if (slide.Duration == -1)
+            if (slide.Duration == DefaultActivitySetting.DUR_NONE)
                 media_block.Duration = Smil_DurationType.Indefinite;
             else
                 media_block.Duration = slide.Duration;
