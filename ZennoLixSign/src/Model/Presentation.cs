@@ -1623,7 +1623,7 @@ namespace ZennoLix.Sign.Model
                     if (logo.Item.GetType().Equals(typeof(ImagePlayitem)) == false)
                         break;
 
-                    ImagePlayitem itemObj = (ImagePlayitem)logo.Item;
+                    ImagePlayitem itemObj = logo.Item;
                     Uri itemPath = this._get_fullpath(itemObj.FilePath);
                     itemObj.FilePath = itemPath.LocalPath;
 
