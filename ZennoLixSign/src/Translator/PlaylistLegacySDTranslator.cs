@@ -386,7 +386,7 @@ namespace ZennoLix.Sign.Translator
                             SMIL.Root.Header.State.Data.Add(
                                 SMIL.MediaID,
                                 CurrentExportMode == ExportMode.SERVER ?
-                                ((SAWebServiceManager)googleManager).GetMediaWebPath(PlaylistAlias, media.TranslateName) :
+                                googleManager.GetMediaWebPath(PlaylistAlias, media.TranslateName) :
                                 string.Format("{0}/{1}", PlaylistTranslatorConstant.MEDIA_DIR_NAME, media.TranslateName));
 
 
