@@ -752,7 +752,7 @@ namespace ZennoLix.Sign.Translator
 
                                         SMIL.Root.Header.State.Data.Add(
                                             SMIL.MediaID,
-                                            base.CurrentExportMode == ExportMode.SERVER ? ((SAWebServiceManager)googleService).GetMediaWebPath(PlaylistAlias, content.TranslateName) :
+                                            base.CurrentExportMode == ExportMode.SERVER ? googleService.GetMediaWebPath(PlaylistAlias, content.TranslateName) :
                                             string.Format("{0}/{1}", PlaylistTranslatorConstant.MEDIA_DIR_NAME, content.TranslateName));
                                         //data:{media_xxx1value=resources/xxx1.jpg}
  
