@@ -498,7 +498,7 @@ namespace ZennoLix.Sign.Manager
         {
             // The OR of every profile's InternalType, so the LAN model filter accepts exactly the
             // configured families.
-            DeviceType flag = DeviceType.None;
+            DeviceType modelFilter = DeviceType.None;
             foreach (var profile in Settings.GetInstance().PlayerProfiles)
             {
                 _lanPlayerManager.AddPlayerProfile(
@@ -508,9 +508,9 @@ namespace ZennoLix.Sign.Manager
                      new List<string>(profile.CompatibleModels),
                      DeviceVersion.Parse("0.0"),
                      DeviceVersion.Parse("0.0"));
-                flag |= profile.InternalType;
+                modelFilter |= profile.InternalType;
             }
-            _lanPlayerManager.SetModelFilter(flag);
+            _lanPlayerManager.SetModelFilter(modelFilter);
 
             Dictionary<string, DeviceFile> devFiles = new Dictionary<string, DeviceFile>();
             // The key is the local source path, and the value is the device-side file with an
