@@ -1271,9 +1271,9 @@ namespace ZennoLix.Sign.Manager
                     _replace_act_content(s.DefaultActivity, Presentation.ScreenOff);
                     this._defaultScreenOff.Content = s;
                 }
-                TimeSlotInfo info2 = new TimeSlotInfo(this._defaultScreenOff);
-                info2.IsScreenOff = (TimeSlotType.ScreenOff == _get_timeslotinfo_type(this._defaultScreenOff));
-                return info2;
+                TimeSlotInfo defaultScreenOffInfo = new TimeSlotInfo(this._defaultScreenOff);
+                defaultScreenOffInfo.IsScreenOff = (TimeSlotType.ScreenOff == _get_timeslotinfo_type(this._defaultScreenOff));
+                return defaultScreenOffInfo;
             }
             set
             {
