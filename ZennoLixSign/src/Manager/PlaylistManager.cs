@@ -160,9 +160,9 @@ namespace ZennoLix.Sign.Manager
                     Directory.CreateDirectory(path);
                 }
 
-                var playlist2 = playlist.Duplicate(id, name, new Uri(path));
-                _addPlaylist(playlist2);
-                return playlist2;
+                var duplicate = playlist.Duplicate(id, name, new Uri(path));
+                _addPlaylist(duplicate);
+                return duplicate;
             }
             catch (Exception)
             {
