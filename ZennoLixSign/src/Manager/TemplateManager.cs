@@ -799,14 +799,14 @@ namespace ZennoLix.Sign.Manager
                     {
                         Int32 bgdefaultcount = 0;
 
-                        Playloop playloop2 = new Playloop();
+                        Playloop adjustedPlayloop = new Playloop();
                         foreach (var item in playloop.Items)
                         {
                             // Items whose images cannot be brought into the project are dropped
                             // from the new loop.
                             if (!_adjustPlayItem(item))
                                 continue;
-                            playloop2.Items.Add(item);
+                            adjustedPlayloop.Items.Add(item);
 
                             // Counts the default background images so the preview can skip past
                             // them.
@@ -817,17 +817,17 @@ namespace ZennoLix.Sign.Manager
                                 bgdefaultcount++;
                             }
                         }
-                        _presentation.SetPlayloop(strID, playloop2);
+                        _presentation.SetPlayloop(strID, adjustedPlayloop);
 
                         //update preview
                         if (elementType == ELEMENT_TYPE.Playloop)
                         {
-                            Int32 newIndex = (playloop2.Items.Count > 0) ? 0 : -1;
-                            if (previewIndex >= 0 && previewIndex < playloop2.Items.Count)
+                            Int32 newIndex = (adjustedPlayloop.Items.Count > 0) ? 0 : -1;
+                            if (previewIndex >= 0 && previewIndex < adjustedPlayloop.Items.Count)
                                 newIndex = previewIndex;
                             // With more than one item, the preview moves off the default images to
                             // index bgdefaultcount, which assumes they come first in the loop.
-                            if (playloop2.Items.Count > 1 && bgdefaultcount > newIndex)
+                            if (adjustedPlayloop.Items.Count > 1 && bgdefaultcount > newIndex)
                                 newIndex = bgdefaultcount;
 
                             m_dicPreviewPlayitem[strID] = newIndex;
