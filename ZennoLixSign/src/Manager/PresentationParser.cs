@@ -313,7 +313,7 @@ namespace ZennoLix.Sign.Manager
                 RenderEngineWrapper.DoTask(info.Presentation.UUID, new Task_Set_Theme(info.Presentation.CurrentTheme));//跟Element連動
             #region update pave Element
             var lastinfo=new Dictionary<string, string>();
-            var lastinfo2 = new Dictionary<string, Tuple<Uri,Color>>();
+            var elementImages = new Dictionary<string, Tuple<Uri,Color>>();
             foreach (var item in info.Presentation.ElementIDs)
             {
                 ElementBaseInfo elementbaseinfo;
@@ -353,7 +353,7 @@ namespace ZennoLix.Sign.Manager
                                     TemplateManager.GetPreviewImage(pi, elementbaseinfo.Rect, out backgroundclolr, out file, TemplateSpecialType.None);
                                 if (file != null)
                                 {
-                                    lastinfo2.Add(item, Tuple.Create(file,backgroundclolr));
+                                    elementImages.Add(item, Tuple.Create(file,backgroundclolr));
                                 }
                                 break;
                             }
@@ -365,7 +365,7 @@ namespace ZennoLix.Sign.Manager
                                 TemplateManager.GetPreviewImage(info.Presentation.GetLogo(item).Item, elementbaseinfo.Rect, out backgroundclolr, out file, TemplateSpecialType.None); 
                                 if (file != null)
                                 {
-                                    lastinfo2.Add(item, Tuple.Create(file, backgroundclolr));
+                                    elementImages.Add(item, Tuple.Create(file, backgroundclolr));
                                 }
                                 break;
                             }
@@ -377,8 +377,8 @@ namespace ZennoLix.Sign.Manager
             // to send.
             if (lastinfo.Count>0)
             RenderEngineWrapper.DoTask(info.Presentation.UUID, new JSTask.JSTask_Set_Text(lastinfo));
-            if(lastinfo2.Count>0)
-            RenderEngineWrapper.DoTask(info.Presentation.UUID, new JSTask.JSTask_Set_Image(lastinfo2));
+            if(elementImages.Count>0)
+            RenderEngineWrapper.DoTask(info.Presentation.UUID, new JSTask.JSTask_Set_Image(elementImages));
             }
 #endregion
             
