@@ -312,7 +312,7 @@ namespace ZennoLix.Sign.Manager
                 info.Presentation.Load(); // call when dependent properties are finalized   
                 RenderEngineWrapper.DoTask(info.Presentation.UUID, new Task_Set_Theme(info.Presentation.CurrentTheme));//跟Element連動
             #region update pave Element
-            var lastinfo=new Dictionary<string, string>();
+            var elementTexts=new Dictionary<string, string>();
             var elementImages = new Dictionary<string, Tuple<Uri,Color>>();
             foreach (var item in info.Presentation.ElementIDs)
             {
@@ -339,7 +339,7 @@ namespace ZennoLix.Sign.Manager
                                 // on to the next element.
                                 if (findtext == null)
                                     continue;
-                                lastinfo.Add(item, findtext);
+                                elementTexts.Add(item, findtext);
                                 break;
                             }
                         case ELEMENT_TYPE.Playloop:
@@ -375,8 +375,8 @@ namespace ZennoLix.Sign.Manager
 #endregion
             // Text and images are each sent as one batched task, and only when there is something
             // to send.
-            if (lastinfo.Count>0)
-            RenderEngineWrapper.DoTask(info.Presentation.UUID, new JSTask.JSTask_Set_Text(lastinfo));
+            if (elementTexts.Count>0)
+            RenderEngineWrapper.DoTask(info.Presentation.UUID, new JSTask.JSTask_Set_Text(elementTexts));
             if(elementImages.Count>0)
             RenderEngineWrapper.DoTask(info.Presentation.UUID, new JSTask.JSTask_Set_Image(elementImages));
             }
