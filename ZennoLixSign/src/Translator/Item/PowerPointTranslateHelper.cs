@@ -372,11 +372,11 @@ namespace ZennoLix.Sign.Translator.Item
                             string outputSlidePath = Path.Combine(outputFolder, _get_slide_image_filename(pptPath, slide.SlideIndex, c_OutputImageFormat));
 
                             //resize output height & width.
-                            int height2 = 2160;
+                            int pictureHeight = 2160;
                             // Scales the slide from points so the picture is 2160 pixels high. For
                             // example, a 960 by 540 slide gives a factor of 4 and a 3840 by 2160
                             // picture.
-                            double multipleParameter = (double)height2 / (double)ppt.PageSetup.SlideHeight;
+                            double multipleParameter = (double)pictureHeight / (double)ppt.PageSetup.SlideHeight;
                             //create image on your own directory
                             slide.Export(outputSlidePath, OutputExtensionWithoutDot, (int)(ppt.PageSetup.SlideWidth * multipleParameter), (int)(ppt.PageSetup.SlideHeight * multipleParameter));
 
