@@ -203,9 +203,9 @@ namespace ZennoLix.Sign.Translator
                                     // any audience interactivity, wherever it appears in the list.
                                     bool hasAudience = false;
 
-                                    foreach (var act2 in listActs)
+                                    foreach (var activity in listActs)
                                     {
-                                        var interacitvity = act2 as InteractivitySetting;
+                                        var interacitvity = activity as InteractivitySetting;
                                         if (null != interacitvity)
                                         {
                                             if (interacitvity.Mode == InteractivityMode.AUDIENCE)
