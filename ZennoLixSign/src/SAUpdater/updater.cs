@@ -69,10 +69,10 @@ namespace SAUpdater
                 {
                     UriBuilder lb = new UriBuilder(serverUri);
                     lb.Path = System.IO.Path.Combine(lb.Path, deployLevel.ToString(), xmlFileName);
-                    UpdateXml o2nd = UpdateXml.LoadFrom(lb.Uri, upgradeCode);
-                    if (o2nd != null)
+                    UpdateXml levelXmlInfo = UpdateXml.LoadFrom(lb.Uri, upgradeCode);
+                    if (levelXmlInfo != null)
                     {
-                        xmlInfo = o2nd;
+                        xmlInfo = levelXmlInfo;
                     }
                 }
                 if (xmlInfo == null)
