@@ -268,10 +268,10 @@ namespace ZennoLix.Sign.Synchronizer
                 // job state reset to None.
                 foreach (ExportBaseJob job in _JobQueue.ToArray())
                 {
-                    IEnumerable<Guid> unused = job.Cancel(lstExDest);
-                    if (unused.Count() > 0)
+                    IEnumerable<Guid> releasedPlayers = job.Cancel(lstExDest);
+                    if (releasedPlayers.Count() > 0)
                     {
-                        PlayerManager.GetInstance().LanJobReset(unused, JobState.None, null);
+                        PlayerManager.GetInstance().LanJobReset(releasedPlayers, JobState.None, null);
                     }
 
                     // The Cancel above runs on every job before Merge, so the same-playlist job
@@ -313,11 +313,11 @@ namespace ZennoLix.Sign.Synchronizer
                 bool bMerge = false;
                 foreach (ExportBaseJob job in _JobQueue.ToArray())
                 {
-                    IEnumerable<Guid> unused = job.Cancel(exportPlayers);
+                    IEnumerable<Guid> releasedPlayers = job.Cancel(exportPlayers);
 
-                    if (unused.Count() > 0)
+                    if (releasedPlayers.Count() > 0)
                     {
-                        PlayerManager.GetInstance().CancelToWan(unused);
+                        PlayerManager.GetInstance().CancelToWan(releasedPlayers);
                     }
                     if (job.Source.GUID == plst.GUID)
                     {
