@@ -84,15 +84,15 @@ namespace ZennoLix.Sign.Translator
 
                 int play_time;
 
-                foreach (var vts in _get_order_timeslot())
+                foreach (var timeslot in _get_order_timeslot())
                 {
 
                     
                     #region 轉換timeslot成smil
 
-                    var ele_ts = _create_smil_element_by_timeslot(vts);
+                    var ele_ts = _create_smil_element_by_timeslot(timeslot);
 
-                    var slides = _get_slidesetting(vts.Content);
+                    var slides = _get_slidesetting(timeslot.Content);
 
                     // A timeslot without slides produces output only when it is the built-in
                     // default slot. That slot becomes an indefinite screen-off; every other empty
@@ -101,7 +101,7 @@ namespace ZennoLix.Sign.Translator
                     {
                         //----------------
                         //default timeslot要做screen off
-                        if (vts.IsDefault && vts.Name == TimeSlotSetting.STR_DEFAULT)
+                        if (timeslot.IsDefault && timeslot.Name == TimeSlotSetting.STR_DEFAULT)
                         {
                             if (Source.IsRS232Enable)
                             {
