@@ -55,10 +55,10 @@ namespace ZennoLix.Sign.Model.FunctionFilter
                     // Only the funcFilter node is deserialized, so its root matches the XmlRoot of
                     // FuncFilterPool.
                     XmlReader r = System.Xml.XmlReader.Create(new StringReader(node.OuterXml));
-                    var reader = (FuncFilterPool)serializer.Deserialize(r);
+                    var pool = (FuncFilterPool)serializer.Deserialize(r);
                     r.Close();
 
-                    foreach (var p in reader.FuncFilters)
+                    foreach (var p in pool.FuncFilters)
                     {
                         // A repeated Type replaces the earlier entry. A null Type throws; the
                         // exception is swallowed below, and entries already stored stay.
