@@ -451,9 +451,9 @@ namespace ZennoLix.Sign.Manager
             // playlist still has this handler, and any change it reports raises ContentChanged for
             // that GUID.
             playlist.ContentChangedEvent += this.Playlist_ContentChangedEvent;
-            var b = _dicPlaylist.TryAdd(playlist.GUID, playlist);
+            var added = _dicPlaylist.TryAdd(playlist.GUID, playlist);
 
-            if (b)
+            if (added)
             {
                 //---> For notify manager
                 if (this.StatusChanged != null)
@@ -463,7 +463,7 @@ namespace ZennoLix.Sign.Manager
                         new PlaylistChangedEventArgs(playlist.GUID, PlaylistChangedEventArgs.PlaylistChangedMode.Add));
                 }
             }
-            return b;
+            return added;
         }
 
         private void Playlist_ContentChangedEvent(object sender, EventArgs e)
