@@ -163,7 +163,7 @@ namespace ZennoLix.Sign.Manager.Render
             string strType = (string)info.Webview.ExecuteJavascriptWithResult(js);
 
             string[] element = null;
-            List<string> lvs = new List<string>();
+            List<string> elementIds = new List<string>();
             int pos = -1;
 
             // Entries are "id:type" separated by commas or tabs; pos > 0 skips entries with no id
@@ -175,14 +175,14 @@ namespace ZennoLix.Sign.Manager.Render
                 if (pos > 0 && pos < s.Length)
                 {
                     string id = s.Substring(0, pos);
-                    // A repeated id overwrites its type but is added to lvs again.
+                    // A repeated id overwrites its type but is added to elementIds again.
                     info.DicElementType[id] = s.Substring(pos + 1, s.Length - pos - 1);
-                    lvs.Add(id);
+                    elementIds.Add(id);
                 }
             }
 
             //Get element's zindex, groupname and content of element which type is HTML5 video.
-            string strRaw = JsonConvert.SerializeObject(lvs);
+            string strRaw = JsonConvert.SerializeObject(elementIds);
             // The id list is passed as a JSON array literal, e.g. ["a","b"], directly as the
             // script argument.
             js = string.Format("ia_getMultiElementInfo({0})", strRaw);
