@@ -182,17 +182,17 @@ namespace ZennoLix.Sign.Model
             if (dir == null)
                 return;
 
-            bool busing;
+            bool inUse;
             string path;
             DirectoryInfo dinfo;
             DirectoryInfo parent;
 
             foreach (var kvp in dir)
             {
-                busing = kvp.Value;
+                inUse = kvp.Value;
                 path = kvp.Key;
 
-                if (busing) // 使用中的 task 不動
+                if (inUse) // 使用中的 task 不動
                     continue;
 
                 dinfo = new DirectoryInfo(path);
