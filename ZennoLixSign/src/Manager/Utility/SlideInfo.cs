@@ -73,9 +73,9 @@ namespace ZennoLix.Sign.Manager.Utility
         public SlideInfo()
         {
             _setting = new SlideSetting();
-            Composite cmps = new Composite();
-            cmps.Add(new DefaultActivitySetting());
-            _setting.Content = cmps;
+            Composite composite = new Composite();
+            composite.Add(new DefaultActivitySetting());
+            _setting.Content = composite;
         }
 
         public SlideInfo(SlideSetting s)
