@@ -495,8 +495,8 @@ namespace ZennoLix.Sign.Synchronizer
                             var rest = job.Result as IEnumerable<KeyValuePair<Guid, JobState>>;
                             foreach (KeyValuePair<Guid, JobState> result in rest)
                             {
-                                _update_player_status(result.Key, (ProcessingStatus)((result.Value == JobState.Completed || result.Value == JobState.None) ?
-                                    ProcessingStatus.export_success : ProcessingStatus.export_fail));
+                                _update_player_status(result.Key, (result.Value == JobState.Completed || result.Value == JobState.None) ?
+                                    ProcessingStatus.export_success : ProcessingStatus.export_fail);
                             }
                         }
                     }
