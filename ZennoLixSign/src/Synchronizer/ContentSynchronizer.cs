@@ -492,8 +492,8 @@ namespace ZennoLix.Sign.Synchronizer
                     {
                         if (job.Result != null)
                         {
-                            var rest = job.Result as IEnumerable<KeyValuePair<Guid, JobState>>;
-                            foreach (KeyValuePair<Guid, JobState> result in rest)
+                            var playerStates = job.Result as IEnumerable<KeyValuePair<Guid, JobState>>;
+                            foreach (KeyValuePair<Guid, JobState> result in playerStates)
                             {
                                 _update_player_status(result.Key, (result.Value == JobState.Completed || result.Value == JobState.None) ?
                                     ProcessingStatus.export_success : ProcessingStatus.export_fail);
