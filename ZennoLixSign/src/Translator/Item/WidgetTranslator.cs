@@ -51,17 +51,17 @@ namespace ZennoLix.Sign.Translator.Item
 					|| widget_playitem.Name.Equals("clock", StringComparison.InvariantCultureIgnoreCase)
 					|| widget_playitem.Name.Equals("calendar", StringComparison.InvariantCultureIgnoreCase))
 				{
-					media.Duration = (Smil_Attr_Duration)Smil_DurationType.Indefinite;
+					media.Duration = Smil_DurationType.Indefinite;
 					media.ID = SmilEventId.New().ToString();
 				}
 				else
 				{
-					media.Duration = (Smil_Attr_Duration)widget_playitem.Duration;
+					media.Duration = widget_playitem.Duration;
 				}
 			}
 			else
 			{
-				media.Duration = (Smil_Attr_Duration)widget_playitem.Duration;
+				media.Duration = widget_playitem.Duration;
 			}
 
 			// The result always carries the playitem duration, even when the media itself plays
