@@ -672,7 +672,7 @@ namespace ZennoLix.Sign.Translator
 
                     
                     // The playlist volume applies to every region, not only to background music.
-                    smil_region.SoundLevel = (Smil_Attr_SoundLevel)soundLevel;
+                    smil_region.SoundLevel = soundLevel;
 
                     // 索引表示layer，較大的在後，較小的會被block。
 
