@@ -72,7 +72,7 @@ namespace ZennoLix.Sign.Translator.Smil
             Smil_TimeContainer_Base m_subLedRoot = new Smil_TimeContainer_Par() { RepeatCount = Smil_RepeatCountType.Indefinite };
             // A 300 seq beginning at 0 sets how long each pass of the indefinitely repeating
             // sub-LED par lasts.
-            Smil_TimeContainer_Base m_duration_keeper = new Smil_TimeContainer_Seq() { Duration = (Smil_Attr_Duration)300 };
+            Smil_TimeContainer_Base m_duration_keeper = new Smil_TimeContainer_Seq() { Duration = 300 };
             m_duration_keeper.Begin.Add(0);
 
             m_prefetch_files = new Smil_TimeContainer_Seq();
