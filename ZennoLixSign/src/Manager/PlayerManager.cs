@@ -255,13 +255,13 @@ namespace ZennoLix.Sign.Manager
                                             var lanPlayer = lanPlayers.FirstOrDefault(item => item.Uuid.Equals(playerID));
                                             if (lanPlayer != null)
                                             {
-                                                var hr = GetChannelIndex(playerID);
-                                                if (string.IsNullOrEmpty(hr))
+                                                var channelIndex = GetChannelIndex(playerID);
+                                                if (string.IsNullOrEmpty(channelIndex))
                                                 {
                                                     //Missing resources on cloud server.
                                                     itemsSyncWan.Add(playerID, lanPlayer.Name);
                                                 }
-                                                else if (hr.IndexOf(channelNameToCompare) > 0)
+                                                else if (channelIndex.IndexOf(channelNameToCompare) > 0)
                                                 {
                                                     //The playlist has been synced!
                                                     exitsContent = true;
