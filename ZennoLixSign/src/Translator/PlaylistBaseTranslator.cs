@@ -445,10 +445,10 @@ namespace ZennoLix.Sign.Translator
 
         protected Smil_Media_Base _screen_off()
         {
-            var sa = Smil_API_ScreenPowerControl.CreateDefaultScreenOff();
-            sa.Duration = Smil_DurationType.Indefinite;
+            var screenOff = Smil_API_ScreenPowerControl.CreateDefaultScreenOff();
+            screenOff.Duration = Smil_DurationType.Indefinite;
 
-            return sa;
+            return screenOff;
         }
 
         protected List<TimeSlotSetting> _get_timeslotsetting()
