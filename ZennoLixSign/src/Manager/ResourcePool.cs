@@ -395,8 +395,8 @@ namespace ZennoLix.Sign.Manager {
             // Throws if the template already holds a file with the image's name;
             // GetFullScreenWidget catches it and returns null.
             File.Copy(srcImage.LocalPath, imagePath);
-            ICSharpCode.SharpZipLib.Zip.FastZip fs = new ICSharpCode.SharpZipLib.Zip.FastZip();
-            fs.CreateZip(widgetpath, tmpdir, true, "");
+            ICSharpCode.SharpZipLib.Zip.FastZip fastZip = new ICSharpCode.SharpZipLib.Zip.FastZip();
+            fastZip.CreateZip(widgetpath, tmpdir, true, "");
             return true;
         }
 
