@@ -501,12 +501,12 @@ namespace ZennoLix.Sign.Manager {
         }
         private string[] _getSortedFilesByUsedTime() { 
             string[] f = Directory.GetFiles(m_ResourcePoolDir);
-            DateTime[] a = new DateTime[f.Length];
+            DateTime[] accessTimes = new DateTime[f.Length];
             for(int i = 0; i < f.Length; i++) {
-                a[i] = new FileInfo(f[i]).LastAccessTime;
+                accessTimes[i] = new FileInfo(f[i]).LastAccessTime;
             }
             // Sorts the paths by their access times, oldest first.
-            Array.Sort(a, f);
+            Array.Sort(accessTimes, f);
             return f;
         }
 
