@@ -500,14 +500,14 @@ namespace ZennoLix.Sign.Manager {
             File.SetLastAccessTime(file_path, DateTime.Now);
         }
         private string[] _getSortedFilesByUsedTime() { 
-            string[] f = Directory.GetFiles(m_ResourcePoolDir);
-            DateTime[] accessTimes = new DateTime[f.Length];
-            for(int i = 0; i < f.Length; i++) {
-                accessTimes[i] = new FileInfo(f[i]).LastAccessTime;
+            string[] files = Directory.GetFiles(m_ResourcePoolDir);
+            DateTime[] accessTimes = new DateTime[files.Length];
+            for(int i = 0; i < files.Length; i++) {
+                accessTimes[i] = new FileInfo(files[i]).LastAccessTime;
             }
             // Sorts the paths by their access times, oldest first.
-            Array.Sort(accessTimes, f);
-            return f;
+            Array.Sort(accessTimes, files);
+            return files;
         }
 
         private string _getPoolFilename(Uri srcUri, int width, Rectangle rect, TemplateSpecialType specialType = TemplateSpecialType.None) { 
