@@ -26,16 +26,16 @@ namespace ZennoLix.Sign.Manager
             {
                 // Guid.ToByteArray puts the first three groups in little-endian order, so the
                 // prefix counts bytes in array order, not in the order of the text form.
-                var a = uuid.ToByteArray();
-                for (int i = 0; i < a.Length; ++i)
+                var bytes = uuid.ToByteArray();
+                for (int i = 0; i < bytes.Length; ++i)
                 {
                     // A count of 0 or less zeroes every byte, and 16 or more keeps the whole Guid.
                     if (i > prefixByteCount - 1)
                     {
-                        a[i] = 0;
+                        bytes[i] = 0;
                     }
                 }
-                m_Uuid = new Guid(a);
+                m_Uuid = new Guid(bytes);
                 m_PrefixByteCount = prefixByteCount;
             }
             public bool IsPartOf(Guid uuid)
@@ -275,8 +275,8 @@ namespace ZennoLix.Sign.Manager
         {
             get
             {
-                var a = _uuid.ToString();
-                return a.Substring(a.LastIndexOf("-") + 1);
+                var uuidText = _uuid.ToString();
+                return uuidText.Substring(uuidText.LastIndexOf("-") + 1);
             }
         }
 
