@@ -227,8 +227,8 @@ namespace SAUpdater
                 Log("Current Product Version (From installed app): " + oldVer);
                 if (string.IsNullOrEmpty(oldVer))
                 {
-                    Assembly a = Assembly.GetEntryAssembly();
-                    var attributes = a.GetCustomAttributes(typeof(AssemblyFileVersionAttribute), false);
+                    Assembly entryAssembly = Assembly.GetEntryAssembly();
+                    var attributes = entryAssembly.GetCustomAttributes(typeof(AssemblyFileVersionAttribute), false);
                     oldVer = attributes.Length > 0 ? ((AssemblyFileVersionAttribute)attributes[0]).Version : new Version().ToString();
                     Log("Current Product Version (From current exe): " + oldVer);
                 }
