@@ -37,34 +37,34 @@ namespace ZennoLix.Sign.Model
 
 		public override bool Load(XmlNode root, CultureInfo culture, string version)
 		{
-			XmlNode node1 = null;
-			XmlNode node2 = null;
+			XmlNode node = null;
+			XmlNode child = null;
 
 			// Returns false when the element, id, mode or behavior is missing or unparsable, but
 			// properties set before that point stay changed, so a failed load can leave the object
 			// partly updated.
-			node1 = root.SelectSingleNode("interactivitysetting");
-			if (node1 == null) return false;
+			node = root.SelectSingleNode("interactivitysetting");
+			if (node == null) return false;
 
-			node2 = node1.SelectSingleNode("id");
-			if (node2 == null) return false;
+			child = node.SelectSingleNode("id");
+			if (child == null) return false;
 
 			try
 			{
 				// A malformed id throws here and is turned into a false result instead of an
 				// exception.
-				UUID = new Guid(node2.InnerText);
+				UUID = new Guid(child.InnerText);
 			}
 			catch
 			{
 				return false;
 			}
 
-			node2 = node1.SelectSingleNode("mode");
-			if (node2 == null) return false;
+			child = node.SelectSingleNode("mode");
+			if (child == null) return false;
 
 			InteractivityMode mode;
-			if (!Enum.TryParse(node2.InnerText, out mode)) return false;
+			if (!Enum.TryParse(child.InnerText, out mode)) return false;
 
 			Mode = mode;
 
@@ -75,38 +75,38 @@ namespace ZennoLix.Sign.Model
 			// GPIO_BUTTON; in any other mode they keep their current values, which Save likewise
 			// never writes for that mode.
 			if (Mode == InteractivityMode.GPIO_BUTTON) {
-				node2 = node1.SelectSingleNode("interactivityindex");
-				if (node2 != null)
-					InteractivityIndex = Convert.ToInt32(node2.InnerText);
+				child = node.SelectSingleNode("interactivityindex");
+				if (child != null)
+					InteractivityIndex = Convert.ToInt32(child.InnerText);
 
-				node2 = node1.SelectSingleNode("buttoneffect");
-				if (node2 != null && Enum.TryParse(node2.InnerText, out effect))
+				child = node.SelectSingleNode("buttoneffect");
+				if (child != null && Enum.TryParse(child.InnerText, out effect))
 					ButtonEffect = effect;
 
 				// The blink interval is only read when the effect is blink; for other effects the
 				// field keeps its current value, 0.5 on a fresh instance.
 				if (ButtonEffect == ButtonEffect.Blink)
 				{
-					node2 = node1.SelectSingleNode("blinkinterval");
-					if (node2 != null)
-						ButtonEffectBlinkInterval = Convert.ToDouble(node2.InnerText);
+					child = node.SelectSingleNode("blinkinterval");
+					if (child != null)
+						ButtonEffectBlinkInterval = Convert.ToDouble(child.InnerText);
 				}
 
 				// Both spellings are accepted on load, but Save always writes "buttoneffecToAll",
 				// so renaming either string breaks reading existing files.
-				node2 = node1.SelectSingleNode("buttoneffecToAll") ?? node1.SelectSingleNode("buttonEffecToAll");
-				if (node2 != null)
-					ButtonEffectApplyToAll = Convert.ToBoolean(node2.InnerText);
+				child = node.SelectSingleNode("buttoneffecToAll") ?? node.SelectSingleNode("buttonEffecToAll");
+				if (child != null)
+					ButtonEffectApplyToAll = Convert.ToBoolean(child.InnerText);
 			}
 
-			node2 = node1.SelectSingleNode("interruptable");
-			if (node2 != null) Interruptable = Convert.ToBoolean(node2.InnerText);
+			child = node.SelectSingleNode("interruptable");
+			if (child != null) Interruptable = Convert.ToBoolean(child.InnerText);
 
-			node2 = node1.SelectSingleNode("behavior");
-			if (node2 == null) return false;
+			child = node.SelectSingleNode("behavior");
+			if (child == null) return false;
 
 			PlaybackBehavior behavior;
-			if (!Enum.TryParse(node2.InnerText, out behavior)) return false;
+			if (!Enum.TryParse(child.InnerText, out behavior)) return false;
 
 			Behavior = behavior;
 
@@ -118,48 +118,48 @@ namespace ZennoLix.Sign.Model
 		/// </summary>
 		public override void Save(XmlDocument xmldoc, XmlNode root, CultureInfo culture)
 		{
-			XmlNode node1 = xmldoc.CreateElement("interactivitysetting");
-			XmlNode node2 = null;
+			XmlNode node = xmldoc.CreateElement("interactivitysetting");
+			XmlNode child = null;
 
-			node2 = xmldoc.CreateElement("id");
-			node2.InnerText = UUID.ToString();
-			node1.AppendChild(node2);
+			child = xmldoc.CreateElement("id");
+			child.InnerText = UUID.ToString();
+			node.AppendChild(child);
 
-			node2 = xmldoc.CreateElement("mode");
-			node2.InnerText = Mode.ToString();
-			node1.AppendChild(node2);
+			child = xmldoc.CreateElement("mode");
+			child.InnerText = Mode.ToString();
+			node.AppendChild(child);
 
 			if (Mode == InteractivityMode.GPIO_BUTTON) // 2014-03-02 
 			{
-				node2 = xmldoc.CreateElement("interactivityindex");
-				node2.InnerText = InteractivityIndex.ToString();
-				node1.AppendChild(node2);
+				child = xmldoc.CreateElement("interactivityindex");
+				child.InnerText = InteractivityIndex.ToString();
+				node.AppendChild(child);
 
-				node2 = xmldoc.CreateElement("buttoneffect");
-				node2.InnerText = ButtonEffect.ToString();
-				node1.AppendChild(node2);
+				child = xmldoc.CreateElement("buttoneffect");
+				child.InnerText = ButtonEffect.ToString();
+				node.AppendChild(child);
 
 				if (ButtonEffect == ButtonEffect.Blink)
 				{
-					node2 = xmldoc.CreateElement("blinkinterval");
-					node2.InnerText = ButtonEffectBlinkInterval.ToString();
-					node1.AppendChild(node2);
+					child = xmldoc.CreateElement("blinkinterval");
+					child.InnerText = ButtonEffectBlinkInterval.ToString();
+					node.AppendChild(child);
 				}
 
-				node2 = xmldoc.CreateElement("buttoneffecToAll");
-				node2.InnerText = ButtonEffectApplyToAll.ToString();
-				node1.AppendChild(node2);
+				child = xmldoc.CreateElement("buttoneffecToAll");
+				child.InnerText = ButtonEffectApplyToAll.ToString();
+				node.AppendChild(child);
 			}
 
-			node2 = xmldoc.CreateElement("interruptable");
-			node2.InnerText = Interruptable.ToString();
-			node1.AppendChild(node2);
+			child = xmldoc.CreateElement("interruptable");
+			child.InnerText = Interruptable.ToString();
+			node.AppendChild(child);
 
-			node2 = xmldoc.CreateElement("behavior");
-			node2.InnerText = Behavior.ToString();
-			node1.AppendChild(node2);
+			child = xmldoc.CreateElement("behavior");
+			child.InnerText = Behavior.ToString();
+			node.AppendChild(child);
 
-            root.AppendChild(node1);
+            root.AppendChild(node);
 		}
 
         /// <summary>
