@@ -1926,8 +1926,8 @@ namespace ZennoLix.Sign.Model
 
             // Logo, BGM and Lightbar are written on every save whether or not they changed, so
             // _load_setting finds all three nested levels.
-            XmlElement e = (logoNode as XmlElement);
-            e.SetAttribute("enabled", this.IsLogoEnabled.ToString());
+            XmlElement logoElement = (logoNode as XmlElement);
+            logoElement.SetAttribute("enabled", this.IsLogoEnabled.ToString());
 
             XmlNode bgmNode = dataNode.SelectSingleNode("bgm");
             if (bgmNode == null)
@@ -1947,8 +1947,8 @@ namespace ZennoLix.Sign.Model
             ledElement.SetAttribute("blinkInterval", this.LEDBlinkInterval.ToString());
 
             // background music
-            XmlElement m = (bgmNode as XmlElement);
-            m.SetAttribute("enabled", this.IsBGMEnable.ToString());
+            XmlElement bgmElement = (bgmNode as XmlElement);
+            bgmElement.SetAttribute("enabled", this.IsBGMEnable.ToString());
             #endregion
 
             #region Element
