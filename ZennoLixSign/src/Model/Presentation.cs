@@ -1888,10 +1888,10 @@ namespace ZennoLix.Sign.Model
             else
             {
                 // The version node is reset to CONTENT_XML_VERSION on every save.
-                XmlNode v = zennolix.SelectSingleNode("root/version");
+                XmlNode versionNode = zennolix.SelectSingleNode("root/version");
 
-                v.RemoveAll();
-                v.InnerText = CONTENT_XML_VERSION;               
+                versionNode.RemoveAll();
+                versionNode.InnerText = CONTENT_XML_VERSION;               
             }
 
             XmlNode dataNode = zennolix.SelectSingleNode("root/data");
