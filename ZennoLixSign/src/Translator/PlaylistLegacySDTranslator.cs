@@ -324,7 +324,7 @@ namespace ZennoLix.Sign.Translator
                     // layout and a 960-pixel presentation, r is 2 and a 100x50 rect at (10,20)
                     // becomes 200x100 at (20,40). With 1280 and 960, r is 4/3.
                     double r = (double)SMIL.Root.Header.Layout.RootLayout.Width / presentation.PixelWidth;
-                    Smil_Region sl = new Smil_Region((int)Math.Round(destRect.Width * r), (int)Math.Round(destRect.Height * r),
+                    Smil_Region region = new Smil_Region((int)Math.Round(destRect.Width * r), (int)Math.Round(destRect.Height * r),
                         (int)Math.Round(destRect.Left * r), (int)Math.Round(destRect.Top * r))
                     {
                         Id = curSmilRefID,
@@ -335,7 +335,7 @@ namespace ZennoLix.Sign.Translator
                         ZIndex = eleInfo.ZIndex,
                         SoundLevel = soundLevel,
                     };
-                    SMIL.Root.Header.Layout.Add(sl);
+                    SMIL.Root.Header.Layout.Add(region);
 
                     maxzindex = Math.Max(eleInfo.ZIndex, maxzindex);
                     minzindex = Math.Min(eleInfo.ZIndex, minzindex);
