@@ -394,10 +394,10 @@ namespace ZennoLix.Sign.Manager
         {            
             var info = e.Argument as LoadInfo;
             if (info == null) { return; }
-            LoadInfo removeObject;
+            LoadInfo storedInfo;
             // If the entry was removed, Result stays null, IsLoadeComplete is never set and the
             // waiting PreparePresentation times out.
-            if (!s_mapLoadInfo.TryGetValue(info.Presentation.UUID, out removeObject))
+            if (!s_mapLoadInfo.TryGetValue(info.Presentation.UUID, out storedInfo))
                 return;
             
 
@@ -458,8 +458,8 @@ namespace ZennoLix.Sign.Manager
         /// </summary>
         static void bgw_generateScreenShotTopBg_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            var removeObject = (e.Error == null && !e.Cancelled) ? e.Result as LoadInfo : null;
-            if (removeObject != null) removeObject.IsLoadeComplete = true;
+            var completedInfo = (e.Error == null && !e.Cancelled) ? e.Result as LoadInfo : null;
+            if (completedInfo != null) completedInfo.IsLoadeComplete = true;
             s_bgw_generateScreenShotTopBg_doneEvent.Set();
         }
         static BackgroundWorker s_bgw_generateScreenShotTopBg = new BackgroundWorker();
