@@ -283,26 +283,26 @@ namespace ZennoLix.Sign.Manager {
                     // Divides by sizeImage.Height; a zero-height image throws
                     // DivideByZeroException here.
                     if(sizeImage.Width * zone_size.Height / sizeImage.Height >= zone_size.Width) {
-                        rectCropped.Size = _reisze_image(true, zone_size, sizeImage, fit);
+                        rectCropped.Size = _resize_image(true, zone_size, sizeImage, fit);
                     } else {
-                        rectCropped.Size = _reisze_image(false, zone_size, sizeImage, fit);
+                        rectCropped.Size = _resize_image(false, zone_size, sizeImage, fit);
                     }
                 } else if(zone_flag == 'w' && image_flag == 't') {
-                    rectCropped.Size = _reisze_image(false, zone_size, sizeImage, fit);
+                    rectCropped.Size = _resize_image(false, zone_size, sizeImage, fit);
                 } else if(zone_flag == 'w' && image_flag == 's') {
-                    rectCropped.Size = _reisze_image(false, zone_size, sizeImage, fit);
+                    rectCropped.Size = _resize_image(false, zone_size, sizeImage, fit);
 
                 } else if(zone_flag == 't' && image_flag == 'w') {
-                    rectCropped.Size = _reisze_image(true, zone_size, sizeImage, fit);
+                    rectCropped.Size = _resize_image(true, zone_size, sizeImage, fit);
                 } else if(zone_flag == 't' && image_flag == 's') {
-                    rectCropped.Size = _reisze_image(true, zone_size, sizeImage, fit);
+                    rectCropped.Size = _resize_image(true, zone_size, sizeImage, fit);
 
                 } else if(zone_flag == 's' && image_flag == 'w') {
-                    rectCropped.Size = _reisze_image(true, zone_size, sizeImage, fit);
+                    rectCropped.Size = _resize_image(true, zone_size, sizeImage, fit);
                 } else if(zone_flag == 's' && image_flag == 't') {
-                    rectCropped.Size = _reisze_image(false, zone_size, sizeImage, fit);
+                    rectCropped.Size = _resize_image(false, zone_size, sizeImage, fit);
                 } else if(zone_flag == 's' && image_flag == 's') {
-                    rectCropped.Size = _reisze_image(false, zone_size, sizeImage, fit);
+                    rectCropped.Size = _resize_image(false, zone_size, sizeImage, fit);
                 } else {
                     // Unreachable with the flags above, but kept as the false result callers check
                     // for.
@@ -321,7 +321,7 @@ namespace ZennoLix.Sign.Manager {
         /// match width, otherwise height; the other side keeps the image aspect ratio. The
         /// conversion rounds to the nearest integer, ties to even.
         /// </summary>
-        private Size _reisze_image(bool scaleT, Size sizeParent, Size sizeImage, bool fit) { 
+        private Size _resize_image(bool scaleT, Size sizeParent, Size sizeImage, bool fit) { 
             double ratio = Convert.ToDouble(sizeImage.Width) / sizeImage.Height;
             Size sizeCropped = new Size();
             if(scaleT && fit || !scaleT && !fit) {
