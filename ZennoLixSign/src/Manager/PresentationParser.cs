@@ -346,14 +346,14 @@ namespace ZennoLix.Sign.Manager
                             {
                                 Playitem pi = null;
                                 Uri file=null;
-                                var backgroundclolr = Color.Transparent;
+                                var backgroundColor = Color.Transparent;
                                 // The preview comes from the first play item only; an empty
                                 // playloop gets no image.
                                 if (info.Presentation.GetPlayloopItem(out pi, item, 0))
-                                    TemplateManager.GetPreviewImage(pi, elementbaseinfo.Rect, out backgroundclolr, out file, TemplateSpecialType.None);
+                                    TemplateManager.GetPreviewImage(pi, elementbaseinfo.Rect, out backgroundColor, out file, TemplateSpecialType.None);
                                 if (file != null)
                                 {
-                                    elementImages.Add(item, Tuple.Create(file,backgroundclolr));
+                                    elementImages.Add(item, Tuple.Create(file,backgroundColor));
                                 }
                                 break;
                             }
@@ -361,11 +361,11 @@ namespace ZennoLix.Sign.Manager
                             {
                                 RenderEngineWrapper.DoTask(info.Presentation.UUID, new Task_Set_Display(item, info.Presentation.IsLogoEnabled ? Task_Set_Display.DisplayType.inline : Task_Set_Display.DisplayType.none));
                                 Uri file = null;
-                                var backgroundclolr = Color.Transparent;
-                                TemplateManager.GetPreviewImage(info.Presentation.GetLogo(item).Item, elementbaseinfo.Rect, out backgroundclolr, out file, TemplateSpecialType.None); 
+                                var backgroundColor = Color.Transparent;
+                                TemplateManager.GetPreviewImage(info.Presentation.GetLogo(item).Item, elementbaseinfo.Rect, out backgroundColor, out file, TemplateSpecialType.None); 
                                 if (file != null)
                                 {
-                                    elementImages.Add(item, Tuple.Create(file, backgroundclolr));
+                                    elementImages.Add(item, Tuple.Create(file, backgroundColor));
                                 }
                                 break;
                             }
