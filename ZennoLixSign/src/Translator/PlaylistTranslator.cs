@@ -205,10 +205,10 @@ namespace ZennoLix.Sign.Translator
 
                                     foreach (var activity in listActs)
                                     {
-                                        var interacitvity = activity as InteractivitySetting;
-                                        if (null != interacitvity)
+                                        var interactivity = activity as InteractivitySetting;
+                                        if (null != interactivity)
                                         {
-                                            if (interacitvity.Mode == InteractivityMode.AUDIENCE)
+                                            if (interactivity.Mode == InteractivityMode.AUDIENCE)
                                             {
                                                 hasAudience = true;
                                                 break;
@@ -224,16 +224,16 @@ namespace ZennoLix.Sign.Translator
                                     foreach (var item in listActs)
                                     {
 
-                                        var interacitvity = item as InteractivitySetting;
-                                        if (null != interacitvity)
+                                        var interactivity = item as InteractivitySetting;
+                                        if (null != interactivity)
                                         {
-                                            pst = interacitvity.Content as Presentation;
+                                            pst = interactivity.Content as Presentation;
                                             if (null != pst)
                                             {
                                                 Smil_TimeContainer_Base ele_act_content;
                                                 var element = _create_smile_element_by_interactivity(out ele_act_content,
                                                     ref ele_priority_element, ref ele_default_root, ref ele_priority_audience,
-                                                    ref ele_priority_gpi_interruptable, ref ele_priority_gpi, interacitvity, hasAudience);
+                                                    ref ele_priority_gpi_interruptable, ref ele_priority_gpi, interactivity, hasAudience);
 
                                                 if (null != element)
                                                 {
