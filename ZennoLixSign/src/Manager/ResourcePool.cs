@@ -515,11 +515,11 @@ namespace ZennoLix.Sign.Manager {
                 DateTime dt = File.GetLastWriteTime(srcUri.LocalPath);
                 string srcFilename = Path.GetFileNameWithoutExtension(srcUri.LocalPath);
                 string srcExtname = Path.GetExtension(srcUri.LocalPath);
-                int specail_flag = (int)specialType;
+                int special_flag = (int)specialType;
                 // Name parts: source name, write ticks, width, rect left/top/width/height, special
                 // type as an int, source extension. Changing this layout orphans existing cache
                 // files until pruned.
-                string dest_filename = string.Format("{0}_{1}_{2}_{3}_{4}_{5}_{6}_{7}{8}", srcFilename, dt.Ticks.ToString(), width.ToString(), rect.Left.ToString(), rect.Top.ToString(), rect.Width.ToString(), rect.Height.ToString(), specail_flag, srcExtname);
+                string dest_filename = string.Format("{0}_{1}_{2}_{3}_{4}_{5}_{6}_{7}{8}", srcFilename, dt.Ticks.ToString(), width.ToString(), rect.Left.ToString(), rect.Top.ToString(), rect.Width.ToString(), rect.Height.ToString(), special_flag, srcExtname);
                 string dest_file_uri = Path.Combine(m_ResourcePoolDir, dest_filename);
                 return dest_file_uri;
             } catch {
