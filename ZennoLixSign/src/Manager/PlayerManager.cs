@@ -245,7 +245,7 @@ namespace ZennoLix.Sign.Manager
                             Task.Factory.StartNew(() =>
                                 {
                                     var itemsSyncWan = new Dictionary<Guid, string>();
-                                    var exitsContent = false;
+                                    var existsContent = false;
 
                                     foreach (var playerID in playersInPlaylist)
                                     {
@@ -264,7 +264,7 @@ namespace ZennoLix.Sign.Manager
                                                 else if (channelIndex.IndexOf(channelNameToCompare) > 0)
                                                 {
                                                     //The playlist has been synced!
-                                                    exitsContent = true;
+                                                    existsContent = true;
                                                 }
                                                 else
                                                 {
@@ -275,7 +275,7 @@ namespace ZennoLix.Sign.Manager
                                         }
                                     }
 
-                                    if (exitsContent)
+                                    if (existsContent)
                                     {
                                         foreach (var k in itemsSyncWan)
                                         {
