@@ -1565,7 +1565,7 @@ namespace ZennoLix.Sign.Manager
         {
             if (!_check_presentation_valid())
                 return false;
-            bool successed = false;
+            bool succeeded = false;
             try
             {
                 if (item is ImagePlayitem)
@@ -1584,7 +1584,7 @@ namespace ZennoLix.Sign.Manager
                         if (info.FullName.Contains(_presentation.FullPath) ||
                             info.FullName.Contains(dir))
                         {
-                            successed = true;
+                            succeeded = true;
                             break;
                         }
 
@@ -1613,7 +1613,7 @@ namespace ZennoLix.Sign.Manager
                             // reused instead of being copied again.
                             if (newdatetime == olddatetime)
                             {
-                                successed = true;
+                                succeeded = true;
                                 break;
                             }
                         }
@@ -1621,17 +1621,17 @@ namespace ZennoLix.Sign.Manager
                             Directory.CreateDirectory(dir);
                         // Any other existing file at the target is overwritten.
                         info.CopyTo(newFilepath, true);
-                        successed = true;
+                        succeeded = true;
                     } while (false);
                 }
                 else
-                    successed = true;
+                    succeeded = true;
             }
             catch (Exception)
             {
-                successed = false;
+                succeeded = false;
             }
-            return successed;
+            return succeeded;
         }
 
         private Boolean _check_presentation_valid()
