@@ -42,9 +42,9 @@ namespace ZennoLix.Sign.Translator.Item
             if (playloopItemCount > 1 && item.IsDefault)
                 return null;
 
-            Uri orginalUri = new Uri(item.FilePath);
+            Uri originalUri = new Uri(item.FilePath);
 
-            if (!File.Exists(orginalUri.LocalPath))
+            if (!File.Exists(originalUri.LocalPath))
                 return null;
 
             Uri processedUri = null;
@@ -54,13 +54,13 @@ namespace ZennoLix.Sign.Translator.Item
             switch (item.FillOption)
             {
                 case FillOption.Crop:
-                    processedUri = ResourcePool.GetInstance().GetCroppedImage(orginalUri, elementPos.Size, item.Width, item.LeftTop, templateSpecialType);
+                    processedUri = ResourcePool.GetInstance().GetCroppedImage(originalUri, elementPos.Size, item.Width, item.LeftTop, templateSpecialType);
                     break;
                 case FillOption.Fit:
-                    processedUri = ResourcePool.GetInstance().GetFitImage(orginalUri, elementPos.Size, templateSpecialType);
+                    processedUri = ResourcePool.GetInstance().GetFitImage(originalUri, elementPos.Size, templateSpecialType);
                     break;
                 case FillOption.Strech:
-                    processedUri = ResourcePool.GetInstance().GetStrechImage(orginalUri, elementPos.Size, templateSpecialType);
+                    processedUri = ResourcePool.GetInstance().GetStrechImage(originalUri, elementPos.Size, templateSpecialType);
                     break;
             }
 
