@@ -36,20 +36,20 @@ namespace ZennoLix.Sign.Translator.Item
 
             PPPlayItem pptItem = playitem as PPPlayItem;
 
-            Uri orginalUri = new Uri(pptItem.FilePath);
+            Uri originalUri = new Uri(pptItem.FilePath);
 
             // Without PowerPoint there is nothing to render with, so the item is dropped.
-            if (!File.Exists(orginalUri.LocalPath) || !PowerPointTranslateHelper.IsPowerpointInstalled)
+            if (!File.Exists(originalUri.LocalPath) || !PowerPointTranslateHelper.IsPowerpointInstalled)
                 return null;
 
             // Each presentation gets its own working folder under the temp path, named from a
             // unique name for the file, so presentations do not share cached pictures.
-            string processDir = _get_ppt_trans_path(orginalUri.LocalPath);
+            string processDir = _get_ppt_trans_path(originalUri.LocalPath);
 
             //Translate PowerPoint to Image(s)
             PowerPointTranslateHelper.DefaultSlideDuration = pptItem.Duration;
 
-            var dicts = PowerPointTranslateHelper.Tranlate(orginalUri.LocalPath, processDir, PowerPointTranslateHelper.TranslateType.Images);
+            var dicts = PowerPointTranslateHelper.Tranlate(originalUri.LocalPath, processDir, PowerPointTranslateHelper.TranslateType.Images);
             // Starts at zero, and each slide adds its seconds below. For example, slides of 5, 7
             // and 10 give 22.
             PlayitemTranslateResult result = new PlayitemTranslateResult(0, true);
