@@ -524,26 +524,26 @@ namespace ZennoLix.Sign.Manager.Render
             }
             internal override void _do_task(ref WebViewInfo info)
             {
-				WebViewInfoMomento momento = null;
-                if (RenderEngineWrapper.s_mapToReloadWebViewInfo.TryRemove(ID, out momento))
+				WebViewInfoMomento memento = null;
+                if (RenderEngineWrapper.s_mapToReloadWebViewInfo.TryRemove(ID, out memento))
 				{
-					info.Count				=	momento.Count;
-					info.DicElementType		=	momento.DicElementType;
-					info.uri				=	momento.Uri;
+					info.Count				=	memento.Count;
+					info.DicElementType		=	memento.DicElementType;
+					info.uri				=	memento.Uri;
 					while (false == info.IsLoaded)
 					{
 						WebCore.Update();
 						Thread.Sleep(1);
 					}
 
-	                if (File.Exists(momento.IndexPath))
+	                if (File.Exists(memento.IndexPath))
 	                {
 	                    // Single quotes are escaped after Regex.Escape so the content fits inside
 	                    // the quoted literal of document.write.
-	                    string htmlContent = Regex.Escape(File.ReadAllText(momento.IndexPath)).Replace("'", "\\'");
+	                    string htmlContent = Regex.Escape(File.ReadAllText(memento.IndexPath)).Replace("'", "\\'");
 					    string combineScript = @"document.write('" + htmlContent + @"');";
 					    info.Webview.ExecuteJavascriptWithResult(combineScript);
-	                    File.Delete(momento.IndexPath);
+	                    File.Delete(memento.IndexPath);
 	                }
 				}
             }
