@@ -71,7 +71,7 @@ namespace ZennoLix.Sign.Translator.Item
         /// </summary>
         static private bool? c_IsPowerpointInstalled = null;
 
-        static private PptApp m_PowerpointInstanse = null;
+        static private PptApp m_PowerpointInstance = null;
 
         /// <summary>
         /// 檢查電腦是否有安裝PPT
@@ -88,15 +88,15 @@ namespace ZennoLix.Sign.Translator.Item
                     try
                     {
                         Type type = Type.GetTypeFromProgID("Powerpoint.Application");
-                        m_PowerpointInstanse = new PptApp();
-                        Presentation ppt = m_PowerpointInstanse.Presentations.Add(MsoTriState.msoFalse);
+                        m_PowerpointInstance = new PptApp();
+                        Presentation ppt = m_PowerpointInstance.Presentations.Add(MsoTriState.msoFalse);
                         ppt.Close();
                         c_IsPowerpointInstalled = true;
                     }
                     catch
                     {
                         c_IsPowerpointInstalled = false;
-                        m_PowerpointInstanse = null;
+                        m_PowerpointInstance = null;
                     }
                 }
                 return c_IsPowerpointInstalled.Value;
@@ -111,7 +111,7 @@ namespace ZennoLix.Sign.Translator.Item
                     return false;
                 // Versions 12.0 through 16.0 report pptx support. 11.0 and any unlisted version,
                 // including newer ones, report false.
-                switch (m_PowerpointInstanse.Version)
+                switch (m_PowerpointInstance.Version)
                 {
                     case "11.0":
                         break;
@@ -293,7 +293,7 @@ namespace ZennoLix.Sign.Translator.Item
             {
                 // Opened read-only and without a window. COM failures surface as
                 // FileLoadException.
-                ppt = m_PowerpointInstanse.Presentations.Open(pptPath, MsoTriState.msoTrue, MsoTriState.msoFalse, MsoTriState.msoFalse);
+                ppt = m_PowerpointInstance.Presentations.Open(pptPath, MsoTriState.msoTrue, MsoTriState.msoFalse, MsoTriState.msoFalse);
             }
             catch (COMException ex)
             {
@@ -443,7 +443,7 @@ namespace ZennoLix.Sign.Translator.Item
                 Presentation ppt = null;
                 try
                 {
-                    ppt = m_PowerpointInstanse.Presentations.Open(pptPath, MsoTriState.msoTrue, MsoTriState.msoFalse, MsoTriState.msoFalse);
+                    ppt = m_PowerpointInstance.Presentations.Open(pptPath, MsoTriState.msoTrue, MsoTriState.msoFalse, MsoTriState.msoFalse);
                     // Uses the slide timings, the default seconds for untimed slides, the given
                     // height, 30 frames per second and quality 85.
                     ppt.CreateVideo(outputVideoPath, true, PowerPointTranslateHelper.DefaultSlideDuration, height, 30, 85);
