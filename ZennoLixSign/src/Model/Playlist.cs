@@ -1155,24 +1155,24 @@ namespace ZennoLix.Sign.Model
         {
             out_presentation = null;
 
-            XmlNode pptNdoe = root.SelectSingleNode("presentation");
-            if (pptNdoe == null) return false;
+            XmlNode pptNode = root.SelectSingleNode("presentation");
+            if (pptNode == null) return false;
 
             // The screen-off marker is checked before the GUID parse, because it is not a GUID and
             // has no .tsk file.
-            if (pptNdoe.InnerText == Presentation.STR_SCREENOFF)
+            if (pptNode.InnerText == Presentation.STR_SCREENOFF)
             {
                 out_presentation = Presentation.ScreenOff;
             }
             else
             {
-                var pptFile = Path.Combine(this._dirpath, pptNdoe.InnerText + ".tsk");
+                var pptFile = Path.Combine(this._dirpath, pptNode.InnerText + ".tsk");
                 // A missing .tsk, a name that is not a GUID or an empty cache name fails the
                 // presentation, and that fails the whole playlist load.
                 if (!File.Exists(pptFile)) return false;
 
                 var pptFolder = Guid.Empty;
-                if (!Guid.TryParse(pptNdoe.InnerText, out pptFolder))  return false;
+                if (!Guid.TryParse(pptNode.InnerText, out pptFolder))  return false;
 
                 string cacheName = this.GetPlaylistCacheFolderName();
                 if (string.IsNullOrEmpty(cacheName)) return false;
