@@ -1112,14 +1112,14 @@ namespace ZennoLix.Sign.Model
 
                 //Activity
                 XmlNodeList xactivities = xslide.SelectNodes("activity");
-                foreach (XmlNode xactiviy in xactivities)
+                foreach (XmlNode xactivity in xactivities)
                 {
                     Presentation ppt = null;
-                    if (!_loadPresentation(out ppt, xactiviy, culture, version) == true) return false;
+                    if (!_loadPresentation(out ppt, xactivity, culture, version) == true) return false;
 
                     // The "type" attribute is required. Without it this line throws, and Load
                     // reports failure.
-                    string activityType = xactiviy.Attributes["type"].Value;
+                    string activityType = xactivity.Attributes["type"].Value;
                     Decorator tmp_activity = null;
 
                     if (activityType == "default")
@@ -1136,7 +1136,7 @@ namespace ZennoLix.Sign.Model
                     // The activity is attached before Load and Content are set, so changes made by
                     // them can reach this playlist's Update.
                     tmp_activity.Attach(this);
-                    tmp_activity.Load(xactiviy, culture, version);
+                    tmp_activity.Load(xactivity, culture, version);
                     tmp_activity.Content = ppt;
 
                     activityList.Add(tmp_activity);
