@@ -456,8 +456,8 @@ namespace ZennoLix.Sign.Model
                     // Presence of emptylayout marks the template as an empty layout; its count
                     // child is required and sets ZoneCount.
                     IsEmptyLayout = true;
-                    XmlNode counnode = node.SelectSingleNode("sign:count", nstable);
-                    ZoneCount = Convert.ToInt32(counnode.InnerText);
+                    XmlNode countnode = node.SelectSingleNode("sign:count", nstable);
+                    ZoneCount = Convert.ToInt32(countnode.InnerText);
                 }
 
                 // design category
