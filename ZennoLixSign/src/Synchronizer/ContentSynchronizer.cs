@@ -64,14 +64,14 @@ namespace ZennoLix.Sign.Synchronizer
         public delegate void CacheFileInvalidCallback();
         public delegate void SmilExportCompleteEventHandler(object sender, SmilExportCompleteEventArgs args);
         public delegate void SmilTranlateCompleteEventHandler(object sender, SmilTranslateCompleteEventArgs args);
-        SmilTranlateCompleteEventHandler _onTranstionComplete = null;
+        SmilTranlateCompleteEventHandler _onTranslateComplete = null;
         SmilExportCompleteEventHandler _onExportComplete = null;
         EventHandler<SynchronizerStatusChangedEventArgs> _onStatusChange = null;
         EventHandler<WarningEventArgs> _onWarningEvent = null;
         public event SmilTranlateCompleteEventHandler SmilTranlateCompleted
         {
-            add { _onTranstionComplete = (SmilTranlateCompleteEventHandler)Delegate.Combine(_onTranstionComplete, value); }
-            remove { _onTranstionComplete = (SmilTranlateCompleteEventHandler)Delegate.Remove(_onTranstionComplete, value); }
+            add { _onTranslateComplete = (SmilTranlateCompleteEventHandler)Delegate.Combine(_onTranslateComplete, value); }
+            remove { _onTranslateComplete = (SmilTranlateCompleteEventHandler)Delegate.Remove(_onTranslateComplete, value); }
         }
         public event SmilExportCompleteEventHandler SmilExportCompleted
         {
