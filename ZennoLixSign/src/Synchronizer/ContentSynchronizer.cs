@@ -645,19 +645,19 @@ namespace ZennoLix.Sign.Synchronizer
         /// </summary>
         private void _remove_unused_cache_file()
         {
-            List<string> lst_exsist_playlist = new List<string>();
+            List<string> lst_exist_playlist = new List<string>();
             DirectoryInfo root = new DirectoryInfo(CachePath);
             if (root.Exists)
             {
                 foreach (Playlist plst in PlaylistManager.GetInstance().Playlists)
                 {
                     DirectoryInfo cache = new DirectoryInfo(_get_cache_path(plst).LocalPath);
-                    lst_exsist_playlist.Add(cache.Name);
+                    lst_exist_playlist.Add(cache.Name);
                 }
 
                 foreach (DirectoryInfo dir in root.GetDirectories())
                 {
-                    if (!lst_exsist_playlist.Contains(dir.Name))
+                    if (!lst_exist_playlist.Contains(dir.Name))
                     {
                         DirectoryIO.Delete(dir.FullName);
                     }
