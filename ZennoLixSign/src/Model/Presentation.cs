@@ -1401,9 +1401,9 @@ namespace ZennoLix.Sign.Model
                         // fixed elements is ignored.
                         if (ElementBaseInfo.POSITION_TYPE.Dynamic == info.PositionType)
                         {
-                            string xmlToDserialize = node.InnerXml;
+                            string xmlToDeserialize = node.InnerXml;
 
-                            var restored = GenericSerializer.Deserialize<ElementBaseInfo>(xmlToDserialize);
+                            var restored = GenericSerializer.Deserialize<ElementBaseInfo>(xmlToDeserialize);
 
                             if (restored != null)
                             {
@@ -1423,9 +1423,9 @@ namespace ZennoLix.Sign.Model
 
                     if (!string.IsNullOrEmpty(name))
                     {
-                        string xmlToDserialize = node.InnerXml;
+                        string xmlToDeserialize = node.InnerXml;
 
-                        var restored = GenericSerializer.Deserialize<TextStyle>(xmlToDserialize);
+                        var restored = GenericSerializer.Deserialize<TextStyle>(xmlToDeserialize);
 
                         if (restored != null)
                         {
