@@ -759,7 +759,7 @@ namespace ZennoLix.Sign.Translator
             var timeSlotsDefault_ScreenOff = new List<TimeSlotSetting>();
             var timeSlotsWeekly = new List<TimeSlotSetting>();
             var timeSlotsMonthly = new List<TimeSlotSetting>();
-            var timeSlotsSpecficDay = new List<TimeSlotSetting>();
+            var timeSlotsSpecificDay = new List<TimeSlotSetting>();
 
             foreach (var timeslot in _get_timeslotsetting())
             {
@@ -787,7 +787,7 @@ namespace ZennoLix.Sign.Translator
                     }
                     else if (timeslot.Mode == TimeSlotMode.SpecificDay)
                     {
-                        timeSlotsSpecficDay.Add(timeslot);
+                        timeSlotsSpecificDay.Add(timeslot);
                     }
                 }
             }
@@ -796,7 +796,7 @@ namespace ZennoLix.Sign.Translator
             lstTimeSlots.AddRange(timeSlotsDefault_ScreenOff);
             lstTimeSlots.AddRange(timeSlotsWeekly);
             lstTimeSlots.AddRange(timeSlotsMonthly);
-            lstTimeSlots.AddRange(timeSlotsSpecficDay);
+            lstTimeSlots.AddRange(timeSlotsSpecificDay);
             lstTimeSlots.Reverse();
             return lstTimeSlots;
         }
