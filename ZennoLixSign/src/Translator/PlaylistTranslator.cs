@@ -231,7 +231,7 @@ namespace ZennoLix.Sign.Translator
                                             if (null != pst)
                                             {
                                                 Smil_TimeContainer_Base ele_act_content;
-                                                var element = _create_smile_element_by_interactivity(out ele_act_content,
+                                                var element = _create_smil_element_by_interactivity(out ele_act_content,
                                                     ref ele_priority_element, ref ele_default_root, ref ele_priority_audience,
                                                     ref ele_priority_gpi_interruptable, ref ele_priority_gpi, interactivity, hasAudience);
 
@@ -291,7 +291,7 @@ namespace ZennoLix.Sign.Translator
             }
         }
 
-        private Smil_TimeContainer_Base _create_smile_element_by_interactivity(out Smil_TimeContainer_Base element_act_content,
+        private Smil_TimeContainer_Base _create_smil_element_by_interactivity(out Smil_TimeContainer_Base element_act_content,
             ref Smil_TimeContainer_Base element_audience_trigger, //1. poll button on
             ref Smil_TimeContainer_Base element_default_root,
             ref Smil_TimeContainer_Base element_audience,
