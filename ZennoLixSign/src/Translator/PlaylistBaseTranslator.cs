@@ -838,7 +838,7 @@ namespace ZennoLix.Sign.Translator
             par_gpio.Add(ele_gpio);
 
             _smil.Definition_Audience.Add(par_gpio);
-            _smil.Definition_Audience.Add(Smil_TimeContainer_PriorityClass.CreateDefaultPriorityInExclElemenet());
+            _smil.Definition_Audience.Add(Smil_TimeContainer_PriorityClass.CreateDefaultPriorityInExclElement());
         }
 
         /// <summary>

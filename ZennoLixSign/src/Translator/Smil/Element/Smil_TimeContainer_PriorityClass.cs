@@ -35,7 +35,7 @@ namespace ZennoLix.Sign.Translator.Smil.Element
         /// indefinite duration, which keeps the excl occupied until something of higher priority
         /// stops it.
         /// </summary>
-        public static Smil_TimeContainer_PriorityClass CreateDefaultPriorityInExclElemenet()
+        public static Smil_TimeContainer_PriorityClass CreateDefaultPriorityInExclElement()
         {
             Smil_TimeContainer_PriorityClass p = new Smil_TimeContainer_PriorityClass() { Higher = Smil_PriorityHigherType.Stop };
             Smil_TimeContainer_Base s = new Smil_TimeContainer_Seq() { Duration = Smil_DurationType.Indefinite };
