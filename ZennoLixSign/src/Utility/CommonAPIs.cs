@@ -370,7 +370,7 @@ namespace ZennoLix.Sign.Utility
         /// </summary>
         /// <param name="address"></param>
         /// <returns></returns>
-        public static bool isIPAdressValid(string address)
+        public static bool isIPAddressValid(string address)
         {
             // The digit pattern requires a dotted IPv4 shape, because IPAddress.TryParse alone
             // also accepts forms like "1" or "1.2". TryParse then rejects octets above 255.
@@ -382,13 +382,13 @@ namespace ZennoLix.Sign.Utility
         }
 
         /// <summary>
-        /// Pleas verify "ip" with isIPAdressValid first, and then use this function.
+        /// Pleas verify "ip" with isIPAddressValid first, and then use this function.
         /// </summary>
         /// <param name="ip">IP</param>
         /// <returns></returns>
         public static string GetIPDomain(string ip)
         {
-            if (!isIPAdressValid(ip)) {
+            if (!isIPAddressValid(ip)) {
                 return string.Empty;
             }
 
