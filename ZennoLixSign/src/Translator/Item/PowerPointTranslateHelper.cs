@@ -190,7 +190,7 @@ namespace ZennoLix.Sign.Translator.Item
         /// </summary>
         /// <param name="pptPath">欲輸出的投影片路徑</param>
         /// <param name="outputFolder">投影片圖片的輸出路徑</param>
-        static public ReadOnlyCollection<PPTTranslateOutput> Tranlate(string pptpath, string outputfolder, TranslateType ttype)
+        static public ReadOnlyCollection<PPTTranslateOutput> Translate(string pptpath, string outputfolder, TranslateType ttype)
         {
             // A missing presentation file gives an empty list rather than an exception.
             List<PPTTranslateOutput> result = new List<PPTTranslateOutput>();

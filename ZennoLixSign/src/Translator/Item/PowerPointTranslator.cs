@@ -49,7 +49,7 @@ namespace ZennoLix.Sign.Translator.Item
             //Translate PowerPoint to Image(s)
             PowerPointTranslateHelper.DefaultSlideDuration = pptItem.Duration;
 
-            var dicts = PowerPointTranslateHelper.Tranlate(originalUri.LocalPath, processDir, PowerPointTranslateHelper.TranslateType.Images);
+            var dicts = PowerPointTranslateHelper.Translate(originalUri.LocalPath, processDir, PowerPointTranslateHelper.TranslateType.Images);
             // Starts at zero, and each slide adds its seconds below. For example, slides of 5, 7
             // and 10 give 22.
             PlayitemTranslateResult result = new PlayitemTranslateResult(0, true);
