@@ -1085,7 +1085,7 @@ namespace ZennoLix.Sign.Model.Playloops
             Playloop playloop = new Playloop();
             foreach (Playitem item in this.Items)
             {
-                playloop.Items.Add(item.Clone() as Playitem);
+                playloop.Items.Add(item.Clone());
             }
             return playloop;
         }
