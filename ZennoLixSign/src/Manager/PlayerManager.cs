@@ -245,7 +245,7 @@ namespace ZennoLix.Sign.Manager
                             Task.Factory.StartNew(() =>
                                 {
                                     var itemsSyncWan = new Dictionary<Guid, string>();
-                                    var exitsContent = false;
+                                    var existsContent = false;
 
                                     foreach (var playerID in playersInPlaylist)
                                     {
@@ -255,16 +255,16 @@ namespace ZennoLix.Sign.Manager
                                             var lanPlayer = lanPlayers.FirstOrDefault(item => item.Uuid.Equals(playerID));
                                             if (lanPlayer != null)
                                             {
-                                                var hr = GetChannelIndex(playerID);
-                                                if (string.IsNullOrEmpty(hr))
+                                                var channelIndex = GetChannelIndex(playerID);
+                                                if (string.IsNullOrEmpty(channelIndex))
                                                 {
                                                     //Missing resources on cloud server.
                                                     itemsSyncWan.Add(playerID, lanPlayer.Name);
                                                 }
-                                                else if (hr.IndexOf(channelNameToCompare) > 0)
+                                                else if (channelIndex.IndexOf(channelNameToCompare) > 0)
                                                 {
                                                     //The playlist has been synced!
-                                                    exitsContent = true;
+                                                    existsContent = true;
                                                 }
                                                 else
                                                 {
@@ -275,7 +275,7 @@ namespace ZennoLix.Sign.Manager
                                         }
                                     }
 
-                                    if (exitsContent)
+                                    if (existsContent)
                                     {
                                         foreach (var k in itemsSyncWan)
                                         {
@@ -498,7 +498,7 @@ namespace ZennoLix.Sign.Manager
         {
             // The OR of every profile's InternalType, so the LAN model filter accepts exactly the
             // configured families.
-            DeviceType flag = DeviceType.None;
+            DeviceType modelFilter = DeviceType.None;
             foreach (var profile in Settings.GetInstance().PlayerProfiles)
             {
                 _lanPlayerManager.AddPlayerProfile(
@@ -508,9 +508,9 @@ namespace ZennoLix.Sign.Manager
                      new List<string>(profile.CompatibleModels),
                      DeviceVersion.Parse("0.0"),
                      DeviceVersion.Parse("0.0"));
-                flag |= profile.InternalType;
+                modelFilter |= profile.InternalType;
             }
-            _lanPlayerManager.SetModelFilter(flag);
+            _lanPlayerManager.SetModelFilter(modelFilter);
 
             Dictionary<string, DeviceFile> devFiles = new Dictionary<string, DeviceFile>();
             // The key is the local source path, and the value is the device-side file with an

@@ -312,8 +312,8 @@ namespace ZennoLix.Sign.Manager
                 info.Presentation.Load(); // call when dependent properties are finalized   
                 RenderEngineWrapper.DoTask(info.Presentation.UUID, new Task_Set_Theme(info.Presentation.CurrentTheme));//跟Element連動
             #region update pave Element
-            var lastinfo=new Dictionary<string, string>();
-            var lastinfo2 = new Dictionary<string, Tuple<Uri,Color>>();
+            var elementTexts=new Dictionary<string, string>();
+            var elementImages = new Dictionary<string, Tuple<Uri,Color>>();
             foreach (var item in info.Presentation.ElementIDs)
             {
                 ElementBaseInfo elementbaseinfo;
@@ -339,21 +339,21 @@ namespace ZennoLix.Sign.Manager
                                 // on to the next element.
                                 if (findtext == null)
                                     continue;
-                                lastinfo.Add(item, findtext);
+                                elementTexts.Add(item, findtext);
                                 break;
                             }
                         case ELEMENT_TYPE.Playloop:
                             {
                                 Playitem pi = null;
                                 Uri file=null;
-                                var backgroundclolr = Color.Transparent;
+                                var backgroundColor = Color.Transparent;
                                 // The preview comes from the first play item only; an empty
                                 // playloop gets no image.
                                 if (info.Presentation.GetPlayloopItem(out pi, item, 0))
-                                    TemplateManager.GetPreviewImage(pi, elementbaseinfo.Rect, out backgroundclolr, out file, TemplateSpecialType.None);
+                                    TemplateManager.GetPreviewImage(pi, elementbaseinfo.Rect, out backgroundColor, out file, TemplateSpecialType.None);
                                 if (file != null)
                                 {
-                                    lastinfo2.Add(item, Tuple.Create(file,backgroundclolr));
+                                    elementImages.Add(item, Tuple.Create(file,backgroundColor));
                                 }
                                 break;
                             }
@@ -361,11 +361,11 @@ namespace ZennoLix.Sign.Manager
                             {
                                 RenderEngineWrapper.DoTask(info.Presentation.UUID, new Task_Set_Display(item, info.Presentation.IsLogoEnabled ? Task_Set_Display.DisplayType.inline : Task_Set_Display.DisplayType.none));
                                 Uri file = null;
-                                var backgroundclolr = Color.Transparent;
-                                TemplateManager.GetPreviewImage(info.Presentation.GetLogo(item).Item, elementbaseinfo.Rect, out backgroundclolr, out file, TemplateSpecialType.None); 
+                                var backgroundColor = Color.Transparent;
+                                TemplateManager.GetPreviewImage(info.Presentation.GetLogo(item).Item, elementbaseinfo.Rect, out backgroundColor, out file, TemplateSpecialType.None); 
                                 if (file != null)
                                 {
-                                    lastinfo2.Add(item, Tuple.Create(file, backgroundclolr));
+                                    elementImages.Add(item, Tuple.Create(file, backgroundColor));
                                 }
                                 break;
                             }
@@ -375,10 +375,10 @@ namespace ZennoLix.Sign.Manager
 #endregion
             // Text and images are each sent as one batched task, and only when there is something
             // to send.
-            if (lastinfo.Count>0)
-            RenderEngineWrapper.DoTask(info.Presentation.UUID, new JSTask.JSTask_Set_Text(lastinfo));
-            if(lastinfo2.Count>0)
-            RenderEngineWrapper.DoTask(info.Presentation.UUID, new JSTask.JSTask_Set_Image(lastinfo2));
+            if (elementTexts.Count>0)
+            RenderEngineWrapper.DoTask(info.Presentation.UUID, new JSTask.JSTask_Set_Text(elementTexts));
+            if(elementImages.Count>0)
+            RenderEngineWrapper.DoTask(info.Presentation.UUID, new JSTask.JSTask_Set_Image(elementImages));
             }
 #endregion
             
@@ -394,10 +394,10 @@ namespace ZennoLix.Sign.Manager
         {            
             var info = e.Argument as LoadInfo;
             if (info == null) { return; }
-            LoadInfo removeObject;
+            LoadInfo storedInfo;
             // If the entry was removed, Result stays null, IsLoadeComplete is never set and the
             // waiting PreparePresentation times out.
-            if (!s_mapLoadInfo.TryGetValue(info.Presentation.UUID, out removeObject))
+            if (!s_mapLoadInfo.TryGetValue(info.Presentation.UUID, out storedInfo))
                 return;
             
 
@@ -458,8 +458,8 @@ namespace ZennoLix.Sign.Manager
         /// </summary>
         static void bgw_generateScreenShotTopBg_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            var removeObject = (e.Error == null && !e.Cancelled) ? e.Result as LoadInfo : null;
-            if (removeObject != null) removeObject.IsLoadeComplete = true;
+            var completedInfo = (e.Error == null && !e.Cancelled) ? e.Result as LoadInfo : null;
+            if (completedInfo != null) completedInfo.IsLoadeComplete = true;
             s_bgw_generateScreenShotTopBg_doneEvent.Set();
         }
         static BackgroundWorker s_bgw_generateScreenShotTopBg = new BackgroundWorker();

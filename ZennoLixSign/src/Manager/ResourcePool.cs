@@ -283,26 +283,26 @@ namespace ZennoLix.Sign.Manager {
                     // Divides by sizeImage.Height; a zero-height image throws
                     // DivideByZeroException here.
                     if(sizeImage.Width * zone_size.Height / sizeImage.Height >= zone_size.Width) {
-                        rectCropped.Size = _reisze_image(true, zone_size, sizeImage, fit);
+                        rectCropped.Size = _resize_image(true, zone_size, sizeImage, fit);
                     } else {
-                        rectCropped.Size = _reisze_image(false, zone_size, sizeImage, fit);
+                        rectCropped.Size = _resize_image(false, zone_size, sizeImage, fit);
                     }
                 } else if(zone_flag == 'w' && image_flag == 't') {
-                    rectCropped.Size = _reisze_image(false, zone_size, sizeImage, fit);
+                    rectCropped.Size = _resize_image(false, zone_size, sizeImage, fit);
                 } else if(zone_flag == 'w' && image_flag == 's') {
-                    rectCropped.Size = _reisze_image(false, zone_size, sizeImage, fit);
+                    rectCropped.Size = _resize_image(false, zone_size, sizeImage, fit);
 
                 } else if(zone_flag == 't' && image_flag == 'w') {
-                    rectCropped.Size = _reisze_image(true, zone_size, sizeImage, fit);
+                    rectCropped.Size = _resize_image(true, zone_size, sizeImage, fit);
                 } else if(zone_flag == 't' && image_flag == 's') {
-                    rectCropped.Size = _reisze_image(true, zone_size, sizeImage, fit);
+                    rectCropped.Size = _resize_image(true, zone_size, sizeImage, fit);
 
                 } else if(zone_flag == 's' && image_flag == 'w') {
-                    rectCropped.Size = _reisze_image(true, zone_size, sizeImage, fit);
+                    rectCropped.Size = _resize_image(true, zone_size, sizeImage, fit);
                 } else if(zone_flag == 's' && image_flag == 't') {
-                    rectCropped.Size = _reisze_image(false, zone_size, sizeImage, fit);
+                    rectCropped.Size = _resize_image(false, zone_size, sizeImage, fit);
                 } else if(zone_flag == 's' && image_flag == 's') {
-                    rectCropped.Size = _reisze_image(false, zone_size, sizeImage, fit);
+                    rectCropped.Size = _resize_image(false, zone_size, sizeImage, fit);
                 } else {
                     // Unreachable with the flags above, but kept as the false result callers check
                     // for.
@@ -321,7 +321,7 @@ namespace ZennoLix.Sign.Manager {
         /// match width, otherwise height; the other side keeps the image aspect ratio. The
         /// conversion rounds to the nearest integer, ties to even.
         /// </summary>
-        private Size _reisze_image(bool scaleT, Size sizeParent, Size sizeImage, bool fit) { 
+        private Size _resize_image(bool scaleT, Size sizeParent, Size sizeImage, bool fit) { 
             double ratio = Convert.ToDouble(sizeImage.Width) / sizeImage.Height;
             Size sizeCropped = new Size();
             if(scaleT && fit || !scaleT && !fit) {
@@ -395,8 +395,8 @@ namespace ZennoLix.Sign.Manager {
             // Throws if the template already holds a file with the image's name;
             // GetFullScreenWidget catches it and returns null.
             File.Copy(srcImage.LocalPath, imagePath);
-            ICSharpCode.SharpZipLib.Zip.FastZip fs = new ICSharpCode.SharpZipLib.Zip.FastZip();
-            fs.CreateZip(widgetpath, tmpdir, true, "");
+            ICSharpCode.SharpZipLib.Zip.FastZip fastZip = new ICSharpCode.SharpZipLib.Zip.FastZip();
+            fastZip.CreateZip(widgetpath, tmpdir, true, "");
             return true;
         }
 
@@ -500,14 +500,14 @@ namespace ZennoLix.Sign.Manager {
             File.SetLastAccessTime(file_path, DateTime.Now);
         }
         private string[] _getSortedFilesByUsedTime() { 
-            string[] f = Directory.GetFiles(m_ResourcePoolDir);
-            DateTime[] a = new DateTime[f.Length];
-            for(int i = 0; i < f.Length; i++) {
-                a[i] = new FileInfo(f[i]).LastAccessTime;
+            string[] files = Directory.GetFiles(m_ResourcePoolDir);
+            DateTime[] accessTimes = new DateTime[files.Length];
+            for(int i = 0; i < files.Length; i++) {
+                accessTimes[i] = new FileInfo(files[i]).LastAccessTime;
             }
             // Sorts the paths by their access times, oldest first.
-            Array.Sort(a, f);
-            return f;
+            Array.Sort(accessTimes, files);
+            return files;
         }
 
         private string _getPoolFilename(Uri srcUri, int width, Rectangle rect, TemplateSpecialType specialType = TemplateSpecialType.None) { 
@@ -515,11 +515,11 @@ namespace ZennoLix.Sign.Manager {
                 DateTime dt = File.GetLastWriteTime(srcUri.LocalPath);
                 string srcFilename = Path.GetFileNameWithoutExtension(srcUri.LocalPath);
                 string srcExtname = Path.GetExtension(srcUri.LocalPath);
-                int specail_flag = (int)specialType;
+                int special_flag = (int)specialType;
                 // Name parts: source name, write ticks, width, rect left/top/width/height, special
                 // type as an int, source extension. Changing this layout orphans existing cache
                 // files until pruned.
-                string dest_filename = string.Format("{0}_{1}_{2}_{3}_{4}_{5}_{6}_{7}{8}", srcFilename, dt.Ticks.ToString(), width.ToString(), rect.Left.ToString(), rect.Top.ToString(), rect.Width.ToString(), rect.Height.ToString(), specail_flag, srcExtname);
+                string dest_filename = string.Format("{0}_{1}_{2}_{3}_{4}_{5}_{6}_{7}{8}", srcFilename, dt.Ticks.ToString(), width.ToString(), rect.Left.ToString(), rect.Top.ToString(), rect.Width.ToString(), rect.Height.ToString(), special_flag, srcExtname);
                 string dest_file_uri = Path.Combine(m_ResourcePoolDir, dest_filename);
                 return dest_file_uri;
             } catch {

@@ -1112,14 +1112,14 @@ namespace ZennoLix.Sign.Model
 
                 //Activity
                 XmlNodeList xactivities = xslide.SelectNodes("activity");
-                foreach (XmlNode xactiviy in xactivities)
+                foreach (XmlNode xactivity in xactivities)
                 {
                     Presentation ppt = null;
-                    if (!_loadPresentation(out ppt, xactiviy, culture, version) == true) return false;
+                    if (!_loadPresentation(out ppt, xactivity, culture, version) == true) return false;
 
                     // The "type" attribute is required. Without it this line throws, and Load
                     // reports failure.
-                    string activityType = xactiviy.Attributes["type"].Value;
+                    string activityType = xactivity.Attributes["type"].Value;
                     Decorator tmp_activity = null;
 
                     if (activityType == "default")
@@ -1136,7 +1136,7 @@ namespace ZennoLix.Sign.Model
                     // The activity is attached before Load and Content are set, so changes made by
                     // them can reach this playlist's Update.
                     tmp_activity.Attach(this);
-                    tmp_activity.Load(xactiviy, culture, version);
+                    tmp_activity.Load(xactivity, culture, version);
                     tmp_activity.Content = ppt;
 
                     activityList.Add(tmp_activity);
@@ -1155,24 +1155,24 @@ namespace ZennoLix.Sign.Model
         {
             out_presentation = null;
 
-            XmlNode pptNdoe = root.SelectSingleNode("presentation");
-            if (pptNdoe == null) return false;
+            XmlNode pptNode = root.SelectSingleNode("presentation");
+            if (pptNode == null) return false;
 
             // The screen-off marker is checked before the GUID parse, because it is not a GUID and
             // has no .tsk file.
-            if (pptNdoe.InnerText == Presentation.STR_SCREENOFF)
+            if (pptNode.InnerText == Presentation.STR_SCREENOFF)
             {
                 out_presentation = Presentation.ScreenOff;
             }
             else
             {
-                var pptFile = Path.Combine(this._dirpath, pptNdoe.InnerText + ".tsk");
+                var pptFile = Path.Combine(this._dirpath, pptNode.InnerText + ".tsk");
                 // A missing .tsk, a name that is not a GUID or an empty cache name fails the
                 // presentation, and that fails the whole playlist load.
                 if (!File.Exists(pptFile)) return false;
 
                 var pptFolder = Guid.Empty;
-                if (!Guid.TryParse(pptNdoe.InnerText, out pptFolder))  return false;
+                if (!Guid.TryParse(pptNode.InnerText, out pptFolder))  return false;
 
                 string cacheName = this.GetPlaylistCacheFolderName();
                 if (string.IsNullOrEmpty(cacheName)) return false;

@@ -1401,9 +1401,9 @@ namespace ZennoLix.Sign.Model
                         // fixed elements is ignored.
                         if (ElementBaseInfo.POSITION_TYPE.Dynamic == info.PositionType)
                         {
-                            string xmlToDserialize = node.InnerXml;
+                            string xmlToDeserialize = node.InnerXml;
 
-                            var restored = GenericSerializer.Deserialize<ElementBaseInfo>(xmlToDserialize);
+                            var restored = GenericSerializer.Deserialize<ElementBaseInfo>(xmlToDeserialize);
 
                             if (restored != null)
                             {
@@ -1423,9 +1423,9 @@ namespace ZennoLix.Sign.Model
 
                     if (!string.IsNullOrEmpty(name))
                     {
-                        string xmlToDserialize = node.InnerXml;
+                        string xmlToDeserialize = node.InnerXml;
 
-                        var restored = GenericSerializer.Deserialize<TextStyle>(xmlToDserialize);
+                        var restored = GenericSerializer.Deserialize<TextStyle>(xmlToDeserialize);
 
                         if (restored != null)
                         {
@@ -1623,7 +1623,7 @@ namespace ZennoLix.Sign.Model
                     if (logo.Item.GetType().Equals(typeof(ImagePlayitem)) == false)
                         break;
 
-                    ImagePlayitem itemObj = (ImagePlayitem)logo.Item;
+                    ImagePlayitem itemObj = logo.Item;
                     Uri itemPath = this._get_fullpath(itemObj.FilePath);
                     itemObj.FilePath = itemPath.LocalPath;
 
@@ -1888,10 +1888,10 @@ namespace ZennoLix.Sign.Model
             else
             {
                 // The version node is reset to CONTENT_XML_VERSION on every save.
-                XmlNode v = zennolix.SelectSingleNode("root/version");
+                XmlNode versionNode = zennolix.SelectSingleNode("root/version");
 
-                v.RemoveAll();
-                v.InnerText = CONTENT_XML_VERSION;               
+                versionNode.RemoveAll();
+                versionNode.InnerText = CONTENT_XML_VERSION;               
             }
 
             XmlNode dataNode = zennolix.SelectSingleNode("root/data");
@@ -1926,8 +1926,8 @@ namespace ZennoLix.Sign.Model
 
             // Logo, BGM and Lightbar are written on every save whether or not they changed, so
             // _load_setting finds all three nested levels.
-            XmlElement e = (logoNode as XmlElement);
-            e.SetAttribute("enabled", this.IsLogoEnabled.ToString());
+            XmlElement logoElement = (logoNode as XmlElement);
+            logoElement.SetAttribute("enabled", this.IsLogoEnabled.ToString());
 
             XmlNode bgmNode = dataNode.SelectSingleNode("bgm");
             if (bgmNode == null)
@@ -1947,8 +1947,8 @@ namespace ZennoLix.Sign.Model
             ledElement.SetAttribute("blinkInterval", this.LEDBlinkInterval.ToString());
 
             // background music
-            XmlElement m = (bgmNode as XmlElement);
-            m.SetAttribute("enabled", this.IsBGMEnable.ToString());
+            XmlElement bgmElement = (bgmNode as XmlElement);
+            bgmElement.SetAttribute("enabled", this.IsBGMEnable.ToString());
             #endregion
 
             #region Element

@@ -182,17 +182,17 @@ namespace ZennoLix.Sign.Model
             if (dir == null)
                 return;
 
-            bool busing;
+            bool inUse;
             string path;
             DirectoryInfo dinfo;
             DirectoryInfo parent;
 
             foreach (var kvp in dir)
             {
-                busing = kvp.Value;
+                inUse = kvp.Value;
                 path = kvp.Key;
 
-                if (busing) // 使用中的 task 不動
+                if (inUse) // 使用中的 task 不動
                     continue;
 
                 dinfo = new DirectoryInfo(path);
@@ -456,8 +456,8 @@ namespace ZennoLix.Sign.Model
                     // Presence of emptylayout marks the template as an empty layout; its count
                     // child is required and sets ZoneCount.
                     IsEmptyLayout = true;
-                    XmlNode counnode = node.SelectSingleNode("sign:count", nstable);
-                    ZoneCount = Convert.ToInt32(counnode.InnerText);
+                    XmlNode countnode = node.SelectSingleNode("sign:count", nstable);
+                    ZoneCount = Convert.ToInt32(countnode.InnerText);
                 }
 
                 // design category

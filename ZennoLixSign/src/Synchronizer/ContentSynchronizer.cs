@@ -64,14 +64,14 @@ namespace ZennoLix.Sign.Synchronizer
         public delegate void CacheFileInvalidCallback();
         public delegate void SmilExportCompleteEventHandler(object sender, SmilExportCompleteEventArgs args);
         public delegate void SmilTranlateCompleteEventHandler(object sender, SmilTranslateCompleteEventArgs args);
-        SmilTranlateCompleteEventHandler _onTranstionComplete = null;
+        SmilTranlateCompleteEventHandler _onTranslateComplete = null;
         SmilExportCompleteEventHandler _onExportComplete = null;
         EventHandler<SynchronizerStatusChangedEventArgs> _onStatusChange = null;
         EventHandler<WarningEventArgs> _onWarningEvent = null;
         public event SmilTranlateCompleteEventHandler SmilTranlateCompleted
         {
-            add { _onTranstionComplete = (SmilTranlateCompleteEventHandler)Delegate.Combine(_onTranstionComplete, value); }
-            remove { _onTranstionComplete = (SmilTranlateCompleteEventHandler)Delegate.Remove(_onTranstionComplete, value); }
+            add { _onTranslateComplete = (SmilTranlateCompleteEventHandler)Delegate.Combine(_onTranslateComplete, value); }
+            remove { _onTranslateComplete = (SmilTranlateCompleteEventHandler)Delegate.Remove(_onTranslateComplete, value); }
         }
         public event SmilExportCompleteEventHandler SmilExportCompleted
         {
@@ -91,7 +91,7 @@ namespace ZennoLix.Sign.Synchronizer
 
         bool _bRunProcessJob = false;
         Thread _thread_process_job = null;
-        ConcurrentQueue<ExportBaseJob> _JobQueue2 = new ConcurrentQueue<ExportBaseJob>();
+        ConcurrentQueue<ExportBaseJob> _JobQueue = new ConcurrentQueue<ExportBaseJob>();
         ConcurrentDictionary<Guid, ProcessingState> _dicSourceStatus = new ConcurrentDictionary<Guid, ProcessingState>();
         ConcurrentDictionary<Guid, ProcessingState> _dicPlayerStatus = new ConcurrentDictionary<Guid, ProcessingState>();
         #endregion
@@ -146,7 +146,7 @@ namespace ZennoLix.Sign.Synchronizer
                 // Every queued job, including the one in progress, is cancelled so Do returns and
                 // the wait below can end; jobs not yet run are marked Cancel but stay in the
                 // queue.
-                foreach (ExportBaseJob job in _JobQueue2.ToArray())
+                foreach (ExportBaseJob job in _JobQueue.ToArray())
                 {
                     job.Cancel();
                     job.JobStatus = ExportJobStatus.Cancel;
@@ -178,7 +178,7 @@ namespace ZennoLix.Sign.Synchronizer
         {
             Task.Factory.StartNew(() =>
             {
-                foreach (ExportBaseJob job in _JobQueue2.ToArray())
+                foreach (ExportBaseJob job in _JobQueue.ToArray())
                 {
                     if (job.Source.GUID == playlistID)
                     {
@@ -190,17 +190,17 @@ namespace ZennoLix.Sign.Synchronizer
         }
         public void CancelPlayerExport(IEnumerable<Guid> players)
         {
-            _cancel_player_job2(players);
+            _cancel_player_job(players);
         }
         /// <summary>
         /// Each job drops the given players from its own target set; jobs without them are left as
         /// they are.
         /// </summary>
-        private void _cancel_player_job2(IEnumerable<Guid> players)
+        private void _cancel_player_job(IEnumerable<Guid> players)
         {
             Task.Factory.StartNew(() =>
             {
-                foreach (ExportBaseJob job in _JobQueue2.ToArray())
+                foreach (ExportBaseJob job in _JobQueue.ToArray())
                 {
                     job.Cancel(players);
                 }
@@ -266,12 +266,12 @@ namespace ZennoLix.Sign.Synchronizer
                 // Each queued job first gives up any of these players it already holds, so a
                 // player is exported by at most one job; the players a job releases have their LAN
                 // job state reset to None.
-                foreach (ExportBaseJob job in _JobQueue2.ToArray())
+                foreach (ExportBaseJob job in _JobQueue.ToArray())
                 {
-                    IEnumerable<Guid> unused = job.Cancel(lstExDest);
-                    if (unused.Count() > 0)
+                    IEnumerable<Guid> releasedPlayers = job.Cancel(lstExDest);
+                    if (releasedPlayers.Count() > 0)
                     {
-                        PlayerManager.GetInstance().LanJobReset(unused, JobState.None, null);
+                        PlayerManager.GetInstance().LanJobReset(releasedPlayers, JobState.None, null);
                     }
 
                     // The Cancel above runs on every job before Merge, so the same-playlist job
@@ -289,8 +289,8 @@ namespace ZennoLix.Sign.Synchronizer
                     ExportBaseJob job = new ExportToLanJob(plst, lstExDest, _dataProvider);
                     job.JobStatusChanged += new ExportBaseJob.JobStatusChangeEventHandler(job_JobStatusChanged);
                     job.WarningPrompted += new ExportBaseJob.WarningPromptEventHandler(job_WarningPrompted);
-                    _update_processing_status2(job);
-                    _JobQueue2.Enqueue(job);
+                    _update_processing_status(job);
+                    _JobQueue.Enqueue(job);
                 }
             }
             catch (Exception)
@@ -311,13 +311,13 @@ namespace ZennoLix.Sign.Synchronizer
             try
             {
                 bool bMerge = false;
-                foreach (ExportBaseJob job in _JobQueue2.ToArray())
+                foreach (ExportBaseJob job in _JobQueue.ToArray())
                 {
-                    IEnumerable<Guid> unused = job.Cancel(exportPlayers);
+                    IEnumerable<Guid> releasedPlayers = job.Cancel(exportPlayers);
 
-                    if (unused.Count() > 0)
+                    if (releasedPlayers.Count() > 0)
                     {
-                        PlayerManager.GetInstance().CancelToWan(unused);
+                        PlayerManager.GetInstance().CancelToWan(releasedPlayers);
                     }
                     if (job.Source.GUID == plst.GUID)
                     {
@@ -330,8 +330,8 @@ namespace ZennoLix.Sign.Synchronizer
                     ExportBaseJob job = new ExportToWanJob(plst, exportPlayers, _dataProvider);
                     job.JobStatusChanged += new ExportBaseJob.JobStatusChangeEventHandler(job_JobStatusChanged);
                     job.WarningPrompted += new ExportBaseJob.WarningPromptEventHandler(job_WarningPrompted);
-                    _update_processing_status2(job);
-                    _JobQueue2.Enqueue(job);
+                    _update_processing_status(job);
+                    _JobQueue.Enqueue(job);
                     PlayerManager.GetInstance().ConfigureToWan(exportPlayers);
                 }
             }
@@ -353,7 +353,7 @@ namespace ZennoLix.Sign.Synchronizer
             ExportBaseJob job = sender as ExportBaseJob;
             if (job != null)
             {
-                _update_processing_status2(job.Source.GUID, args);
+                _update_processing_status(job.Source.GUID, args);
             }
         }
         public void Synchronize(Playlist plst, Uri destination, string password)
@@ -361,8 +361,8 @@ namespace ZennoLix.Sign.Synchronizer
             ExportBaseJob job = new ExportToUsbJob(plst, destination, password, _dataProvider);
             job.JobStatusChanged += new ExportBaseJob.JobStatusChangeEventHandler(job_JobStatusChanged);
             job.WarningPrompted += new ExportBaseJob.WarningPromptEventHandler(job_WarningPrompted);
-            _update_processing_status2(job);
-            _JobQueue2.Enqueue(job);
+            _update_processing_status(job);
+            _JobQueue.Enqueue(job);
         }
         #endregion
 
@@ -448,18 +448,18 @@ namespace ZennoLix.Sign.Synchronizer
         private void _process_job()
         {
             // The queue head stays in place while it runs, so Cancel and Merge calls made from
-            // other threads still see the running job through _JobQueue2.ToArray(); it is dequeued
+            // other threads still see the running job through _JobQueue.ToArray(); it is dequeued
             // only after Do and result handling finish.
             while (_bRunProcessJob)
             {
                 ExportBaseJob job = null;
-                if (_JobQueue2.TryPeek(out job))
+                if (_JobQueue.TryPeek(out job))
                 {
                     job.Do();
                     _process_job_result(job);
                     // This dequeues the job that was peeked: only this thread removes items, so
                     // the head cannot change between TryPeek and TryDequeue.
-                    _JobQueue2.TryDequeue(out job);
+                    _JobQueue.TryDequeue(out job);
                     // Handlers are detached before Dispose so a disposed job can no longer raise
                     // status or warning events into this synchronizer.
                     job.JobStatusChanged -= job_JobStatusChanged;
@@ -469,7 +469,7 @@ namespace ZennoLix.Sign.Synchronizer
 
                 // Sleeps 100 ms when idle and 1 ms between back-to-back jobs, so the loop neither
                 // spins nor delays queued work.
-                if (_JobQueue2.IsEmpty)
+                if (_JobQueue.IsEmpty)
                 {
                     Thread.Sleep(100);
                 }
@@ -492,11 +492,11 @@ namespace ZennoLix.Sign.Synchronizer
                     {
                         if (job.Result != null)
                         {
-                            var rest = job.Result as IEnumerable<KeyValuePair<Guid, JobState>>;
-                            foreach (KeyValuePair<Guid, JobState> result in rest)
+                            var playerStates = job.Result as IEnumerable<KeyValuePair<Guid, JobState>>;
+                            foreach (KeyValuePair<Guid, JobState> result in playerStates)
                             {
-                                _update_player_status(result.Key, (ProcessingStatus)((result.Value == JobState.Completed || result.Value == JobState.None) ?
-                                    ProcessingStatus.export_success : ProcessingStatus.export_fail));
+                                _update_player_status(result.Key, (result.Value == JobState.Completed || result.Value == JobState.None) ?
+                                    ProcessingStatus.export_success : ProcessingStatus.export_fail);
                             }
                         }
                     }
@@ -514,29 +514,29 @@ namespace ZennoLix.Sign.Synchronizer
         /// </summary>
         private ProcessingStatus _get_processing_status(ExportJobStatus exportStatus)
         {
-            ProcessingStatus sTatus = ProcessingStatus.Unknown;
+            ProcessingStatus status = ProcessingStatus.Unknown;
             switch (exportStatus)
             {
                 case ExportJobStatus.Success:
-                    sTatus = ProcessingStatus.export_success;
+                    status = ProcessingStatus.export_success;
                     break;
                 case ExportJobStatus.Fail:
-                    sTatus = ProcessingStatus.export_fail;
+                    status = ProcessingStatus.export_fail;
                     break;
                 case ExportJobStatus.Cancel:
-                    sTatus = ProcessingStatus.cancel;
+                    status = ProcessingStatus.cancel;
                     break;
                 case ExportJobStatus.Translating:
-                    sTatus = ProcessingStatus.playlist_translate;
+                    status = ProcessingStatus.playlist_translate;
                     break;
                 case ExportJobStatus.Waiting:
-                    sTatus = ProcessingStatus.pending;
+                    status = ProcessingStatus.pending;
                     break;
                 default:
-                    sTatus = ProcessingStatus.export_processing;
+                    status = ProcessingStatus.export_processing;
                     break;
             }
-            return sTatus;
+            return status;
         }
 
 
@@ -544,18 +544,18 @@ namespace ZennoLix.Sign.Synchronizer
         /// Records the state a job has when it is queued. An existing entry keeps its progress,
         /// description and error text; only status, mode and time are replaced.
         /// </summary>
-        private void _update_processing_status2(ExportBaseJob job)
+        private void _update_processing_status(ExportBaseJob job)
         {
-            ProcessingStatus sTatus = _get_processing_status(job.JobStatus);
+            ProcessingStatus status = _get_processing_status(job.JobStatus);
             _dicSourceStatus.AddOrUpdate(job.Source.GUID,
                 new ProcessingState()
                 {
-                    Status = sTatus,
+                    Status = status,
                     Mode = job.ExportMode,
                 },
                 (key, oldValue) =>
                 {
-                    oldValue.Status = sTatus;
+                    oldValue.Status = status;
                     oldValue.Mode = job.ExportMode;
                     oldValue.ProcessTime = DateTime.Now;
                     return oldValue;
@@ -566,18 +566,18 @@ namespace ZennoLix.Sign.Synchronizer
         /// Unlike the queue-time update, this overwrites progress, description and error with the
         /// values in the event, including nulls.
         /// </summary>
-        private void _update_processing_status2(Guid sourceID, JobStatusChangeEventArgs args)
+        private void _update_processing_status(Guid sourceID, JobStatusChangeEventArgs args)
         {
-            ProcessingStatus sTatus = _get_processing_status(args.JobStatus);
+            ProcessingStatus status = _get_processing_status(args.JobStatus);
             _dicSourceStatus.AddOrUpdate(sourceID,
                 new ProcessingState()
                 {
-                    Status = sTatus,
+                    Status = status,
                     Mode = args.ExportMode,
                 },
                 (key, oldValue) =>
                 {
-                    oldValue.Status = sTatus;
+                    oldValue.Status = status;
                     oldValue.Mode = args.ExportMode;
                     oldValue.ProcessTime = DateTime.Now;
                     oldValue.Description = args.Description;
@@ -645,19 +645,19 @@ namespace ZennoLix.Sign.Synchronizer
         /// </summary>
         private void _remove_unused_cache_file()
         {
-            List<string> lst_exsist_playlist = new List<string>();
+            List<string> lst_exist_playlist = new List<string>();
             DirectoryInfo root = new DirectoryInfo(CachePath);
             if (root.Exists)
             {
                 foreach (Playlist plst in PlaylistManager.GetInstance().Playlists)
                 {
                     DirectoryInfo cache = new DirectoryInfo(_get_cache_path(plst).LocalPath);
-                    lst_exsist_playlist.Add(cache.Name);
+                    lst_exist_playlist.Add(cache.Name);
                 }
 
                 foreach (DirectoryInfo dir in root.GetDirectories())
                 {
-                    if (!lst_exsist_playlist.Contains(dir.Name))
+                    if (!lst_exist_playlist.Contains(dir.Name))
                     {
                         DirectoryIO.Delete(dir.FullName);
                     }

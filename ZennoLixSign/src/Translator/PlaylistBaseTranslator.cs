@@ -445,10 +445,10 @@ namespace ZennoLix.Sign.Translator
 
         protected Smil_Media_Base _screen_off()
         {
-            var sa = Smil_API_ScreenPowerControl.CreateDefaultScreenOff();
-            sa.Duration = Smil_DurationType.Indefinite;
+            var screenOff = Smil_API_ScreenPowerControl.CreateDefaultScreenOff();
+            screenOff.Duration = Smil_DurationType.Indefinite;
 
-            return sa;
+            return screenOff;
         }
 
         protected List<TimeSlotSetting> _get_timeslotsetting()
@@ -759,7 +759,7 @@ namespace ZennoLix.Sign.Translator
             var timeSlotsDefault_ScreenOff = new List<TimeSlotSetting>();
             var timeSlotsWeekly = new List<TimeSlotSetting>();
             var timeSlotsMonthly = new List<TimeSlotSetting>();
-            var timeSlotsSpecficDay = new List<TimeSlotSetting>();
+            var timeSlotsSpecificDay = new List<TimeSlotSetting>();
 
             foreach (var timeslot in _get_timeslotsetting())
             {
@@ -787,7 +787,7 @@ namespace ZennoLix.Sign.Translator
                     }
                     else if (timeslot.Mode == TimeSlotMode.SpecificDay)
                     {
-                        timeSlotsSpecficDay.Add(timeslot);
+                        timeSlotsSpecificDay.Add(timeslot);
                     }
                 }
             }
@@ -796,7 +796,7 @@ namespace ZennoLix.Sign.Translator
             lstTimeSlots.AddRange(timeSlotsDefault_ScreenOff);
             lstTimeSlots.AddRange(timeSlotsWeekly);
             lstTimeSlots.AddRange(timeSlotsMonthly);
-            lstTimeSlots.AddRange(timeSlotsSpecficDay);
+            lstTimeSlots.AddRange(timeSlotsSpecificDay);
             lstTimeSlots.Reverse();
             return lstTimeSlots;
         }
@@ -838,7 +838,7 @@ namespace ZennoLix.Sign.Translator
             par_gpio.Add(ele_gpio);
 
             _smil.Definition_Audience.Add(par_gpio);
-            _smil.Definition_Audience.Add(Smil_TimeContainer_PriorityClass.CreateDefaultPriorityInExclElemenet());
+            _smil.Definition_Audience.Add(Smil_TimeContainer_PriorityClass.CreateDefaultPriorityInExclElement());
         }
 
         /// <summary>

@@ -135,7 +135,7 @@ namespace ZennoLix.Sign.Translator
                                     time_ele.RepeatCount = Smil_RepeatCountType.None;
 
                                     // A slide duration of -1 means play without end.
-                                    if (slide.Duration == -1)
+                                    if (slide.Duration == DefaultActivitySetting.DUR_NONE)
                                         time_ele.Duration = Smil_DurationType.Indefinite;
                                     else
                                         time_ele.Duration = slide.Duration;
@@ -207,7 +207,7 @@ namespace ZennoLix.Sign.Translator
             ///
             /// set slide duration
             /// 
-            if (slide.Duration == -1)
+            if (slide.Duration == DefaultActivitySetting.DUR_NONE)
                 media_block.Duration = Smil_DurationType.Indefinite;
             else
                 media_block.Duration = slide.Duration;
@@ -324,7 +324,7 @@ namespace ZennoLix.Sign.Translator
                     // layout and a 960-pixel presentation, r is 2 and a 100x50 rect at (10,20)
                     // becomes 200x100 at (20,40). With 1280 and 960, r is 4/3.
                     double r = (double)SMIL.Root.Header.Layout.RootLayout.Width / presentation.PixelWidth;
-                    Smil_Region sl = new Smil_Region((int)Math.Round(destRect.Width * r), (int)Math.Round(destRect.Height * r),
+                    Smil_Region region = new Smil_Region((int)Math.Round(destRect.Width * r), (int)Math.Round(destRect.Height * r),
                         (int)Math.Round(destRect.Left * r), (int)Math.Round(destRect.Top * r))
                     {
                         Id = curSmilRefID,
@@ -335,7 +335,7 @@ namespace ZennoLix.Sign.Translator
                         ZIndex = eleInfo.ZIndex,
                         SoundLevel = soundLevel,
                     };
-                    SMIL.Root.Header.Layout.Add(sl);
+                    SMIL.Root.Header.Layout.Add(region);
 
                     maxzindex = Math.Max(eleInfo.ZIndex, maxzindex);
                     minzindex = Math.Min(eleInfo.ZIndex, minzindex);
@@ -386,7 +386,7 @@ namespace ZennoLix.Sign.Translator
                             SMIL.Root.Header.State.Data.Add(
                                 SMIL.MediaID,
                                 CurrentExportMode == ExportMode.SERVER ?
-                                ((SAWebServiceManager)googleManager).GetMediaWebPath(PlaylistAlias, media.TranslateName) :
+                                googleManager.GetMediaWebPath(PlaylistAlias, media.TranslateName) :
                                 string.Format("{0}/{1}", PlaylistTranslatorConstant.MEDIA_DIR_NAME, media.TranslateName));
 
 

@@ -84,15 +84,15 @@ namespace ZennoLix.Sign.Translator
 
                 int play_time;
 
-                foreach (var vts in _get_order_timeslot())
+                foreach (var timeslot in _get_order_timeslot())
                 {
 
                     
                     #region 轉換timeslot成smil
 
-                    var ele_ts = _create_smil_element_by_timeslot(vts);
+                    var ele_ts = _create_smil_element_by_timeslot(timeslot);
 
-                    var slides = _get_slidesetting(vts.Content);
+                    var slides = _get_slidesetting(timeslot.Content);
 
                     // A timeslot without slides produces output only when it is the built-in
                     // default slot. That slot becomes an indefinite screen-off; every other empty
@@ -101,7 +101,7 @@ namespace ZennoLix.Sign.Translator
                     {
                         //----------------
                         //default timeslot要做screen off
-                        if (vts.IsDefault && vts.Name == TimeSlotSetting.STR_DEFAULT)
+                        if (timeslot.IsDefault && timeslot.Name == TimeSlotSetting.STR_DEFAULT)
                         {
                             if (Source.IsRS232Enable)
                             {
@@ -158,7 +158,7 @@ namespace ZennoLix.Sign.Translator
 
                                     ele_ts.RepeatCount = Smil_RepeatCountType.None;
                                     // A duration of -1 means play until interrupted.
-                                    if (ss.Duration == -1)
+                                    if (ss.Duration == DefaultActivitySetting.DUR_NONE)
                                     {
                                         ele_ts.Duration = Smil_DurationType.Indefinite;
                                     }
@@ -203,12 +203,12 @@ namespace ZennoLix.Sign.Translator
                                     // any audience interactivity, wherever it appears in the list.
                                     bool hasAudience = false;
 
-                                    foreach (var act2 in listActs)
+                                    foreach (var activity in listActs)
                                     {
-                                        var interacitvity = act2 as InteractivitySetting;
-                                        if (null != interacitvity)
+                                        var interactivity = activity as InteractivitySetting;
+                                        if (null != interactivity)
                                         {
-                                            if (interacitvity.Mode == InteractivityMode.AUDIENCE)
+                                            if (interactivity.Mode == InteractivityMode.AUDIENCE)
                                             {
                                                 hasAudience = true;
                                                 break;
@@ -224,16 +224,16 @@ namespace ZennoLix.Sign.Translator
                                     foreach (var item in listActs)
                                     {
 
-                                        var interacitvity = item as InteractivitySetting;
-                                        if (null != interacitvity)
+                                        var interactivity = item as InteractivitySetting;
+                                        if (null != interactivity)
                                         {
-                                            pst = interacitvity.Content as Presentation;
+                                            pst = interactivity.Content as Presentation;
                                             if (null != pst)
                                             {
                                                 Smil_TimeContainer_Base ele_act_content;
-                                                var element = _create_smile_element_by_interactivity(out ele_act_content,
+                                                var element = _create_smil_element_by_interactivity(out ele_act_content,
                                                     ref ele_priority_element, ref ele_default_root, ref ele_priority_audience,
-                                                    ref ele_priority_gpi_interruptable, ref ele_priority_gpi, interacitvity, hasAudience);
+                                                    ref ele_priority_gpi_interruptable, ref ele_priority_gpi, interactivity, hasAudience);
 
                                                 if (null != element)
                                                 {
@@ -291,7 +291,7 @@ namespace ZennoLix.Sign.Translator
             }
         }
 
-        private Smil_TimeContainer_Base _create_smile_element_by_interactivity(out Smil_TimeContainer_Base element_act_content,
+        private Smil_TimeContainer_Base _create_smil_element_by_interactivity(out Smil_TimeContainer_Base element_act_content,
             ref Smil_TimeContainer_Base element_audience_trigger, //1. poll button on
             ref Smil_TimeContainer_Base element_default_root,
             ref Smil_TimeContainer_Base element_audience,
@@ -431,7 +431,7 @@ namespace ZennoLix.Sign.Translator
 
             // A duration of -1 means indefinite. Otherwise the slide, including its endlessly
             // repeating default content, is cut at this duration.
-            if (slide.Duration == -1)
+            if (slide.Duration == DefaultActivitySetting.DUR_NONE)
             {
                 ele_slide.Duration = Smil_DurationType.Indefinite;
             }
@@ -672,7 +672,7 @@ namespace ZennoLix.Sign.Translator
 
                     
                     // The playlist volume applies to every region, not only to background music.
-                    smil_region.SoundLevel = (Smil_Attr_SoundLevel)soundLevel;
+                    smil_region.SoundLevel = soundLevel;
 
                     // 索引表示layer，較大的在後，較小的會被block。
 
@@ -752,7 +752,7 @@ namespace ZennoLix.Sign.Translator
 
                                         SMIL.Root.Header.State.Data.Add(
                                             SMIL.MediaID,
-                                            base.CurrentExportMode == ExportMode.SERVER ? ((SAWebServiceManager)googleService).GetMediaWebPath(PlaylistAlias, content.TranslateName) :
+                                            base.CurrentExportMode == ExportMode.SERVER ? googleService.GetMediaWebPath(PlaylistAlias, content.TranslateName) :
                                             string.Format("{0}/{1}", PlaylistTranslatorConstant.MEDIA_DIR_NAME, content.TranslateName));
                                         //data:{media_xxx1value=resources/xxx1.jpg}
  

@@ -71,7 +71,7 @@ namespace ZennoLix.Sign.Translator.Item
         /// </summary>
         static private bool? c_IsPowerpointInstalled = null;
 
-        static private PptApp m_PowerpointInstanse = null;
+        static private PptApp m_PowerpointInstance = null;
 
         /// <summary>
         /// 檢查電腦是否有安裝PPT
@@ -88,15 +88,15 @@ namespace ZennoLix.Sign.Translator.Item
                     try
                     {
                         Type type = Type.GetTypeFromProgID("Powerpoint.Application");
-                        m_PowerpointInstanse = new PptApp();
-                        Presentation ppt = m_PowerpointInstanse.Presentations.Add(MsoTriState.msoFalse);
+                        m_PowerpointInstance = new PptApp();
+                        Presentation ppt = m_PowerpointInstance.Presentations.Add(MsoTriState.msoFalse);
                         ppt.Close();
                         c_IsPowerpointInstalled = true;
                     }
                     catch
                     {
                         c_IsPowerpointInstalled = false;
-                        m_PowerpointInstanse = null;
+                        m_PowerpointInstance = null;
                     }
                 }
                 return c_IsPowerpointInstalled.Value;
@@ -111,7 +111,7 @@ namespace ZennoLix.Sign.Translator.Item
                     return false;
                 // Versions 12.0 through 16.0 report pptx support. 11.0 and any unlisted version,
                 // including newer ones, report false.
-                switch (m_PowerpointInstanse.Version)
+                switch (m_PowerpointInstance.Version)
                 {
                     case "11.0":
                         break;
@@ -190,7 +190,7 @@ namespace ZennoLix.Sign.Translator.Item
         /// </summary>
         /// <param name="pptPath">欲輸出的投影片路徑</param>
         /// <param name="outputFolder">投影片圖片的輸出路徑</param>
-        static public ReadOnlyCollection<PPTTranslateOutput> Tranlate(string pptpath, string outputfolder, TranslateType ttype)
+        static public ReadOnlyCollection<PPTTranslateOutput> Translate(string pptpath, string outputfolder, TranslateType ttype)
         {
             // A missing presentation file gives an empty list rather than an exception.
             List<PPTTranslateOutput> result = new List<PPTTranslateOutput>();
@@ -293,7 +293,7 @@ namespace ZennoLix.Sign.Translator.Item
             {
                 // Opened read-only and without a window. COM failures surface as
                 // FileLoadException.
-                ppt = m_PowerpointInstanse.Presentations.Open(pptPath, MsoTriState.msoTrue, MsoTriState.msoFalse, MsoTriState.msoFalse);
+                ppt = m_PowerpointInstance.Presentations.Open(pptPath, MsoTriState.msoTrue, MsoTriState.msoFalse, MsoTriState.msoFalse);
             }
             catch (COMException ex)
             {
@@ -372,11 +372,11 @@ namespace ZennoLix.Sign.Translator.Item
                             string outputSlidePath = Path.Combine(outputFolder, _get_slide_image_filename(pptPath, slide.SlideIndex, c_OutputImageFormat));
 
                             //resize output height & width.
-                            int height2 = 2160;
+                            int pictureHeight = 2160;
                             // Scales the slide from points so the picture is 2160 pixels high. For
                             // example, a 960 by 540 slide gives a factor of 4 and a 3840 by 2160
                             // picture.
-                            double multipleParameter = (double)height2 / (double)ppt.PageSetup.SlideHeight;
+                            double multipleParameter = (double)pictureHeight / (double)ppt.PageSetup.SlideHeight;
                             //create image on your own directory
                             slide.Export(outputSlidePath, OutputExtensionWithoutDot, (int)(ppt.PageSetup.SlideWidth * multipleParameter), (int)(ppt.PageSetup.SlideHeight * multipleParameter));
 
@@ -443,7 +443,7 @@ namespace ZennoLix.Sign.Translator.Item
                 Presentation ppt = null;
                 try
                 {
-                    ppt = m_PowerpointInstanse.Presentations.Open(pptPath, MsoTriState.msoTrue, MsoTriState.msoFalse, MsoTriState.msoFalse);
+                    ppt = m_PowerpointInstance.Presentations.Open(pptPath, MsoTriState.msoTrue, MsoTriState.msoFalse, MsoTriState.msoFalse);
                     // Uses the slide timings, the default seconds for untimed slides, the given
                     // height, 30 frames per second and quality 85.
                     ppt.CreateVideo(outputVideoPath, true, PowerPointTranslateHelper.DefaultSlideDuration, height, 30, 85);
