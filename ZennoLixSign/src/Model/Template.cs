@@ -11,7 +11,6 @@ namespace ZennoLix.Sign.Model
     {
         None = 0x01,
         LegacySD = 0x02,
-        JapaneseCityTransfer = 0x04,
         OneSlideWithDeviceTrigger = 0x08
     }
 

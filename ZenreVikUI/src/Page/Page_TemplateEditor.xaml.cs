@@ -334,8 +334,8 @@ namespace ZenreVik.UI.Page
 
 
                 #region template special preference
-                // The tool panel is shown only for the JapaneseCityTransfer special type.
-                if (currpresentation.TemplateSpecialType == ZennoLix.Sign.Model.TemplateSpecialType.JapaneseCityTransfer)
+                // The tool panel is shown only for the plain (None) template type.
+                if (currpresentation.TemplateSpecialType == ZennoLix.Sign.Model.TemplateSpecialType.None)
                 {
                     this.ToolPanel.Visibility = Visibility.Visible;
                 }
@@ -1158,10 +1158,9 @@ namespace ZenreVik.UI.Page
                 ofDlg.Filter = string.Format("{0}|", "Media Files");
             }
 
-            // For the JapaneseCityTransfer type, GetOpenFileFilter appends the patterns after the
-            // label. For any other type the filter is replaced by a fixed list, and listExt is not
-            // used.
-            if (ManagerService.EditInfoManager.CurrentPlaylist.TemplateSpecialType == ZennoLix.Sign.Model.TemplateSpecialType.JapaneseCityTransfer)
+            // For the plain (None) type, GetOpenFileFilter appends the patterns after the label.
+            // For any other type the filter is replaced by a fixed list, and listExt is not used.
+            if (ManagerService.EditInfoManager.CurrentPlaylist.TemplateSpecialType == ZennoLix.Sign.Model.TemplateSpecialType.None)
             {
                 ofDlg.Filter += WrapPlayitem.GetOpenFileFilter(listExt);
             }
@@ -1569,7 +1568,7 @@ namespace ZenreVik.UI.Page
             }
             #region Suitable to any type of playloop
             FrameworkElement element = null;
-            List<Type> supportTypeList = ManagerService.TemplateManager.GetSupportedPlayloopItemType(strID, TemplateSpecialType.JapaneseCityTransfer);
+            List<Type> supportTypeList = ManagerService.TemplateManager.GetSupportedPlayloopItemType(strID, TemplateSpecialType.None);
             TemplateSpecialType specialTemplateFlag = ManagerService.EditInfoManager.CurrentPresentation.TemplateSpecialType;
             #endregion
             if (playitem is ImagePlayitem)
@@ -1600,8 +1599,8 @@ namespace ZenreVik.UI.Page
                 System.Windows.Rect rectInsideImagePercentage = new System.Windows.Rect((rect.Left - rectImage.Left) / rectImage.Width, (rect.Top - rectImage.Top) / rectImage.Height, rect.Width / rectImage.Width, rect.Height / rectImage.Height);
                 element = new ZenreVik.UI.Utility.ItemEditor.ImageEditor(image, rectInsideImage, rectInsideImagePercentage, ELEMENT_TYPE.Playloop == eType, ELEMENT_TYPE.Logo == eType, strID)
                 {
-                    IsSupportWidget = supportTypeList.Contains(typeof(WidgetPlayitem)) && specialTemplateFlag == TemplateSpecialType.JapaneseCityTransfer,
-                    IsSupportVideoin = supportTypeList.Contains(typeof(VideoinPlayitem)) && specialTemplateFlag == TemplateSpecialType.JapaneseCityTransfer,
+                    IsSupportWidget = supportTypeList.Contains(typeof(WidgetPlayitem)) && specialTemplateFlag == TemplateSpecialType.None,
+                    IsSupportVideoin = supportTypeList.Contains(typeof(VideoinPlayitem)) && specialTemplateFlag == TemplateSpecialType.None,
                     IsSupportChangeFillOption = ELEMENT_TYPE.Playloop == eType
                 };
                 #endregion
@@ -1615,8 +1614,8 @@ namespace ZenreVik.UI.Page
                 {
                     element = new ZenreVik.UI.Utility.ItemEditor.VideoEditor(wit, strID)
                     {
-                        IsSupportWidget = supportTypeList.Contains(typeof(WidgetPlayitem)) && specialTemplateFlag == TemplateSpecialType.JapaneseCityTransfer,
-                        IsSupportVideoin = supportTypeList.Contains(typeof(VideoinPlayitem)) && specialTemplateFlag == TemplateSpecialType.JapaneseCityTransfer
+                        IsSupportWidget = supportTypeList.Contains(typeof(WidgetPlayitem)) && specialTemplateFlag == TemplateSpecialType.None,
+                        IsSupportVideoin = supportTypeList.Contains(typeof(VideoinPlayitem)) && specialTemplateFlag == TemplateSpecialType.None
                     };
                 }
                 //此为防止空异常
