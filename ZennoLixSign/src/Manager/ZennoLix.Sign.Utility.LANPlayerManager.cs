@@ -2343,6 +2343,7 @@ namespace ZennoLix.Sign.Manager
 			LANPlayerStatus playerStatus;
 			if (!this.m_PlayerStatusMap.TryGetValue(job.PlayerUuid, out playerStatus))
 			{
+				job.Cancel();
 				return;
 			}
 			if (job.Type == JobType.SetWAN)
