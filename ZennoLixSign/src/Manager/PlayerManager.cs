@@ -110,14 +110,16 @@ namespace ZennoLix.Sign.Manager
                     return;
                 }//if (!args.IsFinished)
 
-                // A faulted cloud job always drops the player back to LAN, whatever its category
-                // was before.
+                // A faulted cloud job drops a player in Transition back to LAN; others keep their category.
                 if (args.IsFault)
                 {
                     PlayerStatus2 playerStatus;
                     if (_map.TryGetValue(args.PlayerID, out playerStatus))
                     {
-                        playerStatus.Category = PlayerCategory.LAN;
+                        if (playerStatus.Category == PlayerCategory.Transition)
+                        {
+                            playerStatus.Category = PlayerCategory.LAN;
+                        }
                         OnPlayerStatusChange(args.PlayerID, PlayerChangeMode.Update, playerStatus);
                     }
                     return;
@@ -286,7 +288,7 @@ namespace ZennoLix.Sign.Manager
                                             SetToWanMode(k.Key, "SignageDrive/" + channelNameToCompare + "/SMIL/index.smil", k.Value);
                                         }
                                     }
-                                    else
+                                    else if (itemsSyncWan.Count > 0)
                                     {
                                         // No player in the playlist has current content. Each
                                         // affected player gets the LAN-side switch job, and the
@@ -669,8 +671,8 @@ namespace ZennoLix.Sign.Manager
             _wanPlayerManager.RenameAsync(playerID, newName);
         }
         /// <summary>
-        /// The playerName argument is not used. The name sent is always the one from the map entry,
-        /// and an ID not in the map sends nothing.
+        /// Sends playerName when it is given, else the name from the map entry. An ID not in the
+        /// map sends nothing.
         /// </summary>
         public void SetToWanMode(Guid playerID, string subPathToContent, string playerName = null)
         {
@@ -680,7 +682,7 @@ namespace ZennoLix.Sign.Manager
             PlayerStatus2 lanStatus;
             if (_map.TryGetValue(playerID, out lanStatus))
             {
-                _wanPlayerManager.SetToWANAsync(playerID, subPathToContent, lanStatus.Name);
+                _wanPlayerManager.SetToWANAsync(playerID, subPathToContent, playerName ?? lanStatus.Name);
             }
         }
         public void SetToWanMode(IEnumerable<Guid> playerIDs, string subPathToContent)
