@@ -171,8 +171,8 @@ namespace ZennoLix.Sign.Synchronizer
 
         #region public function - cancel
         /// <summary>
-        /// Cancels only the first queued job for the playlist, on a pool thread, so the call does
-        /// not block the UI.
+        /// Cancels every queued job for the playlist, on a pool thread, so the call does not block
+        /// the UI.
         /// </summary>
         public void CancelPlaylistExport(Guid playlistID)
         {
@@ -183,7 +183,6 @@ namespace ZennoLix.Sign.Synchronizer
                     if (job.Source.GUID == playlistID)
                     {
                         job.Cancel();
-                        return;
                     }
                 }
             });
