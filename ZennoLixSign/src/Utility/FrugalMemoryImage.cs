@@ -104,9 +104,10 @@ namespace ZennoLix.Sign.Utility
             }
 
             
-            // Memory is cleared only when saving did not fail, so later reads fall back to the
-            // cache file or default image.
+            // Memory and its timestamp are cleared only when saving did not fail, so later reads
+            // fall back to the cache file or default image.
             _image.Image=null;
+            _timestamp_last_update_image=DateTime.MinValue;
         }
 
         public void LoadToMemory()
