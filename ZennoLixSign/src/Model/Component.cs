@@ -222,11 +222,11 @@ namespace ZennoLix.Sign.Model
         public Guid UUID { get { return _id; } protected set { _id = value; } }
 
         /// <summary>
-        /// Throws when Content is null, unlike Attach and Detach, which check it.
+        /// Null when there is no Content, as Attach and Detach check it.
         /// </summary>
         public override Image Thumbnail
         {
-            get { return Content.Thumbnail; }
+            get { return Content != null ? Content.Thumbnail : null; }
         }
 
         Component _content;
