@@ -245,7 +245,7 @@ namespace ZennoLix.Sign.Model
                     if (!this.GetElementBaseInfo(element_id, out info))
                         continue;
 
-                    clonedObj.AddElement(element_id, info);
+                    clonedObj.AddElement(element_id, info.Clone());
 
                     switch (info.ElementType)
                     {
@@ -1178,7 +1178,7 @@ namespace ZennoLix.Sign.Model
 
             // The new page gets the new id and a freshly cleared cache folder. It is not loaded,
             // so the caller must register elements and call Load.
-            return new Presentation(newpath, newid, this.IsEmptyLayout);
+            return new Presentation(newpath, newid, this.IsEmptyLayout, this.TemplateSpecialType);
         }
         #endregion
 
