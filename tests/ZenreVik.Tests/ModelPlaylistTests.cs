@@ -83,6 +83,7 @@ namespace ZenreVik.Tests
             Assert.Equal(SignTextEffect.Scroll, ticker.Effect);
             Assert.Equal(Color.FromArgb(128, 1, 2, 3).ToArgb(), ticker.Background.ToArgb());
             Assert.Equal("UTC", ((WidgetPlayitem)items[4]).PreferencesValue.Single().Value);
+            Assert.NotEqual(DateTime.MinValue, ((WidgetPlayitem)items[4]).FileModifyTime);
 
             // duplicate: new folder, new presentation id, its own .tsk
             string dir2 = ModelTestEnv.NewDir("dup");

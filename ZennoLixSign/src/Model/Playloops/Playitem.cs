@@ -660,6 +660,7 @@ namespace ZennoLix.Sign.Model.Playloops
             {
                 Duration = this.Duration,
                 FilePath = this.FilePath,
+                FileModifyTime = this.FileModifyTime,
                 LEDColorText = this.LEDColorText
                 ,
                 PreferencesValue = PreferencesValue
