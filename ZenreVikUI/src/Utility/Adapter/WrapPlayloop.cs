@@ -274,7 +274,7 @@ namespace ZenreVik.UI.Utility.Adapter
             foreach (var file in filePaths)
             {
                 var filepath = new Uri(file).LocalPath;
-                var ext = Path.GetExtension(filepath).TrimStart('.');
+                var ext = Path.GetExtension(filepath).TrimStart('.').ToLower();
                 if (VideoPlayitem.SupportFileExtension.Contains(ext))
                 {
                     System.Drawing.Size videoResolution;
