@@ -268,6 +268,12 @@ namespace ZenreVik.UI.Page
         // 取得樣板清單後，過濾不需要的項目。
         private void _update_template_list()
         {
+            // Queued ahead of the adds below, so a refill replaces the list instead of appending to it.
+            System.Windows.Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, (Action)delegate
+            {
+                Items.Clear();
+            });
+
             foreach (var item in ManagerService.TemplateProvider.Templates.OrderBy(t => new Utility.Adapter.TemplateInfo(t)))
             {
                 // 如果在卸載的過程中，跳出工作
