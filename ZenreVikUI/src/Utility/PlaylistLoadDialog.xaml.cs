@@ -118,11 +118,19 @@ namespace ZenreVik.UI.Utility
                         }
 
                         string configContents = File.ReadAllText(tempConfigFile, Encoding.UTF8);
-                        XElement xmlDoc = XElement.Parse(configContents);
-                        XElement xmlGuid = xmlDoc.Element("guid");
+                        XElement xmlGuid = null;
+                        try
+                        {
+                            XElement xmlDoc = XElement.Parse(configContents);
+                            xmlGuid = xmlDoc.Element("guid");
+                        }
+                        catch (System.Xml.XmlException)
+                        {
+                        }
 
                         // The playlist only gets a folder name that parses as a Guid. That is what
-                        // keeps it from being deleted by Cancel.
+                        // keeps it from being deleted by Cancel. A config.xml that is not XML is
+                        // rejected the same way.
                         if (xmlGuid == null || !Guid.TryParse(xmlGuid.Value,out guid))
                         {
                             info.LoadStatus = BackupStatus.Fail;
