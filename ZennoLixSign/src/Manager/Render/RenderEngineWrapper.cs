@@ -434,7 +434,7 @@ namespace ZennoLix.Sign.Manager.Render
         }
         /// <summary>
         /// Resizes the view to the width and height attributes on the page body. A missing
-        /// attribute converts to 0.
+        /// attribute converts to 0 and leaves the view at its size.
         /// </summary>
         private static void _resize_webview(ref WebViewInfo info)
         {
@@ -448,7 +448,7 @@ namespace ZennoLix.Sign.Manager.Render
 
                 int newWidth  = Convert.ToInt32((string)info.Webview.ExecuteJavascriptWithResult(@"document.body.getAttribute(""width"")"));
                 int newHeight = Convert.ToInt32((string)info.Webview.ExecuteJavascriptWithResult(@"document.body.getAttribute(""height"")"));
-                if (info.Webview.Width == newWidth && info.Webview.Height == newHeight)
+                if ((info.Webview.Width == newWidth && info.Webview.Height == newHeight) || newWidth <= 0 || newHeight <= 0)
                 {
                     return;
                 }
