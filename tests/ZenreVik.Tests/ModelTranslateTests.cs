@@ -62,7 +62,7 @@ namespace ZenreVik.Tests
                 new ImagePlayitem() { FilePath = new Uri(files.Image).AbsoluteUri, Duration = 7, FillOption = FillOption.Strech, TransitionType = TransitionType.FadeIn },
                 new VideoPlayitem() { FilePath = new Uri(files.Video).AbsoluteUri, FillOption = FillOption.Fit },
                 new AudioPlayitem() { FilePath = files.Audio },
-                new TickerPlayitem() { FilePath = files.Text, Duration = 20, Effect = SignTextEffect.Crawl, Direction = ScrollDirection.Left, FontSize = TextFontSize.Large, Background = Color.FromArgb(255, 0, 0, 128) },
+                new TickerPlayitem() { FilePath = files.Text, Duration = 20, Effect = SignTextEffect.Crawl, Direction = ScrollDirection.Left, FontSize = TextFontSize.Large, Background = Color.FromArgb(255, 0, 0, 128), WritingDirection = TextWritingDirection.RightToLeft },
                 new WidgetPlayitem() { FilePath = files.Widget, Duration = 15 });
             var onButton = ModelTestEnv.MakePresentation("zone1", new Rectangle(0, 0, 320, 180),
                 new TickerPlayitem() { FilePath = files.Text, Duration = 10, Direction = ScrollDirection.Up });
@@ -112,6 +112,7 @@ namespace ZenreVik.Tests
             Assert.Equal("scrollleft", Param(ticker, "direction"));
             Assert.Equal("0.75", Param(ticker, "fontSize"));
             Assert.Equal("#000080", Param(ticker, "color"));
+            Assert.Equal("rtl", Param(ticker, "WritingDirection"));
             var widget = refs.Single(r => Param2(r, "zone") == "UTC");
             Assert.Equal("15s", (string)widget.Attribute("dur"));
             // the black box under the video zone

@@ -137,10 +137,10 @@ namespace ZennoLix.Sign.Translator.Item
             switch (item.WritingDirection)
             {
                 case TextWritingDirection.LeftToRight:
-                    media.Add(new Smil_Parameter("WritingDirection", "rtl"));
+                    media.Add(new Smil_Parameter("WritingDirection", "ltr"));
                     break;
                 case TextWritingDirection.RightToLeft:
-                    media.Add(new Smil_Parameter("WritingDirection", "ltr"));
+                    media.Add(new Smil_Parameter("WritingDirection", "rtl"));
                     break;
             };
 
