@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
@@ -65,6 +66,23 @@ namespace ZenreVik.Tests
                 Assert.EndsWith(root1 + "index_" + id + ".smil", Channel(web, net, id));
                 var merged = Encoding.UTF8.GetString(web.Server.GetFile(svc.DriveID, root1 + "index_" + id + ".smil"));
                 Assert.Contains(svc.GetMediaWebPath(second.GetPlaylistCacheFolderName(), media[0]), merged);
+
+                // a third whose background (its own file) is gone when the upload starts: the upload throws, the export
+                // fails and the player leaves its transition, as when the upload returns false
+                var third = ExportTestEnv.MakePlaylist();
+                EventHandler<SynchronizerStatusChangedEventArgs> gone = (o, e) =>
+                {
+                    ProcessingState st;
+                    if (e.SourceID == third.GUID && sync.GetContentState(third.GUID, out st) && st.Progress != null)
+                        foreach (var f in ExportTestEnv.Translated(third).ContentFiles.Where(f => f.TransedValue.Contains(".bg")))
+                            File.Delete(f.SourceFile);
+                };
+                sync.StatusChanged += gone;
+                sync.SynchronizeToServer(third, new[] { id }, null);
+                Assert.Equal(ProcessingStatus.export_fail, ExportTestEnv.WaitFinal(third.GUID, 60));
+                Assert.True(pm.GetPlayerStatus(id, out status));
+                Assert.NotEqual(PlayerCategory.Transition, status.Category);
+                sync.StatusChanged -= gone;
             }
         }
 

@@ -149,14 +149,21 @@ namespace ZennoLix.Sign.Exporter {
                 catch (System.AggregateException) {
                     //wait canceltoken执行完毕会跳此错误，不当做错误处理直接返回
                     if (_cancelTokenSource.IsCancellationRequested) {
-                        // Without a cancel request the status is left at Exporting.
                         JobStatus = ExportJobStatus.Cancel;
+                    }
+                    else {
+                        PlayerManager.GetInstance().CancelToWan(ExportPlayers);
+                        JobStatus = ExportJobStatus.Fail;
                     }
                 }
                 catch (Exception) {
                     //wait canceltoken执行完毕会跳此错误，不当做错误处理直接返回
                     if (_cancelTokenSource.IsCancellationRequested) {
                         JobStatus = ExportJobStatus.Cancel;
+                    }
+                    else {
+                        PlayerManager.GetInstance().CancelToWan(ExportPlayers);
+                        JobStatus = ExportJobStatus.Fail;
                     }
                 }
                 finally {
